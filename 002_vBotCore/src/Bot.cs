@@ -1,0 +1,157 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using vBot.Core.Objects;
+using vBot.Core.Network.Handler.Agent.Action;
+using vBot.Core.AgentManager;
+using vBot.Core.Utils;
+using vBot.Core.Plugins;
+using vBot.Core.Lua;
+using vBot.Core.Security;
+using vBot.Core.Extensions;
+
+namespace vBot.Core
+{
+    public class Bot
+    {
+        public volatile bool Running;
+        public volatile bool IsAutowalking;
+        public volatile bool Paused;
+
+        public CancellationTokenSource? TokenSource;
+
+        public IBotbase? Botbase { get; private set; }
+
+        public void SetBotbase(IBotbase botBase)
+        {
+            Botbase = botBase;
+            Lua.Globals.Invoke("Container.Switch", botBase);
+        }
+
+        public void Start()
+        {
+            if (Running || Botbase == null)
+            {
+                return;
+            }
+
+            Logger.Debug(LogCategory.BotInstance, Strings.Starting_bot_instance___);
+
+            Paused = false;
+            TokenSource = new CancellationTokenSource();
+            // Running is set inside Worker, not here. Until Worker begins, Start sees the bot as
+            // not running.
+            _ = Task.Run(async () => await Worker(), TokenSource.Token);
+        }
+
+        public void Stop()
+        {
+            // These teardown calls run on every Stop, even when no bot is running. Each is wrapped
+            // so that one failure cannot skip the others.
+            try { Globals.Disconnect(false); } catch { }
+            try { Globals.CloseBot(); } catch { }
+            try { ToolManager.Clear(); } catch { }
+
+            if (Botbase == null || !Running) return;
+            if (TokenSource != null && !TokenSource.IsCancellationRequested)
+            {
+                TokenSource.Cancel();
+            }
+
+            // Only a running bot reaches this point. The token is already cancelled, so the worker
+            // loop exits on its next check.
+            try { Lua.Globals.Invoke("Container.OnClosing"); } catch { }
+            Logger.Debug(LogCategory.BotInstance, Strings.Stopping_bot_instance___);
+
+            Chat.Flush(null);
+
+            // Cleared before Botbase.Dispose, so anything that reads Running during disposal sees
+            // the bot as stopped.
+            Running = false;
+            Paused = false;
+
+            try { Botbase.Dispose(); } catch { }
+
+            try
+            {
+                var player = GameData.GetCurrentPlayer();
+                if (player != null)
+                {
+                    // A moving player with a destination is stopped at that destination. Otherwise
+                    // the player is stopped at the movement source.
+                    var position = player.Movement.Moving && player.Movement.HasDestination ? player.Movement.Destination : player.Movement.Source;
+                    GameData.StopMovement(player, position, false, true);
+                }
+            }
+            catch { }
+
+            MainForm.Fusker.SetText(Strings.Idle);
+
+        }
+
+        private async Task Worker()
+        {
+            try
+            {
+                Running = true;
+
+                try
+                {
+                    Lua.Globals.Invoke("Container.OnStart");
+                }
+                catch (Exception ex)
+                {
+                    StartupLogger.Error(Strings.Lua_failed_at_OnStart__ + ex.Format());
+                }
+
+                // A failure in OnStart or Botbase.Worker is only logged. The update loop below
+                // still runs.
+                try
+                {
+                    Botbase?.Worker();
+                }
+                catch (Exception ex)
+                {
+                    StartupLogger.Error(Strings.Container_botbase_failed_to_start__ + ex.Format());
+                }
+
+                // Cancellation is checked only between iterations. The delays ignore the token, so
+                // a stop takes effect within about 100ms plus one Update.
+                while (!TokenSource!.IsCancellationRequested)
+                {
+                    // While disconnected or paused, Update is skipped but polling continues, so
+                    // the loop resumes without a restart.
+                    if (!Globals.IsConnected || Paused)
+                    {
+                        await Task.Delay(100);
+                        continue;
+                    }
+
+                    Botbase?.Update();
+                    await Task.Delay(100);
+                }
+
+            }
+            catch (OperationCanceledException) { }
+            catch (Exception ex)
+            {
+                StartupLogger.Error(Strings.Bot_worker_stopped__ + ex.Format());
+                Running = false;
+
+                // OnStop fires only when the worker fails. A normal stop goes through OnClosing in
+                // Stop.
+                try { Lua.Globals.Invoke("Container.OnStop"); } catch { }
+            }
+            finally
+            {
+                // Whatever way the worker exits, Running ends up false.
+                if (Running)
+                {
+                    Running = false;
+                }
+
+            }
+
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace vBot.Core.Client
+{
+    internal interface ILoadable
+    {
+        bool Load(ReferenceParser parser);
+    }
+
+    /// <summary>
+    /// Adds a key by which loaded records can be indexed.
+    /// </summary>
+    internal interface IKeyedLoadable<TKey> : ILoadable
+    {
+         TKey PrimaryKey
+        {
+             get;
+        }
+    }
+}

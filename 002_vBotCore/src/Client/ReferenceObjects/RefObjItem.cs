@@ -1,0 +1,763 @@
+namespace vBot.Core.Client.ReferenceObjects;
+
+/// <summary>
+/// Item record loaded from the client's reference data; the type checks below read TypeID2-4,
+/// CodeName and the Param/Desc fields filled by Load.
+/// </summary>
+public class RefObjItem : RefObjCommon
+{
+	public string Desc1;
+
+	public string Desc2;
+
+	public string Desc3;
+
+	public string Desc4;
+
+	public byte ItemClass;
+
+	public ushort MaxStack;
+
+	/// <summary>
+	/// Param1-4 are read interleaved with Desc1-4 in Load, so each ParamN is read just before
+	/// DescN.
+	/// </summary>
+	public int Param1;
+
+	public int Param2;
+
+	public int Param3;
+
+	public int Param4;
+
+	public byte Quivered;
+
+	public short Range;
+
+	public byte ReqGender;
+
+	public short ReqInt;
+
+	public short ReqStr;
+
+	public byte SpeedClass;
+
+	public byte TwoHanded;
+
+	public bool IsGold
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(9))
+			{
+				return TypeID4 == FieldKeyTable.ned(1);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsEquip => TypeID2 == FieldKeyTable.ned(0);
+
+	public bool IsAvatar
+	{
+		get
+		{
+			bool result = SingletonHolder2453.aerc(this);
+			if (result)
+			{
+				// The unsigned cast makes one comparison test a range: a TypeID3 below the lower
+				// bound wraps to a large value and fails the test.
+				result = (uint)(TypeID3 - FieldKeyTable.ned(17)) <= (uint)FieldKeyTable.ned(0) ? FieldKeyTable.ned(0) != 0 : FieldKeyTable.ned(1) != 0;
+			}
+			return result;
+		}
+	}
+
+	public bool IsDevilSpirit
+	{
+		get
+		{
+			if (SingletonHolder2453.aerc(this) && TypeID3 == FieldKeyTable.ned(18))
+			{
+				return TypeID4 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsJobEquip => TypeID2 == FieldKeyTable.ned(8);
+
+	public bool IsFellowEquip => TypeID2 == FieldKeyTable.ned(9);
+
+	public bool IsJobOutfit
+	{
+		get
+		{
+			bool result = SingletonHolder2453.aerc(this) ? TypeID3 == FieldKeyTable.ned(11) : FieldKeyTable.ned(1) != 0;
+			if (result)
+			{
+				// Same unsigned range idiom, applied to TypeID4. The result then depends on
+				// comparing this test against the same constant the fallback paths return.
+				bool inRange = (uint)(TypeID4 - FieldKeyTable.ned(8)) <= (uint)FieldKeyTable.ned(0) ? FieldKeyTable.ned(0) != 0 : FieldKeyTable.ned(1) != 0;
+				result = (inRange ? 1 : 0) == FieldKeyTable.ned(1);
+			}
+			return result;
+		}
+	}
+
+	public bool IsStackable => TypeID2 == FieldKeyTable.ned(7);
+
+	public bool IsTrading
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(12);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsSpecialtyGoodBox
+	{
+		get
+		{
+			if (SingletonHolder2463.aere(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(7);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsQuest
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(13);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAmmunition
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(8);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsPet
+	{
+		get
+		{
+			if (TypeID2 == FieldKeyTable.ned(6))
+			{
+				return TypeID3 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsGrowthPet
+	{
+		get
+		{
+			if (SingletonHolder2473.aerg(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsGrabPet
+	{
+		get
+		{
+			if (SingletonHolder2473.aerg(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(6);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsFellowPet
+	{
+		get
+		{
+			if (SingletonHolder2473.aerg(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(7);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsTransmonster
+	{
+		get
+		{
+			if (TypeID2 == FieldKeyTable.ned(6))
+			{
+				return TypeID3 == FieldKeyTable.ned(6);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsMagicCube
+	{
+		get
+		{
+			if (TypeID2 == FieldKeyTable.ned(6))
+			{
+				return TypeID3 == FieldKeyTable.ned(7);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsSkill
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(17))
+			{
+				return TypeID4 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsSpeedDrug
+	{
+		get
+		{
+			// The StringEmptyChecker test runs first, so Desc1 is only compared when that check
+			// lets it through.
+			if (SingletonHolder2483.aeri(this) && !StringEmptyChecker.nqk(Desc1))
+			{
+				return StringComparer.swc(Desc1, StringPool.ndx(127976));
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsPotion
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsHpPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsMpPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(6);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAllPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(7);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsHpGrain
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(0))
+			{
+				return StringComparer.swc(CodeName, StringPool.ndx(129400));
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsMpGrain
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(6))
+			{
+				return StringComparer.swc(CodeName, StringPool.ndx(129467));
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsUniversalPill
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(6))
+			{
+				return TypeID4 == FieldKeyTable.ned(10);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsPurificationPill
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(6))
+			{
+				return TypeID4 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAbnormalPotion
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(6))
+			{
+				return TypeID4 == FieldKeyTable.ned(13);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsCosHpPotion
+	{
+		get
+		{
+			// This shares its type test with IsFellowHpPotion and is separated from it only by
+			// Param2.
+			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(8))
+			{
+				return Param2 == FieldKeyTable.ned(1);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsFellowHpPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(8))
+			{
+				// With the unsigned cast, a negative Param2 counts as greater here, so it lands in
+				// the fellow branch rather than matching neither.
+				return (uint)Param2 > (uint)FieldKeyTable.ned(1);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsCosRevivalPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(10);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsHwanPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(12);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsHgpPotion
+	{
+		get
+		{
+			// This shares its type test with IsPet2SatietyPotion. Param1 equal to the threshold
+			// matches here, above it matches there, and below it matches neither.
+			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(13))
+			{
+				return Param1 == FieldKeyTable.ned(14);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsPet2SatietyPotion
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(13))
+			{
+				return Param1 > FieldKeyTable.ned(14);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsRepairKit
+	{
+		get
+		{
+			if (SingletonHolder2493.aerk(this))
+			{
+				return TypeID4 == FieldKeyTable.ned(14);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsRepairHammer
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(17))
+			{
+				return TypeID4 == FieldKeyTable.ned(11);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAlchemyElement
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			{
+				return TypeID4 == FieldKeyTable.ned(9);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAlchemyTablet
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			{
+				return TypeID4 == FieldKeyTable.ned(7);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsMagicStone
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			{
+				return TypeID4 == FieldKeyTable.ned(0);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAttributeStone
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			{
+				return TypeID4 == FieldKeyTable.ned(6);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsElixir
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(14);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsDestroyerRondo
+	{
+		get
+		{
+			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			{
+				return TypeID4 == FieldKeyTable.ned(10);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool CanDismantle
+	{
+		get
+		{
+			// All three holder checks must agree, so a change to any of them changes which items
+			// count as dismantlable.
+			if (SingletonHolder2453.aerc(this) && !SingletonHolder2503.aerm(this))
+			{
+				return (SingletonHolder2513.aero(this) ? 1 : 0) == FieldKeyTable.ned(1);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public int ElementType
+	{
+		get
+		{
+			// The same value is returned for "not this kind of item" and for "no CodeName
+			// matched", so callers cannot tell the two cases apart.
+			if (!SingletonHolder2523.aerq(this))
+			{
+				return FieldKeyTable.ned(1);
+			}
+			// The first CodeName match wins, so reordering these checks matters if two of the
+			// pooled names could both match.
+			if (StringComparer.swc(CodeName, StringPool.ndx(129411)))
+			{
+				return FieldKeyTable.ned(0);
+			}
+			if (StringComparer.swc(CodeName, StringPool.ndx(129419)))
+			{
+				return FieldKeyTable.ned(6);
+			}
+			if (StringComparer.swc(CodeName, StringPool.ndx(129064)))
+			{
+				return FieldKeyTable.ned(7);
+			}
+			if (StringComparer.swc(CodeName, StringPool.ndx(129095)))
+			{
+				return FieldKeyTable.ned(8);
+			}
+			return FieldKeyTable.ned(1);
+		}
+	}
+
+	public int AlchemyDegree
+	{
+		get
+		{
+			if (!SingletonHolder2523.aerq(this) && !SingletonHolder2533.aers(this) && !SingletonHolder2543.aeru(this) && !SingletonHolder2553.aerw(this))
+			{
+				return FieldKeyTable.ned(1);
+			}
+			// Stays at its initial value unless the parse succeeds; on failure the fallback is
+			// returned instead.
+			int degree = 0;
+			// The length check runs first so the start index (length minus the constant) is never
+			// negative for short code names.
+			if (StringChecker.nzi(CodeName) >= FieldKeyTable.ned(6) && RadiusParser.nzm(StringReplacer.nzk(CodeName, StringChecker.nzi(CodeName) - FieldKeyTable.ned(6)), ref degree))
+			{
+				return degree;
+			}
+			return FieldKeyTable.ned(1);
+		}
+	}
+
+	public bool IsArmor
+	{
+		get
+		{
+			// Only this first test depends on aerc.
+			bool flag = SingletonHolder2453.aerc(this) ? TypeID3 == FieldKeyTable.ned(0) : FieldKeyTable.ned(1) != 0;
+			if (!flag)
+			{
+				// When the first test fails, these TypeID3 ranges are checked without aerc, so
+				// they can also match items outside that group.
+				flag = (uint)(TypeID3 - FieldKeyTable.ned(6)) <= (uint)FieldKeyTable.ned(0) || (uint)(TypeID3 - FieldKeyTable.ned(13)) <= (uint)FieldKeyTable.ned(6) ? FieldKeyTable.ned(0) != 0 : FieldKeyTable.ned(1) != 0;
+			}
+			return flag;
+		}
+	}
+
+	public bool IsShield
+	{
+		get
+		{
+			if (SingletonHolder2453.aerc(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(8);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	public bool IsAccessory
+	{
+		get
+		{
+			bool matches = SingletonHolder2453.aerc(this);
+			if (matches)
+			{
+				matches = TypeID3 == FieldKeyTable.ned(9);
+			}
+			if (matches)
+			{
+				return FieldKeyTable.ned(0) != 0;
+			}
+			// This second TypeID3 comparison is reached whenever the aerc branch fails, and it
+			// does not require aerc.
+			return TypeID3 == FieldKeyTable.ned(16);
+		}
+	}
+
+	public bool IsWeapon
+	{
+		get
+		{
+			if (SingletonHolder2453.aerc(this))
+			{
+				return TypeID3 == FieldKeyTable.ned(10);
+			}
+			return FieldKeyTable.ned(1) != 0;
+		}
+	}
+
+	/// <summary>
+	/// Degree and DegreeOffset split ItemClass minus the base into quotient and remainder by the
+	/// same divisor. Changing one divisor without the other breaks the pairing. C# division
+	/// truncates toward zero, so an ItemClass below the base gives a negative offset.
+	/// </summary>
+	public int Degree => (ItemClass - FieldKeyTable.ned(0)) / FieldKeyTable.ned(7) + FieldKeyTable.ned(0);
+
+	public int DegreeOffset => ItemClass - FieldKeyTable.ned(7) * ((ItemClass - FieldKeyTable.ned(0)) / FieldKeyTable.ned(7)) - FieldKeyTable.ned(0);
+
+	/// <summary>
+	/// Returns early without reading any item fields if the common part fails to load. The reads
+	/// follow the fixed column order of the data file, so they must not be reordered.
+	/// </summary>
+	public override bool Load(ReferenceParser parser)
+	{
+		if (!SingletonHolder2413.aequ(this, parser))
+		{
+			return FieldKeyTable.ned(1) != 0;
+		}
+		UShortFieldReader.aepw(parser, FieldKeyTable.ned(61), ref MaxStack);
+		ByteFieldReader.aepo(parser, FieldKeyTable.ned(62), ref ReqGender);
+		ShortFieldReader.aeqw(parser, FieldKeyTable.ned(63), ref ReqStr);
+		ShortFieldReader.aeqw(parser, FieldKeyTable.ned(64), ref ReqInt);
+		ByteFieldReader.aepo(parser, FieldKeyTable.ned(65), ref ItemClass);
+		ByteFieldReader.aepo(parser, FieldKeyTable.ned(267), ref Quivered);
+		ByteFieldReader.aepo(parser, FieldKeyTable.ned(199), ref SpeedClass);
+		ByteFieldReader.aepo(parser, FieldKeyTable.ned(350), ref TwoHanded);
+		ShortFieldReader.aeqw(parser, FieldKeyTable.ned(574), ref Range);
+		IntFieldReader.aepk(parser, FieldKeyTable.ned(616), ref Param1);
+		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(617), ref Desc1);
+		IntFieldReader.aepk(parser, FieldKeyTable.ned(100), ref Param2);
+		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(69), ref Desc2);
+		IntFieldReader.aepk(parser, FieldKeyTable.ned(618), ref Param3);
+		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(80), ref Desc3);
+		IntFieldReader.aepk(parser, FieldKeyTable.ned(139), ref Param4);
+		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(81), ref Desc4);
+		return FieldKeyTable.ned(0) != 0;
+	}
+
+	public string GetRarityName()
+	{
+		// Rarity is cast to byte before the comparison, and anything below the threshold has no
+		// rarity text.
+		if ((byte)Rarity < FieldKeyTable.ned(6))
+		{
+			return string.Empty;
+		}
+		// This ItemClass range always gets one fixed text, whatever aery returns.
+		if (ItemClass >= FieldKeyTable.ned(35) && ItemClass <= FieldKeyTable.ned(38))
+		{
+			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(66198));
+		}
+		switch (SingletonHolder2563.aery(this))
+		{
+		case 0:
+			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(129177));
+		case 1:
+			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(65935));
+		case 2:
+			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(66216));
+		// Unlike the empty string above, unknown values return null, so callers must handle both.
+		default:
+			return null;
+		}
+	}
+
+	public override string GetRealName(bool displayRarity = false)
+	{
+		// The base name is always built first. The rarity suffix is added only when displayRarity
+		// is set and aesc returns text that passes the nui check.
+		string realName = SingletonHolder2573.aesa(this, displayRarity);
+		if (!displayRarity)
+		{
+			return realName;
+		}
+		string name = SingletonHolder2583.aesc(this);
+		if (StringChecks.nui(name))
+		{
+			return realName;
+		}
+		return StringFormatter.nti(realName, StringPool.ndx(66249), name, StringPool.ndx(68905));
+	}
+
+	public override string ToString()
+	{
+		// The constructor arguments only size the initial buffer, so the output does not depend on
+		// them matching the literals and values appended below.
+		System.Runtime.CompilerServices.DefaultInterpolatedStringHandler defaultInterpolatedStringHandler = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(FieldKeyTable.ned(28), FieldKeyTable.ned(9));
+		defaultInterpolatedStringHandler.AppendFormatted(CodeName);
+		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(67913));
+		defaultInterpolatedStringHandler.AppendFormatted(TypeID1);
+		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(67910));
+		defaultInterpolatedStringHandler.AppendFormatted(TypeID2);
+		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(68971));
+		defaultInterpolatedStringHandler.AppendFormatted(TypeID3);
+		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(67882));
+		defaultInterpolatedStringHandler.AppendFormatted(TypeID4);
+		return defaultInterpolatedStringHandler.ToStringAndClear();
+	}
+}

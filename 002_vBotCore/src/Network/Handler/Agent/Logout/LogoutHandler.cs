@@ -1,0 +1,21 @@
+namespace vBot.Core.Network.Handler.Agent.Logout;
+
+internal class LogoutHandler : IPacketHandler
+{
+    public ushort Opcode => (ushort)ConstantProvider.ned(297);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        Logger.nnb((LogCategory)ConstantProvider.ned(6), "Character has logged out!");
+        Proxy proxy = AgentContext.onr();
+        // AgentContext.onr can return null. Closing is then skipped, but the logout event is still
+        // raised.
+        if (proxy != null)
+        {
+            ProxyCloser.oop(proxy);
+        }
+        ScriptEventRaiser.nmx("LogoutCompleted: test mode for updates.", Array.Empty<object>());
+    }
+}

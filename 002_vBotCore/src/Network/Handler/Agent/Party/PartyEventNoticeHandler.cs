@@ -1,0 +1,58 @@
+namespace vBot.Core.Network.Handler.Agent.Party;
+
+internal class PartyEventNoticeHandler : IPacketHandler
+{
+    public ushort Opcode => (ushort)ConstantProvider.ned(294);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        byte b = PacketByteReader.rxo(packet);
+        // Type 1 returns at once. Values other than 1 and 2 also raise no event and write no log.
+        if (b == 1)
+        {
+            return;
+        }
+        if (b == 2)
+        {
+            ushort num = PacketConsumer.sid(packet);
+            // Falls back to this text when SharedSlot169.vjl returns null.
+            string text = SharedSlot169.vjl() ?? "Unknown channel";
+            string name;
+            // These two codes and the code in the next branch all produce the same expelled text.
+            if (num == ConstantProvider.ned(8) || num == ConstantProvider.ned(289))
+            {
+                name = MessageFormatter.nof(text, " You have been expelled.");
+            }
+            else if (num == ConstantProvider.ned(288))
+            {
+                name = MessageFormatter.nof(text, " You have been expelled.");
+            }
+            else if (num == ConstantProvider.ned(173))
+            {
+                name = MessageFormatter.nof(text, " Challenge requested. ");
+            }
+            else if (num == ConstantProvider.ned(290))
+            {
+                name = MessageFormatter.nof("You have left the ", text);
+            }
+            else if (num == ConstantProvider.ned(291))
+            {
+                name = "Challenge accepted.";
+            }
+            else if (num == ConstantProvider.ned(292))
+            {
+                name = MessageFormatter.nof(text, " Group challenge rejected");
+            }
+            else
+            {
+                // This text carries its own prefix, so the final log line repeats
+                // "PartyResponseSummonOut".
+                name = $"PartyResponseSummonOut: Unhandled member status ID: {num}";
+            }
+            Logger3.odt(MessageFormatter.nof("PartyResponseSummonOut: Received member status notification: ", name));
+            ScriptEventRaiser.nmx("PartyResponseSummonOut: test mode for updates.", name);
+        }
+    }
+}

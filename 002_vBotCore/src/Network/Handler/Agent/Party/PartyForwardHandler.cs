@@ -1,0 +1,14 @@
+namespace vBot.Core.Network.Handler.Agent.Party;
+
+internal class PartyForwardHandler : IPacketHandler
+{
+    public ushort Opcode => (ushort)ConstantProvider.ned(296);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        // Routes a second opcode through the same SharedSlot171.vjp parsing as PartyUpdateHandler.
+        SharedSlot171.vjp(packet);
+    }
+}

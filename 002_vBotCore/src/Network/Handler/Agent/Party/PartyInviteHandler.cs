@@ -1,0 +1,38 @@
+using vBot.Core.Objects;
+
+namespace vBot.Core.Network.Handler.Agent.Party;
+
+internal class PartyInviteHandler : IPacketHandler
+{
+    public ushort Opcode => (ushort)ConstantProvider.ned(172);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        // The request is stored before branching, so a later cancel notice can clear it.
+        Game.AcceptanceRequest = SharedSlot170.vjn(packet);
+        switch (Game.AcceptanceRequest.Type)
+        {
+            case InviteRequestType.PartyCreation:
+            case InviteRequestType.PartyInvitation:
+                // Only party requests carry a settings byte after the request. Other types read
+                // nothing more.
+                Game.AcceptanceRequest.Settings = SharedSlot162.vix(PacketByteReader.rxo(packet));
+                if (SharedSlot159.vir(GameSessionProvider.trr()))
+                {
+                    // This event fires only when SharedSlot159.vir holds for the session. Types
+                    // not listed raise no event.
+                    ScriptEventRaiser.nmx("Some invite request sent. Could be party or duel", Array.Empty<object>());
+                }
+                break;
+            case InviteRequestType.Exchange:
+                ScriptEventRaiser.nmx("PartyResponseAskMakeAcceptance: received invitation from player.", Game.AcceptanceRequest.PlayerUniqueId);
+                break;
+            case InviteRequestType.Duel:
+            case InviteRequestType.GuildDuel:
+                ScriptEventRaiser.nmx("<insert text for handling duel request>", Array.Empty<object>());
+                break;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+namespace vBot.Core.Network.Handler.Agent.Party;
+
+internal class PartyResultNoticeHandler : IPacketHandler
+{
+    public ushort Opcode => (ushort)ConstantProvider.ned(287);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        byte b = PacketByteReader.rxo(packet);
+        // Type 1 returns at once. Only type 2 is parsed, and any other value is ignored without a
+        // log entry.
+        if (b == 1)
+        {
+            return;
+        }
+        if (b == 2)
+        {
+            ushort num = PacketConsumer.sid(packet);
+            // A null channel name falls back to this text, so every message below has a prefix.
+            string text = SharedSlot169.vjl() ?? "Unknown channel";
+            string name;
+            // These two codes and the code in the next branch all produce the same expelled text.
+            if (num == ConstantProvider.ned(8) || num == ConstantProvider.ned(289))
+            {
+                name = MessageFormatter.nof(text, " You have been expelled.");
+            }
+            else if (num == ConstantProvider.ned(288))
+            {
+                name = MessageFormatter.nof(text, " You have been expelled.");
+            }
+            else if (num == ConstantProvider.ned(173))
+            {
+                name = MessageFormatter.nof(text, " Challenge requested.");
+            }
+            else if (num == ConstantProvider.ned(290))
+            {
+                name = MessageFormatter.nof("You have left the ", text);
+            }
+            else if (num == ConstantProvider.ned(291))
+            {
+                name = "Challenge accepted.";
+            }
+            else if (num == ConstantProvider.ned(292))
+            {
+                name = MessageFormatter.nof(text, " Group challenge rejected.");
+            }
+            else
+            {
+                // Unrecognised codes are still logged and passed to scripts, with the raw code in
+                // the text.
+                name = $"Unhandled member status ID: {num}";
+            }
+            Logger3.odt(MessageFormatter.nof("PartyResponseMemberStatus: Received member status notification : ", name));
+            ScriptEventRaiser.nmx("PartyResponseMemberStatus: test mode for updates.", name);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+namespace vBot.Core.Network.Handler.Agent.Party;
+
+internal class PartyRosterHandler : IPacketHandler
+{
+    public ushort Opcode => (ushort)ConstantProvider.ned(286);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        vBot.Core.Objects.Party.Party obj = PartyAccessor.oqh();
+        SharedSlot161.viv(obj, SharedSlot160.vit());
+        PartyRegistry.oqj(obj);
+        // The first byte is skipped. When ByteSource.rpp() exceeds 1, an extra uint is also
+        // skipped so later reads stay aligned.
+        PacketByteReader.rxo(packet);
+        if ((byte)ByteSource.rpp() > 1)
+        {
+            PacketUIntReader.rxq(packet);
+        }
+        uint num = PacketUIntReader.rxq(packet);
+        SharedSlot163.viz(GameSessionProvider.trr(), SharedSlot162.vix(PacketByteReader.rxo(packet)));
+        byte b = PacketByteReader.rxo(packet);
+        // The member count byte bounds the loop. A count of zero adds no members.
+        for (int i = 0; i < b; i++)
+        {
+            SharedSlot166.vjf(SharedSlot164.vjb(GameSessionProvider.trr()), SharedSlot165.vjd(packet));
+        }
+        // The leader ID read earlier is resolved only after every member has been added.
+        SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), num));
+        ScriptEventRaiser.nmx("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
+    }
+}

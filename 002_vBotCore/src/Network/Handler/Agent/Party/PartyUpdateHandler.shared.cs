@@ -1,0 +1,177 @@
+using vBot.Core.Objects;
+using vBot.Core.Objects.Party;
+
+namespace vBot.Core.Network.Handler.Agent.Party;
+
+internal class PartyUpdateHandler : IPacketHandler
+{
+    /// <summary>
+    /// Holds the joined member so the match test can be passed to Any as a method group.
+    /// </summary>
+    internal sealed class JoinedMemberHolder
+    {
+        public PartyMember memberJoined;
+
+        /// <summary>
+        /// A member matches on equal MemberId. When the IDs differ, it also matches if the names
+        /// pass StringMatcher.nts.
+        /// </summary>
+        internal bool MatchesJoinedMember(PartyMember member)
+        {
+            if (member.MemberId != memberJoined.MemberId)
+            {
+                return StringMatcher.nts(member.Name, memberJoined.Name);
+            }
+            return true;
+        }
+    }
+
+    public ushort Opcode => (ushort)ConstantProvider.ned(295);
+
+    public PacketDestination Destination => (PacketDestination)ConstantProvider.ned(6);
+
+    public void Invoke(Packet packet)
+    {
+        // Parsing is delegated to SharedSlot171.vjp, the same call PartyForwardHandler makes.
+        SharedSlot171.vjp(packet);
+    }
+
+    public static void PartyUpdateResponseCommon(Packet packet)
+    {
+        // The update type byte comes first. Each case then reads its own fields in packet order.
+        PartyUpdateType updateType = (PartyUpdateType)PacketByteReader.rxo(packet);
+        switch (updateType)
+        {
+            case PartyUpdateType.CreateParty:
+                SharedSlot172.vjr(GameSessionProvider.trr());
+                ScriptEventRaiser.nmx("CreateParty parsed succesfully", Array.Empty<object>());
+                break;
+            case PartyUpdateType.MemberJoined:
+            {
+                JoinedMemberHolder holder = SharedSlot173.vjt();
+                holder.memberJoined = SharedSlot165.vjd(packet);
+                // Without a member list the duplicate check would call Any on null, so a list is
+                // assigned first.
+                if (SharedSlot164.vjb(GameSessionProvider.trr()) == null)
+                {
+                    SharedSlot161.viv(GameSessionProvider.trr(), SharedSlot160.vit());
+                }
+                // A duplicate join is logged, is not added, and raises no join event.
+                if (SharedSlot164.vjb(GameSessionProvider.trr()).Any(holder.MatchesJoinedMember))
+                {
+                    Logger2.npu($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
+                    break;
+                }
+                List<PartyMember> list = SharedSlot164.vjb(GameSessionProvider.trr());
+                if (list != null)
+                {
+                    SharedSlot174.vjv(list, holder.memberJoined);
+                }
+                ScriptEventRaiser.nmx("MemberJoined parsed succesfully", holder.memberJoined);
+                break;
+            }
+            case PartyUpdateType.MemberLeft:
+            {
+                uint num3 = PacketUIntReader.rxq(packet);
+                PartyMember partyMember2 = SharedSlot167.vjh(GameSessionProvider.trr(), num3);
+                // The reason byte is read before the null check, so the packet is consumed the
+                // same way whether or not the member is known.
+                PartyResponseType leaveReason = (PartyResponseType)PacketByteReader.rxo(packet);
+                if (partyMember2 == null)
+                {
+                    Logger2.npu($"\"Member leave party\" : Unable to process party as member with ID:{num3} is not in the party. Reason: {leaveReason}");
+                    break;
+                }
+                // The member is removed before the events below, so script handlers see the list
+                // without them.
+                SharedSlot175.vjx(SharedSlot164.vjb(GameSessionProvider.trr()), partyMember2);
+                switch (leaveReason)
+                {
+                    case PartyResponseType.Left:
+                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " leaved the party."));
+                        ScriptEventRaiser.nmx("MemberLeft parsed succesfully", partyMember2);
+                        break;
+                    case PartyResponseType.Kicked:
+                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been kicked from the party."));
+                        ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
+                        break;
+                    case PartyResponseType.Banished:
+                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been banished from the party."));
+                        ScriptEventRaiser.nmx("MemberBanished parsed succesfully", partyMember2);
+                        break;
+                    case PartyResponseType.Disauthorized:
+                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " disauthorized from the party."));
+                        ScriptEventRaiser.nmx("MemberDisauthorized parsed succesfully", partyMember2);
+                        break;
+                    // Unknown reasons are logged with their raw value and raise the kicked event.
+                    default:
+                        Logger2.npu($"Player {partyMember2.Name}'s party leave reason type is unknown: {leaveReason}");
+                        ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
+                        break;
+                }
+                // When the member who left is the local player, the party is reset with the same
+                // call CreateParty uses, and the method returns.
+                if (!StringMatcher.nts(partyMember2.Name, ddb.tqz(PlayerProvider.nnx())))
+                {
+                    break;
+                }
+                ScriptEventRaiser.nmx("CreateParty parsed succesfully", Array.Empty<object>());
+                SharedSlot172.vjr(GameSessionProvider.trr());
+                return;
+            }
+            case PartyUpdateType.Strength:
+            {
+                uint num = PacketUIntReader.rxq(packet);
+                // The member ID is expected to be in the party, since the result is used below
+                // without a null check.
+                PartyMember partyMember = SharedSlot167.vjh(GameSessionProvider.trr(), num);
+                // The field byte selects which values follow. An unlisted field reads nothing
+                // further but still raises the event.
+                switch ((PartyMemberField)PacketByteReader.rxo(packet))
+                {
+                    case PartyMemberField.Name:
+                        // A name update is followed by the member's ObjectId in the same packet.
+                        partyMember.Name = PacketStringReader.sht(packet, ConstantProvider.ned(183));
+                        partyMember.ObjectId = PacketUIntReader.rxq(packet);
+                        break;
+                    case PartyMemberField.Level:
+                        partyMember.Level = PacketByteReader.rxo(packet);
+                        break;
+                    case PartyMemberField.HealthMana:
+                        partyMember.HealthMana = PacketByteReader.rxo(packet);
+                        break;
+                    case PartyMemberField.Mastery:
+                        partyMember.MasteryId1 = PacketUIntReader.rxq(packet);
+                        partyMember.MasteryId2 = PacketUIntReader.rxq(packet);
+                        break;
+                    case PartyMemberField.Position:
+                        partyMember.Position = PacketPositionReader.spl(packet, true);
+                        break;
+                    case PartyMemberField.Guild:
+                        partyMember.Guild = PacketStringReader.sht(packet, ConstantProvider.ned(183));
+                        break;
+                }
+                ScriptEventRaiser.nmx("MemberStatsUpdated parsed succesfully", partyMember);
+                break;
+            }
+            // Enter and exit both read a member ID and pass the matching member, or null, to
+            // SharedSlot168.vjj.
+            case PartyUpdateType.EnterGameParty:
+                SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
+                ScriptEventRaiser.nmx("EnterGameParty parsed succesfully", Array.Empty<object>());
+                break;
+            case PartyUpdateType.ExitGameParty:
+                SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
+                ScriptEventRaiser.nmx("EnterGameParty parsed succesfully", Array.Empty<object>());
+                break;
+            // A settings change reads nothing more and raises no event.
+            case PartyUpdateType.SettingsChanged:
+                break;
+            default:
+                // Unknown types are logged with the opcode from PacketPeeker.twm, and nothing more
+                // is read.
+                Logger2.npu($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {PacketPeeker.twm(packet)}");
+                break;
+        }
+    }
+}

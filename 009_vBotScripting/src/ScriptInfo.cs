@@ -1,0 +1,25 @@
+using System;
+using System.Runtime.Loader;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.Scripting;
+using Microsoft.CodeAnalysis.CSharp.Scripting;
+using Microsoft.CodeAnalysis.Emit;
+
+namespace vBot.Scripting
+{
+    public class ScriptInfo
+    {
+        public string FileName { get; set; }
+        public string FilePath { get; set; }
+        public string Code { get; set; }
+        public bool Enabled { get; set; } = true;
+        public ScriptStatus Status { get; set; }
+        public string? ErrorMessage { get; set; }
+        public ScriptGlobals Globals { get; set; }
+        /// <summary>
+        /// Weak, so this record alone does not keep the load context from being collected.
+        /// </summary>
+        internal WeakReference<AssemblyLoadContext>? LoadContext { get; set; }
+    }
+}

@@ -1,0 +1,145 @@
+using vBot.Core;
+using vBot.Core.Objects.Party;
+
+namespace vBot.Party.Bundle.PartyMatching.Objects;
+
+internal struct PartyConfig
+{
+    public bool AutoAccept
+    {
+        get
+        {
+            return PlayerConfig.Get<bool>("PartyMatching.IsListedInPartyMatching", false);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.IsListedInPartyMatching", value);
+        }
+    }
+
+    public bool AutoInvite
+    {
+        get
+        {
+            return PlayerConfig.Get<bool>("PartyMatching.IsListeningForPlayers", false);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.IsListeningForPlayers", value);
+        }
+    }
+
+    public bool NotifyOnJoin
+    {
+        get
+        {
+            return PlayerConfig.Get<bool>("PartyMatching.IsAutoAccepting", false);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.IsAutoAccepting", value);
+        }
+    }
+
+    public PartyPurpose Purpose
+    {
+        get
+        {
+            return (PartyPurpose)PlayerConfig.Get<byte>("PartyMatching.Purpose", 0);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.Purpose", (byte)value);
+        }
+    }
+
+    public string DefaultName
+    {
+        get
+        {
+            string text = PlayerConfig.Get<string>("PartyMatching.Message", string.Empty);
+            if (!string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
+
+            return GetPurposeName(Purpose);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.Message", string.IsNullOrEmpty(value) ? GetPurposeName(Purpose) : value);
+        }
+    }
+
+    public bool AllowRecruit
+    {
+        get
+        {
+            return PlayerConfig.Get<bool>("PartyMatching.Advertising", false);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.Advertising", value);
+        }
+    }
+
+    public bool ShowBadges
+    {
+        get
+        {
+            return PlayerConfig.Get<bool>("PartyMatching.IsCustomLevel", false);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.IsCustomLevel", value);
+        }
+    }
+
+    public byte MinLevel
+    {
+        get
+        {
+            return PlayerConfig.Get<byte>("PartyMatching.MinLevel", 1);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.MinLevel", value);
+        }
+    }
+
+    public byte MaxLevel
+    {
+        get
+        {
+            return PlayerConfig.Get<byte>("PartyMatching.MaxLevel", (byte)ValueLookup.Get(42));
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.MaxLevel", value);
+        }
+    }
+
+    public bool Enabled
+    {
+        get
+        {
+            return PlayerConfig.Get<bool>("PartyMatching.AlwaysReply", false);
+        }
+        set
+        {
+            PlayerConfig.Set("PartyMatching.AlwaysReply", value);
+        }
+    }
+
+    private static string GetPurposeName(PartyPurpose purpose)
+    {
+        if (!Language.IsLoaded)
+        {
+            return "Hunting";
+        }
+
+        string dataName = "PartyMatching." + ((int)purpose + 1).ToString();
+        string translation = Language.Current.Translate(dataName);
+        return !string.IsNullOrEmpty(translation) ? translation : "Hunting";
+    }
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using renlaTra.Core;
+using renlaTra.Core.Components.Scripting;
+using renlaTra.Core.Notifications;
+
+namespace renlaTra.Default.Components
+{
+    internal class StopBotCommand : IScriptCommand
+    {
+        public string Name => LocalizedStrings.Get(20066);
+
+        public bool IsBusy { get; private set; }
+
+        /// <summary>
+        /// This command takes no arguments, and any passed to Execute are ignored.
+        /// </summary>
+        public Dictionary<string, string> Arguments => CommandArguments.EmptyArguments;
+
+        public bool Execute(string[]? args = null)
+        {
+            try
+            {
+                IsBusy = true;
+                // A null bot skips the stop call. The message is logged and true returned whether
+                // or not the stop call ran.
+                Bot? bot = BotProvider.GetBot();
+                if (bot != null && !bot.Running)
+                {
+                    BotController.Stop(BotProvider.GetBot());
+                }
+                Log.Write((LogCategory)IntDecoder.Decode(14), LocalizedStrings.Get(19996));
+                return true;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        public void Stop()
+        {
+            IsBusy = false;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+namespace vBot.Default.Components
+{
+    using System.Collections.Generic;
+    using vBot.Core.Components.Scripting;
+    using vBot.Core.Network;
+    using vBot.Core.Objects;
+    using vBot.Core.Objects.Spawn;
+
+    /// <summary>
+    /// Script command that picks a dialogue option on the current NPC and waits for the server to
+    /// echo it back.
+    /// </summary>
+    internal class NpcTalkCommand : IScriptCommand
+    {
+        public string Name => LocalizedStrings.cwo(18630);
+
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get => _isBusy;
+            private set => _isBusy = value;
+        }
+
+        public Dictionary<string, string> Arguments => new Dictionary<string, string>
+        {
+            { LocalizedStrings.cwo(18632), LocalizedStrings.cwo(18620) }
+        };
+
+        public bool Execute(string[] args = null)
+        {
+            var talkAction = default(int);
+
+            // The option must be a single integer from 0 to IntDecoder.cwu(61) inclusive; anything
+            // else is logged and rejected.
+            if (args == null || args.Length != 1 || !int.TryParse(args[0], out talkAction) || talkAction < 0 || talkAction > IntDecoder.cwu(61))
+            {
+                Logger.dgq(LocalizedStrings.cwo(18575));
+                return false;
+            }
+
+            try
+            {
+                IsBusy = true;
+                // Fails when the current target is missing or is not a SpawnedNpcNpc.
+                if (adv.fam() is not SpawnedNpcNpc spawnedNpcNpc)
+                {
+                    Logger.dgq(LocalizedStrings.cwo(18458));
+                    return false;
+                }
+
+                // The cast keeps only the low eight bits, so a sum of 256 would become 0.
+                var optionId = (byte)(IntDecoder.cwu(12) + talkAction);
+
+                aea.faw(abh.evm(spawnedNpcNpc), (TalkOption)optionId);
+
+                var packet = new Packet((ushort)IntDecoder.cwu(67));
+                aby.ewu(packet, abh.evm(spawnedNpcNpc));
+                abz.eww(packet, optionId);
+
+                // Success only when the response matches both checks; any other response leaves
+                // the callback unresolved.
+                var awaitCallback = new AwaitCallback(
+                    response => acl.exu(response) == 1 && acl.exu(response) == optionId
+                        ? AwaitCallbackResult.Success
+                        : AwaitCallbackResult.None,
+                    (ushort)IntDecoder.cwu(68));
+
+                // The finally block resets this flag even if sending or waiting throws.
+                aeb.fay(true);
+                try
+                {
+                    aca.ewy(packet, PacketDestination.ServerBound, new[] { awaitCallback });
+                    abs.ewi(awaitCallback, IntDecoder.cwu(16));
+                }
+                finally
+                {
+                    aeb.fay(false);
+                }
+
+                // The log reports the script's option number, not the offset optionId that was
+                // sent.
+                if (!abt.ewk(awaitCallback))
+                    Logger.dgq($"{LocalizedStrings.cwo(19349)}{talkAction}{LocalizedStrings.cwo(19306)}");
+
+                return abt.ewk(awaitCallback);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        public void Stop() => IsBusy = false;
+    }
+}

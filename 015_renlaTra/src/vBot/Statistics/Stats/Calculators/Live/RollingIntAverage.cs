@@ -1,0 +1,48 @@
+using System.Linq;
+using vBot.Core.EventSystem;
+using vBot.Statistics.Stats.Data;
+
+namespace vBot.Statistics.Stats.Calculators.Live;
+
+internal class RollingIntAverage : IStatistic
+{
+    private int _currentIndex = -1;
+
+    private int _totalLoot;
+    private int _lastTotalLoot;
+    private int[] _lootValues;
+    public string Name => "GOLDPERHOUR";
+    public string Label => "Gold/hour".Translate();
+    public StatisticsGroup Group => StatisticsGroup.LOOT;
+    public string ValueFormat => "Gold/hour = {0}";
+    public UpdateMode UpdateType => UpdateMode.UPDATE_PER_SECOND;
+
+    public object GetValue()
+    {
+        if (!Engine.IsLoggedIn) return 0;
+
+        if (++_currentIndex >= _lootValues.Length) _currentIndex = 0;
+        _lootValues[_currentIndex] = _totalLoot - _lastTotalLoot;
+        _lastTotalLoot = _totalLoot;
+
+        return _lootValues.Sum() / (double)_lootValues.Length * 3600;
+    }
+
+    public void Reset()
+    {
+        _lastTotalLoot = 0;
+        _lootValues = new int[60];
+        _totalLoot = 0;
+    }
+
+    public void Initialize()
+    {
+        _lootValues = new int[60];
+        LiveEventHandler.Subscribe("OnNewGold", UpdateLoot);
+    }
+
+    private void UpdateLoot()
+    {
+        _totalLoot++;
+    }
+}

@@ -1,0 +1,9 @@
+namespace vBot.Statistics.Stats.Calculators;
+
+/// <summary>
+/// Sets whether a statistic refreshes periodically or when it changes.
+/// </summary>
+internal enum UpdateMode {
+    Periodic,
+    OnChange
+}
