@@ -50,11 +50,7 @@ class Program
         try
         {
             if (args.Length < 4)
-            {
-                if (!headless)
-                    ShowError("Usage: replacer.exe <processId> <updatePackagePath> <targetPath> <appToRestart>");
-                return 1;
-            }
+                throw new ArgumentException("Usage: replacer.exe <processId> <updatePackagePath> <targetPath> <appToRestart>");
 
             // A non-numeric id throws here and the catch below returns 1.
             int processId = int.Parse(args[0]);
@@ -75,7 +71,7 @@ class Program
             {
                 UpdateStatus("Extracting update...");
                 packageFolder = Path.Combine(Path.GetTempPath(), "vBot_Update_Extracted_" + Guid.NewGuid().ToString("N"));
-                ZipFile.ExtractToDirectory(updatePackagePath, packageFolder, overwriteFiles: true);
+                ZipFile.ExtractToDirectory(updatePackagePath, packageFolder);
             }
             // Null when no manifest is found or it cannot be parsed. Verification then falls back
             // to hashing the package.

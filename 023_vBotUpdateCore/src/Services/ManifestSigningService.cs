@@ -81,7 +81,7 @@ public static class ManifestSigningService
         var payload = ComputeSignaturePayloadLegacy(manifest);
         var data = Encoding.UTF8.GetBytes(payload);
 
-        using var ecdsa = ECDsa.Create();
+        using var ecdsa = new PemECDsa();
         ecdsa.ImportFromPem(privateKeyPem);
 
         // SignData produces the fixed-length IEEE P1363 signature format by default, and
@@ -106,7 +106,7 @@ public static class ManifestSigningService
             return false;
         }
 
-        using var ecdsa = ECDsa.Create();
+        using var ecdsa = new PemECDsa();
         ecdsa.ImportFromPem(ManifestPublicKeyEc);
 
         // Tries the full field set first, then falls back to the legacy set.

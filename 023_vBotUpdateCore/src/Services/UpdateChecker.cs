@@ -113,8 +113,7 @@ public class UpdateChecker
         var trimmed = version.TrimStart('v', 'V');
         // "26.5.1478+22f70b→26.5.1556+fec2e" → take target after → (branch switch).
         var arrowIdx = trimmed.IndexOf('→');
-        // Only the text before the arrow is parsed.
-        var versionPart = arrowIdx >= 0 ? trimmed[..arrowIdx] : trimmed;
+        var versionPart = arrowIdx >= 0 ? trimmed[(arrowIdx + 1)..] : trimmed;
         var plusIndex = versionPart.IndexOf('+');
         if (plusIndex >= 0)
             versionPart = versionPart[..plusIndex];
@@ -123,7 +122,7 @@ public class UpdateChecker
             versionPart = versionPart[..dashIndex];
         versionPart = versionPart.Trim();
 
-        var parts = versionPart.Split('.', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var parts = versionPart.Split('.').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();
         if (parts.Length is >= 1 and <= 4)
         {
             var list = new List<int>();
