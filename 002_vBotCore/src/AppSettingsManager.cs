@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using vBot.Core.Enums;
-using vBot.Core.Security;
 using vBot.Core.Utils;
 
 namespace vBot.Core
@@ -13,7 +11,7 @@ namespace vBot.Core
     /// Every member works before Load. Getters return their defaults and setters do nothing while
     /// no config is loaded.
     /// </summary>
-    public static class AppSettingsManager
+    public static partial class AppSettingsManager
     {
         private static JsonConfig? _config;
         private static string _configPath = "";

@@ -20,41 +20,6 @@ namespace vBot.Core
         Rigid = 12
     }
     
-    /// <summary>
-    /// Explicit values keep each member's number fixed if members are added or reordered.
-    /// </summary>
-    public enum LogCategory : int
-    {
-        General = 0,
-        System = 1,
-        Login = 2,
-        Status = 3,
-        Combat = 4,
-        Skills = 5,
-        Loot = 6,
-        Inventory = 7,
-        Quests = 8,
-        Trade = 9,
-        Party = 10,
-        Alchemy = 11,
-        Chat = 12,
-        Script = 13,
-        Attack = 14,
-        Gold = 15,
-        Exp = 16,
-        CustomScript = 17
-    }
-    
-    /// <summary>
-    /// Notify is 0, so a default LogLevel is Notify.
-    /// </summary>
-    public enum LogLevel : int
-    {
-        Notify = 0,
-        Debug = 1,
-        Error = 2
-    }
-    
     public enum ServerType : int
     {
         VSRO188 = 0,

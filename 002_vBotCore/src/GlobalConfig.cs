@@ -79,13 +79,12 @@ namespace vBot.Core
                 return AppSettingsManager.TryGetNestedValue(key, out _);
             }
 
-            // With character mode on, only character settings are consulted, for every key,
-            // including keys Get would read from application settings.
+            // With character mode on, character settings are consulted first; other keys fall
+            // through to application settings, as in Get.
             if (BotCharConfig.IsEnabled)
             {
                 if (BotCharConfig.Exists(key))
                     return true;
-                return false;
             }
 
             return AppSettingsManager.Exists(key);

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using vBot.FileSystem.Core;
 
 namespace vBot.Core;
 
@@ -68,11 +67,11 @@ public partial class JsonConfig
                 // successful load.
                 _isLoaded = true;
                 CleanupOrphanedTempFiles();
-                vBot.Core.Logging.Logger.Debug($"Loaded configuration file {Path.GetFileName(_path)}");
+                Logger.Debug($"Loaded configuration file {Path.GetFileName(_path)}");
             }
             catch (Exception ex)
             {
-                vBot.Core.Logging.Logger.Error($"Failed to load configuration file {_path}: {ex.Message}");
+                Logger.Error($"Failed to load configuration file {_path}: {ex.Message}");
                 // After a failed load every reader returns its default or an empty result, every
                 // writer does nothing, and Exists is false.
                 _root = new JsonObject();
@@ -137,7 +136,7 @@ public partial class JsonConfig
                     // A failed delete is swallowed per file, so one locked file does not stop the
                     // remaining ones from being cleaned up.
                     File.Delete(tempFile);
-                    vBot.Core.Logging.Logger.Debug($"Deleted orphaned config temp file: {tempFileName}");
+                    Logger.Debug($"Deleted orphaned config temp file: {tempFileName}");
                 }
                 catch
                 {
@@ -279,7 +278,7 @@ public partial class JsonConfig
         }
         catch (Exception ex)
         {
-            vBot.Core.Logging.Logger.Error($"Failed to set configuration value for key '{key}': {ex.Message}");
+            Logger.Error($"Failed to set configuration value for key '{key}': {ex.Message}");
         }
     }
     /// <summary>
@@ -362,7 +361,7 @@ public partial class JsonConfig
             }
             catch (Exception ex)
             {
-                vBot.Core.Logging.Logger.Error($"Failed to set array value for key '{key}': {ex.Message}");
+                Logger.Error($"Failed to set array value for key '{key}': {ex.Message}");
             }
         }
     }
@@ -706,7 +705,7 @@ public partial class JsonConfig
         }
         catch (Exception ex)
         {
-            vBot.Core.Logging.Logger.Error($"Failed to convert JsonNode: {ex.Message}");
+            Logger.Error($"Failed to convert JsonNode: {ex.Message}");
             return defaultValue;
         }
     }

@@ -16,6 +16,8 @@ public enum LogLevel
     Error,
     Warning,
     Status,
+    Info,
+    Trace,
 }
 
 public enum LogCategory
@@ -44,6 +46,12 @@ public enum LogCategory
     Gold,
     Exp,
     CustomScript,
+    Config,
+    AppStart,
+    Performance,
+    Component,
+    FileSystem,
+    Auth,
 }
 
 /// <summary>
@@ -222,7 +230,7 @@ public static class LogFilterState
     }
 }
 
-public static class Log
+public static partial class Log
 {
     private const int LogRetentionDays = 7;
     private const long MaxLogFileBytes = 5 * 1024 * 1024;
@@ -271,7 +279,7 @@ public static class Log
         // Debug lines reach the feed here, before the toggle and dedupe checks below, which gate
         // only the script event.
         if (logLevel != LogLevel.Error)
-            Bot.EventFeed.BotEventFeed.AddLog(logLevel, message, category);
+            EventFeed.BotEventFeed.AddLog(logLevel, message, category);
 
         // Debug raises the script event only while the CustomScript toggle is on. A repeat of the
         // same text within 250 ms is dropped.
@@ -535,7 +543,7 @@ public static class Log
 
         try
         {
-            Bot.EventFeed.BotEventFeed.AddSystemLog($"{StringTable.Get(40393)}{DateTime.Now.ToString(StringTable.Get(40435))}{StringTable.Get(40399)}{exception}");
+            EventFeed.BotEventFeed.AddSystemLog($"{StringTable.Get(40393)}{DateTime.Now.ToString(StringTable.Get(40435))}{StringTable.Get(40399)}{exception}");
         }
         catch
         {

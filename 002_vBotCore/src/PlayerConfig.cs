@@ -27,7 +27,7 @@ public static class PlayerConfig
     {
         get
         {
-            string dir = Path.Combine(Config.Folder, "Config");
+            string dir = Path.Combine(Kernel.BasePath, "Config");
             // Creates the folder on every access, so callers can write into it directly.
             Directory.CreateDirectory(dir);
             return dir;
@@ -43,8 +43,8 @@ public static class PlayerConfig
 
     private static string GetConfigNameFilePath(string charName)
     {
-        ServerConfig server = Api.Client.Server;
-        string serverFolder = CorServerFolderNames.Resolve(server, Api.Client.Server?.Name);
+        ServerConfig server = Kernel.ServerConfig;
+        string serverFolder = CorServerFolderNames.Resolve(server, Kernel.ServerConfig?.Name);
         return Path.Combine(_configDirectory, serverFolder + "_" + charName + ".json");
     }
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using vBot.Core.Models.Game;
-using vBot.Core.Network;
 
 namespace vBot.Core
 {
@@ -9,7 +7,7 @@ namespace vBot.Core
     /// Server connection settings, read and written with snake_case JSON names. Each initializer is
     /// the value used when that property is absent from the JSON.
     /// </summary>
-    public class ServerConfig
+    public partial class ServerConfig
     {
         [JsonPropertyName("version")]
         public int Version { get; set; }

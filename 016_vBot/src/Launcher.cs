@@ -9,7 +9,7 @@ using vBot.Views.Dialog;
 
 namespace vBot
 {
-    internal static class Launcher
+    internal static partial class Launcher
     {
         private static readonly object SyncRoot;
 
@@ -241,15 +241,15 @@ namespace vBot
                 else
                 {
                     ServerConfigSelectorDialog selector = new ServerConfigSelectorDialog();
-                    if (selector.ShowDialog() != DialogResult.OK || string.IsNullOrEmpty(selector.SelectedConfigName))
+                    if (selector.ShowDialog() != DialogResult.OK || string.IsNullOrEmpty(selector.SelectedServer))
                     {
                         return false;
                     }
 
                     // The load result is not checked here. A null profile makes ApplyServerConfig
                     // do nothing and is logged under the fallback name.
-                    Kernel.ServerConfig = ServerConfig.Load(selector.SelectedConfigName);
-                    ServerConfig.SetLastUsed(selector.SelectedConfigName);
+                    Kernel.ServerConfig = ServerConfig.Load(selector.SelectedServer);
+                    ServerConfig.SetLastUsed(selector.SelectedServer);
                     GlobalConfig.Save();
                 }
             }

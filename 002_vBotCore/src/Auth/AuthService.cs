@@ -12,7 +12,7 @@ using SecureStringList = vBot.Core.Security.cz.SecureStringList;
 
 namespace vBot.Core.Auth;
 
-public static class AuthService
+public static partial class AuthService
 {
 	private static readonly HttpClient Client;
 
@@ -177,7 +177,7 @@ public static class AuthService
 		HttpClientHandler handler = SingletonHolder2903.aeuo();
 		SingletonHolder2913.aeuq(handler, null);
 		Client = SingletonHolder2923.aeus(handler);
-		string text = StringTable.ndx(128771);
+		string text = Environment.GetEnvironmentVariable("VBOT_LICENSE_URL") ?? StringTable.ndx(128771);
 		if (!SingletonHolder0453.aebs(text, StringTable.ndx(128817)))
 		{
 			text = MessageFormatter.nof(text, StringTable.ndx(128817));
@@ -201,6 +201,11 @@ public static class AuthService
 			return false;
 		}
 	}
+
+	/// <summary>
+	/// The name the login window calls.
+	/// </summary>
+	public static Task<LoginResponse> LoginAsync(string email, string password) => ActivateLicenseAsync(email, password);
 
 	public static async Task<LoginResponse> ActivateLicenseAsync(string email, string password)
 	{

@@ -26,6 +26,8 @@ namespace vBot.Core.Auth
             return Path.Combine(path, "login_data.enc");
         }
 
+        public static void Save(string username, string password) => SaveCredentials(username, password);
+
         public static void SaveCredentials(string username, string password)
         {
             try
@@ -143,6 +145,8 @@ namespace vBot.Core.Auth
         /// <summary>
         /// Does nothing when there is no file. Delete errors are ignored.
         /// </summary>
+        public static void Clear() => DeleteCredentials();
+
         public static void DeleteCredentials()
         {
             try
@@ -199,7 +203,7 @@ namespace vBot.Core.Auth
             byte[] array = Array.Empty<byte>();
             using Aes aes = Aes.Create();
             aes.KeySize = ConstantProvider.ned(138);
-            byte[] salt = SingletonHolder316.qqz(Encoding.UTF8.GetBytes(passwordBytes + StringTable.ndx(73466)));
+            byte[] salt = SingletonHolder316.qqz(Encoding.UTF8.GetBytes(passwordBytes + StringTable.ndx(73460)));
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
             using Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(passwordBytes, salt, ConstantProvider.ned(530), SingletonHolder288.qov());

@@ -6,6 +6,13 @@ namespace vBot.Core.Client
     }
 
     /// <summary>
+    /// Another name of <see cref="ILoadable"/>.
+    /// </summary>
+    internal interface IReferenceRecord : ILoadable
+    {
+    }
+
+    /// <summary>
     /// Adds a key by which loaded records can be indexed.
     /// </summary>
     internal interface IKeyedLoadable<TKey> : ILoadable

@@ -10,7 +10,7 @@ namespace vBot.Core.Client
     ///     Column boundaries are indexed once on construction; TryParse methods slice into those
     ///     boundaries via MemoryExtensions.AsSpan and parse directly from the underlying char span.
     /// </summary>
-    public sealed class ReferenceParser
+    public sealed partial class ReferenceParser
     {
         /// <summary>
         ///     A shared string dictionary that maps frequently used and repetitive string values
@@ -127,7 +127,7 @@ namespace vBot.Core.Client
             // IsWhiteSpace is true for an empty span, so missing, empty and blank columns fail
             // here without calling the parser. Enum.TryParse accepts member names or numeric text,
             // and the name match is case-sensitive.
-            if (!span.IsWhiteSpace() && Enum.TryParse(span, out result))
+            if (!span.IsWhiteSpace() && Enum.TryParse(span.ToString(), out result))
             {
                 return true;
             }
@@ -351,14 +351,14 @@ namespace vBot.Core.Client
         {
             ReadOnlySpan<char> span = GetColumnSpan(index);
 
-            if (!span.IsWhiteSpace() && Region.TryFrom(span, out result))
+            if (!span.IsWhiteSpace() && Region.TryParse(span, out result))
             {
                 return true;
             }
 
-            // Every failed read produces this same Region.Create(0) value rather than
+            // Every failed read produces this same new Region(0) value rather than
             // default(Region).
-            result = Region.Create(0);
+            result = new Region(0);
             return false;
         }
 
@@ -373,7 +373,7 @@ namespace vBot.Core.Client
         {
             ReadOnlySpan<char> span = GetColumnSpan(index);
 
-            if (!span.IsWhiteSpace() && Region.TryFrom(span, out result))
+            if (!span.IsWhiteSpace() && Region.TryParse(span, out result))
             {
                 return true;
             }
@@ -573,7 +573,7 @@ namespace vBot.Core.Client
         {
             ReadOnlySpan<char> span = GetColumnSpan(index);
 
-            if (!span.IsWhiteSpace() && float.TryParse(span, out result))
+            if (!span.IsWhiteSpace() && float.TryParse(span, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
                 return true;
             }

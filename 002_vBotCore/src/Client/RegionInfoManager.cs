@@ -38,7 +38,7 @@ namespace vBot.Core.Client
                     var line = reader.ReadLine();
 
                     var newRegionInfo = new ModernRegionInfo();
-                    newRegionInfo.Parse(line.Trim());
+                    newRegionInfo.Load(new ReferenceParser(line.Trim()));
                     // Dictionary.Add throws if two lines parse to the same region.
                     ModernRegionInfo.Add(newRegionInfo.Region, newRegionInfo);
                 }
@@ -54,14 +54,14 @@ namespace vBot.Core.Client
                 if (string.IsNullOrEmpty(line))
                     continue;
 
-                // ReadEntries consumes the group's lines and returns the next unread line: the
+                // ParseEntries consumes the group's lines and returns the next unread line: the
                 // next header or null at end of file. Looping here keeps that header from being
                 // lost to the outer ReadLine. Lines not starting with '-' are skipped.
                 while (line != null && line.StartsWith('-'))
                 {
                     var newGroup = new LegacyRegionInfoGroup();
-                    newGroup.ParseHeader(line.Trim());
-                    line = newGroup.ReadEntries(reader);
+                    newGroup.Load(new ReferenceParser(line.Trim()));
+                    line = newGroup.ParseEntries(reader);
 
                     LegacyRegionInfo.Add(newGroup);
                 }
@@ -89,7 +89,7 @@ namespace vBot.Core.Client
         private static LegacyRegionInfoGroup GetLegacyRegionInfo(Region region)
         {
             // If several groups list the region, the first one loaded wins.
-            return LegacyRegionInfo.FirstOrDefault(ri => ri.Regions.Contains(region));
+            return LegacyRegionInfo.FirstOrDefault(ri => ri.Regions.ContainsKey(region));
         }
     }
 }

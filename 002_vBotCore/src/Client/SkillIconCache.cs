@@ -421,7 +421,7 @@ namespace vBot.Core.Client
         /// </summary>
         public static IReadOnlyList<MasteryEntry> GetMasteryTree(ObjectCountry race)
         {
-            var key = race == ObjectCountry.European ? ObjectCountry.European : ObjectCountry.Chinese;
+            var key = race == ObjectCountry.Europe ? ObjectCountry.Europe : ObjectCountry.Chinese;
             return _masteryTree.TryGetValue(key, out var result) ? result : Array.Empty<MasteryEntry>();
         }
 
@@ -619,7 +619,7 @@ namespace vBot.Core.Client
                 list.Add(entry);
             }
 
-            _masteryTree[ObjectCountry.European] = europeanTree;
+            _masteryTree[ObjectCountry.Europe] = europeanTree;
             _masteryTree[ObjectCountry.Chinese] = chineseTree;
 
             vBotLog.Info(

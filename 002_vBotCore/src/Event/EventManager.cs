@@ -1,14 +1,11 @@
 using System.Collections.Concurrent;
-using vBot.Core.Components.Game;
-using vBot.Core.Components.Scripting.Commands;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using vBot.Core.Services;
 
 namespace vBot.Core.Event;
 
-public class EventManager
+public partial class EventManager
 {
     /// <summary>
     /// Duplicates are allowed and insertion order is kept.

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 
-using vBot.Core.Components;
 
 // ReSharper disable All
 

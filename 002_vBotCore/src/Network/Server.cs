@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using vBot.Core.Network.Protocol;
+using Timer = System.Threading.Timer;
 
 namespace vBot.Core.Network;
 
@@ -21,6 +22,13 @@ public class Server : NetBase
 
     public Server() : base(true)
     {
+    }
+
+    /// <summary>Connects to IP:Port; a handshake not done within the time limit drops the connection.</summary>
+    public void Connect()
+    {
+        _handshakeTimer = new Timer(OnHandshakeTimeout, null, HandshakeTimeoutMs, Timeout.Infinite);
+        Connect(IP, Port);
     }
 
     private static void NotifyConnectionFailure(int code, string reason)

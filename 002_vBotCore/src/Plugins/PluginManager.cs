@@ -5,7 +5,7 @@ using vBot.Core.Network;
 
 namespace vBot.Core.Plugins;
 
-public class PluginManager
+public partial class PluginManager
 {
     private static readonly HashSet<string> _allowedPluginDlls = new(StringComparer.OrdinalIgnoreCase)
     {
@@ -105,7 +105,7 @@ public class PluginManager
                         if (!Extensions.ContainsKey(plugin.Key))
                         {
                             Extensions.Add(plugin.Key, plugin.Value);
-                            Logger.Log($"Loaded '{plugin.Value.Name}' from file {Path.GetFileName(file)}");
+                            Logger.Log($"Loaded '{plugin.Value.InternalName}' from file {Path.GetFileName(file)}");
                         }
                         else
                         {
@@ -121,8 +121,8 @@ public class PluginManager
                 }
 
             // OrderBy is stable, so plugins with equal Order keep their load order.
-            Extensions = Extensions.OrderBy(entry => entry.Value.Order).ToDictionary(x => x.Key, x => x.Value);
-            Extensions = Extensions.OrderBy(entry => entry.Value.Order).ToDictionary(x => x.Key, x => x.Value);
+            Extensions = Extensions.OrderBy(entry => entry.Value.Index).ToDictionary(x => x.Key, x => x.Value);
+            Extensions = Extensions.OrderBy(entry => entry.Value.Index).ToDictionary(x => x.Key, x => x.Value);
             // The type dump is only written under a debugger. Write failures are ignored so they
             // cannot fail the load.
             if (Debugger.IsAttached)
@@ -256,7 +256,7 @@ public class PluginManager
             var instances = pluginTypes.Select(t => Activator.CreateInstance(t)).OfType<IPlugin>();
 
             foreach (var instance in instances)
-                plugins.Add(instance.Guid, instance);
+                plugins.Add(instance.InternalName, instance);
 
             //Register packet handlers and hooks
             if (plugins.Count > 0)

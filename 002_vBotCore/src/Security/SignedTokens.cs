@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using vBot.Core.Auth.Models;
+using vBot.Update.Core.Services;
 
 namespace vBot.Core.Security
 {
@@ -51,7 +52,7 @@ namespace vBot.Core.Security
 
             try
             {
-                using (var ecdsa = ECDsa.Create())
+                using (var ecdsa = new PemECDsa())
                 {
                     ecdsa.ImportFromPem(PublicKey);
                     return ecdsa.VerifyData(data, sigBytes, HashAlgorithmName.SHA256);
@@ -149,7 +150,7 @@ namespace vBot.Core.Security
 
             try
             {
-                using (var ecdsa = ECDsa.Create())
+                using (var ecdsa = new PemECDsa())
                 {
                     ecdsa.ImportFromPem(PublicKey);
                     return ecdsa.VerifyData(data, sigBytes, HashAlgorithmName.SHA256);
@@ -191,7 +192,7 @@ namespace vBot.Core.Security
 
             try
             {
-                using (var ecdsa = ECDsa.Create())
+                using (var ecdsa = new PemECDsa())
                 {
                     ecdsa.ImportFromPem(privateKeyPem);
                     byte[] sigBytes = ecdsa.SignData(data, HashAlgorithmName.SHA256);

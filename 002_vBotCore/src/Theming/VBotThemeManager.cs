@@ -174,6 +174,7 @@ namespace vBot.Core.Theming
 
         public static void ApplyDarkTitleBar(Form form)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // dwmapi/uxtheme exist only on Windows
             if (form == null || form.IsDisposed)
                 return;
 
@@ -608,6 +609,7 @@ namespace vBot.Core.Theming
 
         private static void DisableVisualStyles(Control control)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // dwmapi/uxtheme exist only on Windows
             try
             {
                 if (control == null || control.IsDisposed)
@@ -873,6 +875,7 @@ namespace vBot.Core.Theming
 
         private static void TrySetExplorerTheme(Control control)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // dwmapi/uxtheme exist only on Windows
             try
             {
                 if (control.IsHandleCreated)

@@ -24,4 +24,15 @@ public sealed class VBotThemePalette
     public Color Danger { get; init; }
     public Color Success { get; init; }
     public bool IsDark { get; init; }
+    public Color PanelBackground { get; init; }
+    public Color CardSurface { get; init; }
+    public Color BorderStrong { get; init; }
+    public Color WindowBackground { get => Background; init => Background = value; }
+    public Color PrimaryText { get => Foreground; init => Foreground = value; }
+    public Color MutedText { get => MutedForeground; init => MutedForeground = value; }
+    public Color DangerText { get => Danger; init => Danger = value; }
+    public Color SuccessText { get => Success; init => Success = value; }
+    public Color GlassAccent { get => Accent; init => Accent = value; }
+    public bool IsDarkTheme { get => IsDark; init => IsDark = value; }
+    public Color ForeColor => Foreground;
 }

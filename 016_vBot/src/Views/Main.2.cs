@@ -16,19 +16,19 @@ public partial class Main : Form
         // Every loaded plugin is disposed before the enabled ones are initialized again below.
         foreach (var plugin in PluginManager.Instance.Plugins.Values)
         {
-            AppLogger.Debug("Cleaning up plugin " + plugin.Name);
-            plugin.Dispose();
+            AppLogger.Debug("Cleaning up plugin " + plugin.InternalName);
+            (plugin as IDisposable)?.Dispose();
         }
 
-        var pluginsByName = PluginManager.Instance.Plugins.Where(p => p.Value.IsElite).OrderBy(x => x.Value.Order).ToDictionary(p => p.Key, p => p.Value);
+        var pluginsByName = PluginManager.Instance.Plugins.Where(DelegateCache.Instance2.IsPluginEliteFiltered).OrderBy(DelegateCache.Instance2.GetPluginOrderKey).ToDictionary(p => p.Key, p => p.Value);
         // OrderBy is stable, so plugins with the same Index keep the Order sequence from the line
         // above.
         pluginsByName = pluginsByName.OrderBy(x => x.Value.Index).ToDictionary(p => p.Key, p => p.Value);
 
         MainTabs2.SuspendLayout();
-        foreach (var plugin in pluginsByName.Where(p => p.Value.Enabled))
+        foreach (var plugin in pluginsByName.Where(DelegateCache.Instance2.IsPluginEnabled))
         {
-            AppLogger.Debug("Initializing plugin " + plugin.Value.Name);
+            AppLogger.Debug("Initializing plugin " + plugin.Value.InternalName);
             plugin.Value.Initialize();
             FindOrCreatePluginControl(plugin.Value);
         }
@@ -41,14 +41,14 @@ public partial class Main : Form
 
         // Disabled plugins get menu entries instead of tabs. Names in simplePluginKeys are
         // skipped, and entries stay greyed out while RequiresIngame is set.
-        foreach (var plugin in pluginsByName.Where(p => !p.Value.Enabled))
+        foreach (var plugin in pluginsByName.Where(DelegateCache.Instance2.IsPluginDisabled))
         {
-            if (simplePluginKeys.Contains(plugin.Value.Name))
+            if (simplePluginKeys.Contains(plugin.Value.InternalName))
                 continue;
 
             ToolStripMenuItem item = new ToolStripMenuItem(Translator.GetPluginTitle(plugin.Value, null))
             {
-                Enabled = !plugin.Value.RequiresIngame
+                Enabled = !plugin.Value.RequireIngame
             };
             item.Click += OpenPluginClick;
             item.Tag = plugin.Value;
@@ -65,8 +65,8 @@ public partial class Main : Form
 
     private Control FindOrCreatePluginControl(IPlugin e)
     {
-        var name = e.Name;
-        AppLogger.Debug("Plugin " + e.Name + " loading...");
+        var name = e.InternalName;
+        AppLogger.Debug("Plugin " + e.InternalName + " loading...");
 
         if (string.Equals(name, "All Worlds Stats", StringComparison.OrdinalIgnoreCase))
         {
@@ -132,7 +132,7 @@ public partial class Main : Form
         try
         {
             // The placeholder returns early, so neither translation nor the sidebar is applied.
-            if (string.Equals(e.Name, "Unavailable", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(e.InternalName, "Unavailable", StringComparison.OrdinalIgnoreCase))
             {
                 control.Controls.Add(new Label
                 {
@@ -161,8 +161,8 @@ public partial class Main : Form
         }
         catch (Exception ex)
         {
-            AppLogger.Debug("Plugin " + e.Name + " failed: " + ex.Message);
-            ErrorDialog.Show(this, ex, "Failed to load plugin " + e.Name);
+            AppLogger.Debug("Plugin " + e.InternalName + " failed: " + ex.Message);
+            ErrorDialog.Show(this, ex, "Failed to load plugin " + e.InternalName);
 
             // A failed load still keeps its tab, showing this label, and the tab is still
             // translated and given a sidebar below.
@@ -178,14 +178,14 @@ public partial class Main : Form
             Translator.Translate(control);
 
         AttachCharacterSidebar(control);
-        AppLogger.Debug("Plugin " + e.Name + " loaded.");
+        AppLogger.Debug("Plugin " + e.InternalName + " loaded.");
 
         return control;
     }
 
     private Control CreatePluginTab(IPlugin e)
     {
-        var name = e.Name;
+        var name = e.InternalName;
         var title = Translator.GetPluginTitle(e, null);
         var page = MainTabs2.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Name == name);
 
@@ -269,7 +269,7 @@ public partial class Main : Form
     }
     private Control ShowBotbaseTab(IBotbase e)
     {
-        var name = Translator.GetString(e.Name, "Title", e.Description);
+        var name = Translator.GetString(e.Name, "Title", e.DisplayName);
 
         // These two botbases are built in BotbaseTabControl, not MainTabs2.
         if (string.Equals(e.Name, "BotServer.PluginSystem.Config", StringComparison.OrdinalIgnoreCase) || string.Equals(e.Name, "CaveBot", StringComparison.OrdinalIgnoreCase))

@@ -1,3 +1,5 @@
+using StringComparer = vBot.Core.Client.ReferenceObjects.CodeNameComparer;
+
 namespace vBot.Core.Client.ReferenceObjects;
 
 /// <summary>
@@ -746,18 +748,6 @@ public class RefObjItem : RefObjCommon
 
 	public override string ToString()
 	{
-		// The constructor arguments only size the initial buffer, so the output does not depend on
-		// them matching the literals and values appended below.
-		System.Runtime.CompilerServices.DefaultInterpolatedStringHandler defaultInterpolatedStringHandler = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(FieldKeyTable.ned(28), FieldKeyTable.ned(9));
-		defaultInterpolatedStringHandler.AppendFormatted(CodeName);
-		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(67913));
-		defaultInterpolatedStringHandler.AppendFormatted(TypeID1);
-		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(67910));
-		defaultInterpolatedStringHandler.AppendFormatted(TypeID2);
-		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(68971));
-		defaultInterpolatedStringHandler.AppendFormatted(TypeID3);
-		defaultInterpolatedStringHandler.AppendLiteral(StringPool.ndx(67882));
-		defaultInterpolatedStringHandler.AppendFormatted(TypeID4);
-		return defaultInterpolatedStringHandler.ToStringAndClear();
+		return string.Concat(CodeName, StringPool.ndx(67913), TypeID1, StringPool.ndx(67910), TypeID2, StringPool.ndx(68971), TypeID3, StringPool.ndx(67882), TypeID4);
 	}
 }

@@ -12,6 +12,7 @@ public class RefSkillMastery : IKeyedLoadable<uint>
 {
     public uint ID;
     public string NameCode;
+    public string DescriptionID;
     public string Icon;
 
     public bool Load(ReferenceParser parser)
@@ -24,6 +25,7 @@ public class RefSkillMastery : IKeyedLoadable<uint>
             parser.Next();
         else parser.Read(ReferenceObjectFields.SkillMastery.NameCode, out NameCode);
 
+        parser.Read(ReferenceObjectFields.SkillMastery.DescriptionID, out DescriptionID);
         parser.ReadOrEnd(ReferenceObjectFields.SkillMastery.Icon, out Icon);
         return true;
     }

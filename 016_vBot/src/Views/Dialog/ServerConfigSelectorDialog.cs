@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using vBot.Core;
-using vBot.Launcher.Resources;
+using vBot.Resources;
 
 namespace vBot.Views.Dialog;
 

@@ -50,7 +50,7 @@ public class LegacyRegionInfoGroup : IReferenceRecord
             if (!string.IsNullOrWhiteSpace(currentLine))
             {
                 LegacyRegionInfo legacyRegionInfo = new();
-                legacyRegionInfo.Parse(currentLine.Trim());
+                legacyRegionInfo.Load(new ReferenceParser(currentLine.Trim()));
                 // Add throws on a duplicate region, so each region may appear only once per group.
                 Regions.Add(legacyRegionInfo.Region, legacyRegionInfo);
             }

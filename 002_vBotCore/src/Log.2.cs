@@ -1,0 +1,23 @@
+namespace vBot.Core;
+
+/// <summary>
+/// The members the program's start calls on Log.
+/// </summary>
+public static partial class Log
+{
+    public static void Write(LogLevel level, string message) => AppendWithFallbacks(level, message);
+
+    public static void Write(LogCategory category, string message) => AppendWithFallbacks(LogLevel.Information, message, category);
+
+    public static void CreateLog(string message) => Notify(message);
+
+    public static void Exception(Exception exception) => Fatal(exception);
+
+    /// <summary>Writes the message to the fatal log file.</summary>
+    public static void Crash(string message) => WriteFatalExceptionToFile(new Exception(message));
+
+    /// <summary>Each entry is written when it is logged, so nothing is left to flush.</summary>
+    public static void Flush()
+    {
+    }
+}

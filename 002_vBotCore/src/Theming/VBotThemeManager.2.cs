@@ -1,0 +1,28 @@
+namespace vBot.Core.Theming
+{
+    public static partial class VBotThemeManager
+    {
+        /// <summary>Themes every open form again, for example after the mode changed.</summary>
+        public static void ThemeForms()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                ApplyIfDark(form);
+        }
+
+        private static void ApplyDarkDataGridView(DataGridView grid, VBotThemePalette theme)
+        {
+            grid.BackgroundColor = theme.PanelBackground;
+            grid.GridColor = theme.Border;
+            grid.BorderStyle = BorderStyle.None;
+            grid.EnableHeadersVisualStyles = false;
+            grid.DefaultCellStyle.BackColor = theme.InputBackground;
+            grid.DefaultCellStyle.ForeColor = theme.PrimaryText;
+            grid.DefaultCellStyle.SelectionBackColor = theme.SelectionBackground;
+            grid.DefaultCellStyle.SelectionForeColor = theme.PrimaryText;
+            grid.ColumnHeadersDefaultCellStyle.BackColor = theme.MenuBackground;
+            grid.ColumnHeadersDefaultCellStyle.ForeColor = theme.PrimaryText;
+            grid.RowHeadersDefaultCellStyle.BackColor = theme.MenuBackground;
+            grid.RowHeadersDefaultCellStyle.ForeColor = theme.PrimaryText;
+        }
+    }
+}

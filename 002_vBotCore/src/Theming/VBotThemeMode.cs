@@ -1,0 +1,7 @@
+namespace vBot.Core.Theming;
+
+public enum VBotThemeMode
+{
+    Light,
+    Dark,
+}

@@ -1,0 +1,348 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using vBot.Core;
+using vBot.Core.Plugins;
+using vBot.Views;
+
+// One-line helpers that the main window and the start call under short made-up names. Each
+// forwards to the class it stands for, or has the plainest body its callers need.
+namespace vBot
+{
+    internal static class AppLogger
+    {
+        internal static void Debug(string message) => Log.Debug(message);
+    }
+
+    internal static class DebugLogger
+    {
+        internal static void Log(string message) => Core.Log.Debug(message);
+    }
+
+    internal static class ErrorLogger3
+    {
+        internal static void Log(string message) => Core.Log.Error(message);
+    }
+
+    internal static class Logger
+    {
+        internal static void Debug(string message) => Log.Debug(message);
+
+        internal static void Trace(string message) => Log.Debug(message);
+
+        internal static void Write(LogCategory category, string message) => Log.Write(category, message);
+
+        internal static void WriteInfo(string message) => Log.Notify(message);
+
+        internal static void WriteError(string message) => Log.Error(message);
+    }
+
+    internal static class ErrorDialog
+    {
+        internal static void Show(IWin32Window owner, Exception exception, string message) =>
+            MessageBox.Show(owner, message + Environment.NewLine + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+    }
+
+    internal static class MessageBoxService
+    {
+        internal static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) =>
+            MessageBox.Show(text, caption, buttons, icon);
+    }
+
+    internal static class WindowsCheck
+    {
+        internal static bool IsWindows() => Environment.OSVersion.Platform == PlatformID.Win32NT;
+    }
+
+    internal static class VersionProvider
+    {
+        internal static string Get() => Launcher.FileVersion;
+    }
+
+    internal static class DesignModeQuery
+    {
+        internal static bool IsActive() => System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime;
+    }
+
+    internal static class Translator
+    {
+        internal static bool IsActive => false;
+
+        internal static string GetString(string key, string fallback) => fallback;
+
+        internal static string GetString(string section, string key, string fallback) => fallback;
+
+        internal static string GetPluginTitle(IPlugin plugin, string language) => plugin.DisplayName ?? plugin.InternalName;
+
+        internal static void Translate(Control control)
+        {
+        }
+    }
+
+    internal static class LabelText
+    {
+        internal static string Get(string key, string fallback) => fallback;
+    }
+
+    internal static class EasyTranslation
+    {
+        internal static string GetText(string key, string section, string fallback) => fallback;
+
+        internal static void SetNewLanguage(Control control, string key, string text)
+        {
+        }
+    }
+
+    internal static class SlotHolder160
+    {
+        internal static string Translate(string text) => text;
+    }
+
+    internal static class SlotHolder166
+    {
+        internal static bool Matches(string text, string value) => string.Equals(text, value, StringComparison.Ordinal);
+    }
+
+    internal static class SlotHolder254
+    {
+        internal static bool ContainsText(string text, string value) => text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+    }
+
+    internal static class SlotHolder256
+    {
+        internal static int GetOrder(IPlugin plugin) => plugin.Index;
+    }
+
+    internal static class SlotHolder257
+    {
+        internal static bool IsEnabled(IPlugin plugin) => plugin.DisplayAsTab;
+    }
+
+    internal static class SlotHolder261
+    {
+        internal static void Wait(int milliseconds) => Thread.Sleep(milliseconds);
+    }
+
+    internal static class SlotHolder235
+    {
+        internal static Rectangle GetArea(Control control) => Screen.FromControl(control).WorkingArea;
+    }
+
+    internal static class SlotHolder237
+    {
+        internal static void Open(Form form, IWin32Window owner) => form.Show(owner);
+    }
+
+    internal static class SlotHolder239
+    {
+        internal static string Format(Main.ComboEntry entry) => entry.Value;
+    }
+
+    internal static class SlotHolder242
+    {
+        internal static string Format(Main.ProfileEntry entry) => entry.Description;
+    }
+
+    internal static class PluginNameProvider
+    {
+        internal static string GetName(IPlugin plugin) => plugin.InternalName;
+    }
+
+    internal static class BotNameProvider
+    {
+        internal static string Get(IBotbase botbase) => botbase.Name;
+
+        internal static string GetName(IBotbase botbase) => botbase.Name;
+    }
+
+    internal static class PluginDescriptionProvider
+    {
+        internal static string Get(IBotbase botbase) => botbase.DisplayName;
+    }
+
+    internal static class PluginControlProvider
+    {
+        internal static Control Get(IBotbase botbase) => botbase.View;
+    }
+
+    internal static class ControlHider
+    {
+        internal static void Hide(Control control) => control.Hide();
+    }
+
+    internal static class ControlRefresher
+    {
+        internal static void Refresh(Control control) => control.Refresh();
+    }
+
+    internal static class PluginNameSetter
+    {
+        internal static void Apply(Control view, string name) => view.Name = name;
+    }
+
+    internal static class TabPageInitializer
+    {
+        internal static void Initialize(Control control) => control.Visible = true;
+    }
+
+    internal static class ControlTextSetter
+    {
+        internal static void Apply(Control control, float size) => control.Font = new Font(control.Font.FontFamily, size);
+    }
+
+    internal static class ControlLayoutSetter
+    {
+        internal static void Apply(Main owner, Control control) => control.PerformLayout();
+    }
+
+    internal static class ImageProvider
+    {
+        internal static Color GetDefaultColor() => SystemColors.ControlText;
+    }
+
+    internal static class Templates
+    {
+        internal static Color BackgroundHintColor() => SystemColors.Control;
+    }
+
+}
+
+namespace vBot.Types
+{
+    internal static class StringExtensions
+    {
+        internal static string ToKey(this string text) => text?.Trim().ToLowerInvariant();
+    }
+}
+
+namespace vBot.Misc
+{
+    internal static class FloatExtensions
+    {
+        internal static bool EqualsEpsilon(this float value, float other) => Math.Abs(value - other) < 0.001f;
+    }
+}
+
+namespace vBot.Controls
+{
+    /// <summary>A flat button for the themed side menus.</summary>
+    public class FlatButton : Button
+    {
+        public FlatButton()
+        {
+            FlatStyle = FlatStyle.Flat;
+            FlatAppearance.BorderSize = 0;
+        }
+    }
+}
+
+namespace vBot.Theme
+{
+    internal static class ThemedUiTheme
+    {
+        internal static void ApplyMainForm(Form form) => vBot.Core.Theming.VBotThemeManager.ApplyIfDark(form);
+    }
+}
+
+namespace vBot
+{
+    /// <summary>The route the main window's panels take to the character in the game.</summary>
+    internal static class CharacterProvider
+    {
+        internal static vBot.Core.Objects.Player Get() => vBot.Core.Game.Player;
+
+        internal static vBot.Core.Objects.Player GetCharacter() => vBot.Core.Game.Player;
+    }
+}
+
+namespace vBot
+{
+    internal static class LanguageManager
+    {
+        internal static string Get(string key) => key;
+    }
+
+    internal static class EventDispatcher
+    {
+        internal static void Fire(string name, object[] args) => EventManager.FireEvent(name, args);
+    }
+
+    internal static class SlotHolder181
+    {
+        internal static ToolStripItem Create() => new ToolStripSeparator();
+    }
+
+    internal static class SlotHolder083
+    {
+        internal static string GetName(vBot.Core.Objects.Player player) => player?.Name;
+    }
+
+    internal static class SlotHolder088
+    {
+        internal static string GetId() => CharacterProvider.Get()?.Name;
+    }
+
+    internal static class DivisionListProvider
+    {
+        internal static List<vBot.Core.Client.Division> Get(vBot.Core.Client.DivisionInfo division) => division.Divisions;
+    }
+
+    internal static class PluginNamesProvider
+    {
+        internal static IEnumerable<string> Get() => ProfileManager.GetProfiles();
+    }
+
+    internal static class ConfigResetter
+    {
+        internal static void Reset() => PlayerConfig.FlushAndSuspendSave();
+    }
+
+    /// <summary>Shutdown steps: the application settings, then the log.</summary>
+    internal static class SlotHolder258
+    {
+        internal static void Invoke() => GlobalConfig.Save();
+    }
+
+    internal static class SlotHolder262
+    {
+        internal static void Invoke() => Kernel.Shutdown();
+    }
+
+    internal static class SlotHolder263
+    {
+        internal static void Invoke() => Log.Flush();
+    }
+
+    /// <summary>The trim steps between the collections: let finalizers run.</summary>
+    internal static class SlotHolder269
+    {
+        internal static void Invoke() => GC.WaitForPendingFinalizers();
+    }
+
+    internal static class SlotHolder271
+    {
+        internal static void Invoke() => GC.WaitForPendingFinalizers();
+    }
+
+    internal static class SlotHolder272
+    {
+        internal static void OpenLogs(Main owner)
+        {
+            string folder = Path.Combine(AppContext.BaseDirectory, "Logs");
+            Directory.CreateDirectory(folder);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(folder) { UseShellExecute = true });
+        }
+    }
+}
+
+namespace vBot.Core.Utils
+{
+    internal static class ProfileExtensions
+    {
+        internal static bool ApplyProfile(this string name) => ProfileManager.ApplyProfile(name);
+    }
+}

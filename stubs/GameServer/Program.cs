@@ -1,0 +1,203 @@
+// Stand-in for the game's gateway and agent servers, which can't be had: two plain TCP servers on
+// 127.0.0.1 speaking the core's framing and handshake (identity "Canary"). The gateway answers the
+// server list (one server whose load is the number of agent sessions) and the login: the password
+// is taken when it is the user name reversed, and the client is handed over to the agent with a
+// token. The agent checks the token, lists the user's characters (<user>_1 and <user>_2, levels 1
+// and 2), sends the selected character's data (all computed from its name and level) and its
+// spawn, answers a logout and closes, and answers any other request 0x6xxx/0x7xxx with
+// 0xAxxx/0xBxxx: the byte 1 followed by the request's own payload.
+// Usage: GameServer.exe <gatewayPort> <agentPort>
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using vBot.Core.Network;
+using vBot.Core.Network.Protocol;
+
+namespace vBot.Stubs.GameServer;
+
+public static class Program
+{
+    private const string Identity = "Canary";
+    private static readonly ConcurrentDictionary<uint, string> _tokens = new();
+    private static int _agentSessions;
+
+    public static int Main(string[] args)
+    {
+        if (args.Length < 2 || !ushort.TryParse(args[0], out var gatewayPort) || !ushort.TryParse(args[1], out var agentPort))
+        {
+            Console.Error.WriteLine("Usage: GameServer.exe <gatewayPort> <agentPort>");
+            return 1;
+        }
+
+        Start(gatewayPort, agentPort);
+        Console.WriteLine($"Game server stand-in: gateway 127.0.0.1:{gatewayPort}, agent 127.0.0.1:{agentPort}");
+        Thread.Sleep(Timeout.Infinite);
+        return 0;
+    }
+
+    /// <summary>Starts both listeners; stopping them ends the stand-in.</summary>
+    public static TcpListener[] Start(ushort gatewayPort, ushort agentPort)
+    {
+        var gateway = Listen(gatewayPort, socket => new Session(socket, agentPort, false));
+        var agent = Listen(agentPort, socket => new Session(socket, agentPort, true));
+        return [gateway, agent];
+    }
+
+    private static TcpListener Listen(ushort port, Action<Socket> accept)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, port);
+        listener.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                    accept(listener.AcceptSocket());
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }) { IsBackground = true }.Start();
+        return listener;
+    }
+
+    private sealed class Session
+    {
+        private readonly NetBase _conn = new(false);
+        private readonly ushort _agentPort;
+        private readonly bool _isAgent;
+        private bool _handshakeDone;
+        private string? _user;
+        private uint _uniqueId;
+
+        public Session(Socket socket, ushort agentPort, bool isAgent)
+        {
+            _agentPort = agentPort;
+            _isAgent = isAgent;
+            _conn.OnPacketReceived = (_, packet) => Handle(packet);
+            if (isAgent)
+            {
+                Interlocked.Increment(ref _agentSessions);
+                _conn.OnDisconnected = _ => Interlocked.Decrement(ref _agentSessions);
+            }
+            _conn.Start(socket, Identity);
+        }
+
+        private void Reply(ushort opcode, Action<Packet> body)
+        {
+            var packet = new Packet(opcode);
+            body(packet);
+            _conn.Send(packet);
+        }
+
+        private void Handle(Packet packet)
+        {
+            switch (packet.Opcode)
+            {
+                case 0xF1 when !_handshakeDone:
+                    // byte, string, uint client version
+                    _handshakeDone = true;
+                    Reply(SecurityProtocol.HandshakeOpcode, _ => { });
+                    break;
+                case 0xF1 when !_isAgent:
+                    Reply(0xF1, p =>
+                    {
+                        p.WriteByte(0);
+                        p.WriteByte(1);
+                        p.WriteUShort(1);
+                        p.WriteString("Stand-in");
+                        p.WriteUShort((ushort)_agentSessions);
+                        p.WriteUShort(1000);
+                        p.WriteByte(1);
+                        p.WriteByte(0);
+                    });
+                    break;
+                case Opcodes.GatewayLogin when !_isAgent:
+                    Login(packet.ReadString(), packet.ReadString(), packet.ReadUInt16());
+                    break;
+                case Opcodes.AgentAuth when _isAgent:
+                    var token = packet.ReadUInt32();
+                    var user = packet.ReadString();
+                    var ok = _tokens.TryRemove(token, out var owner) && owner == user && packet.ReadString() == Reverse(user);
+                    _user = ok ? user : null;
+                    Reply(Opcodes.AgentAuthResponse, p => { p.WriteByte((byte)(ok ? 1 : 2)); if (!ok) p.WriteByte(1); });
+                    break;
+                case Opcodes.CharacterList when _user != null:
+                    Reply(Opcodes.CharacterListResponse, p =>
+                    {
+                        p.WriteByte(packet.ReadByte());
+                        p.WriteByte(1);
+                        p.WriteByte(2);
+                        for (byte level = 1; level <= 2; level++)
+                        {
+                            p.WriteString($"{_user}_{level}");
+                            p.WriteByte(level);
+                        }
+                    });
+                    break;
+                case Opcodes.CharacterSelect when _user != null:
+                    SelectCharacter(packet.ReadString());
+                    break;
+                case Opcodes.GameReady when _uniqueId != 0:
+                    Reply(Opcodes.CharacterSpawn, p => p.WriteUInt(_uniqueId));
+                    break;
+                case Opcodes.Logout:
+                    Reply(Opcodes.LogoutResponse, p => p.WriteByte(1));
+                    _conn.Disconnect();
+                    break;
+                default:
+                    if ((packet.Opcode & 0xE000) == 0x6000)
+                        Reply((ushort)(packet.Opcode + 0x4000), p => { p.WriteByte(1); p.WriteBytes(packet.ReadBytes()); });
+                    break;
+            }
+        }
+
+        private void Login(string user, string password, ushort serverId)
+        {
+            // Error 1: wrong password; error 2: no such server.
+            byte error = password != Reverse(user) || user.Length == 0 ? (byte)1 : serverId != 1 ? (byte)2 : (byte)0;
+            var token = (uint)Guid.NewGuid().GetHashCode() | 1;
+            if (error == 0)
+                _tokens[token] = user;
+            Reply(Opcodes.GatewayLoginResponse, p =>
+            {
+                p.WriteByte((byte)(error == 0 ? 1 : 2));
+                if (error != 0)
+                {
+                    p.WriteByte(error);
+                    return;
+                }
+                p.WriteUInt(token);
+                p.WriteString("127.0.0.1");
+                p.WriteUShort(_agentPort);
+            });
+        }
+
+        private void SelectCharacter(string name)
+        {
+            var prefix = _user + "_";
+            var ok = name.StartsWith(prefix, StringComparison.Ordinal) && byte.TryParse(name.Substring(prefix.Length), out var level) && level is 1 or 2;
+            Reply(Opcodes.CharacterSelectResponse, p => p.WriteByte((byte)(ok ? 1 : 2)));
+            if (!ok)
+                return;
+
+            level = byte.Parse(name.Substring(prefix.Length));
+            _uniqueId = (uint)name.GetHashCode() & 0x7FFFFFFF | 1;
+            Reply(Opcodes.CharacterData, p =>
+            {
+                p.WriteUInt(_uniqueId);
+                p.WriteString(name);
+                p.WriteByte(level);
+                p.WriteUInt(level * 100u);
+                p.WriteUInt(level * 100u);
+                p.WriteUInt(level * 50u);
+                p.WriteUInt(level * 50u);
+                p.WriteUShort(new vBot.Core.Objects.Region(168, 98).Id);
+                p.WriteSingle(name.Length * 10f);
+                p.WriteSingle(0f);
+                p.WriteSingle(level * 10f);
+            });
+        }
+
+        private static string Reverse(string value) => new(value.Reverse().ToArray());
+    }
+}
