@@ -22,6 +22,9 @@ public static class Kernel
 
     public static Objects.Player Player => Game.Player;
 
+    /// <summary>The bot run loop the main window starts and stops.</summary>
+    public static Bot Bot { get; } = new Bot();
+
     public static string BasePath { get; set; } = AppContext.BaseDirectory;
 
     /// <summary>The game client's folder of the chosen profile.</summary>

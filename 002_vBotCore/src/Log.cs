@@ -52,6 +52,7 @@ public enum LogCategory
     Component,
     FileSystem,
     Auth,
+    BotInstance,
 }
 
 /// <summary>

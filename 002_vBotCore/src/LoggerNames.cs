@@ -5,6 +5,7 @@ namespace vBot.Core
     public static partial class Logger
     {
         public static void Debug(object message) => vBot.Core.Log.Debug(message);
+        public static void Debug(LogCategory category, object message) => vBot.Core.Log.Debug(category, message);
         public static void Trace(object message) => vBot.Core.Log.Debug(message);
         public static void Info(object message) => vBot.Core.Log.Notify(message);
         public static void Info(LogCategory category, object message) => vBot.Core.Log.Notify(category, message);

@@ -13,34 +13,6 @@ using vBot.Views;
 // forwards to the class it stands for, or has the plainest body its callers need.
 namespace vBot
 {
-    internal static class AppLogger
-    {
-        internal static void Debug(string message) => Log.Debug(message);
-    }
-
-    internal static class DebugLogger
-    {
-        internal static void Log(string message) => Core.Log.Debug(message);
-    }
-
-    internal static class ErrorLogger3
-    {
-        internal static void Log(string message) => Core.Log.Error(message);
-    }
-
-    internal static class Logger
-    {
-        internal static void Debug(string message) => Log.Debug(message);
-
-        internal static void Trace(string message) => Log.Debug(message);
-
-        internal static void Write(LogCategory category, string message) => Log.Write(category, message);
-
-        internal static void WriteInfo(string message) => Log.Notify(message);
-
-        internal static void WriteError(string message) => Log.Error(message);
-    }
-
     internal static class ErrorDialog
     {
         internal static void Show(IWin32Window owner, Exception exception, string message) =>
@@ -264,6 +236,8 @@ namespace vBot
     internal static class LanguageManager
     {
         internal static string Get(string key) => key;
+
+        internal static string GetLang(string section, string key, string fallback) => fallback;
     }
 
     internal static class EventDispatcher
@@ -288,7 +262,7 @@ namespace vBot
 
     internal static class DivisionListProvider
     {
-        internal static List<vBot.Core.Client.Division> Get(vBot.Core.Client.DivisionInfo division) => division.Divisions;
+        internal static List<vBot.Core.Client.ReferenceObjects.Division> Get(vBot.Core.Client.DivisionInfo division) => division.Divisions;
     }
 
     internal static class PluginNamesProvider
@@ -344,5 +318,140 @@ namespace vBot.Core.Utils
     internal static class ProfileExtensions
     {
         internal static bool ApplyProfile(this string name) => ProfileManager.ApplyProfile(name);
+    }
+}
+
+namespace vBot
+{
+    /// <summary>The botbases the program ships, keyed by name, as the main window lists them.</summary>
+    internal static class BotContext
+    {
+        internal static PluginManager Get() => PluginManager.Instance;
+    }
+
+    internal static class PluginRegistry
+    {
+        internal static Dictionary<string, IBotbase> Get(PluginManager manager) => manager.Botbases;
+    }
+
+    internal static class SlotHolder161
+    {
+        internal static void Reload(PluginManager manager) => manager.LoadAssemblies();
+    }
+
+    internal static class ConfigSourceProvider
+    {
+        internal static PluginManager Get() => PluginManager.Instance;
+    }
+
+    internal static class PluginInitializer
+    {
+        internal static void Initialize(PluginManager manager, string scope)
+        {
+            foreach (IPlugin plugin in manager.Plugins.Values)
+                plugin.Translate();
+        }
+    }
+
+    internal static class BotProvider
+    {
+        internal static Bot Get() => Kernel.Bot;
+    }
+
+    internal static class BotbaseProvider
+    {
+        internal static IBotbase Get(Bot bot) => bot.Botbase;
+    }
+
+    internal static class SlotHolder174
+    {
+        internal static void Run() => PlayerConfig.Load(CharacterProvider.Get()?.Name);
+    }
+
+    internal static class SlotHolder175
+    {
+        internal static bool IsActive() => Kernel.Bot.Running;
+    }
+
+    internal static class SlotHolder121
+    {
+        internal static vBot.Core.Network.Proxy GetProxy() => Kernel.Proxy;
+    }
+
+    internal static class SlotHolder260
+    {
+        internal static void Stop(vBot.Core.Network.Proxy proxy) => proxy.Stop();
+    }
+
+    /// <summary>Shutdown step before the proxy stops: the bot.</summary>
+    internal static class SlotHolder259
+    {
+        internal static void Invoke() => Kernel.Bot.Stop();
+    }
+
+    /// <summary>Delayed start step: the allow-listed outside plug-ins.</summary>
+    internal static class SlotHolder264
+    {
+        internal static void Invoke() => PluginManager.Instance.LoadAssemblies();
+    }
+
+    /// <summary>A licence entitlement, as the licence service grants it.</summary>
+    internal static class SlotHolder255
+    {
+        internal static bool IsFeatureEnabled(string feature) => vBot.Core.Auth.AuthService.HasEntitlement(feature);
+    }
+
+    /// <summary>The tabs of the quest and botbase panels.</summary>
+    internal static class CustomQuestCore
+    {
+        internal static TabPage BuildTabPage(TabControl tabs, string name, string title)
+        {
+            TabPage page = tabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Name == name);
+            if (page == null)
+            {
+                page = new TabPage(title) { Name = name, UseVisualStyleBackColor = true };
+                tabs.TabPages.Add(page);
+            }
+
+            page.Text = title;
+            return page;
+        }
+
+        internal static void AttachPluginToCustomQuest(Main owner, TabPage page, Control view)
+        {
+            if (view == null || page.Controls.Contains(view))
+                return;
+            view.Dock = DockStyle.Fill;
+            page.Controls.Add(view);
+        }
+
+        internal static Control BuildBotbaseTab(TabControl tabs, string name, string title) => BuildTabPage(tabs, name, title);
+    }
+}
+
+namespace vBot.Misc
+{
+    /// <summary>Hosts a plug-in's view inside another plug-in's tab strip.</summary>
+    internal static class FormsHolder
+    {
+        internal static StringComparison Compare => StringComparison.OrdinalIgnoreCase;
+
+        internal static bool IsDynamicMenu => false;
+
+        internal static Control FormsOwner(IPlugin iPlugin) => iPlugin?.View;
+
+        internal static Control GetFormObject(Main owner, IPlugin plugin) => plugin?.View;
+
+        internal static void TabRounds(Main owner, TabPage page, Control view)
+        {
+            if (view == null || page.Controls.Contains(view))
+                return;
+            view.Dock = DockStyle.Fill;
+            page.Controls.Add(view);
+        }
+
+        internal static void ShiftFormController(Main owner, string name)
+        {
+        }
     }
 }

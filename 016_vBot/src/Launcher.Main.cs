@@ -33,6 +33,8 @@ namespace vBot
                     Kernel.SpecifiedCharacter = args[++i];
             }
 
+            GlobalConfig.Load();
+            ServerConfigManager.Load();
             if (!SelectServerConfig())
                 return 1;
 

@@ -22,7 +22,7 @@ public static class Program
 
         var session = new Session(args[1], args[2], args[3]);
         session.Connect(port);
-        if (args.Length > 4 && int.TryParse(args[4], out var seconds) && session.InWorld.Wait(seconds * 1000))
+        if (args.Length > 4 && int.TryParse(args[4], out var seconds) && WaitHandle.WaitAny(new[] { session.InWorld.WaitHandle, session.Ended.WaitHandle }) == 0 && !session.Ended.Wait(seconds * 1000))
             session.Logout();
         session.Ended.Wait();
         return session.InWorld.IsSet ? 0 : 2;

@@ -18,8 +18,6 @@ namespace vBot.Stubs.GameServer;
 public static class Program
 {
     private const string Identity = "Canary";
-    private static readonly ConcurrentDictionary<uint, string> _tokens = new();
-    private static int _agentSessions;
 
     public static int Main(string[] args)
     {
@@ -38,8 +36,9 @@ public static class Program
     /// <summary>Starts both listeners; stopping them ends the stand-in.</summary>
     public static TcpListener[] Start(ushort gatewayPort, ushort agentPort)
     {
-        var gateway = Listen(gatewayPort, socket => new Session(socket, agentPort, false));
-        var agent = Listen(agentPort, socket => new Session(socket, agentPort, true));
+        var shared = new Shared();
+        var gateway = Listen(gatewayPort, socket => new Session(socket, agentPort, false, shared));
+        var agent = Listen(agentPort, socket => new Session(socket, agentPort, true, shared));
         return [gateway, agent];
     }
 
@@ -60,8 +59,16 @@ public static class Program
         return listener;
     }
 
+    /// <summary>What the gateway and the agent of one stand-in share: login tokens and the agent's session count.</summary>
+    private sealed class Shared
+    {
+        public readonly ConcurrentDictionary<uint, string> Tokens = new();
+        public int AgentSessions;
+    }
+
     private sealed class Session
     {
+        private readonly Shared _shared;
         private readonly NetBase _conn = new(false);
         private readonly ushort _agentPort;
         private readonly bool _isAgent;
@@ -69,15 +76,16 @@ public static class Program
         private string? _user;
         private uint _uniqueId;
 
-        public Session(Socket socket, ushort agentPort, bool isAgent)
+        public Session(Socket socket, ushort agentPort, bool isAgent, Shared shared)
         {
+            _shared = shared;
             _agentPort = agentPort;
             _isAgent = isAgent;
             _conn.OnPacketReceived = (_, packet) => Handle(packet);
             if (isAgent)
             {
-                Interlocked.Increment(ref _agentSessions);
-                _conn.OnDisconnected = _ => Interlocked.Decrement(ref _agentSessions);
+                Interlocked.Increment(ref shared.AgentSessions);
+                _conn.OnDisconnected = _ => Interlocked.Decrement(ref shared.AgentSessions);
             }
             _conn.Start(socket, Identity);
         }
@@ -105,7 +113,7 @@ public static class Program
                         p.WriteByte(1);
                         p.WriteUShort(1);
                         p.WriteString("Stand-in");
-                        p.WriteUShort((ushort)_agentSessions);
+                        p.WriteUShort((ushort)_shared.AgentSessions);
                         p.WriteUShort(1000);
                         p.WriteByte(1);
                         p.WriteByte(0);
@@ -117,7 +125,7 @@ public static class Program
                 case Opcodes.AgentAuth when _isAgent:
                     var token = packet.ReadUInt32();
                     var user = packet.ReadString();
-                    var ok = _tokens.TryRemove(token, out var owner) && owner == user && packet.ReadString() == Reverse(user);
+                    var ok = _shared.Tokens.TryRemove(token, out var owner) && owner == user && packet.ReadString() == Reverse(user);
                     _user = ok ? user : null;
                     Reply(Opcodes.AgentAuthResponse, p => { p.WriteByte((byte)(ok ? 1 : 2)); if (!ok) p.WriteByte(1); });
                     break;
@@ -157,7 +165,7 @@ public static class Program
             byte error = password != Reverse(user) || user.Length == 0 ? (byte)1 : serverId != 1 ? (byte)2 : (byte)0;
             var token = (uint)Guid.NewGuid().GetHashCode() | 1;
             if (error == 0)
-                _tokens[token] = user;
+                _shared.Tokens[token] = user;
             Reply(Opcodes.GatewayLoginResponse, p =>
             {
                 p.WriteByte((byte)(error == 0 ? 1 : 2));

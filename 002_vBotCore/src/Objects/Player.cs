@@ -9,13 +9,13 @@ public partial class Player
 
     public byte Level { get; set; }
 
-    public uint Health { get; set; }
+    public int Health { get; set; }
 
-    public uint MaximumHealth { get; set; }
+    public int MaximumHealth { get; set; }
 
-    public uint Mana { get; set; }
+    public int Mana { get; set; }
 
-    public uint MaximumMana { get; set; }
+    public int MaximumMana { get; set; }
 
     public Position Position { get; set; }
 }

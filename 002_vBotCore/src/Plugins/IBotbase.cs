@@ -13,4 +13,13 @@ public interface IBotbase
     void Stop();
     void Register();
     void Translate();
+
+    /// <summary>Runs once when the bot starts, on the bot's worker.</summary>
+    void Worker();
+
+    /// <summary>Runs every 100 ms while the bot runs and the game is connected.</summary>
+    void Update();
+
+    /// <summary>Runs when the bot stops.</summary>
+    void Dispose();
 }

@@ -12,6 +12,9 @@ public partial class PluginManager
 
     public Dictionary<string, IPlugin> PluginsByName => Plugins;
 
+    /// <summary>The botbases the program ships, by Name.</summary>
+    public Dictionary<string, IBotbase> Botbases { get; } = new(StringComparer.OrdinalIgnoreCase);
+
     public static Control GetPluginInterface(IPlugin plugin) => plugin?.View;
 }
 

@@ -80,4 +80,10 @@ public static class Strings
     public const string plugins = "plugins";
     public const string profiles = "profiles";
     public const string v_bot_json = "v_bot_json";
+    public const string Bot_worker_stopped__ = "Bot_worker_stopped__";
+    public const string Container_botbase_failed_to_start__ = "Container_botbase_failed_to_start__";
+    public const string Idle = "Idle";
+    public const string Lua_failed_at_OnStart__ = "Lua_failed_at_OnStart__";
+    public const string Starting_bot_instance___ = "Starting_bot_instance___";
+    public const string Stopping_bot_instance___ = "Stopping_bot_instance___";
 }

@@ -49,7 +49,7 @@ namespace vBot.Views
                         // The order matters. The first collection queues finalizers and the wait
                         // lets them run. The second forced collection then reclaims what they
                         // released.
-                        GC.Collect(2, GCCollectionMode.Aggressive, true, true);
+                        GC.Collect(2, GCCollectionMode.Forced, true, true);
                         GC.WaitForPendingFinalizers();
                         GC.Collect(2, GCCollectionMode.Forced, true, true);
                         // CompactOnce applies to the next blocking collection only, which is the
@@ -57,7 +57,7 @@ namespace vBot.Views
                         GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
                         GC.Collect();
 
-                        long now = Environment.TickCount64;
+                        long now = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
                         // Collections run on every pass that is over the limit. Reporting and the
                         // baseline update happen only once MaxAttempts milliseconds of TickCount64
                         // have passed since lastTrimTick.

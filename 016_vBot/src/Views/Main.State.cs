@@ -9,7 +9,9 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using vBot.Controls;
 using vBot.Core;
+using vBot.Core.Network;
 using vBot.Core.Plugins;
+using vBot.Core.Theming;
 
 namespace vBot.Views
 {
@@ -26,6 +28,7 @@ namespace vBot.Views
         private readonly System.Windows.Forms.Timer clockTimer = new() { Interval = 1000 };
         private readonly CancellationTokenSource memoryGuardCancel = new();
 
+        private Proxy ClientProxy;
         private TabControl MainTabs;
         private TabControl mainTabControl;
         private TabControl mainTabControl2;
@@ -51,12 +54,28 @@ namespace vBot.Views
 
         private bool IsOptionsTab(TabPage page) => DelegateCache.Instance2.IsOptionsTab(page);
 
-        /// <summary>The window's start: plug-in tabs, then the log-in and character hooks.</summary>
-        private Task RunStartupAsync()
+        /// <summary>
+        /// The window's start: the client's reference data (division and gateway combos), the
+        /// plug-in tabs, then the log-in and character hooks.
+        /// </summary>
+        private async Task RunStartupAsync()
         {
+            var references = await Task.Run(() => vBot.Core.Client.ReferenceManager.Load());
+            if (references.DivisionInfo?.Divisions.Count > 0)
+                OnDivisionChanged(references.DivisionInfo);
             RebuildPluginMenu();
             LogStartup();
-            return Task.CompletedTask;
+        }
+
+        /// <summary>Opens the local port for the game client, in front of the profile's gateway.</summary>
+        private void EnsureProxy()
+        {
+            if (ClientProxy != null)
+                return;
+            string gateway = GlobalConfig.Get<string>(StringTable.Get(29481), StringTable.Get(29441));
+            ClientProxy = new Proxy(gateway, (ushort)(Kernel.ServerConfig?.Port ?? 15779));
+            ClientProxy.Start();
+            Kernel.Proxy = ClientProxy;
         }
 
         private void PrepareStartup()

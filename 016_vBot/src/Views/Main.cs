@@ -157,7 +157,7 @@ namespace vBot.Views
             if (newGeneralWorkTabs.TabPages.Count > 0 &&
                 (newGeneralWorkTabs.SelectedIndex < 0 || newGeneralWorkTabs.SelectedIndex >= newGeneralWorkTabs.TabPages.Count))
             {
-                var name = GlobalConfig.Get<string>(StringTable.Get(50699), StringTable.Get(50909));
+                var name = GlobalConfig.Get<string>(StringTable.Get(51183), StringTable.Get(50909));
 
                 TabPage selected = Enumerable.FirstOrDefault(Enumerable.Cast<TabPage>(newGeneralWorkTabs.TabPages),
                     (tabPage) => tabPage.Name == name);
@@ -474,7 +474,7 @@ namespace vBot.Views
             }
             catch (Exception exception)
             {
-                ErrorLogger.Log(string.Concat(StringTable.Get(55723), exception.Message));
+                ErrorLogger3.Log(string.Concat(StringTable.Get(55723), exception.Message));
             }
         }
 

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace vBot.Tests.Network;
 
+[Collection("Bot run loop")]
 public class ProxyTests : IDisposable
 {
     readonly TcpListener[] _servers;
@@ -62,8 +63,8 @@ public class ProxyTests : IDisposable
         Assert.True(Game.Started);
         Assert.Equal("alice_2", Kernel.Player.Name);
         Assert.Equal(2, Game.Player.Level);
-        Assert.Equal(200u, Game.Player.Health);
-        Assert.Equal(100u, Game.Player.MaximumMana);
+        Assert.Equal(200, Game.Player.Health);
+        Assert.Equal(100, Game.Player.MaximumMana);
         Assert.Equal(168, Game.Player.Position.Region.X);
     }
 

@@ -70,15 +70,15 @@ public class ServerConfigSelectorDialog : Form
 
         if (!string.IsNullOrWhiteSpace(SelectedServer))
         {
-            var config = ServerConfig.getServerData(SelectedServer);
+            var config = ServerConfig.Load(SelectedServer);
             if (config != null)
             {
                 // Missing lists count as zero.
-                var roomCount = config.pairs?.Count ?? 0;
-                var levelsCount = config.levelRange?.Count ?? 0;
+                var roomCount = config.Hosts?.Count ?? 0;
+                var levelsCount = config.Servers?.Count ?? 0;
                 // F gets no args here, so the interpolated text is returned as is and braces in
                 // the quest name are not treated as format items.
-                _serverDetails.Text = F($"房间: {config.quest}  |  区间: {roomCount} 项  |  等级: {levelsCount} 项", $"Quest: {config.quest}  |  Ranges: {roomCount}  |  Levels: {levelsCount}");
+                _serverDetails.Text = F($"房间: {config.DisplayName}  |  区间: {roomCount} 项  |  等级: {levelsCount} 项", $"Quest: {config.DisplayName}  |  Ranges: {roomCount}  |  Levels: {levelsCount}");
             }
         }
     }

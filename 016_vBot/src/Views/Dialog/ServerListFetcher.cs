@@ -27,7 +27,7 @@ internal static class ServerListFetcher
         int timeoutMs = 12_000,
         CancellationToken ct = default)
     {
-        ArgumentException.ThrowIfNullOrWhiteSpace(host);
+        if (string.IsNullOrWhiteSpace(host)) throw new ArgumentException("The host is empty.", nameof(host));
 
         using var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(ct);
         // The same time limit covers the whole exchange, not only the connect. The loop below

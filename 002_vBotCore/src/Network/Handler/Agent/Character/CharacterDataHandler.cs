@@ -17,10 +17,10 @@ internal class CharacterDataHandler : IPacketHandler
             UniqueId = packet.ReadUInt32(),
             Name = packet.ReadString(),
             Level = packet.ReadByte(),
-            Health = packet.ReadUInt32(),
-            MaximumHealth = packet.ReadUInt32(),
-            Mana = packet.ReadUInt32(),
-            MaximumMana = packet.ReadUInt32(),
+            Health = (int)packet.ReadUInt32(),
+            MaximumHealth = (int)packet.ReadUInt32(),
+            Mana = (int)packet.ReadUInt32(),
+            MaximumMana = (int)packet.ReadUInt32(),
             Position = packet.ReadPosition()
         };
         Game.Started = true;
