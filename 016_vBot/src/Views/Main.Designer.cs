@@ -95,6 +95,8 @@ namespace vBot.Views
             Text = "vBot";
             StartPosition = FormStartPosition.CenterScreen;
             Load += Main_Load;
+            ActionButton.Click += async (_, _) => await LoginAsync();
+            SecondBox.KeyDown += async (_, e) => { if (e.KeyCode == Keys.Enter) await LoginAsync(); };
             ResumeLayout(false);
             PerformLayout();
         }
