@@ -38,6 +38,7 @@ namespace vBot
             if (!SelectServerConfig())
                 return 1;
 
+            ShippedPlugins.Create();
             Application.Run(new Main());
             return 0;
         }

@@ -1,0 +1,20 @@
+using vBot.Core.Plugins;
+
+namespace vBot
+{
+    /// <summary>
+    /// The plug-ins and botbases that ship with the program (the parts' IPlugin and IBotbase
+    /// classes), created at start and handed to the main window through PluginManager.
+    /// Plug-in DLLs from outside still go through PluginManager's allow-list.
+    /// </summary>
+    internal static class ShippedPlugins
+    {
+        internal static void Create()
+        {
+        }
+
+        private static void Add(IPlugin plugin) => PluginManager.Instance.Plugins[plugin.InternalName] = plugin;
+
+        private static void Add(IBotbase botbase) => PluginManager.Instance.Botbases[botbase.Name] = botbase;
+    }
+}
