@@ -102,4 +102,29 @@ public class SettingsTests
         GlobalConfig.Load(settings);
         Assert.Equal("Backup", ServerConfig.GetLastServerName());
     }
+
+    /// <summary>A profile named on the command line is chosen without a dialog; its values land in GlobalConfig and its name is remembered.</summary>
+    [Fact]
+    public void NamedProfileIsChosenAndItsValuesLandInGlobalConfig()
+    {
+        var dir = TempDir();
+        ServerConfigManager.LoadFromFile(Path.Combine(dir, "config", "servers.json"));
+        GlobalConfig.Load(Path.Combine(dir, "settings.json"));
+        var main = new ServerConfig { Name = "Main", ServerType = ServerType.VSRO193, Path = "/games/sro", Version = 193 };
+        main.Hosts["Default"] = new List<string> { "gw1.example" };
+        ServerConfigManager.AddOrUpdate(main);
+
+        var select = typeof(vBot.Views.Main).Assembly.GetType("vBot.Launcher")!.GetMethod("SelectServerConfig", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+        Kernel.ServerConfig = null;
+        Kernel.SpecifiedServerConfig = "main";
+        try { Assert.True((bool)select.Invoke(null, null)); }
+        finally { Kernel.SpecifiedServerConfig = null; }
+
+        // The hidden setting names stand in as their ids (29481 gateway, 29640 client path, 29458 client type).
+        Assert.Equal("Main", Kernel.ServerConfig.Name);
+        Assert.Equal("gw1.example", GlobalConfig.Get<string>("29481"));
+        Assert.Equal("/games/sro", GlobalConfig.Get<string>("29640"));
+        Assert.Equal(GameClientType.Vietnam193, GlobalConfig.GetEnum("29458", GameClientType.Global));
+        Assert.Equal("main", ServerConfig.GetLastServerName());
+    }
 }
