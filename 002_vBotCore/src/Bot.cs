@@ -61,6 +61,7 @@ namespace vBot.Core
             // Only a running bot reaches this point. The token is already cancelled, so the worker
             // loop exits on its next check.
             try { Lua.Globals.Invoke("Container.OnClosing"); } catch { }
+            try { Event.EventManager.FireEvent("OnStopBot"); } catch { }
             Logger.Debug(LogCategory.BotInstance, Strings.Stopping_bot_instance___);
 
             Chat.Flush(null);
@@ -103,6 +104,7 @@ namespace vBot.Core
                 {
                     StartupLogger.Error(Strings.Lua_failed_at_OnStart__ + ex.Format());
                 }
+                try { Event.EventManager.FireEvent("OnStartBot"); } catch { }
 
                 // A failure in OnStart or Botbase.Worker is only logged. The update loop below
                 // still runs.
@@ -141,6 +143,7 @@ namespace vBot.Core
                 // OnStop fires only when the worker fails. A normal stop goes through OnClosing in
                 // Stop.
                 try { Lua.Globals.Invoke("Container.OnStop"); } catch { }
+                try { Event.EventManager.FireEvent("OnStopBot"); } catch { }
             }
             finally
             {

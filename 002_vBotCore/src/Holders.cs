@@ -78,11 +78,11 @@ namespace vBot.Core
 
 namespace vBot.Core.CrossDll
 {
-    /// <summary>No shutdown dump is kept yet: the dump writer is not in the build.</summary>
+    /// <summary>The dump writer's queue is written at shutdown; old dumps age out.</summary>
     internal static class ShutdownDumper
     {
-        public static void WriteShutdownDump() { }
-        public static void CleanupOldDumps() { }
+        public static void WriteShutdownDump() => vBot.Core.Dump.DumpWriter.Shutdown();
+        public static void CleanupOldDumps() => vBot.Core.Dump.DumpWriter.CleanupOldDumps();
     }
 }
 

@@ -9,15 +9,19 @@ public static partial class Log
 
     public static void Write(LogCategory category, string message) => AppendWithFallbacks(LogLevel.Information, message, category);
 
+    public static void Append(LogCategory category, string message) => AppendWithFallbacks(LogLevel.Information, message, category);
+
     public static void CreateLog(string message) => Notify(message);
 
-    public static void Exception(Exception exception) => Fatal(exception);
+    public static void Exception(Exception exception)
+    {
+        Fatal(exception);
+        Dump.DumpWriter.WriteFatal(exception);
+    }
 
     /// <summary>Writes the message to the fatal log file.</summary>
     public static void Crash(string message) => WriteFatalExceptionToFile(new Exception(message));
 
-    /// <summary>Each entry is written when it is logged, so nothing is left to flush.</summary>
-    public static void Flush()
-    {
-    }
+    /// <summary>Log entries are written when logged; the dump writer's queue is written now.</summary>
+    public static void Flush() => Dump.DumpWriter.Flush();
 }

@@ -53,6 +53,27 @@ public enum LogCategory
     FileSystem,
     Auth,
     BotInstance,
+
+    // The log view's categories (021), told from a line's text
+    Cavebot,
+    Targeting,
+    Looting,
+    Healing,
+    Spells,
+    Depositing,
+    Trading,
+    Alarms,
+    Scripts,
+    Refill,
+    Connection,
+
+    // Named by other parts
+    INFO,
+    Information,
+    TargetBot,
+    Botting,
+    Quest,
+    Resupply,
 }
 
 /// <summary>

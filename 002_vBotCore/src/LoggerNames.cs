@@ -13,6 +13,7 @@ namespace vBot.Core
         public static void Error(object message) => vBot.Core.Log.Error(message);
         public static void Log(object message) => vBot.Core.Log.Notify(message);
         public static void Log(LogLevel level, string message) => vBot.Core.Log.Write(level, message);
+        public static void Log(LogCategory category, object message) => vBot.Core.Log.Notify(category, message);
         public static void Write(LogCategory category, string message) => vBot.Core.Log.Write(category, message);
         public static void WriteLine(object message) => vBot.Core.Log.Notify(message);
         public static void WriteInfo(object message) => vBot.Core.Log.Notify(message);

@@ -140,6 +140,9 @@ public static class ProfileManager
     private static string GetActiveFilePath()
         => Path.Combine(GetProfileDirectory(), "_active.txt");
 
+    /// <summary>The active profile's name (another name of GetActiveProfileName).</summary>
+    public static string SelectedProfile => GetActiveProfileName();
+
     /// <summary>
     /// Returns "Normal" when the marker file is missing, blank or unreadable. It does not check
     /// that a profile with the returned name exists.

@@ -24,6 +24,8 @@ namespace vBot.Core
         [JsonIgnore]
         public string GatewayAddress => Host;
 
+        public string Ip => Host;
+
         [JsonIgnore]
         public string ClientPath => Path;
 
@@ -34,6 +36,11 @@ namespace vBot.Core
         public string ClientVersion => Version == 0 ? null : Version.ToString();
 
         [JsonIgnore]
+        /// <summary>The chosen server profile (Kernel.ServerConfig).</summary>
+        public static ServerConfig Instance => Kernel.ServerConfig;
+
+        public ServerType Service => ServerType;
+
         public string DisplayName => string.IsNullOrWhiteSpace(ServerName) ? Name : ServerName;
 
         public static bool Exists(string name) => ServerConfigManager.Exists(name);

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using renlaTra.Core.Controls;
+using vBot.Core.Controls;
 
 namespace Items.Views
 {

@@ -58,8 +58,8 @@ public class Main : UserControl
         EnableDoubleBuffering(_tabs);
 
         // Subscribe to panel events
-        ScriptPanel.PanelReady += OnPanelReady;
-        ScriptPanel.PanelRemoved += OnPanelRemoved;
+        GUI.PanelCreated += OnPanelReady;
+        GUI.PanelRemoved += OnPanelRemoved;
         _eventsSubscribed = true;
         ScriptEngine.Instance.ScriptStatusChanged += OnScriptStatusChanged;
 
@@ -252,18 +252,18 @@ public class Main : UserControl
             // This replaces whatever the tab held before, such as the summary built by
             // BuildScriptInfoPanel, with the script's own panel.
             tab.Controls.Clear();
-            panel.Panel.Dock = DockStyle.Fill;
-            panel.Panel.Margin = Padding.Empty;
-            tab.Controls.Add(panel.Panel);
+            panel.Container.Dock = DockStyle.Fill;
+            panel.Container.Margin = Padding.Empty;
+            tab.Controls.Add(panel.Container);
             ApplyTheme();
         }
         else
         {
             var newTab = new TabPage(tabName);
             ApplyTabStyle(newTab);
-            panel.Panel.Dock = DockStyle.Fill;
-            panel.Panel.Margin = Padding.Empty;
-            newTab.Controls.Add(panel.Panel);
+            panel.Container.Dock = DockStyle.Fill;
+            panel.Container.Margin = Padding.Empty;
+            newTab.Controls.Add(panel.Container);
 
             _tabs.TabPages.Add(newTab);
             ApplyTheme();
@@ -364,7 +364,7 @@ public class Main : UserControl
         }
 
         var tab = _tabs!.TabPages.Cast<TabPage>().FirstOrDefault(t => t.Text == tabName);
-        // A script named "Scripts.py" produces a tab name equal to the fixed tab's text.
+        // A script named "Scripts.csx" produces a tab name equal to the fixed tab's text.
         // FirstOrDefault finds the Scripts tab first, and this guard keeps it from being removed.
         if (tab != null && tab != _scriptsTab)
         {
@@ -389,17 +389,17 @@ public class Main : UserControl
         foreach (TabPage tab in _tabs.TabPages)
             ApplyTabStyle(tab);
 
-        var runningScripts = ScriptEngine.Instance?.GetScripts()?
-                                 .Where(s => s != null && s.Status == ScriptStatus.Running && s.Name != null)
+        var runningScripts = ScriptEngine.Instance?.GetLoadedScripts()?
+                                 .Where(s => s != null && s.Status == ScriptStatus.Loaded && s.FileName != null)
                                  .ToList()
                              ?? new List<ScriptInfo>();
 
         var scriptNames = runningScripts
-            .Select(s => Path.GetFileNameWithoutExtension(s.Name))
+            .Select(s => Path.GetFileNameWithoutExtension(s.FileName))
             .Where(n => !string.IsNullOrEmpty(n))
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
-        var panelNames = ScriptPanel.All
-            .Select(p => p?.Name)
+        var panelNames = GUI.GetAllPanels()
+            .Select(p => p?.Title)
             .Where(n => !string.IsNullOrEmpty(n))
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
@@ -416,11 +416,11 @@ public class Main : UserControl
 
         foreach (var script in runningScripts)
         {
-            var tabName = Path.GetFileNameWithoutExtension(script.Name);
+            var tabName = Path.GetFileNameWithoutExtension(script.FileName);
             if (string.IsNullOrEmpty(tabName))
                 continue;
 
-            var panel = ScriptPanel.Find(tabName);
+            var panel = GUI.GetPanel(tabName);
 
             // Check if tab already exists for this script by name
             if (_tabs.TabPages.Cast<TabPage>().Any(t => t.Text == tabName))
@@ -431,9 +431,9 @@ public class Main : UserControl
 
             if (panel != null)
             {
-                panel.Panel.Dock = DockStyle.Fill;
-                panel.Panel.Margin = Padding.Empty;
-                tab.Controls.Add(panel.Panel);
+                panel.Container.Dock = DockStyle.Fill;
+                panel.Container.Margin = Padding.Empty;
+                tab.Controls.Add(panel.Container);
             }
             else
             {
@@ -449,7 +449,7 @@ public class Main : UserControl
 
     private void BuildScriptInfoPanel(TabPage tab, ScriptInfo script)
     {
-        var scriptName = Path.GetFileNameWithoutExtension(script.Name);
+        var scriptName = Path.GetFileNameWithoutExtension(script.FileName);
 
         // Create panel for script content
         var panel = new Panel
@@ -472,12 +472,12 @@ public class Main : UserControl
             Text = $"Status: {script.Status}",
             Location = new Point(10, 45),
             AutoSize = true,
-            ForeColor = script.Status == ScriptStatus.Running ? Color.Green : Color.Red
+            ForeColor = script.Status == ScriptStatus.Loaded ? Color.Green : Color.Red
         };
 
         var fileLabel = new Label
         {
-            Text = "File: " + script.Name,
+            Text = "File: " + script.FileName,
             Location = new Point(10, 70),
             AutoSize = true,
             ForeColor = Color.Gray
@@ -520,7 +520,7 @@ public class Main : UserControl
             {
                 // The handler captures this ScriptInfo and reloads by its Name. The list and tabs
                 // refresh only when the reload succeeds; errors go to a message box.
-                await ScriptEngine.Instance.ReloadScriptAsync(script.Name);
+                await ScriptEngine.Instance.ReloadScriptAsync(script.FileName);
                 UpdateStatus();
                 RefreshScriptTabs();
             }
@@ -565,7 +565,7 @@ public class Main : UserControl
         }
 
         var script = ScriptEngine.Instance.GetScript(scriptName);
-        if (script != null && script.Status == ScriptStatus.Running)
+        if (script != null && script.Status == ScriptStatus.Loaded)
         {
             // A tab is built only for a running script. If the script is not running, the
             // double-click does nothing.
@@ -587,7 +587,7 @@ public class Main : UserControl
         if (_scriptsList == null || _scriptsList.IsDisposed || _statusLabel == null || _statusLabel.IsDisposed)
             return;
 
-        var scriptsPath = ScriptEngine.Instance?.ScriptsPath;
+        var scriptsPath = ScriptEngine.Instance?.ScriptsDirectory;
         if (string.IsNullOrEmpty(scriptsPath) || !Directory.Exists(scriptsPath))
         {
             _statusLabel.Text = "Scripts folder not found: " + Path.Combine(Application.StartupPath, "Scripts");
@@ -603,16 +603,16 @@ public class Main : UserControl
             return;
         }
 
-        var filePaths = Directory.GetFiles(scriptsPath, "*.py")
+        var filePaths = Directory.GetFiles(scriptsPath, "*.csx")
             .OrderBy(p => Path.GetFileName(p), StringComparer.OrdinalIgnoreCase)
             .ToArray();
 
         // Grouping first keeps ToDictionary from throwing when two loaded scripts share a name
         // that differs only in case. The last one wins. Keys include the extension, so a file
-        // "Foo.py" matches a script named "foo.py".
-        var scriptsByName = ScriptEngine.Instance!.LoadedScripts
-            .Where(s => s != null && !string.IsNullOrEmpty(s.Name))
-            .GroupBy(s => s.Name, StringComparer.OrdinalIgnoreCase)
+        // "Foo.csx" matches a script named "foo.csx".
+        var scriptsByName = ScriptEngine.Instance!.GetLoadedScripts()
+            .Where(s => s != null && !string.IsNullOrEmpty(s.FileName))
+            .GroupBy(s => s.FileName, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(g => g.Key, g => g.Last(), StringComparer.OrdinalIgnoreCase);
 
         var items = filePaths.Select(path =>
@@ -625,13 +625,14 @@ public class Main : UserControl
                 // Sub-items follow column order, with Status first and then Path. Statuses not
                 // listed in the switch keep the default color.
                 item.SubItems.Add(info.Status.ToString());
-                item.SubItems.Add(info.ScriptPath ?? "");
+                item.SubItems.Add(info.FilePath ?? "");
                 switch (info.Status)
                 {
-                    case ScriptStatus.Running:
+                    case ScriptStatus.Loaded:
                         item.ForeColor = Color.Green;
                         break;
-                    case ScriptStatus.Error:
+                    case ScriptStatus.CompileError:
+                    case ScriptStatus.RuntimeError:
                     case ScriptStatus.Stopped:
                         item.ForeColor = Color.Red;
                         break;
@@ -665,8 +666,8 @@ public class Main : UserControl
 
         // The running count covers all loaded scripts, including any whose file is no longer in
         // the folder.
-        _statusLabel.Text = $"Loaded {filePaths.Length} Python file(s), running: " +
-                            $"{scriptsByName.Count(kv => kv.Value.Status == ScriptStatus.Running)}";
+        _statusLabel.Text = $"Loaded {filePaths.Length} script file(s), running: " +
+                            $"{scriptsByName.Count(kv => kv.Value.Status == ScriptStatus.Loaded)}";
 
         ApplyTheme();
     }
@@ -740,7 +741,7 @@ public class Main : UserControl
         {
             // Invoke returns the Task started on the UI thread, and awaiting it waits for the
             // whole reload rather than only its first synchronous part.
-            await Invoke<Task>(new Func<Task>(ReloadAllAsync));
+            await (Task)Invoke(new Func<Task>(ReloadAllAsync));
             return;
         }
 
@@ -749,7 +750,7 @@ public class Main : UserControl
             _statusLabel!.Text = "Reloading all scripts (async)...";
             LogDiagnostics("Reload: start");
 
-            var scriptsPath = ScriptEngine.Instance?.ScriptsPath;
+            var scriptsPath = ScriptEngine.Instance?.ScriptsDirectory;
             if (string.IsNullOrEmpty(scriptsPath))
             {
                 _statusLabel.Text = "Reload blocked — no script path configured";
@@ -759,12 +760,12 @@ public class Main : UserControl
             if (!Directory.Exists(scriptsPath))
                 Directory.CreateDirectory(scriptsPath);
 
-            var filePaths = Directory.GetFiles(scriptsPath, "*.py");
+            var filePaths = Directory.GetFiles(scriptsPath, "*.csx");
             // This ToDictionary is not grouped, so two loaded scripts whose names differ only in
             // case throw here. The outer catch then reports "Reload failed", and nothing is
             // unloaded or loaded.
-            var existingScripts = ScriptEngine.Instance!.LoadedScripts
-                .ToDictionary(s => s.Name, StringComparer.OrdinalIgnoreCase);
+            var existingScripts = ScriptEngine.Instance!.GetLoadedScripts()
+                .ToDictionary(s => s.FileName, StringComparer.OrdinalIgnoreCase);
 
             // Get current directory file names
             var existingFileNames = new HashSet<string>(
@@ -791,7 +792,7 @@ public class Main : UserControl
                     // Running scripts are left as they are. Only scripts in Error, Stopped or
                     // Unloaded state are restarted. Files with no loaded script take the load path
                     // below.
-                    if (script.Status == ScriptStatus.Error ||
+                    if (script.Status is ScriptStatus.CompileError or ScriptStatus.RuntimeError ||
                         script.Status == ScriptStatus.Stopped ||
                         script.Status == ScriptStatus.Unloaded)
                     {
@@ -817,7 +818,7 @@ public class Main : UserControl
                 }
             }
 
-            _statusLabel.Text = $"Reload complete — {filePaths.Length} Python file(s)";
+            _statusLabel.Text = $"Reload complete — {filePaths.Length} script file(s)";
             UpdateStatus();
             RefreshScriptTabs();
             LogDiagnostics("Reload complete");
@@ -868,10 +869,10 @@ public class Main : UserControl
             // Process caches its counters, so without Refresh the memory figures would be stale.
             process.Refresh();
 
-            var scriptCount = ScriptEngine.Instance?.GetScripts()?.Count() ?? 0;
-            var runningCount = ScriptEngine.Instance?.GetScripts()?
-                .Count(s => s.Status == ScriptStatus.Running) ?? 0;
-            var panels = ScriptPanel.All;
+            var scriptCount = ScriptEngine.Instance?.GetLoadedScripts()?.Count() ?? 0;
+            var runningCount = ScriptEngine.Instance?.GetLoadedScripts()?
+                .Count(s => s.Status == ScriptStatus.Loaded) ?? 0;
+            var panels = GUI.GetAllPanels();
             var panelCount = panels == null ? 0 : panels.Count();
             var threadId = Environment.CurrentManagedThreadId;
             var topPanels = string.Join(", ",
@@ -925,8 +926,8 @@ public class Main : UserControl
         // they are removed. _eventsSubscribed makes sure the handlers are removed only once.
         if (disposing && _eventsSubscribed)
         {
-            ScriptPanel.PanelReady -= OnPanelReady;
-            ScriptPanel.PanelRemoved -= OnPanelRemoved;
+            GUI.PanelCreated -= OnPanelReady;
+            GUI.PanelRemoved -= OnPanelRemoved;
             ScriptEngine.Instance.ScriptStatusChanged -= OnScriptStatusChanged;
             _eventsSubscribed = false;
         }

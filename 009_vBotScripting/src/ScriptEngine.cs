@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Loader;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.CodeAnalysis;
@@ -15,23 +14,8 @@ using global::vBot.Scripting.API;
 namespace vBot.Scripting
 {
     /// <summary>
-    /// Per-script AssemblyLoadContext using isCollectible: true.
-    /// This enables true unloading of script assemblies from memory.
-    /// </summary>
-    internal class ScriptAssemblyLoadContext : AssemblyLoadContext
-    {
-        public ScriptAssemblyLoadContext(string name) : base(name, isCollectible: true)
-        {
-        }
-
-        // Returning null lets framework types resolve through the Default ALC
-        // (same type identity as the host).
-        protected override Assembly? Load(AssemblyName assemblyName) => null;
-    }
-
-    /// <summary>
     /// Script engine for loading, running, and managing scripts with hot reload support.
-    /// Supports per-script AssemblyLoadContext for true memory unloading.
+    /// Each load gets the script's assembly from bytes; unloading drops the engine's references.
     /// </summary>
     public class ScriptEngine
     {
@@ -86,6 +70,11 @@ namespace vBot.Scripting
         /// </summary>
         public event Action<ScriptInfo>? ScriptLoaded;
 
+        /// <summary>
+        /// Event fired when a script's status changes: loaded, failed to compile or run, unloaded.
+        /// </summary>
+        public event Action<ScriptInfo>? ScriptStatusChanged;
+
         private readonly Dictionary<string, DateTime> _lastReloadTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> _reloadCounts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private readonly object _reloadLock = new object();
@@ -114,9 +103,9 @@ namespace vBot.Scripting
         private static readonly object _memoryLogFileLock = new();
 
         /// <summary>
-        /// Removes ScriptLoaded subscriptions whose handlers live in the given load context.
+        /// Removes ScriptLoaded subscriptions whose handlers live in the given script assembly.
         /// </summary>
-        private void ScrubScriptLoadedEvent(AssemblyLoadContext? alc)
+        private void ScrubScriptLoadedEvent(Assembly? alc)
         {
             if (alc == null) return;
 
@@ -134,10 +123,9 @@ namespace vBot.Scripting
 
                 try
                 {
-                    // A handler whose target or method lives in the script's assembly keeps that
-                    // load context reachable and blocks its collection after Unload, so such
-                    // handlers are removed here.
-                    if (AssemblyLoadContext.GetLoadContext(ownerType.Assembly) == alc)
+                    // A handler whose target or method lives in the script's assembly would keep
+                    // running the unloaded script, so such handlers are removed here.
+                    if (ownerType.Assembly == alc)
                     {
                         ScriptLoaded -= (Action<ScriptInfo>)handler;
                     }
@@ -489,7 +477,7 @@ namespace vBot.Scripting
                     // garbage before the next script is compiled. The finalizer wait and gen-0
                     // pass then reclaim objects freed by finalizers. A failed load skips this but
                     // does not stop the loop.
-                    GC.Collect(2, GCCollectionMode.Aggressive, blocking: true, compacting: true);
+                    GC.Collect(2, GCCollectionMode.Forced, blocking: true, compacting: true);
                     GC.WaitForPendingFinalizers();
                     GC.Collect(0, GCCollectionMode.Forced);
                     LogMemory($"LoadAll:AfterGC:{Path.GetFileName(script)}");
@@ -618,6 +606,7 @@ namespace vBot.Scripting
                             {
                                 _loadedScripts[fileName] = scriptInfo;
                             }
+                            try { ScriptStatusChanged?.Invoke(scriptInfo); } catch { }
                             // Returns before the ScriptLoaded event, so subscribers never hear of
                             // compile errors. The entry is still stored so its message can be
                             // shown.
@@ -643,17 +632,12 @@ namespace vBot.Scripting
                     }
                 }
 
-                // Create a collectible AssemblyLoadContext for true unloading support
+                // net48 has no collectible load context: the assembly is loaded from its bytes,
+                // each load a fresh copy, and unloading drops the engine's references to it.
                 using (var asmStream = new MemoryStream(assemblyBytes))
                 {
-                    // A new collectible context is created per load, so each reload gets a fresh
-                    // context and the old one can be unloaded on its own.
-                    var loadCtx = new ScriptAssemblyLoadContext($"Script:{fileName}");
-                    var assembly = loadCtx.LoadFromStream(asmStream);
-                    // Held weakly so the ScriptInfo entry does not by itself keep the collectible
-                    // context alive. If the target is already gone, UnloadScript skips the Unload
-                    // call.
-                    scriptInfo.LoadContext = new WeakReference<AssemblyLoadContext>(loadCtx);
+                    var assembly = Assembly.Load(asmStream.ToArray());
+                    scriptInfo.LoadContext = new WeakReference<Assembly>(assembly);
                     assemblyBytes = null; // raw bytes no longer needed - IL is in ALC
                     LogMemory($"Load:{fileName}:AfterALCLoad");
 
@@ -731,6 +715,7 @@ namespace vBot.Scripting
             // Handler exceptions are swallowed so a subscriber cannot turn a finished load into a
             // failure.
             try { ScriptLoaded?.Invoke(scriptInfo); } catch { }
+            try { ScriptStatusChanged?.Invoke(scriptInfo); } catch { }
             LogMemory($"Load:{fileName}:Completed");
 
             return scriptInfo;
@@ -781,29 +766,17 @@ namespace vBot.Scripting
                 script.ErrorMessage = null;
                 script.Globals = null;
 
-                // Unload the script's collectible AssemblyLoadContext.
-                AssemblyLoadContext? ctx = null;
+                // Drop the script's assembly (net48 cannot unload it from the domain).
+                Assembly? ctx = null;
                 script.LoadContext?.TryGetTarget(out ctx);
-                if (ctx != null)
-                {
-                    try
-                    {
-                        // Unload only starts unloading. Memory is reclaimed by a later collection
-                        // once no references into the context remain.
-                        ctx.Unload();
-                        Log($"Script {fileName} ALC unloaded");
-                    }
-                    catch (Exception ex)
-                    {
-                        Log($"Failed to unload ALC for {fileName}: {ex.Message}");
-                    }
-                }
                 script.LoadContext = null;
 
-                // scrub any ScriptLoaded subscriptions pinned by this ALC
+                // scrub any ScriptLoaded subscriptions pinned by this assembly
                 try { ScrubScriptLoadedEvent(ctx); } catch { }
 
                 Log($"Script {fileName} unloaded");
+                script.Status = ScriptStatus.Unloaded;
+                try { ScriptStatusChanged?.Invoke(script); } catch { }
             }
 
             // Later GetGate calls create a new semaphore. A caller still holding the removed one
@@ -844,7 +817,7 @@ namespace vBot.Scripting
                 UnloadScript(fileName);
 
                 // Aggressive GC cycles per reload
-                GC.Collect(2, GCCollectionMode.Aggressive, blocking: true, compacting: true);
+                GC.Collect(2, GCCollectionMode.Forced, blocking: true, compacting: true);
                 GC.WaitForPendingFinalizers();
                 GC.Collect(0, GCCollectionMode.Forced);
                 LogMemory($"Reload:{fileName}:AfterUnload#{reloadCount}", forceGc: true);

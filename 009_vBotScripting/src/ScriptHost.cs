@@ -271,7 +271,7 @@ namespace vBot.Scripting
                     spawnedPlayer.UniqueId,
                     spawnedPlayer.Name ?? string.Empty,
                     0,
-                    MapJobType(spawnedPlayer.Job),
+                    MapJobType(spawnedPlayer.JobType),
                     spawnedPlayer.WearsJobSuite);
                 return true;
             }
@@ -305,8 +305,8 @@ namespace vBot.Scripting
 
         private static bool IsRareOrBlueItem(vBot.Core.Objects.InventoryItem item)
         {
-            // Relies on the rarity enum order, so Rare and anything above it count.
-            return item.Record != null && item.Record.Rarity >= RefObjCommonRarity.Rare;
+            // Relies on the rarity enum order, so the first rare class (B) and anything above it count.
+            return item.Record != null && item.Record.Rarity >= ObjectRarity.ClassB;
         }
 
         private static int MapJobType(vBot.Core.Objects.JobType jobType)

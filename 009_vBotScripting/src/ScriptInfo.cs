@@ -1,5 +1,5 @@
 using System;
-using System.Runtime.Loader;
+using System.Reflection;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Scripting;
@@ -18,8 +18,8 @@ namespace vBot.Scripting
         public string? ErrorMessage { get; set; }
         public ScriptGlobals Globals { get; set; }
         /// <summary>
-        /// Weak, so this record alone does not keep the load context from being collected.
+        /// The script's assembly, loaded from bytes; unloading drops it.
         /// </summary>
-        internal WeakReference<AssemblyLoadContext>? LoadContext { get; set; }
+        internal WeakReference<Assembly>? LoadContext { get; set; }
     }
 }

@@ -82,5 +82,10 @@ namespace vBot
         internal static string nzRBotpc => nameof(nzRBotpc);
 
         internal static string MajorHuntTab => nameof(MajorHuntTab);
+
+        internal static class Abc
+        {
+            internal static string Oswald => nameof(Oswald);
+        }
     }
 }

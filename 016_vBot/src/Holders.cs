@@ -121,7 +121,7 @@ namespace vBot
 
     internal static class PluginNameProvider
     {
-        internal static string GetName(IPlugin plugin) => plugin.InternalName;
+        internal static string GetName(IPlugin plugin) => plugin.GetType().Namespace;
     }
 
     internal static class BotNameProvider
@@ -228,6 +228,8 @@ namespace vBot
         internal static vBot.Core.Objects.Player Get() => vBot.Core.Game.Player;
 
         internal static vBot.Core.Objects.Player GetCharacter() => vBot.Core.Game.Player;
+
+        internal static bool IsInGame() => vBot.Core.Game.Ready;
     }
 }
 
@@ -288,7 +290,7 @@ namespace vBot
 
     internal static class SlotHolder263
     {
-        internal static void Invoke() => Log.Flush();
+        internal static void Invoke() => Core.Log.Flush();
     }
 
     /// <summary>The trim steps between the collections: let finalizers run.</summary>
@@ -356,6 +358,8 @@ namespace vBot
     internal static class BotProvider
     {
         internal static Bot Get() => Kernel.Bot;
+
+        internal static Bot GetBot() => Kernel.Bot;
     }
 
     internal static class BotbaseProvider
@@ -453,5 +457,102 @@ namespace vBot.Misc
         internal static void ShiftFormController(Main owner, string name)
         {
         }
+    }
+}
+
+namespace vBot
+{
+    // The log dialog's layout steps.
+    internal static class FormLayoutSuspender
+    {
+        internal static void fvb(Control control) => control.SuspendLayout();
+    }
+
+    internal static class SlotHolder212
+    {
+        internal static void ify(Form form, Size size) => form.ClientSize = size;
+    }
+
+    internal static class ControlStyleSetter
+    {
+        internal static Color fvx() => Color.White;
+    }
+
+    internal static class IconResourceProvider
+    {
+        internal static Icon juv() => Properties.Resources.botIcon;
+    }
+
+    internal static class IconLoader
+    {
+        internal static Icon jux(Icon icon) => icon;
+    }
+
+    internal static class PaddingSetter
+    {
+        internal static void gqe(Control control, int padding) => control.Padding = new Padding(padding);
+    }
+
+    internal static class PaddingApplier
+    {
+        internal static void juz(Control control, Padding padding) => control.Padding = padding;
+    }
+
+    internal static class SlotHolder366
+    {
+        internal static void ist(RichTextBox box, bool readOnly) => box.ReadOnly = readOnly;
+    }
+
+    internal static class SlotHolder515
+    {
+        internal static void jef(RichTextBox box, bool wordWrap) => box.WordWrap = wordWrap;
+    }
+
+    internal static class TabStopSetter
+    {
+        internal static void jvb(Control control, bool tabStop) => control.TabStop = tabStop;
+    }
+
+    internal static class ButtonStyleProvider
+    {
+        internal static Cursor gcr() => Cursors.Hand;
+    }
+
+    internal static class TagSetter
+    {
+        internal static void gct(Control control, Cursor cursor) => control.Cursor = cursor;
+    }
+
+    internal static class CheckBoxColorProvider
+    {
+        internal static Color fzx() => Color.Transparent;
+    }
+
+    internal static class SlotHolder530
+    {
+        internal static void jfj(FlatButtonAppearance appearance, Color color) => appearance.MouseOverBackColor = color;
+    }
+
+    internal static class SlotHolder532
+    {
+        internal static void jfn(FlatButtonAppearance appearance, Color color) => appearance.MouseDownBackColor = color;
+    }
+}
+
+namespace vBot
+{
+    /// <summary>A pet's character record in the reference data.</summary>
+    internal static class SlotHolder368
+    {
+        internal static vBot.Core.Client.ReferenceObjects.RefObjChar GetRefObj(vBot.Core.Objects.Cos.Cos cos) => cos == null ? null : vBot.Core.Game.ReferenceManager?.GetCharObj(cos.Id);
+    }
+}
+
+namespace vBot.Utils
+{
+    /// <summary>The game client's icons are not here: each object gets a blank placeholder icon.</summary>
+    internal static class SpriteUtils
+    {
+        internal static Image GetImage(vBot.Core.Client.ReferenceObjects.RefObjCommon record) => new Bitmap(32, 32);
     }
 }

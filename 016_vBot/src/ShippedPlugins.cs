@@ -1,3 +1,5 @@
+extern alias LogPart;
+
 using vBot.Core.Plugins;
 
 namespace vBot
@@ -11,6 +13,17 @@ namespace vBot
     {
         internal static void Create()
         {
+            Add(new LogPart::vBot.Log.LogPlugin());
+            Add(new vBot.xPacketTool.PacketToolPlugin());
+            Add(new vBot.Helper.HelperPlugin());
+            Add(new vBot.ActionsHub.NetworkHubPlugin());
+            Add(new vBot.Statistics.StatisticsPlugin());
+            Add(new vBot.Protection.ProtectionPlugin());
+            Add(new vBot.Notifications.NotificationPlugin());
+            Add(new vBot.Conditions.ConditionsPlugin());
+            Add(new Items.Views.ItemsPlugin());
+            Add(new vBot.Inventory.InventoryPlugin());
+            Add(new vBot.Quest.QuestPlugin());
         }
 
         private static void Add(IPlugin plugin) => PluginManager.Instance.Plugins[plugin.InternalName] = plugin;

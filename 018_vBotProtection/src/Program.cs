@@ -1,9 +1,6 @@
 using System.Runtime.CompilerServices;
 using vBot.Core.Plugins;
 using vBot.Protection.Components.Core;
-using vBot.Protection.Components.PlayerPickup;
-using vBot.Protection.Components.Room;
-using vBot.Protection.Components.Town;
 using vBot.Protection.Views;
 using System;
 using System.CodeDom.Compiler;
@@ -13,17 +10,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using vBot.Core;
 using vBot.Core.Client.ReferenceObjects;
-using vBot.Core.Common.FileFormat;
-using vBot.Core.Environment;
-using vBot.Core.Form;
 using vBot.Core.Network;
 using vBot.Core.Objects;
-using vBot.Core.UserControls;
 using vBot.Language;
 using vBot.Protection.Components.Core;
-using vBot.Protection.Components.LicenseNotifier;
-using vBot.Protection.Components.PlayerPickup;
-using vBot.Protection.Properties;
 
 namespace vBot.Protection
 {

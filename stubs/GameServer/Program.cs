@@ -15,7 +15,7 @@ using vBot.Core.Network.Protocol;
 
 namespace vBot.Stubs.GameServer;
 
-public static class Program
+public static partial class Program
 {
     private const string Identity = "Canary";
 
@@ -66,7 +66,7 @@ public static class Program
         public int AgentSessions;
     }
 
-    private sealed class Session
+    private sealed partial class Session
     {
         private readonly Shared _shared;
         private readonly NetBase _conn = new(false);
@@ -148,6 +148,9 @@ public static class Program
                 case Opcodes.GameReady when _uniqueId != 0:
                     Reply(Opcodes.CharacterSpawn, p => p.WriteUInt(_uniqueId));
                     break;
+                case MoveRequest when _uniqueId != 0:
+                    Move(packet);
+                    break;
                 case Opcodes.Logout:
                     Reply(Opcodes.LogoutResponse, p => p.WriteByte(1));
                     _conn.Disconnect();
@@ -199,10 +202,12 @@ public static class Program
                 p.WriteUInt(level * 100u);
                 p.WriteUInt(level * 50u);
                 p.WriteUInt(level * 50u);
-                p.WriteUShort(new vBot.Core.Objects.Region(168, 98).Id);
-                p.WriteSingle(name.Length * 10f);
+                // On the sample navigation map (region 168, 97 of data/SampleClient), by the name's length.
+                _position = new vBot.Core.Objects.Position(6336f + 170f + name.Length, 1070f, new vBot.Core.Objects.Region(168, 97));
+                p.WriteUShort(_position.Region.Id);
+                p.WriteSingle(_position.X);
+                p.WriteSingle(_position.Y);
                 p.WriteSingle(0f);
-                p.WriteSingle(level * 10f);
             });
         }
 

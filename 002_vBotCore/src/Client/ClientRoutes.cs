@@ -81,6 +81,9 @@ namespace vBot.Core.Client.ReferenceObjects
     internal static class Config
     {
         public static T Get<T>(string key, T defaultValue = default) => GlobalConfig.Get(key, defaultValue);
+
+        /// <summary>The chosen server profile.</summary>
+        public static ServerConfig CurrentServer => Kernel.ServerConfig;
     }
 }
 
@@ -99,20 +102,6 @@ namespace vBot.Core.Utilities
         public static class Extractor
         {
             public static Region RegionCodeX(ushort regionId) => new Region(regionId);
-        }
-    }
-}
-
-namespace vBot.Core.Objects
-{
-    public partial struct Position
-    {
-        public Position(Region region, float x, float y, float z)
-        {
-            Region = region;
-            X = x;
-            Y = y;
-            Z = z;
         }
     }
 }

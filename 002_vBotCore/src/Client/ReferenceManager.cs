@@ -55,6 +55,7 @@ public class ReferenceManager
     public RefSkill GetRefSkill(uint id) => Skills.TryGetValue(id, out var skill) ? skill : null;
     public RefSkillMastery GetRefSkillMastery(uint id) => Masteries.TryGetValue(id, out var mastery) ? mastery : null;
     public RefQuest GetRefQuest(uint id) => QuestData.TryGetValue(id, out var quest) ? quest : null;
+    public RefObjItem GetRefItem(uint id) => _items.TryGetValue(id, out var item) ? item : null;
     public RefObjItem GetRefItem(string codeName) => codeName != null && _itemsByCode.TryGetValue(codeName, out var item) ? item : null;
     public RefObjChar GetRefObjChar(string codeName) => codeName != null && _charactersByCode.TryGetValue(codeName, out var character) ? character : null;
     public RefObjChar GetCharObj(uint id) => RefObjCharacters.TryGetValue(id, out var character) ? character : null;
@@ -71,12 +72,17 @@ public class ReferenceManager
 
     public List<RefShopGood> GetShopGoods(RefShopGroup group) => _shopGoods.Where(g => group != null && string.Equals(g.RefShopGroupCodeName, group.CodeName, StringComparison.OrdinalIgnoreCase)).OrderBy(g => g.SlotIndex).ToList();
 
+    public IEnumerable<RefObjItem> GetRefItems() => _items.Values;
+    public IEnumerable<RefShopGroup> GetShopGroups() => _shopGroups.Values;
+
     public RefPackageItemScrap GetPackageItem(string codeName) => codeName != null && _packageItems.TryGetValue(codeName, out var package) ? package : null;
 
     /// <summary>
     /// One option per group (its lowest degree) for items of these type ids.
     /// </summary>
     public IEnumerable<RefMagicOpt> GetMagicOptions(byte typeId3, byte typeId4) => _magicOptions.Values.Where(o => o.TypeID3 == typeId3 && o.TypeID4 == typeId4).GroupBy(o => o.Group).Select(g => g.OrderBy(o => o.Level).First()).ToList();
+
+    public RefMagicOpt GetMagicOption(uint id) => _magicOptions.TryGetValue(id, out var option) ? option : null;
 
     public RefMagicOpt GetMagicOption(string group, byte degree) => _magicOptions.Values.FirstOrDefault(o => o.Group == group && o.Level == degree);
 
@@ -142,6 +148,7 @@ public class ReferenceManager
         Log.Notify($"Reference data loaded from {clientPath}: {manager._items.Count} items, {manager.RefObjCharacters.Count} characters, " +
                    $"{manager.Skills.Count} skills, {manager.Masteries.Count} masteries, {manager._shopGroups.Count} shops, {manager.QuestData.Count} quests, " +
                    $"{manager._teleports.Count} teleports, {RefRegionManager.Count} regions, {manager.DivisionInfo.Divisions.Count} divisions.");
+        Try("navmesh, navgraph", () => Navigation.NavigationData.Load(clientPath));
         return manager;
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using vBot.Controls;
 using vBot.Controls.UserFields.SmartFields;
 using vBot.Core.Client.Account;
@@ -11,8 +12,6 @@ using vBot.Core.Network.Handler.Agent.Action;
 using vBot.Core.Network.Handler.Agent.Job;
 using vBot.Core.Network.Handler.Agent.Party;
 using vBot.Core.Objects;
-using vBot.Core.Session;
-using vBot.Core.Settings;
 
 namespace vBot.Core.Components;
 

@@ -3,11 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using vBot.Core.Components.Command;
+using ICommandExecutor = vBot.Core.Components.Command.ICommandExecutor;
 
 namespace vBot.Core.Components
 {
     public static class CommandManager
     {
+        private static void AddLog(string message) => Log.Debug(message);
+        private static void AddErrorLog(string message) => Log.Error(message);
+
         private static Dictionary<string, ICommandExecutor>? _commands = null;
         private static bool _isInitialized = false;
         public static void Initialize()
@@ -18,7 +22,7 @@ namespace vBot.Core.Components
                 return;
             }
 
-            _commands = new Dictionary<string, ICommandExecutor>(10);
+            _commands = new Dictionary<string, ICommandExecutor>(10, StringComparer.OrdinalIgnoreCase);
 
             var type = typeof(ICommandExecutor);
             
@@ -48,13 +52,13 @@ namespace vBot.Core.Components
                 var commandType = commandTypes[i];
                 var commandInstance = (ICommandExecutor)Activator.CreateInstance(commandType)!;
 
-                if (_commands.ContainsKey(commandInstance.Name))
+                if (_commands.ContainsKey(commandInstance.CommandName))
                 {
-                    AddLog($"[CommandManager] Couldn't add command \"{commandInstance.Name}\": {commandType} uses a name that already exists!");
+                    AddLog($"[CommandManager] Couldn't add command \"{commandInstance.CommandName}\": {commandType} uses a name that already exists!");
                     continue;
                 }
 
-                _commands.Add(commandInstance.Name, commandInstance);
+                _commands.Add(commandInstance.CommandName, commandInstance);
             }
 
             _isInitialized = true;
@@ -146,7 +150,7 @@ namespace vBot.Core.Components
                     {
                         if (!string.IsNullOrEmpty(kvp.Key))
                         {
-                            string description = kvp.Value.Description ?? "No description available";
+                            string description = kvp.Value.CommandDescription ?? "No description available";
                             descriptions.Add(kvp.Key, description);
                         }
                     }

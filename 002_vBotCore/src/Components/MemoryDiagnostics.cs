@@ -27,7 +27,7 @@ public static class MemoryDiagnostics
     private const int GuardCheckIntervalMs = 30_000;
 
     // GDI resource count (not exposed by Process API) — used to detect bitmap/GDI handle leaks
-    [DllImport("gdi32.dll")]
+    [DllImport("user32.dll")]
     private static extern int GetGuiResources(IntPtr hProcess, int uiFlags);
 
     /// <summary>Only enabled when vBotConfig.DiagnosticsMemory is true.</summary>

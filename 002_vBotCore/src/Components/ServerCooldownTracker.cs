@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 namespace vBot.Core.Components;
 
@@ -31,13 +32,13 @@ public static class ServerCooldownTracker
         // cleared.
         if (remainingMs <= 0) return;
         // Stored as an absolute TickCount64 deadline, e.g. tick 10,000 plus 1,500 ms gives 11,500.
-        lock (_lock) _skillCooldownUntil[skillId] = Environment.TickCount64 + remainingMs;
+        lock (_lock) _skillCooldownUntil[skillId] = (Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000)) + remainingMs;
     }
 
     public static void SetItemCooldown(uint itemId, int remainingMs)
     {
         if (remainingMs <= 0) return;
-        lock (_lock) _itemCooldownUntil[itemId] = Environment.TickCount64 + remainingMs;
+        lock (_lock) _itemCooldownUntil[itemId] = (Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000)) + remainingMs;
     }
 
     public static bool IsSkillOnCooldown(uint skillId, out int remainingMs)
@@ -52,7 +53,7 @@ public static class ServerCooldownTracker
         {
             remainingMs = 0;
             if (!map.TryGetValue(id, out var until)) return false;
-            var rem = until - Environment.TickCount64;
+            var rem = until - (Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000));
             // Expired entries are removed here on read, which is why lookups also take the lock.
             if (rem <= 0) { map.Remove(id); return false; }
             // Clamped so a very distant deadline cannot overflow the int out value.

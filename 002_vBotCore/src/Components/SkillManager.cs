@@ -100,7 +100,7 @@ namespace vBot.Core.Components
             if ((byte)entity.State.HitState == 8)
             {
                 trace = "hwan-boss";
-                skillInfo = SkillConfig[rarity].FirstOrDefault(p => !p.IsBasicAttack && p.GetReferenceSkill().Params.Contains(25697));
+                skillInfo = SkillConfig[rarity].FirstOrDefault(p => !p.IsBasicAttack && p.GetReferenceSkill().Params.Contains("25697"));
             }
             else
             {
@@ -155,7 +155,7 @@ namespace vBot.Core.Components
                         }
 
                         ChatManager.AddChatMessage(
-                            $"SKILL ORDER: slot={currentSlot}, next={_skillOrderIndex}, selected={skillInfo.GetName()}");
+                            $"SKILL ORDER: slot={currentSlot}, next={_skillOrderIndex}, selected={skillInfo?.GetName()}");
                     }
                 }
                 else
@@ -218,7 +218,7 @@ namespace vBot.Core.Components
             }
 
             ChatManager.AddChatMessage(
-                $"Skill target selected ({trace}): {skillInfo.GetName()}");
+                $"Skill target selected ({trace}): {skillInfo?.GetName()}");
             return skillInfo;
         }
 

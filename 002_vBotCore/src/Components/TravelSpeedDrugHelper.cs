@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using vBot.Core.Events;
 using vBot.Core.Extensions.ScriptSystem;
-using vBot.Core.Game;
 using vBot.Core.Helpers.RenrivoHelpers;
 using vBot.Core.Objects;
 

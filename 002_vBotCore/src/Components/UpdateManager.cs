@@ -50,8 +50,8 @@ namespace vBot.Core.Components
             _httpClient.Timeout = TimeSpan.FromMinutes(10);
         }
 
-        public string ReplacerPath => Path.Combine(_basePath, "QuamemexReplacer.exe");
-        private string LegacyReplacerPath => Path.Combine(_basePath, "libs", "QuamemexReplacer.exe");
+        public string ReplacerPath => Path.Combine(_basePath, "vBot.Replacer.exe");
+        private string LegacyReplacerPath => Path.Combine(_basePath, "libs", "vBot.Replacer.exe");
 
         public bool IsReplacerAvailable =>
             !string.IsNullOrWhiteSpace(ReplacerPath) && File.Exists(ReplacerPath) ||
@@ -178,7 +178,7 @@ namespace vBot.Core.Components
                 string packagePath;
 
                 // Check if this is a local path update (copy from local folder)
-                if (!string.IsNullOrEmpty(manifest.CoreUrl))
+                if (_config.Mode == UpdateMode.Local)
                 {
                     packagePath = await CopyLocalPackageAsync(manifest, tempFolder);
                     if (string.IsNullOrEmpty(packagePath))
@@ -497,22 +497,25 @@ namespace vBot.Core.Components
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden
             };
-            psi.ArgumentList.Add(Environment.ProcessId.ToString());
-            psi.ArgumentList.Add(packagePath);
-            psi.ArgumentList.Add(_basePath);
-            psi.ArgumentList.Add(appExecutable);
+            var arguments = new System.Collections.Generic.List<string>();
+            arguments.Add(Environment.ProcessId.ToString());
+            arguments.Add(packagePath);
+            arguments.Add(_basePath);
+            arguments.Add(appExecutable);
 
             if (requestAtomicSwap)
             {
-                psi.ArgumentList.Add("--atomic");
+                arguments.Add("--atomic");
             }
 
             if (!string.IsNullOrWhiteSpace(manifestPath) && File.Exists(manifestPath))
             {
-                psi.ArgumentList.Add("--manifest");
-                psi.ArgumentList.Add(manifestPath);
+                arguments.Add("--manifest");
+                arguments.Add(manifestPath);
             }
 
+            // net48 has no ArgumentList: each argument is quoted (a trailing backslash doubled).
+            psi.Arguments = string.Join(" ", arguments.Select(a => "\"" + (a.EndsWith("\\") ? a + "\\" : a) + "\""));
             Process.Start(psi);
         }
 

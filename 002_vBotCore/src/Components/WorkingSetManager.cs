@@ -1,7 +1,6 @@
 using System;
 using System.Runtime;
 using System.Runtime.InteropServices;
-using vBot.Core.Debugger;
 using vBot.Core.Objects;
 using vBot.NavMeshApi.Mathematics;
 

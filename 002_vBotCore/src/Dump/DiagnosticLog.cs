@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Timer = System.Threading.Timer;
 
 namespace vBot.Core.Dump
 {
@@ -38,7 +39,7 @@ namespace vBot.Core.Dump
 
         public static void Write(LogLevel level, string message, LogCategory category)
         {
-            if (!App.Debug) return;
+            if (!Enabled) return;
             // While 50000 lines are waiting, new lines are dropped until the next flush drains the
             // queue.
             if (_pending.Count >= MaxPendingEntries) return;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Timer = System.Threading.Timer;
 
 namespace vBot.Core.Dump;
 
@@ -194,7 +195,8 @@ public static class DumpWriter
 
         var candidates = new[]
         {
-            Path.GetDirectoryName(Process.GetCurrentProcess().MainModule?.FileName ?? string.Empty),
+            // Under mono the main module is the runtime itself, not the program.
+            Type.GetType("Mono.Runtime") != null ? null : Path.GetDirectoryName(Process.GetCurrentProcess().MainModule?.FileName ?? string.Empty),
             AppDomain.CurrentDomain.BaseDirectory,
             Assembly.GetExecutingAssembly().Location,
         };

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using vBot.Core.Environments;
 using vBot.Core.Extensions;
-using vBot.Core.GameData;
 using vBot.Core.Logging;
 using vBot.Core.Network;
 using vBot.Core.Objects;

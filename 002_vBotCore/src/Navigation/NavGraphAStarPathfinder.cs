@@ -6,13 +6,9 @@ using System.Text;
 using System.Threading;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Objects;
-using vBot.Core.Structs;
 using vBot.NavMeshApi;
 using vBot.NavMeshApi.Dungeon;
 using vBot.NavMeshApi.Edges;
-using vBot.NavMeshApi.Services;
-using vBot.NavMeshApi.RuntimeSegmentPlanner;
-using vBot.NavMeshApi.Lines;
 using vBot.NavMeshApi.Mathematics;
 using vBot.NavMeshApi.NavGraph;
 
@@ -21,7 +17,7 @@ namespace vBot.Core.Navigation;
 /// <summary>
 /// A* pathfinding on NavGraph for safe, object-avoiding movement.
 /// </summary>
-public sealed class NavGraphAStarPathfinder
+public sealed partial class NavGraphAStarPathfinder
 {
     private const int MaxIterations = 3000000;
     private const float CharacterRadius = 10f;
@@ -500,7 +496,7 @@ public sealed class NavGraphAStarPathfinder
             }
 
             var byNode = new int[nodeCount];
-            Array.Fill(byNode, -1);
+            for (int f = 0; f < nodeCount; f++) byNode[f] = -1;
             var queue = new Queue<int>(128);
             int component = 0;
 
@@ -577,7 +573,7 @@ public sealed class NavGraphAStarPathfinder
                 }
 
                 var position = teleport.Position;
-                var teleportTransform = NavMeshTransform.FromKey(TransformKey.FromRegionId(position.Region.Id), new System.Numerics.Vector3(position.X, position.Y, position.Z));
+                var teleportTransform = NavMeshTransform.FromKey(TransformKey.FromRegionId(position.Region.Id), new System.Numerics.Vector3(position.XOffset, position.ZOffset, position.YOffset));
                 // A teleport with no closest graph node gets no anchor, and any link touching it
                 // is dropped below.
                 if (TryFindReachableAnchorNode(graph, teleportTransform, out var anchorNodeId))

@@ -19,4 +19,7 @@ internal static class TypeForm
 internal static class Lang
 {
     public static string GetString(string key) => Language.GetString(key);
+
+    /// <summary>The text of key in the section; the fallback when the table has none.</summary>
+    public static string GetString(string key, string section, string fallback) => Language.GetString(key) ?? fallback;
 }

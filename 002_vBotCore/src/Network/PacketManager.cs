@@ -65,6 +65,7 @@ public static class PacketManager
     /// </summary>
     internal static Packet? HandlePacket(Packet packet, PacketDestination destination)
     {
+        PacketEvents.Raise(destination == PacketDestination.Server ? "ClientPacket" : "ServerPacket", packet);
         IPacketHook[] hooks;
         lock (_hooks) hooks = _hooks.Where(h => h.Opcode == packet.Opcode && h.Destination == destination).ToArray();
         foreach (var hook in hooks)

@@ -24,6 +24,9 @@ public struct Region
     /// </summary>
     public bool IsDungeon => (Id & 0x8000) != 0;
 
+    /// <summary>The dungeon's number (the id without the dungeon bit); 0 outside dungeons.</summary>
+    public int CaveId => IsDungeon ? Id & 0x7FFF : 0;
+
     public Region(ushort id)
     {
         Id = id;

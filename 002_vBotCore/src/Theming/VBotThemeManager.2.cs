@@ -9,6 +9,19 @@ namespace vBot.Core.Theming
                 ApplyIfDark(form);
         }
 
+        /// <summary>Themes a control in the configured mode (another name of ApplyIfDark).</summary>
+        public static void ApplyTheme(Control control) => ApplyIfDark(control);
+
+        /// <summary>Themes a control that follows the theme (another name of ApplyIfDark).</summary>
+        public static void Register(Control control) => ApplyIfDark(control);
+
+        public static void Apply(Control control) => ApplyIfDark(control);
+
+        /// <summary>Form background and control text colour in the configured mode.</summary>
+        public static Color FormBack => IsDarkMode ? CurrentPalette.WindowBackground : SystemColors.Control;
+
+        public static Color ControlFore => IsDarkMode ? CurrentPalette.PrimaryText : SystemColors.ControlText;
+
         private static void ApplyDarkDataGridView(DataGridView grid, VBotThemePalette theme)
         {
             grid.BackgroundColor = theme.PanelBackground;

@@ -35,4 +35,6 @@ public sealed class VBotThemePalette
     public Color GlassAccent { get => Accent; init => Accent = value; }
     public bool IsDarkTheme { get => IsDark; init => IsDark = value; }
     public Color ForeColor => Foreground;
+    public Color BackColor => Background;
+    public Color TextSecondary => MutedForeground;
 }

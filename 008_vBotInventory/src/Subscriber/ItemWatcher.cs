@@ -51,7 +51,7 @@ namespace vBot.Inventory.Subscriber
                         Log.Write(LogCategory.Resupply, ResManItem.ResupplyItem(itemInv.RefItem.GetName(false)));
                         if (!DialogExtension.ResupplyItem(itemInv, 50))
                         {
-                            _resupplyCache.Add(itemInv.RefItem.CodeName);
+                            _resupplyCache.Add(item);
                             Ui.Ui.LogSetButtons.LogForm(ResManItem.ResupplyItemBought(itemInv.RefItem.GetName(false)));
                         }
                     }

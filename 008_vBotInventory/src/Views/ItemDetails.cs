@@ -39,6 +39,7 @@ namespace vBot.Inventory.Views
         private readonly List<MagicOptionInfo> _magicOptions;
         private readonly List<BindingOption> _bindingOptions;
         private readonly ushort _socketAwakening;
+        private readonly uint _durability;
         private readonly InventoryItemState _state;
         private readonly byte _refObjCommonService;
         private readonly uint _refObjCommonID;
@@ -97,6 +98,7 @@ namespace vBot.Inventory.Views
             _magicOptions = item.MagicOptions;
             _bindingOptions = item.BindingOptions;
             _socketAwakening = item.SocketAwakening;
+            _durability = item.Durability;
             _state = item.State;
 
             _refObjCommonTypeID1 = item.RefItem.TypeID1;
@@ -120,11 +122,11 @@ namespace vBot.Inventory.Views
             _refObjCommonReqLevel3 = item.RefItem.ReqLevel3;
             _refObjCommonReqLevelType4 = item.RefItem.ReqLevelType4;
             _refObjCommonReqLevel4 = item.RefItem.ReqLevel4;
-            _refObjCommonSpeed1 = item.RefItem.Speed1;
-            _refObjCommonSpeed2 = item.RefItem.Speed2;
+            _refObjCommonSpeed1 = (short)item.RefItem.Speed1;
+            _refObjCommonSpeed2 = (short)item.RefItem.Speed2;
             _refObjCommonAssocFileIcon = item.RefItem.AssocFileIcon;
             _image = item.RefItem.GetIcon();
-            _refObjCommonIsOldAccessory = item.IsOldAccessory;
+            _refObjCommonIsOldAccessory = item.RentInfo != null;
 
             if (item.RentInfo != null)
             {
@@ -454,11 +456,11 @@ namespace vBot.Inventory.Views
         }
 
         [Category("InventoryItem")]
-        public ushort Durability
+        public uint Durability
         {
             get
             {
-                return _socketAwakening;
+                return _durability;
             }
         }
 

@@ -107,7 +107,9 @@ namespace vBot.Scripting.API
         /// </summary>
         public static List<SkillInfoData> GetAvailableBuffs()
         {
-            return Skills.GetBuffSkills();
+            // The player's skills that are neither passive nor attacks.
+            return (Game.Player?.Skills?.KnownSkills ?? new List<SkillInfo>())
+                .Where(s => !s.IsPassive && !s.IsAttack).Select(s => new SkillInfoData(s)).ToList();
         }
 
         /// <summary>

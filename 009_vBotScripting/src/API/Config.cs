@@ -497,7 +497,7 @@ namespace vBot.Scripting.API
         /// <summary>CTF (Capture The Flag) 区域。</summary>
         public static bool IsCTFRegion(ushort regionId)
         {
-            return RefRegionManager.GetRegionType(regionId) == RefRegionManager.RegionType.CTF;
+            return RefRegionManager.GetRegionType(regionId) == RefRegionManager.RegionType.CapturetheFlag;
         }
 
         /// <summary>Event 地图区域。</summary>

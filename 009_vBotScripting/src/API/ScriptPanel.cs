@@ -263,6 +263,13 @@ public class ScriptPanel : IDisposable
         }
     }
 
+    /// <summary>
+    /// The panels holding the most controls made through their Create* methods, largest first, as
+    /// (title, count).
+    /// </summary>
+    public static IEnumerable<Tuple<string, int>> GetTopControlCounts(int top) =>
+        GUI.GetAllPanels().Select(p => Tuple.Create(p.Title, p._controls.Count)).OrderByDescending(t => t.Item2).Take(top);
+
     #region Helpers
 
     /// <summary>

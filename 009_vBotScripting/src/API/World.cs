@@ -1,6 +1,5 @@
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Components;
-using vBot.Core.Game;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
 

@@ -15,6 +15,15 @@ namespace vBot.CustomPlugins
         /// PostMessage drops every message until a derived panel assigns this box.
         /// </summary>
         protected TextBox MessageBox;
+
+        /// <summary>Panels sit in tabs and show no icon; kept for the panels' designer code.</summary>
+        protected bool ShowIcon { get; set; }
+
+        protected static void Log(string message) => LogHub.RaiseLogMessage(message);
+
+        protected static void LogError(string message) => LogHub.LogError(message);
+
+        protected TextBox CreateInputBox() => CreateTextBox();
         protected BasePluginPanel()
         {
             InitializeTheme();

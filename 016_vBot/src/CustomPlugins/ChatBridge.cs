@@ -41,7 +41,7 @@ namespace vBot.CustomPlugins
 
             try
             {
-                ChatManager.Unsubscribe("vBotLogIncomingChatMessage", new Action<string, string, ChatType>(HandleChatMessage));
+                ChatManager.Unsubscribe("pluginExtension", new Action<string, string, ChatType>(HandleChatMessage));
                 
                 LogHub.RaiseLogMessage("Console filtering for custom plugins disabled");
                 _isFilteringEnabled = false;
@@ -117,7 +117,7 @@ namespace vBot.CustomPlugins
             {
                 // Names match regardless of case. A missing key yields an empty list, and a read
                 // error also returns false, so both cases deny everyone.
-                return GlobalConfig.Get<string[]>("ChatBridge.AllowedNames", new string[0])
+                return GlobalConfig.GetArray<string>("ChatBridge.AllowedNames")
                     .Any(name => string.Equals(name, sender, StringComparison.OrdinalIgnoreCase));
             }
             catch (Exception ex)

@@ -392,7 +392,7 @@ namespace vBot.CustomPlugins
             try
             {
                 // Load players from JSON config
-                string[] ignoredPlayers = GlobalConfig.Get<string[]>("vBot.ChatControlPanel.ChatActivityMonitor", new string[0]);
+                string[] ignoredPlayers = GlobalConfig.GetArray<string>("vBot.ChatControlPanel.ChatActivityMonitor");
                 
                 // The list is cleared first, so a reload replaces the entries instead of appending
                 // to them.

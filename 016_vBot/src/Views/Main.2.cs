@@ -46,6 +46,13 @@ public partial class Main : Form
             if (simplePluginKeys.Contains(plugin.Value.InternalName))
                 continue;
 
+            // The log plug-in is the window's log, docked under the tabs.
+            if (DelegateCache.Instance2.IsLogPlugin(plugin.Value))
+            {
+                ShowLogView(plugin.Value);
+                continue;
+            }
+
             ToolStripMenuItem item = new ToolStripMenuItem(Translator.GetPluginTitle(plugin.Value, null))
             {
                 Enabled = !plugin.Value.RequireIngame
@@ -61,6 +68,20 @@ public partial class Main : Form
         ResumeLayout(false);
         PerformLayout();
         AppLogger.Debug("Plugin menu rebuilt.");
+    }
+
+    private void ShowLogView(IPlugin plugin)
+    {
+        plugin.Initialize();
+        var view = plugin.View;
+        if (Controls.Contains(view))
+            return;
+        view.Dock = DockStyle.Bottom;
+        view.Height = 150;
+        Controls.Add(view);
+        // After the tabs (which fill what is left), before the status strip and menu.
+        Controls.SetChildIndex(view, Controls.GetChildIndex(MainTabs2) + 1);
+        BotMenuItem.DropDownItems.Add(new ToolStripMenuItem("Clear log", null, DelegateCache.Instance2.OnClearLogsClicked));
     }
 
     private Control FindOrCreatePluginControl(IPlugin e)

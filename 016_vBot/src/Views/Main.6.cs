@@ -195,6 +195,14 @@ namespace vBot.Views
             }
 
             Logger.WriteInfo(Strings.Main_Main_Load_Loading_custom_plugins);
+            LoadPluginPanels();
+            // The user's scripts (the Custom Plugins folder) and their view, as a tab.
+            vBot.Scripting.ScriptHost.Initialize();
+            vBot.Scripting.API.GUI.Initialize(this);
+            TabPage customPlugins = GetOrCreateTabPage(MainTabs2, "CustomPlugins", "Custom Plugins");
+            vBot.CustomPlugins.Views.Main.Instance.Dock = DockStyle.Fill;
+            customPlugins.Controls.Add(vBot.CustomPlugins.Views.Main.Instance);
+            vBot.Scripting.ScriptHost.LoadAllScripts();
             ApplySettings();
             RefreshStatus();
             _ = Task.Run(DelegateCache.Instance2.RunPostStartupTrimAsync);

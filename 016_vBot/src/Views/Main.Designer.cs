@@ -11,6 +11,7 @@ namespace vBot.Views
         private ToolStripMenuItem BotMenuItem;
         private ToolStripMenuItem ContextItemOne;
         private ToolStripMenuItem OptionsMenuItemTwo;
+        private ToolStripMenuItem AboutMenuItem;
         private TabControl MainTabs2;
         private TabPage GeneralTab;
         private TabPage BotTab;
@@ -47,6 +48,7 @@ namespace vBot.Views
             BotMenuItem = new ToolStripMenuItem("Bot");
             ContextItemOne = new ToolStripMenuItem("Botbases") { Enabled = false };
             OptionsMenuItemTwo = new ToolStripMenuItem("Plugins");
+            AboutMenuItem = new ToolStripMenuItem("About");
             MainTabs2 = new TabControl();
             GeneralTab = new TabPage("General") { Name = "vBot.General" };
             BotTab = new TabPage("Bot") { Name = "vBot.Bot" };
@@ -72,7 +74,7 @@ namespace vBot.Views
 
             SuspendLayout();
             BotMenuItem.DropDownItems.Add(ContextItemOne);
-            menuStrip.Items.AddRange(new ToolStripItem[] { BotMenuItem, OptionsMenuItemTwo });
+            menuStrip.Items.AddRange(new ToolStripItem[] { BotMenuItem, OptionsMenuItemTwo, AboutMenuItem });
 
             LoginGroup.Controls.AddRange(new Control[] { FirstBox, SecondBox, EnableCheck, ActionButton, ClickLabel, MessageLabel });
             PreferencesGroup.Controls.AddRange(new Control[] { CharacterComboBox, ProfileComboBox, ToggleButton, titleLabel });
@@ -95,7 +97,11 @@ namespace vBot.Views
             Text = "vBot";
             StartPosition = FormStartPosition.CenterScreen;
             Load += Main_Load;
+            AboutMenuItem.Click += (_, _) => { using var about = new AboutDialog(); about.ShowDialog(this); };
             ActionButton.Click += async (_, _) => await LoginAsync();
+            // Start runs the botbase chosen in the Botbases menu ("vBot.BotName"); Stop ends it.
+            PrimaryButton.Click += (_, _) => { var botbase = PluginRegistry.Get(BotContext.Get()).Values.FirstOrDefault(DelegateCache.Instance2.MatchesBotName); if (botbase == null) return; vBot.Core.Kernel.Bot.SetBotbase(botbase); vBot.Core.Kernel.Bot.Start(); SecondaryButton.Enabled = true; };
+            SecondaryButton.Click += (_, _) => vBot.Core.Kernel.Bot.Stop();
             SecondBox.KeyDown += async (_, e) => { if (e.KeyCode == Keys.Enter) await LoginAsync(); };
             ResumeLayout(false);
             PerformLayout();

@@ -274,6 +274,27 @@ namespace vBot.Views
             return newTabControl;
         }
 
+        /// <summary>The plug-in strip's pages: the plug-ins tab and the custom plug-in panels.</summary>
+        private void LoadPluginPanels()
+        {
+            TabControl strip = GetOrCreateMainTabControl();
+            TabPage page = GetOrCreateTabPage(strip, "Plugins", EasyTranslation.GetText("tabPlugins", "Main", "Plugins"));
+            if (page.Controls.Count == 0)
+                page.Controls.Add(new vBot.Views.Tabs.PluginsTab());
+            vBot.CustomPlugins.CustomPluginManager.Load(strip);
+
+            // The pet panels: growth pet and fellow pet, filled when the character loads.
+            TabPage pets = GetOrCreateTabPage(strip, "Pets", EasyTranslation.GetText("tabPets", "Main", "Pets"));
+            if (pets.Controls.Count == 0)
+            {
+                var petPanels = new vBot.Views.Controls.CosControlBase[] { new vBot.Views.Controls.Cos.CostumeSkillPanel(), new vBot.Views.Controls.Cos.CostumeVitalsPanel() };
+                var flow = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+                flow.Controls.AddRange(petPanels);
+                pets.Controls.Add(flow);
+                EventManager.SubscribeEvent("OnLoadCharacter", new Action(() => Array.ForEach(petPanels, panel => panel.Initialize())));
+            }
+        }
+
         private static TabPage GetOrCreateTabPage(TabControl tabControl, string findText, string name)
         {
             IEnumerable<TabPage> pages = tabControl.TabPages.Cast<TabPage>();

@@ -41,11 +41,11 @@ namespace vBot.Protection.Views
                 return;
             }
 
-            // Only entries with Service 1 and code name "MOB" (any case) are kept, minus
+            // Only entries with Service 1 and a code name starting "MOB" (any case) are kept, minus
             // unattackable and clone entries. They are sorted by display name.
             _available = refManager.RefObjCharacters.Values
                 .Where(x => x.Service == 1
-                         && string.Equals(x.CodeName, "MOB", StringComparison.OrdinalIgnoreCase)
+                         && x.CodeName.StartsWith("MOB", StringComparison.OrdinalIgnoreCase)
                          && !x.IsUnattackableBionic()
                          && !x.IsClone())
                 .OrderBy(x => x.GetRealName(false))

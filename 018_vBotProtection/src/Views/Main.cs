@@ -17,49 +17,49 @@ public partial class Main : DoubleBufferedControl
     {
         foreach (System.Windows.Forms.CheckBox checkBox in this.GeneralGroup.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
         }
 
         foreach (System.Windows.Forms.TextBox textBox in this.GeneralGroup.Controls.OfType<System.Windows.Forms.TextBox>())
         {
-            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(33712)}{textBox.Tag}", textBox.Text);
+            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(48291)}{textBox.Tag}", textBox.Text);
         }
 
         foreach (System.Windows.Forms.CheckBox checkBox in this.GroupBuff.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
         }
 
         foreach (System.Windows.Forms.CheckBox checkBox in this.GroupGeneral.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
         }
 
         foreach (System.Windows.Forms.TextBox textBox in this.GroupGeneral.Controls.OfType<System.Windows.Forms.TextBox>())
         {
-            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(33712)}{textBox.Tag}", textBox.Text);
+            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(48291)}{textBox.Tag}", textBox.Text);
         }
 
         foreach (System.Windows.Forms.CheckBox checkBox in this.ChestGroup.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
         }
 
         foreach (System.Windows.Forms.TextBox textBox in this.ChestGroup.Controls.OfType<System.Windows.Forms.TextBox>())
         {
-            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(33712)}{textBox.Tag}", textBox.Text);
+            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(48291)}{textBox.Tag}", textBox.Text);
         }
 
         if (this.ExpiryGroup is not null)
         {
             foreach (System.Windows.Forms.CheckBox checkBox in this.ExpiryGroup.Controls.OfType<System.Windows.Forms.CheckBox>())
             {
-                checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+                checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
             }
 
             foreach (System.Windows.Forms.TextBox textBox in this.ExpiryGroup.Controls.OfType<System.Windows.Forms.TextBox>())
             {
-                textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(33712)}{textBox.Tag}", textBox.Text);
+                textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(48291)}{textBox.Tag}", textBox.Text);
             }
 
             // The stored value is parsed as a span, and the picker shows now plus that span. For
@@ -74,39 +74,39 @@ public partial class Main : DoubleBufferedControl
 
         foreach (System.Windows.Forms.CheckBox checkBox in this.GroupPotion.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
         }
 
         foreach (System.Windows.Forms.TextBox textBox in this.GroupPotion.Controls.OfType<System.Windows.Forms.TextBox>())
         {
-            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(33712)}{textBox.Tag}", textBox.Text);
+            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(48291)}{textBox.Tag}", textBox.Text);
         }
 
         // This group is read under its own prefix, not the one shared by the other groups, so its
         // Tags only need to be unique within that prefix.
         foreach (System.Windows.Forms.CheckBox checkBox in this.GroupFilter.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33662)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48363)}{checkBox.Tag}", checkBox.Checked);
         }
 
         foreach (System.Windows.Forms.TextBox textBox in this.GroupFilter.Controls.OfType<System.Windows.Forms.TextBox>())
         {
-            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(33662)}{textBox.Tag}", textBox.Text);
+            textBox.Text = PlayerConfig.Get<string>($"{LocalText.bnn(48363)}{textBox.Tag}", textBox.Text);
         }
 
         foreach (System.Windows.Forms.CheckBox checkBox in this.GroupFooter.Controls.OfType<System.Windows.Forms.CheckBox>())
         {
-            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{checkBox.Tag}", checkBox.Checked);
+            checkBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{checkBox.Tag}", checkBox.Checked);
         }
 
         if (this.CheckSkillOption is not null)
         {
-            this.CheckSkillOption.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33712)}{this.CheckSkillOption.Tag}", this.CheckSkillOption.Checked);
+            this.CheckSkillOption.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48291)}{this.CheckSkillOption.Tag}", this.CheckSkillOption.Checked);
         }
 
         // The rarities come back as a list split on a single separator character. An empty list
         // leaves every filter box below unchecked.
-        List<MonsterRarity> monsters = PlayerConfig.GetEnums<MonsterRarity>(LocalText.bnn(33618), (char)ConstantProvider.bnu(45)).ToList();
+        List<MonsterRarity> monsters = PlayerConfig.GetEnums<MonsterRarity>(LocalText.bnn(48378), (char)ConstantProvider.bnu(45)).ToList();
 
         this.CheckFilterThree.Checked = monsters.Contains((MonsterRarity)ConstantProvider.bnu(3));
         this.CheckFilterFour.Checked = monsters.Contains((MonsterRarity)ConstantProvider.bnu(0));
@@ -120,7 +120,7 @@ public partial class Main : DoubleBufferedControl
         this.BossBox.Checked = monsters.Contains((MonsterRarity)ConstantProvider.bnu(18));
         this.CheckFilterEleven.Checked = monsters.Contains((MonsterRarity)ConstantProvider.bnu(47));
         this.CheckFilterTwelve.Checked = monsters.Contains((MonsterRarity)ConstantProvider.bnu(48));
-        this.AutoLootBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(33662)}{this.AutoLootBox.Tag}", this.AutoLootBox.Checked);
+        this.AutoLootBox.Checked = PlayerConfig.Get<bool>($"{LocalText.bnn(48363)}{this.AutoLootBox.Tag}", this.AutoLootBox.Checked);
         this.AutoRepeatBox.Checked = ConstantProvider.bnu(0) != 0;
 
         MessageSender.clm(this, LocalText.bnn(33972));

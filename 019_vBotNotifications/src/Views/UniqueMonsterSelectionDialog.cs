@@ -146,7 +146,7 @@ namespace vBot.Notifications.Views
             _catalogListBox.ItemCheck += OnCatalogItemCheck;
 
             var catalogBottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 34 };
-            _selectAllButton = new Button { Text = "Clear All", Size = new Size(110, 26), Location = new Point(0, 8) };
+            _selectAllButton = new Button { Text = "Select All", Size = new Size(110, 26), Location = new Point(0, 8) };
             _selectAllButton.Click += OnSelectAllClick;
             catalogBottomPanel.Controls.Add(_selectAllButton);
 
@@ -172,9 +172,9 @@ namespace vBot.Notifications.Views
             };
 
             var watchedBottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 34 };
-            var removeSelectedButton = new Button { Text = "Add from catalog", Size = new Size(120, 26), Location = new Point(0, 8) };
+            var removeSelectedButton = new Button { Text = "Remove", Size = new Size(120, 26), Location = new Point(0, 8) };
             removeSelectedButton.Click += OnRemoveSelectedClick;
-            var clearButton = new Button { Text = "Remove", Size = new Size(90, 26), Location = new Point(128, 8) };
+            var clearButton = new Button { Text = "Clear All", Size = new Size(90, 26), Location = new Point(128, 8) };
             clearButton.Click += OnClearClick;
             watchedBottomPanel.Controls.AddRange(new Control[] { removeSelectedButton, clearButton });
 

@@ -104,8 +104,9 @@ namespace vBot.Log.Views
                         // 370 removed, leaving 250.
                         var linesToRemove = loggedLineCount - MaxLines + LinesRemovedAtOnce;
                         var charCount = 0;
+                        // The control keeps each line break as a single '\n'.
                         for (var i = 0; i < linesToRemove && i < lines.Length; i++)
-                            charCount += lines[i].Length + Environment.NewLine.Length;
+                            charCount += lines[i].Length + 1;
 
                         // Read-only is lifted only around the edit and restored afterwards, so the
                         // user still cannot type into the log.
@@ -243,7 +244,7 @@ namespace vBot.Log.Views
             var typeName = level == LogLevel.Warning ? "WARNING" :
                 level == LogLevel.Error ? "ERROR" : "INFO";
 
-            var line = $"[{DateTime.Now:HH:mm:ss}] [{typeName}] {text}";
+            var line = $"[{DateTime.Now:HH:mm:ss}] [{typeName}] {text}{Environment.NewLine}";
             _pendingLines.Enqueue(line);
 
             if (!LogSettings.SaveToFile)
@@ -251,7 +252,7 @@ namespace vBot.Log.Views
 
             // There is one file per local character. A blank name is written as "Unknown", and
             // invalid file-name characters become '_'.
-            var player = Player.Local;
+            var player = Game.Player;
             var name = player?.Name;
 
             if (string.IsNullOrWhiteSpace(name))

@@ -12,6 +12,9 @@ namespace vBot.Quest.Data
         /// Defaults to an empty list, so a parameterless area has zero waypoints rather than null.
         /// </summary>
         public List<Waypoint> Waypoints { get; set; } = new List<Waypoint>();
+        public string Name => Title;
+        /// <summary>The code name of the area's NPC.</summary>
+        public string NpcCode => Label;
         #endregion
 
         #region Constructors

@@ -30,6 +30,19 @@ namespace vBot.Quest.Data
         public List<string> Aliases { get; set; }
         public string Notes { get; set; }
         public bool IsHidden { get; set; }
+        public string Type { get; set; }
+        public string Category { get; set; }
+        public int RepeatCount { get; set; }
+        public int DurationMin { get; set; }
+        public int DurationMax { get; set; }
+        #endregion
+
+        #region Other names
+
+        public string Title => Name;
+        public int Level => MinLevel;
+        public List<QuestObjective> RequiredQuestItems => Steps;
+        public bool IsRegularMission => !IsHidden;
         #endregion
     }
 }

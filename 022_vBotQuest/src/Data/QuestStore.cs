@@ -60,6 +60,8 @@ namespace vBot.Quest.Data
         public int QuestCount => _quests.Count;
         
         public bool IsLoaded { get; private set; }
+
+        public IReadOnlyList<QuestDefinition> AllMissions => _quests;
         
         #endregion
 
@@ -112,6 +114,8 @@ namespace vBot.Quest.Data
             }
         }
 
+        public void BuildIndex() => Load();
+
         /// <summary>
         /// Finds quest by id.
         /// </summary>
@@ -129,14 +133,14 @@ namespace vBot.Quest.Data
         }
 
         /// <summary>
-        /// Lists quests with IsHidden set, a nonzero id, a level at or above MinLevel, not
+        /// Lists quests that are not hidden, with a nonzero id, a level at or above MinLevel, not
         /// completed or running, with at least one start waypoint and all prerequisites met.
         /// Ordered by MinLevel, then Id.
         /// </summary>
         public List<QuestDefinition> GetAvailableQuests(int level, HashSet<uint> completedIds, HashSet<uint> activeIds)
         {
             return _quests
-                .Where(quest => quest.IsHidden
+                .Where(quest => !quest.IsHidden
                     && quest.Id > 0
                     && level >= quest.MinLevel
                     && !IsCompleted(quest, completedIds)
@@ -218,8 +222,8 @@ namespace vBot.Quest.Data
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             string[] paths =
             {
-                Path.Combine(baseDirectory, "", "", "", "", ""),
-                Path.Combine(baseDirectory, "", "", "", "", "", "")
+                Path.Combine(baseDirectory, "Data", "Quests", "Database", "Ids", "quest_ids.tsv"),
+                Path.Combine(baseDirectory, "..", "Data", "Quests", "Database", "Ids", "quest_ids.csv")
             };
 
             foreach (var path in paths)
@@ -231,7 +235,7 @@ namespace vBot.Quest.Data
                         continue;
 
                     var ids = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
-                    char separator = fullPath.EndsWith("", StringComparison.OrdinalIgnoreCase) ? '\t' : ',';
+                    char separator = fullPath.EndsWith(".tsv", StringComparison.OrdinalIgnoreCase) ? '\t' : ',';
                     string[] lines = File.ReadAllLines(fullPath);
 
                     // Comma-separated files skip their first line as a header.
@@ -260,7 +264,7 @@ namespace vBot.Quest.Data
                 }
                 catch (Exception ex)
                 {
-                    Debug.WriteLine("" + path + "" + ex.Message);
+                    Debug.WriteLine("Quest ids: " + path + ": " + ex.Message);
                 }
             }
 

@@ -29,7 +29,7 @@ internal static class QuestAreaConfig
         // are skipped, so list position and Index can differ.
         for (var index = 0; index < jobs.Length; index++)
         {
-            if (!Area.TryParse(jobs[index].Split('|', StringSplitOptions.TrimEntries), out var cavebotArea))
+            if (!Area.TryParse(jobs[index].Split('|').Select(field => field.Trim()).ToArray(), out var cavebotArea))
                 continue;
 
             // Unnamed areas get a one-based label, e.g. index 2 gives "Cavebot 3". TrySelectArea
@@ -78,7 +78,7 @@ internal static class QuestAreaConfig
         if (areaIndex < 0 || areaIndex >= jobs.Length)
             return false;
 
-        if (!Area.TryParse(jobs[areaIndex].Split('|', StringSplitOptions.TrimEntries), out var cavebotArea))
+        if (!Area.TryParse(jobs[areaIndex].Split('|').Select(field => field.Trim()).ToArray(), out var cavebotArea))
             return false;
 
         selectedLabel = string.IsNullOrWhiteSpace(cavebotArea.Name)
@@ -87,15 +87,22 @@ internal static class QuestAreaConfig
 
         // Config is written only after the entry parses, so a failed selection leaves stored
         // settings unchanged.
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.Position.Region);
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.Position.Z);
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.Position.X);
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.Position.Y);
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.Radius);
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.PickupRadius);
-        PlayerConfig.Set(StartBotTrainingAreaIndexKey, cavebotArea.ScriptFile ?? string.Empty);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey, areaIndex);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".Region", cavebotArea.Position.Region);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".Z", cavebotArea.Position.Z);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".X", cavebotArea.Position.X);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".Y", cavebotArea.Position.Y);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".Radius", cavebotArea.Radius);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".PickupRadius", cavebotArea.PickupRadius);
+        PlayerConfig.Set(StartBotTrainingAreaIndexKey + ".ScriptFile", cavebotArea.ScriptFile ?? string.Empty);
 
         Logger.Info("QuestQueueManager loaded selected cavebot settings.");
         return true;
     }
+}
+
+internal static class QuestQueueStorageKeys
+{
+    /// <summary>The saved cavebot areas, one "name|region|x|y|z|radius|pickup radius|script" entry each, ';'-separated.</summary>
+    public const string CavebotPath = "vBot.AutoQuest.CavebotPath";
 }

@@ -55,8 +55,8 @@ public sealed class QuestObjective
         if (string.IsNullOrWhiteSpace(raw))
             return false;
 
-        // TrimEntries lets spaces around separators pass the numeric parses.
-        var items = raw.Split('|', StringSplitOptions.TrimEntries);
+        // Trimming lets spaces around separators pass the numeric parses.
+        var items = raw.Split('|').Select(item => item.Trim()).ToArray();
         // Fewer than six fields rejects the line; fields past the sixth are ignored.
         if (items.Length < 6)
             return false;

@@ -251,7 +251,7 @@ internal sealed class QuestForm : Form
 
     private int AddRewards(int top)
     {
-        QuestReward reward = quest.Reward;
+        QuestReward reward = quest.Kind;
         if (reward == null)
         {
             return top;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using vBot.Core;
+using vBot.Core.Event;
 using vBot.Quest.Views.Sidebar;
 
 namespace vBot.Quest.Views
@@ -295,7 +296,7 @@ namespace vBot.Quest.Views
 
             if (TrackedQuests.Count >= 4)
             {
-                MessageBox.Show("You cannot track more than 7 quests.", "Warning!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show("You cannot track more than 4 quests.", "Warning!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 

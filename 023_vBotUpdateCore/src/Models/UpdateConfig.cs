@@ -81,6 +81,11 @@ public class UpdateConfig
         set => _timeoutSeconds = value;
     }
 
+    // The core's UpdateManager reads the config under these names.
+    public static UpdateConfig Load(string basePath) => Services.ConfigService.LoadConfig(basePath);
+    [JsonIgnore] public string LocalCorePath => LocalPath;
+    [JsonIgnore] public string SourceUrl => RemoteUrl;
+
     /// <summary>
     /// 获取更新信息文件的完整路径
     /// </summary>

@@ -32,6 +32,9 @@ public class UpdateFile
         set => _action = value;
     }
 
+    /// <summary>The core's UpdateManager reads the action as Tag.</summary>
+    [JsonIgnore] public UpdateAction Tag => Action;
+
     /// <summary>
     /// 获取格式化的文件大小
     /// </summary>

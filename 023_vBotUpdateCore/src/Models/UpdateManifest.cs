@@ -100,6 +100,12 @@ public class UpdateManifest
     [JsonPropertyName("Migrations")]
     public List<string> Migrations { get; set; } = new();
 
+    // The core's UpdateManager reads the manifest under these names.
+    [JsonIgnore] public string CoreVersion => Version;
+    [JsonIgnore] public bool CoreRequired => Mandatory;
+    [JsonIgnore] public string CoreUrl => DownloadUrl;
+    [JsonIgnore] public long DownloadSize => PackageSize;
+
     [JsonPropertyName("ReleaseNotes")]
     public string ReleaseNotes { get; set; } = string.Empty;
 }

@@ -45,6 +45,12 @@ public static class HashService
         return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
     }
 
+    public static string ComputeHash(Stream stream)
+    {
+        using var sha256 = SHA256.Create();
+        return BitConverter.ToString(sha256.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
+    }
+
     public static bool VerifyFileHash(string filePath, string expectedHash)
     {
         // A missing file gives false instead of an exception.
@@ -60,4 +66,10 @@ public static class HashService
         var hash = ComputeFileHash(filePath);
         return (hash, fileInfo.Length, fileInfo.LastWriteTimeUtc);
     }
+}
+
+/// <summary>The core's UpdateManager hashes through this name.</summary>
+public static class HashUtility
+{
+    public static string GetSHA256Hash(Stream stream) => HashService.ComputeHash(stream);
 }

@@ -14,6 +14,10 @@ public class UpdateCheckResult
     public UpdateManifest? Manifest { get; set; }
     public string? Error { get; set; }
     public string CurrentVersion { get; set; } = string.Empty;
+
+    // The core's UpdateManager reads the result under these names.
+    public bool IsUpdateAvailable { get => UpdateAvailable; set => UpdateAvailable = value; }
+    public void CheckCore(string currentVersion) => CurrentVersion = currentVersion;
 }
 
 public class UpdateChecker
@@ -97,6 +101,8 @@ public class UpdateChecker
             throw new InvalidDataException("Invalid update manifest signature");
         return manifest;
     }
+
+    public Task<UpdateCheckResult> CheckAsync(string currentVersion) => CheckForUpdateAsync(currentVersion);
 
     public static int CompareVersions(string version1, string version2)
     {

@@ -62,7 +62,8 @@ namespace vBot.Core.Client.ReferenceObjects
     {
         Female = 0,
         Male = 1,
-        Neutral = 2
+        Neutral = 2,
+        Both = Neutral
     }
     
     [System.Flags]

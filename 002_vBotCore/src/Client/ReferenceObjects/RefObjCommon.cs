@@ -22,6 +22,8 @@ public class RefObjCommon : IKeyedLoadable<uint>
     public byte ReqLevel1, ReqLevel2, ReqLevel3, ReqLevel4;
     public int Speed1, Speed2;
     public string AssocFileIcon;
+    /// <summary>Not in the reference files read here; 0.</summary>
+    public byte CashItem, Bionic;
 
     public string NameStrID128 => NameStrID;
 

@@ -403,6 +403,9 @@ public class RefObjItem : RefObjCommon
 		}
 	}
 
+	/// <summary>Another name of IsHgpPotion (the growth pet's hunger potion).</summary>
+	public bool IsHungerPotion => IsHgpPotion;
+
 	public bool IsHwanPotion
 	{
 		get
@@ -745,6 +748,11 @@ public class RefObjItem : RefObjCommon
 		}
 		return StringFormatter.nti(realName, StringPool.ndx(66249), name, StringPool.ndx(68905));
 	}
+
+	public string GetName(bool displayRarity = false) => GetRealName(displayRarity);
+
+	/// <summary>The item's icon from the client's files; a blank one when the file is missing.</summary>
+	public Image GetIcon() => vBot.Core.Client.SkillIconCache.GetIconByFile(AssocFileIcon);
 
 	public override string ToString()
 	{

@@ -31,6 +31,11 @@ public class RefSkill : IKeyedLoadable<uint>
 
     public string NameCode => UI_SkillName;
 
+    // Read by the skill rotation (SkillManager); not columns of the data file, so they keep their defaults.
+    public Objects.WeaponType ReqCast_Weapon1;
+    public int Action_Range;
+    public string GetCodeName128() => Basic_Code;
+
     public uint PrimaryKey => ID;
 
     public bool Load(ReferenceParser parser)

@@ -6,7 +6,6 @@ namespace vBot.Core.Components.Scripting;
 public interface IScriptCommand
 {
     string Name { get; }
-    string Description => string.Empty;
     bool IsBusy { get; }
     Dictionary<string, string> Arguments { get; }
 

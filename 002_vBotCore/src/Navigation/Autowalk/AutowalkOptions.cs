@@ -34,6 +34,17 @@ public sealed class AutowalkOptions
 
     public TimeSpan MaxMovementWaitTime { get; set; } = TimeSpan.FromSeconds(20);
 
+    // What the walk passes to the path plan and the gateway rules.
+    public int PathPreference { get; set; }
+
+    /// <summary>A plan with more waypoints is refused; 0 means no limit.</summary>
+    public int MaxPathNodes { get; set; }
+
+    /// <summary>How many gateway transits may nest.</summary>
+    public int MaxDepth { get; set; } = 3;
+
+    public float DestinationTolerance { get; set; } = 0.75f;
+
     /// <summary>
     /// Clamps out-of-range values in place instead of throwing; calling it again changes nothing.
     /// </summary>

@@ -27,6 +27,15 @@ public sealed class AutowalkResult
         return new AutowalkResult { Success = false, Error = error, Elapsed = elapsed };
     }
 
+    // The forms the autowalker calls.
+    public static AutowalkResult Ok() => Ok(TimeSpan.Zero);
+
+    public static AutowalkResult Fail(string error) => Fail(error, TimeSpan.Zero);
+
+    public bool IsSuccess => Success;
+
+    public string? FailureReason { get => Error; set => Error = value; }
+
     /// <summary>
     /// Changes and returns this same instance, not a copy.
     /// </summary>

@@ -7,16 +7,6 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using vBot.Core.Components.Scripting.CompiledScripts;
-using vBot.Core.Game;
-using vBot.Core.Network.Handler.Agent;
-using vBot.Core.Network.Handler.Agent.Dialog;
-using vBot.Core.Network.Handler.Agent.Entity;
-using vBot.Core.Network.Handler.Agent.Inventory;
-using vBot.Core.Network.Handler.Common;
-using vBot.Core.Network.Handler.Web;
-using vBot.Core.Network.Opcodes;
-using vBot.Core.Network.Packets.Agent.Action;
 using vBot.Core.Objects;
 using vBot.NavMeshApi;
 using vBot.NavMeshApi.Mathematics;
@@ -94,7 +84,7 @@ public sealed partial class NavMeshAutowalker
             currentPos.Y + dirY * scale,
             currentPos.Region
         );
-        target.Height = currentPos.Height + (wpPosition.Height - currentPos.Height) * scale;
+        target.Z = currentPos.Height + (wpPosition.Height - currentPos.Height) * scale;
         return target;
     }
 
@@ -118,11 +108,19 @@ public sealed partial class NavMeshAutowalker
         CancellationToken ct,
         float arrivalTolerance = 3.0f)
     {
-        var arrived = await MovementController.Instance.WaitForPositionAsync(
-            target,
-            arrivalTolerance,
-            TimeSpan.FromMilliseconds(timeoutMs),
-            ct);
+        bool arrived;
+        try
+        {
+            arrived = await MovementController.Instance.WaitForPositionAsync(
+                target,
+                arrivalTolerance,
+                TimeSpan.FromMilliseconds(timeoutMs),
+                ct);
+        }
+        catch (OperationCanceledException)
+        {
+            return new WaitResult(false, "Cancelled");
+        }
 
         return new WaitResult(arrived, arrived ? "arrived" : "timeout");
     }
@@ -481,7 +479,10 @@ public sealed partial class NavMeshAutowalker
                     break;
                 }
 
-                waypointIndex++;
+                // The next waypoint comes once this one is reached; a 2-unit step short of it keeps
+                // the index, so no waypoint is skipped.
+                if (moveTarget.DistanceTo(waypointPosition) <= 0.01)
+                    waypointIndex++;
 
                 // Yields for 25 ms every 6 waypoints.
                 if (waypointIndex % 6 == 0)
@@ -580,7 +581,7 @@ public sealed partial class NavMeshAutowalker
             currentPos.X + (ndx * 70f),
             currentPos.Y + (ndy * 70f),
             currentPos.Region);
-        target.Height = currentPos.Height;
+        target.Z = currentPos.Height;
         return target;
     }
 
@@ -686,9 +687,8 @@ public sealed partial class NavMeshAutowalker
                 await MoveToWaypointAsync(targetGate, ct);
                 await WaitForArrivalAsync(targetGate, timeoutMs: 8000, ct);
                 // MaxDepth is decremented on the same options instance the nested walk receives.
-                options.MaxDepth--;
-                await WalkToInternalAsync(destination, options, ct);
-                return (true, AutowalkResult.Ok());
+                // The nested walk's result is the result; no nesting past MaxDepth.
+                return (true, options.MaxDepth-- > 0 ? await WalkToInternalAsync(destination, options, ct) : AutowalkResult.Fail("MaxDepth"));
             }
         }
 
@@ -727,9 +727,7 @@ public sealed partial class NavMeshAutowalker
                 await MoveToWaypointAsync(d1CaveExit, ct);
                 await WaitForArrivalAsync(d1CaveExit, timeoutMs: 8000, ct);
             }
-            options.MaxDepth--;
-            await WalkToInternalAsync(destination, options, ct);
-            return (true, AutowalkResult.Ok());
+            return (true, options.MaxDepth-- > 0 ? await WalkToInternalAsync(destination, options, ct) : AutowalkResult.Fail("MaxDepth"));
         }
 
         if (currentPos.Region.Id == 7024 && (Fortress.IsInFortressOrGuidance(destination.Region.Id) || IsJanganCaveRegion(destination.Region.Id)))
@@ -745,11 +743,10 @@ public sealed partial class NavMeshAutowalker
             }
 
             Log.Information("[Autowalk/GW] Now in west passage (12514). Re-routing to destination through correct JG route.");
-            options.MaxDepth--;
-            await WalkToInternalAsync(destination, options, ct);
+            var nested = options.MaxDepth-- > 0 ? await WalkToInternalAsync(destination, options, ct) : AutowalkResult.Fail("MaxDepth");
 
             Log.Information("[Autowalk/GW] Entered west passage, continuing to fortress via JG.");
-            return (true, AutowalkResult.Ok());
+            return (true, nested);
         }
 
         // false means no gateway rule matched, and the caller walks the planned path.

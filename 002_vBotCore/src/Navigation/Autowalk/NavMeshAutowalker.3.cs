@@ -1,4 +1,5 @@
 using vBot.Core.Objects;
+using vBot.NavMeshApi;
 using vBot.NavMeshApi.Mathematics;
 
 namespace vBot.Core.Navigation.Autowalk;
@@ -17,10 +18,10 @@ public sealed partial class NavMeshAutowalker
         var lastPosition = new Position(x, z, default(Region));
         // The target takes the player's current height, so a height difference never adds to the
         // distance checks or the walk target.
-        lastPosition.Y = Bot.Objects.Player.Movement.Source.Y;
+        lastPosition.Z = Player.Movement.Source.Z;
 
         // No walk is started when the player is already close enough.
-        if (Bot.Objects.Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance)
+        if (Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance)
             return true;
 
         var result = await WalkToPositionAsync(lastPosition, new AutowalkOptions { ArrivalTolerance = arrivalTolerance }, token);
@@ -30,7 +31,7 @@ public sealed partial class NavMeshAutowalker
 
         // A failed walk can still leave the player inside the tolerance, so the distance is
         // checked again before reporting failure.
-        return Bot.Objects.Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance;
+        return Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance;
     }
 
     /// <summary>
@@ -40,9 +41,9 @@ public sealed partial class NavMeshAutowalker
     public async Task<bool> WalkToCoordinatesAsync(float x, float z, float arrivalTolerance, CancellationToken token)
     {
         var lastPosition = new Position(x, z, default(Region));
-        lastPosition.Y = Bot.Objects.Player.Movement.Source.Y;
+        lastPosition.Z = Player.Movement.Source.Z;
 
-        if (Bot.Objects.Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance)
+        if (Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance)
             return true;
 
         var result = await WalkToPositionAsync(lastPosition, new AutowalkOptions { ArrivalTolerance = arrivalTolerance }, token);
@@ -50,7 +51,7 @@ public sealed partial class NavMeshAutowalker
         if (result.IsSuccess)
             return true;
 
-        return Bot.Objects.Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance;
+        return Player.Movement.Source.DistanceTo(lastPosition) <= arrivalTolerance;
     }
 
     /// <summary>
@@ -60,9 +61,9 @@ public sealed partial class NavMeshAutowalker
     public async Task<bool> WalkIntoInteractionRangeAsync(float x, float z, float interactionRadius, CancellationToken token)
     {
         var position = new Position(x, z, default(Region));
-        position.Y = Bot.Objects.Player.Movement.Source.Y;
+        position.Z = Player.Movement.Source.Z;
 
-        if (Bot.Objects.Player.Movement.Source.DistanceTo(position) <= interactionRadius)
+        if (Player.Movement.Source.DistanceTo(position) <= interactionRadius)
             return true;
 
         var result = await WalkToPositionAsync(position, new AutowalkOptions { ArrivalTolerance = interactionRadius }, token);
@@ -72,7 +73,7 @@ public sealed partial class NavMeshAutowalker
 
         // A failed walk counts as arrival if the player already stopped within the interaction
         // radius.
-        if (Bot.Objects.Player.Movement.Source.DistanceTo(position) <= interactionRadius)
+        if (Player.Movement.Source.DistanceTo(position) <= interactionRadius)
             return true;
 
         return false;

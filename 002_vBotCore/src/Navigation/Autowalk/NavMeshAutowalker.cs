@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using vBot.Core.Extensions;
-using vBot.Core.Game.Vector;
-using vBot.Core.Managers;
-using vBot.Core.Network.Handler.Movement;
 using vBot.Core.Objects;
-using vBot.Core.Threading;
-using vBot.Core.Data.Enums;
-using vBot.Core.Statics;
 using vBot.Core.Navigation.DynamicWorld;
+using vBot.NavMeshApi;
 using static System.Math;
 
 namespace vBot.Core.Navigation.Autowalk {
@@ -538,13 +533,13 @@ namespace vBot.Core.Navigation.Autowalk {
             if (toIndex <= fromIndex)
                 return true;
 
-            var targetPos = waypoints[toIndex].ToPosition();
+            var targetPos = ToPosition(waypoints[toIndex]);
             if (Distance(currentPos, targetPos) > JgCaveWaypointLookaheadDistance)
                 return false;
 
             for (int i = fromIndex; i < toIndex; i++)
             {
-                var corridorPos = waypoints[i].ToPosition();
+                var corridorPos = ToPosition(waypoints[i]);
                 if (DistancePointToSegment2D(corridorPos, currentPos, targetPos) > JgCaveWaypointCorridorRadius)
                     return false;
             }

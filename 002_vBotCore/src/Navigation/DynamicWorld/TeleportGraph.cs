@@ -237,6 +237,13 @@ public sealed class TeleportGraph
     /// Filterung – für Level-Filterung siehe <see cref="GetLevelRestriction"/>
     /// und <see cref="CanUseTeleportAtLevel"/>).
     /// </summary>
+    // The names the managers and the town graph use for the members above.
+    public static TeleportGraph FromReference(Client.ReferenceManager reference) => BuildFromReference(reference);
+
+    public Objects.Position GetArrivalPositionForTownTeleport(uint teleportId) => GetLandingPosition(teleportId);
+
+    public (Building? Building, float Distance) FindBestEdge(uint teleportId, Objects.Position from) => GetNearestBuildingForTeleport(teleportId, from);
+
     public IEnumerable<uint> GetOutgoing(uint teleportId)
     {
         foreach (var edge in _edges)
@@ -366,8 +373,8 @@ public sealed class TeleportGraph
             }
 
             edges.Add(new Edge(
-                OwnerTeleportId: link.OwnerTeleport,
-                TargetTeleportId: link.TargetTeleport,
+                OwnerTeleportId: (int)link.OwnerTeleport,
+                TargetTeleportId: (int)link.TargetTeleport,
                 MinLevel: minLevel,
                 MaxLevel: maxLevel));
         }
@@ -703,7 +710,13 @@ public sealed class TeleportGraph
         short LandingX,
         short LandingY,
         short LandingZ,
-        bool IsVerifiedObject = true);
+        bool IsVerifiedObject = true)
+    {
+        public uint Id => TeleportId;
+
+        /// <summary>The display name of the teleport's NPC (its code name when the reference data has none).</summary>
+        public string TargetNameHint => Game.ReferenceManager?.GetCharObj(AssocRefObjId)?.GetRealName() ?? CodeName;
+    }
 
     /// <summary>
     /// Ids are ints here while node keys are uints, so lookups cast between the two.
@@ -716,13 +729,13 @@ public sealed class TeleportGraph
     {
         public bool CanUseAtLevel(int playerLevel)
         {
-            // A 0/0 range means no restriction. Otherwise both bounds are inclusive: with 20..40,
-            // levels 20 and 40 pass and 41 fails.
+            // A 0/0 range means no restriction, a 0 maximum no upper bound. Otherwise both bounds are
+            // inclusive: with 20..40, levels 20 and 40 pass and 41 fails.
             if (MinLevel == 0 && MaxLevel == 0)
                 return true;
 
             if (playerLevel >= MinLevel)
-                return playerLevel <= MaxLevel;
+                return MaxLevel == 0 || playerLevel <= MaxLevel;
 
             return false;
         }

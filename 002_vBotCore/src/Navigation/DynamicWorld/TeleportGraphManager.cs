@@ -12,9 +12,9 @@ namespace vBot.Core.Navigation.DynamicWorld
             // Current is replaced before validation; if Validate throws, Current holds the new
             // graph while LastValidation still describes the old one.
             Current = TeleportGraph.FromReference(reference);
-            var result = TeleportGraph.Validate(Current);
+            var result = Current.Validate();
             LastValidation = result;
-            string summary = $"TeleportGraph validation: {result.NodeCount} nodes, {result.EdgeCount} edges, {result.Warnings.Count} warnings, {result.InvalidEdges.Count} invalid edges";
+            string summary = $"TeleportGraph validation: {result.TotalTeleports} nodes, {result.TotalLinks} edges, {result.OrphanOwnerLinks} without owner, {result.OrphanTargetLinks} without target";
             Logger.Info(summary);
         }
     }

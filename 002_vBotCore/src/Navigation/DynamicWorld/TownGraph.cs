@@ -317,7 +317,7 @@ public sealed class TownGraph
                 {
                     var arrivalPos = teleportGraph.GetArrivalPositionForTownTeleport(edge.TargetTeleportId);
                     if (arrivalPos.Region.Id != 0)
-                        finalWalk = (float)arrivalPos.DistanceFromPoint(destination);
+                        finalWalk = (float)arrivalPos.DistanceTo(destination);
                 }
                 var ferryPenalty = edge.IsFerryOrFlyship ? FerryFlyshipExtraPenalty : 0;
                 // For example, d=500, walk=300, final walk 0, penalty 100 and a ferry gives

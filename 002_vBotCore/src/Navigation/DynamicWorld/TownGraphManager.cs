@@ -1,5 +1,4 @@
 using System;
-using vBot.Core.Server;
 
 namespace vBot.Core.Navigation.DynamicWorld
 {

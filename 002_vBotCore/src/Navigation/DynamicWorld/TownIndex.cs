@@ -106,7 +106,7 @@ namespace vBot.Core.Navigation.DynamicWorld
 
         public static TownIndex BuildFromRefRegion(Func<string, bool> isTownAreaName = null)
         {
-            if (!RefRegionManager.IsReady)
+            if (!RefRegionManager.IsLoaded)
             {
                 return new TownIndex(new Dictionary<int, TownArea>(), new Dictionary<ushort, int>());
             }
@@ -118,9 +118,9 @@ namespace vBot.Core.Navigation.DynamicWorld
             }
 
             var regionsByArea = new Dictionary<(string ContinentName, string AreaName), List<ushort>>();
-            foreach (var entry in RefRegionManager.GetAllRegions())
+            foreach (var entry in RefRegionManager.EnumerateEntries())
             {
-                if (entry.IsEmpty)
+                if (entry == default)
                 {
                     continue;
                 }
@@ -142,7 +142,7 @@ namespace vBot.Core.Navigation.DynamicWorld
                     regionsByArea[key] = list;
                 }
 
-                list.Add(entry.Region);
+                list.Add(entry.RegionId);
             }
 
             var townAreasById = new Dictionary<int, TownArea>();

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using vBot.Core.Client;
-using vBot.Core.Server;
 
 namespace vBot.Core.Navigation.DynamicWorld
 {
@@ -12,7 +11,7 @@ namespace vBot.Core.Navigation.DynamicWorld
 
         public static void RebuildFromRefRegion()
         {
-            if (!RefRegionManager.IsReady)
+            if (!RefRegionManager.IsLoaded)
             {
                 Current = null;
                 return;
@@ -40,7 +39,7 @@ namespace vBot.Core.Navigation.DynamicWorld
             }
 
             Current = TownIndex.BuildFromRefRegion(filter);
-            Logger2.Info($"[TownIndex] Rebuilt from region data: {Current.TownCount} town areas.");
+            Logger.Info($"[TownIndex] Rebuilt from region data: {Current.TownCount} town areas.");
         }
     }
 }

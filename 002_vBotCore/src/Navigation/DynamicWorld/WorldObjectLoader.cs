@@ -10,11 +10,13 @@ internal static class WorldObjectLoader
 {
     internal sealed record MapLocation(ushort RegionId, short X, short Y, short Z);
 
+    public static Dictionary<uint, List<MapLocation>>? LoadLocations(ISet<uint>? onlyRefObjIds = default) => TryLoad(onlyRefObjIds);
+
     /// <summary>
     /// Returns locations grouped by object id, or null when no source file is found or any step
     /// throws. When onlyRefObjIds is given, only those ids are kept.
     /// </summary>
-    public static Dictionary<uint, List<MapLocation>>? TryLoad(IReadOnlySet<uint>? onlyRefObjIds = default)
+    public static Dictionary<uint, List<MapLocation>>? TryLoad(ISet<uint>? onlyRefObjIds = default)
     {
         try
         {
@@ -42,7 +44,7 @@ internal static class WorldObjectLoader
                 return LoadFrom(f, onlyRefObjIds);
             }
 
-            if (vBot.FileSystem.VirtualFileSystem.Root is { } rootFileSystem)
+            if (vBot.FileSystem.FileSystemRegistry.Base is { } rootFileSystem)
             {
                 string[] relativePaths =
                 {
@@ -55,7 +57,7 @@ internal static class WorldObjectLoader
                 {
                     if (!rootFileSystem.TryGetFile(relativePath, out var file) || file is null)
                         continue;
-                    using var stream = rootFileSystem.GetStreamForFile(file);
+                    using var stream = file.OpenRead();
                     return LoadFrom(stream, onlyRefObjIds);
                 }
             }
@@ -68,7 +70,7 @@ internal static class WorldObjectLoader
         return default;
     }
 
-    private static Dictionary<uint, List<MapLocation>> LoadFrom(Stream stream, IReadOnlySet<uint>? onlyRefObjIds)
+    private static Dictionary<uint, List<MapLocation>> LoadFrom(Stream stream, ISet<uint>? onlyRefObjIds)
     {
         Dictionary<uint, List<MapLocation>> indexed = new();
         using StreamReader reader = new(stream);

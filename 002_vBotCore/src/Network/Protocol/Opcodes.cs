@@ -44,4 +44,43 @@ public static class Opcodes
     public const ushort Logout = 0x7005;
 
     public const ushort LogoutResponse = 0xB005;
+
+    /// <summary>Client to agent: byte slot, uint target unique id (0: none).</summary>
+    public const ushort ItemUse = 0x704C;
+
+    /// <summary>Byte result; 1: byte slot, ushort amount left.</summary>
+    public const ushort ItemUseResponse = 0xB04C;
+
+    /// <summary>Client to agent: byte type (0 inventory), byte from slot, byte to slot, ushort amount.</summary>
+    public const ushort ItemMove = 0x7034;
+
+    /// <summary>Byte result; 1: byte type, byte from slot, byte to slot, ushort amount.</summary>
+    public const ushort ItemMoveResponse = 0xB034;
+
+    /// <summary>Client to agent: uint npc unique id, byte talk option.</summary>
+    public const ushort NpcTalk = 0x7046;
+
+    /// <summary>Client to agent: uint npc unique id.</summary>
+    public const ushort NpcTalkEnd = 0x704B;
+
+    /// <summary>Client to agent: byte 1, byte accept (1) or refuse (0) of the pending invitation.</summary>
+    public const ushort AcceptanceResponse = 0x3080;
+
+    /// <summary>Client to agent: byte 1, byte action (1 attack, 2 pick up, 4 cast), uint id, byte target kind, target.</summary>
+    public const ushort Action = 0x7074;
+
+    /// <summary>Client to agent: byte 1, ushort region, float x, y, z offsets.</summary>
+    public const ushort Movement = 0x7021;
+
+    /// <summary>Agent to client: uint unique id, byte 1, ushort region, float x, y, z offsets (the destination).</summary>
+    public const ushort EntityMovement = 0xB021;
+
+    /// <summary>Client to agent: byte 1.</summary>
+    public const ushort Berzerk = 0x70A7;
+
+    /// <summary>Client to agent: uint quest id.</summary>
+    public const ushort QuestAbandon = 0x70D9;
+
+    /// <summary>Client to agent: uint npc unique id (the teleporter the return point is set at).</summary>
+    public const ushort SetReturnPoint = 0x7059;
 }

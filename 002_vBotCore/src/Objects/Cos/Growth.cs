@@ -2,6 +2,7 @@ using System;
 
 using vBot.Core.Components;
 using vBot.Core.Interfaces.Entities;
+using vBot.Core.Event;
 using vBot.Core.Network;
 
 namespace vBot.Core.Objects.Cos;
@@ -19,6 +20,14 @@ public class Growth : Cos
     /// Maximum hunger points for the growth pet.
     /// </summary>
     public ushort MaxHungerPoints => (ushort)ConstantProvider.ned(149);
+
+    /// <summary>The growth pet's panel shows its hunger points as stamina.</summary>
+    public ushort Stamina => CurrentHungerPoints;
+
+    public ushort MaxStamina => MaxHungerPoints;
+
+    /// <summary>The experience of the pet's level, from the level table.</summary>
+    public ulong MaxExperience => (ulong)PlayerExperience.GetRequiredExperience(Game.Player, Level);
 
     /// <summary>
     /// Bit 0 of Settings marks offensive mode.

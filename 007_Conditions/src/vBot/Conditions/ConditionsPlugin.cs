@@ -42,6 +42,7 @@ namespace vBot.Conditions
 
         public void Initialize()
         {
+            Components.ConditionManager.Initialize();
         }
 
         public void Translate()

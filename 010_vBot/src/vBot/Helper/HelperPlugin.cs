@@ -39,9 +39,9 @@ public class HelperPlugin : IPlugin
 	}
 
 	/// <summary>
-	/// Each read creates a new HelperHome, so callers should keep the control they get.
+	/// Each read creates a new help view, so callers should keep the control they get.
 	/// </summary>
-	public Control View => new HelperHome();
+	public Control View => new renlaTra.Helper.Views.Main();
 
 	public void Translate()
 	{

@@ -59,6 +59,13 @@ namespace vBot.Statistics
             Methods.INGAME_MAIN_EVENT_FIRE(form);
         }
         public Control View { get => Ingame.UC_PluginLoader(); }
+        /// <summary>Registers the calculators once; the host calls this on every rebuild of its tabs.</summary>
+        public void Initialize()
+        {
+            _ucStatisticsForm ??= new PluginState();
+            if (Stats.CalculatorRegistry.Calculators.Count == 0)
+                Stats.CalculatorRegistry.RegisterAll();
+        }
         public void Translate()
         {
             Language.SetValue(Translation.TranslateView(this), vBot.Statistics.Language.Default());

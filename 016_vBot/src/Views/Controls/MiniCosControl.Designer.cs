@@ -16,9 +16,22 @@ namespace vBot.Views.Controls
         private System.Windows.Forms.Panel panel1;
         public System.Windows.Forms.Panel ImagePanel;
 
+        /// <summary>The pet's icon, inside the image panel.</summary>
+        public System.Windows.Forms.PictureBox IconBox;
+
+        public System.Windows.Forms.ProgressBar HealthBar => BarOne;
+
+        public System.Windows.Forms.ProgressBar StaminaBar => BarTwo;
+
+        public System.Windows.Forms.ProgressBar HungerBar => BarThree;
+
+        public System.Windows.Forms.Label LevelLabel => InfoLabel;
+
         public MiniCosControl()
         {
             this.InitializeComponent();
+            IconBox = new System.Windows.Forms.PictureBox { Dock = System.Windows.Forms.DockStyle.Fill, SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom };
+            ImagePanel.Controls.Add(IconBox);
         }
 
         public bool IsLocked

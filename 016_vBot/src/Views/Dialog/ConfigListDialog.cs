@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using vBot.Launcher.Resources;
+using vBot.Resources;
 
 namespace vBot.Views.Dialog;
 

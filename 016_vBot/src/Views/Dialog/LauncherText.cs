@@ -15,6 +15,10 @@ namespace vBot.Resources
             System.Globalization.CultureInfo.CurrentUICulture.Name.StartsWith("zh") ? LauncherLanguage.Chinese : LauncherLanguage.English;
 
         /// <summary>The dialogs' designer texts are the English ones; no other language ships.</summary>
+        public static string Refresh => "Refresh";
+
+        public static string Start => "Start";
+
         public static void ApplyTo(Form form, LauncherLanguage language)
         {
         }

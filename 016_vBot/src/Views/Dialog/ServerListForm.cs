@@ -39,7 +39,7 @@ namespace vBot.Views
             }
             catch (Exception ex)
             {
-                Log.Error("[ServerList] " + ex.Message);
+                Core.Log.Error("[ServerList] " + ex.Message);
             }
         }
     }

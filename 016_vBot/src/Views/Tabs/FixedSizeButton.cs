@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using vBot.Constants;
+using static vBot.Constants;
 using vBot.FileSystem;
 
 namespace vBot.Views.Tabs

@@ -180,10 +180,10 @@ namespace vBot.Views.Tabs {
 
                     try {
                         if (PluginManager.Instance.PluginsByName.TryGetValue(pluginName, out IPlugin pluginInstance)) {
-                            LogInfo($"Plugin instance for {pluginName}: {pluginInstance.Description}");
+                            LogInfo($"Plugin instance for {pluginName}: {pluginInstance.DisplayName}");
                             // A null Description falls back to the status, e.g. "Plugin Engine -
                             // status-good".
-                            var title = string.Concat(pluginInstance.Name, " - ", pluginInstance.Description ?? statusText);
+                            var title = string.Concat(pluginInstance.InternalName, " - ", pluginInstance.DisplayName ?? statusText);
                             toggleCard.Text = title;
                             Control pluginInterface = null;
 
@@ -200,7 +200,7 @@ namespace vBot.Views.Tabs {
                                 // For the "Plugin Engine" instance, a fresh view of its interface
                                 // type is built per card, and ShowPositions selects the mode:
                                 // Active 0, Plugin Engine 1, Harmony Engine 2.
-                                if (pluginInstance.Name == "Plugin Engine") {
+                                if (pluginInstance.InternalName == "Plugin Engine") {
                                     var mode = pluginName switch {
                                         "Active" => 0,
                                         "Plugin Engine" => 1,

@@ -1,11 +1,11 @@
 using System;
 using System.Windows.Forms;
-using renlaTra.Core;
-using renlaTra.Core.Objects;
+using vBot.Core;
+using vBot.Core.Objects;
 
-namespace renlaTra.xPacketTool
+namespace vBot.xPacketTool
 {
-    public class PacketToolPlugin : renlaTra.Core.Plugins.IPlugin
+    public class PacketToolPlugin : vBot.Core.Plugins.IPlugin
     {
         public string InternalName => "xPacketTool";
         public string DisplayName => "xPacketTool";

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using renlaTra.NavMeshApi.Cells;
-using renlaTra.NavMeshApi.Mathematics;
+using vBot.NavMeshApi.Cells;
+using vBot.NavMeshApi.Mathematics;
 
-namespace renlaTra.NavMeshApi
+namespace vBot.NavMeshApi
 {
 	/// <summary>
 	/// Base for mesh kinds. Type and Region must come from each subclass. The lookups and the

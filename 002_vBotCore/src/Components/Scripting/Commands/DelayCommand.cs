@@ -26,7 +26,7 @@ namespace vBot.Core.Components.Scripting.Commands
             {
                 IsBusy = true;
 
-                global::Logger.Log(LogCategory.Script, StringTable.Get(120759));
+                Logger.Log(LogCategory.Script, StringTable.Get(120759));
 
                 // A parse failure returns false without sleeping. Delay is passed by ref and
                 // starts at 0.

@@ -6,7 +6,7 @@ namespace vBot.Conditions.Components
     /// <summary>
     /// Represents a single action step in a sequence of actions
     /// </summary>
-    public class ActionStep
+    public partial class ActionStep
     {
         [JsonPropertyName("Action")]
         public ActionType Action { get; set; }

@@ -7,7 +7,7 @@ namespace vBot.Conditions.Components
     /// <summary>
     /// Represents a condition that can trigger actions
     /// </summary>
-    public class Condition
+    public partial class Condition
     {
         /// <summary>
         /// Keys are pinned by attribute, so renaming a property keeps old saved files readable.

@@ -524,8 +524,8 @@ public static partial class ConditionManager
     {
         // The stored step list is returned as is, not copied. Only when it is empty are steps
         // built from ActionTypes, all sharing one source and target name and with no delays.
-        if (condition.Actions != null && condition.Actions.Count > 0)
-            return condition.Actions;
+        if (condition.ActionSteps != null && condition.ActionSteps.Count > 0)
+            return condition.ActionSteps;
 
         string sourceName;
         if (!condition.Parameters.TryGetValue("SourceName", out object sourceValue))

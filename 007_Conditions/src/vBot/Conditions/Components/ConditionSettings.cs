@@ -6,7 +6,7 @@ namespace vBot.Conditions.Components
     /// <summary>
     /// Represents the settings for the condition system
     /// </summary>
-    public class ConditionSettings
+    public partial class ConditionSettings
     {
         /// <summary>
         /// Defaults to off, unlike each rule's Enabled, which defaults to on.

@@ -271,4 +271,19 @@ public enum ConditionType
     /// Check if transport pet is currently dead.
     /// </summary>
     TransportPetIsDead,
+
+    /// <summary>
+    /// Check the item equipped in the slot Value against Value2.
+    /// </summary>
+    ActiveItemEquippedInSlot,
+
+    /// <summary>
+    /// Check the item in the belt slot Value against Value2.
+    /// </summary>
+    ActiveItemOnBelt,
+
+    /// <summary>
+    /// Check whether the bag holds the item Value2.
+    /// </summary>
+    ActiveItemInBag,
 }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using renlaTra.Core;
-using renlaTra.Core.Theming;
+using vBot.Core;
 using renlaTra.Helper.Components;
 
 namespace renlaTra.Helper.Views;

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 
-namespace renlaTra.Statistics.Stats;
+namespace vBot.Statistics.Stats;
 
 /// <summary>
 /// Registry of all statistics calculators.

@@ -1,4 +1,4 @@
-namespace renlaTra.Statistics.Views;
+namespace vBot.Statistics.Views;
 
 /// <summary>
 /// Hands out one shared statistics window and builds a new one only when none exists yet or the

@@ -6,7 +6,13 @@ internal enum StatisticsGroup {
     Player,
     Loot,
     Enemy,
-    Bot
+    Bot,
+    SP,
+    Live,
+    Hunting,
+    Session,
+    Static,
+    LOOT = Loot
 }
 
 internal interface IStatistic {

@@ -24,7 +24,7 @@ public class CostumeSkillPanel : CosControlBase {
         SubscribeEvents();
         // This panel never fills the overview's hunger bar, so that bar's visibility is set here
         // from a decoded constant.
-        MiniCosControl.HungerBar.Visible = ConstantDecoder.Get(1) != 0;
+        MiniCos.HungerBar.Visible = ConstantDecoder.Get(1) != 0;
     }
 
     private void SubscribeEvents() {
@@ -49,7 +49,7 @@ public class CostumeSkillPanel : CosControlBase {
         byte level = growth.Level;
         subHeaderLabel.Text = string.Format(StringTable.Get(938), level.ToString());
 
-        MiniCosControl.LevelLabel.Text = subHeaderLabel.Text;
+        MiniCos.LevelLabel.Text = subHeaderLabel.Text;
 
         // A level event refreshes every field, so Initialize needs only the one call.
         UpdateName();
@@ -67,8 +67,8 @@ public class CostumeSkillPanel : CosControlBase {
 
         progressBar.Maximum = max;
         progressBar.Value = Math.Min(current, max);
-        MiniCosControl.HealthBar.Maximum = max;
-        MiniCosControl.HealthBar.Value = Math.Min(current, max);
+        MiniCos.HealthBar.Maximum = max;
+        MiniCos.HealthBar.Value = Math.Min(current, max);
     }
 
     private void UpdateExperience() {
@@ -77,8 +77,8 @@ public class CostumeSkillPanel : CosControlBase {
 
         // Both values are clamped into decoded bounds before the int cast, and current is already
         // capped at max, so Value stays in range.
-        int max = (int)Math.Clamp(growth.MaxExperience, ConstantDecoder.Get(1), ConstantDecoder.Get(229));
-        int current = (int)Math.Clamp(growth.Experience, ConstantDecoder.Get(1), max);
+        int max = (int)Math.Max((ulong)ConstantDecoder.Get(1), Math.Min(growth.MaxExperience, (ulong)ConstantDecoder.Get(229)));
+        int current = (int)Math.Max((ulong)ConstantDecoder.Get(1), Math.Min(growth.Experience, (ulong)max));
 
         experienceBar.Maximum = max;
         experienceBar.Value = Math.Min(current, max);
@@ -95,8 +95,8 @@ public class CostumeSkillPanel : CosControlBase {
         // of two ushorts is stored as an int.
         staminaBar.Maximum = max;
         staminaBar.Value = Math.Min(current, max);
-        MiniCosControl.StaminaBar.Maximum = max;
-        MiniCosControl.StaminaBar.Value = Math.Min(current, max);
+        MiniCos.StaminaBar.Maximum = max;
+        MiniCos.StaminaBar.Value = Math.Min(current, max);
     }
 
     public override void Initialize() {
@@ -107,8 +107,8 @@ public class CostumeSkillPanel : CosControlBase {
 
         if (image == null) return;
 
-        var oldImage = MiniCosControl.IconBox.Image;
-        MiniCosControl.IconBox.Image = image;
+        var oldImage = MiniCos.IconBox.Image;
+        MiniCos.IconBox.Image = image;
 
         // Disposing only an old image that differs keeps the icon just assigned alive.
         if (oldImage != null && oldImage != image)
@@ -122,8 +122,8 @@ public class CostumeSkillPanel : CosControlBase {
         // assigned.
         staminaBar.Maximum = ConstantDecoder.Get(1);
         staminaBar.Value = ConstantDecoder.Get(1);
-        MiniCosControl.StaminaBar.Maximum = ConstantDecoder.Get(1);
-        MiniCosControl.StaminaBar.Value = ConstantDecoder.Get(1);
+        MiniCos.StaminaBar.Maximum = ConstantDecoder.Get(1);
+        MiniCos.StaminaBar.Value = ConstantDecoder.Get(1);
         experienceBar.Maximum = ConstantDecoder.Get(1);
         experienceBar.Value = ConstantDecoder.Get(1);
         headerLabel.Text = SlotHolder160.Translate(StringTable.Get(992));

@@ -27,7 +27,7 @@ public class CostumeVitalsPanel : CosControlBase {
         SubscribeEvents();
         // This panel never fills the overview's stamina bar, so that bar's visibility is set here
         // from a decoded constant.
-        MiniCosControl.StaminaBar.Visible = ConstantDecoder.Get(1) != 0;
+        MiniCos.StaminaBar.Visible = ConstantDecoder.Get(1) != 0;
     }
 
     private void SubscribeEvents() {
@@ -61,7 +61,7 @@ public class CostumeVitalsPanel : CosControlBase {
         skillPointsBar.Maximum = max;
         skillPointsBar.Value = Math.Min(current, max);
 
-        MiniCosControl.LevelLabel.Text = subHeaderLabel.Text;
+        MiniCos.LevelLabel.Text = subHeaderLabel.Text;
 
         // A level event refreshes every other field too, so Initialize needs only this one call.
         UpdateName();
@@ -79,8 +79,8 @@ public class CostumeVitalsPanel : CosControlBase {
 
         progressBar.Maximum = max;
         progressBar.Value = Math.Min(current, max);
-        MiniCosControl.HealthBar.Maximum = max;
-        MiniCosControl.HealthBar.Value = Math.Min(current, max);
+        MiniCos.HealthBar.Maximum = max;
+        MiniCos.HealthBar.Value = Math.Min(current, max);
     }
 
     private void UpdateExperience() {
@@ -102,8 +102,8 @@ public class CostumeVitalsPanel : CosControlBase {
 
         // Hunger uses one fixed maximum from a decoded constant for both bars, not a per-creature
         // value.
-        MiniCosControl.HungerBar.Maximum = ConstantDecoder.Get(292);
-        MiniCosControl.HungerBar.Value = Math.Min(hunger, ConstantDecoder.Get(292));
+        MiniCos.HungerBar.Maximum = ConstantDecoder.Get(292);
+        MiniCos.HungerBar.Value = Math.Min(hunger, ConstantDecoder.Get(292));
         hungerBar.Maximum = ConstantDecoder.Get(292);
         hungerBar.Value = Math.Min(hunger, ConstantDecoder.Get(292));
     }
@@ -118,8 +118,8 @@ public class CostumeVitalsPanel : CosControlBase {
 
         // The old icon is disposed only after the swap and only if it differs, so the image on
         // show is never disposed.
-        var oldImage = MiniCosControl.IconBox.Image;
-        MiniCosControl.IconBox.Image = image;
+        var oldImage = MiniCos.IconBox.Image;
+        MiniCos.IconBox.Image = image;
 
         if (oldImage != null && oldImage != image)
             oldImage.Dispose();
@@ -130,8 +130,8 @@ public class CostumeVitalsPanel : CosControlBase {
 
         experienceBar.Maximum = ConstantDecoder.Get(1);
         experienceBar.Value = ConstantDecoder.Get(1);
-        MiniCosControl.HungerBar.Maximum = ConstantDecoder.Get(1);
-        MiniCosControl.HungerBar.Value = ConstantDecoder.Get(1);
+        MiniCos.HungerBar.Maximum = ConstantDecoder.Get(1);
+        MiniCos.HungerBar.Value = ConstantDecoder.Get(1);
         headerLabel.Text = SlotHolder160.Translate(StringTable.Get(1711));
         hungerBar.Maximum = ConstantDecoder.Get(292);
         hungerBar.Value = ConstantDecoder.Get(1);

@@ -73,7 +73,7 @@ namespace vBot.xPacketTool.Components
             {
                 // Returns without logging when the license check fails.
                 if (!VBot.Auth.License.CheckLicense()) return; // Lisans kontrolü
-                EditModeForm.LoadFiltersFromConfig();
+                EditModeForm.SaveFiltersToConfig();
             }
             catch (Exception ex)
             {

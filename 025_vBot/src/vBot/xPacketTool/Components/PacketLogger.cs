@@ -110,9 +110,9 @@ namespace vBot.xPacketTool.Components
         {
             bool shouldLog = false;
             
-            if (destination == PacketDestination.Client && PacketLogger.ShowBytes)
+            if (destination == PacketDestination.Client && PacketFilterSettings.LogClientPackets)
                 shouldLog = true;
-            else if (destination == PacketDestination.Server && PacketLogger.Verbose)
+            else if (destination == PacketDestination.Server && PacketFilterSettings.LogServerPackets)
                 shouldLog = true;
             
             // Apply filters
@@ -130,7 +130,7 @@ namespace vBot.xPacketTool.Components
             string dataHex = data == null || data.Length == 0 ? "No Payload" : string.Join(" ", data.Select(b => b.ToString("X2")));
             string direction = destination == PacketDestination.Client ? "Client→Server" : "Server→Client";
 
-            string line = $"{direction} Opcode=0x{opcode:X4}, Payload={dataHex}";
+            string line = ShowBytes ? $"{direction} Opcode=0x{opcode:X4}, Payload={dataHex}" : $"{direction} Opcode=0x{opcode:X4}";
             LineLogged(line);
 
             if (destination != PacketDestination.Server)

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 
-namespace renlaTra.NavMeshApi.NavGraph
+namespace vBot.NavMeshApi.NavGraph
 {
     // ============================================================
     //  NavGraphCrypto — AES-256-CBC encriptação de .gz / .dat

@@ -4,9 +4,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Numerics;
 using System.Threading;
-using renlaTra.NavMeshApi.Mathematics;
+using vBot.NavMeshApi.Mathematics;
 
-namespace renlaTra.NavMeshApi.NavGraph;
+namespace vBot.NavMeshApi.NavGraph;
 
 /// <summary>
 /// Validator for NavGraph against the loaded NavMesh.
@@ -27,7 +27,7 @@ public static class NavGraphValidator
         var results = new ValidationReport();
         var sw = Stopwatch.StartNew();
 
-        progressCallback?.Invoke($"Starting validation: {graph.NodeCount} nodes, {graph.ArcCount} arcs");
+        progressCallback?.Invoke($"Starting validation: {graph.NodeCount} nodes, {graph.EdgeCount} arcs");
 
         // === 1. Connectivity ===
         progressCallback?.Invoke("Checking connectivity...");
@@ -67,14 +67,14 @@ public static class NavGraphValidator
         progressCallback?.Invoke("Checking NavMesh geometry...");
         int missingArcs = 0;
         int arcsChecked = 0;
-        long totalArcsToCheck = graph.ArcCount;
+        long totalArcsToCheck = graph.EdgeCount;
         int lastLoggedPercent = -1;
         var seenArcs = new HashSet<(int, int)>();
 
         for (int g = 0; g < graph.NodeCount; g++)
         {
             ct.ThrowIfCancellationRequested();
-            ushort area = graph.GetNodeArea(g);
+            ushort area = graph.GetNodeRegion(g);
             var rid = new RID(area);
             Vector3 pos = graph.GetNodePosition(g);
             // The node position is stored relative to the origin of the region named by its area
@@ -88,18 +88,18 @@ public static class NavGraphValidator
                 continue;
             }
 
-            int firstArc = graph.GetNodeFirstArc(g);
-            int arcEnd = graph.GetNodeArcEnd(g);
+            int firstArc = graph.GetNodeFirstEdge(g);
+            int arcEnd = graph.GetNodeLastEdge(g);
             for (int i = firstArc; i < arcEnd; i++)
             {
-                int target = graph.GetArcNode(i);
+                int target = graph.GetEdge(i);
                 // The key is ordered so an arc stored from both ends is checked only once.
                 var key = g < target ? (g, target) : (target, g);
                 if (!seenArcs.Add(key))
                     continue;
 
                 Vector3 targetPos = graph.GetNodePosition(target);
-                ushort targetArea = graph.GetNodeArea(target);
+                ushort targetArea = graph.GetNodeRegion(target);
                 var targetRid = new RID(targetArea);
                 var targetTransform = new NavMeshTransform(targetRid, targetPos - targetRid.Origin);
                 targetTransform.Resolve();
@@ -203,11 +203,11 @@ public static class NavGraphValidator
                 int current = queue.Dequeue();
                 component.Add(current);
 
-                int firstArc = graph.GetNodeFirstArc(current);
-                int arcEnd = graph.GetNodeArcEnd(current);
+                int firstArc = graph.GetNodeFirstEdge(current);
+                int arcEnd = graph.GetNodeLastEdge(current);
                 for (int i = firstArc; i < arcEnd; i++)
                 {
-                    int neighbor = graph.GetArcNode(i);
+                    int neighbor = graph.GetEdge(i);
                     if (visited.Add(neighbor))
                         queue.Enqueue(neighbor);
                 }
@@ -225,7 +225,7 @@ public static class NavGraphValidator
         var areaToNodes = new Dictionary<ushort, List<Vector3>>();
         for (int g = 0; g < graph.NodeCount; g++)
         {
-            ushort area = graph.GetNodeArea(g);
+            ushort area = graph.GetNodeRegion(g);
             Vector3 position = graph.GetNodePosition(g);
             if (!areaToNodes.TryGetValue(area, out var list))
             {
@@ -296,14 +296,14 @@ public static class NavGraphValidator
         {
             arcAttempts++;
             int label = rnd.Next(0, graph.NodeCount);
-            int first = graph.GetNodeFirstArc(label);
-            int outCount = graph.GetNodeArcEnd(label) - first;
+            int first = graph.GetNodeFirstEdge(label);
+            int outCount = graph.GetNodeLastEdge(label) - first;
             if (outCount <= 0) continue;
 
             // A node is drawn first and then one of its arcs, so arcs of nodes with few arcs are
             // picked more often than arcs of busy nodes.
             int pick = first + rnd.Next(0, outCount);
-            int node = graph.GetArcNode(pick);
+            int node = graph.GetEdge(pick);
             var tuple = label < node ? (label, node) : (node, label);
             if (arcSeen.Add(tuple))
                 arcSample.Add((tuple.Item1, tuple.Item2));
@@ -316,13 +316,13 @@ public static class NavGraphValidator
         foreach (var (from, to) in arcSample)
         {
             Vector3 fromPos = graph.GetNodePosition(from);
-            ushort fromArea = graph.GetNodeArea(from);
+            ushort fromArea = graph.GetNodeRegion(from);
             RID fromRid = new RID(fromArea);
             var fromTransform = new NavMeshTransform(fromRid, fromPos - fromRid.Origin);
             fromTransform.Resolve();
 
             var toPos = graph.GetNodePosition(to);
-            var toArea = graph.GetNodeArea(to);
+            var toArea = graph.GetNodeRegion(to);
             RID toRid = new RID(toArea);
             var toTransform = new NavMeshTransform(toRid, toPos - toRid.Origin);
             toTransform.Resolve();
@@ -380,7 +380,7 @@ public static class NavGraphValidator
         out NavMeshRaycastHit? hit)
     {
         // Clones are passed so the caller's transforms are not handed to the raycast itself.
-        if (!NavMesh.Raycast(from.Clone(), to.Clone(), NavMeshRaycastType.Default, out hit))
+        if (!NavMeshManager.Raycast(from.Clone(), to.Clone(), NavMeshRaycastType.Default, out hit))
             return false;
 
         if (clearance <= 0f)
@@ -416,7 +416,7 @@ public static class NavGraphValidator
         if (leftStart.Region == null || leftEnd.Region == null)
             return false;
         // On a failed side cast, hit comes from that cast, not from the centre ray.
-        if (!NavMesh.Raycast(leftStart, leftEnd, NavMeshRaycastType.Default, out hit))
+        if (!NavMeshManager.Raycast(leftStart, leftEnd, NavMeshRaycastType.Default, out hit))
             return false;
 
         var rightStart = new NavMeshTransform(new Vector3(start.X - perpX * clearance, start.Y, start.Z - perpZ * clearance));
@@ -425,7 +425,7 @@ public static class NavGraphValidator
         rightEnd.Resolve();
         if (rightStart.Region == null || rightEnd.Region == null)
             return false;
-        if (!NavMesh.Raycast(rightStart, rightEnd, NavMeshRaycastType.Default, out hit))
+        if (!NavMeshManager.Raycast(rightStart, rightEnd, NavMeshRaycastType.Default, out hit))
             return false;
 
         hit = null;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using vBot.NavMeshApi.Dungeon;
 
 namespace vBot.NavMeshApi.NavGraph;
 
@@ -12,25 +13,58 @@ public interface INavGraph
     int Version { get; }
     int NodeCount { get; }
     long EdgeCount { get; }
-    IReadOnlyDictionary<ushort, int[]> RegionIndex { get; }
+    IReadOnlyDictionary<ushort, int[]> RegionNodes { get; }
 
     // Node properties
-    Vector3 GetPosition(int nodeId);
-    ushort GetRegionId(int nodeId);
-    int GetFloorIndex(int nodeId);
+    Vector3 GetNodePosition(int nodeId);
+    ushort GetNodeRegion(int nodeId);
+    int GetNodeFloor(int nodeId);
 
     // Edge access (mega-array: flat index into edgeTargets/edgeCosts)
-    int GetEdgeStart(int nodeId);
-    int GetEdgeEnd(int nodeId);
-    int GetEdgeTargetByFlatIndex(int edgeIndex);
-    float GetEdgeCostByFlatIndex(int edgeIndex);
+    int GetNodeFirstEdge(int nodeId);
+    int GetNodeLastEdge(int nodeId);
+    int GetEdge(int edgeIndex);
+    float GetEdgeCost(int edgeIndex);
+}
 
-    /// <summary>
-    /// Default interface members are reachable only through an INavGraph reference. NavGraphCompact
-    /// does not override GetComponentId, so it reports -1 for every node.
-    /// </summary>
-    public int GetEdgeCount(int nodeId) => GetEdgeEnd(nodeId) - GetEdgeStart(nodeId);
-    public int GetComponentId(int nodeId) => -1;
+/// <summary>
+/// Members every INavGraph answers the same way (net48 has no default interface members). No graph
+/// carries component ids, so GetNodeComponent reports -1 for every node.
+/// </summary>
+public static class NavGraphExtensions
+{
+    public static int GetNodeEdgeCount(this INavGraph graph, int nodeId) => graph.GetNodeLastEdge(nodeId) - graph.GetNodeFirstEdge(nodeId);
+    public static int GetNodeComponent(this INavGraph graph, int nodeId) => -1;
+    public static bool TryGetRegionNodeIds(this INavGraph graph, ushort regionId, out int[] nodeIds) => graph.RegionNodes.TryGetValue(regionId, out nodeIds);
+
+    /// <summary>The loaded dungeon mesh of a region the graph covers.</summary>
+    public static bool TryGetRegionById(this INavGraph graph, ushort regionId, out NavMeshDungeon? region)
+    {
+        region = graph.RegionNodes.ContainsKey(regionId) && NavMeshManager.TryGet(regionId, out var mesh) ? mesh as NavMeshDungeon : null;
+        return region != null;
+    }
+
+    /// <summary>The node of the point's region nearest to the point; false when the region has none.</summary>
+    public static bool TryFindClosestNode(this INavGraph graph, NavMeshTransform transform, out int nodeId)
+    {
+        nodeId = -1;
+        if (!graph.TryGetRegionNodeIds(transform.RegionId, out var ids))
+            return false;
+
+        var position = transform.WorldPosition;
+        var best = float.MaxValue;
+        foreach (var id in ids)
+        {
+            var distance = Vector3.DistanceSquared(position, graph.GetNodePosition(id));
+            if (distance < best)
+            {
+                best = distance;
+                nodeId = id;
+            }
+        }
+
+        return nodeId >= 0;
+    }
 }
 
 /// <summary>
@@ -138,7 +172,7 @@ public sealed class NavGraphCompact : INavGraph
     public int Version => _version;
     public int NodeCount => _positions.Length;
     public long EdgeCount => _edgeTargets.Length;
-    public IReadOnlyDictionary<ushort, int[]> RegionIndex => _regionIndex;
+    public IReadOnlyDictionary<ushort, int[]> RegionNodes => _regionIndex;
 
     public NavGraphCompact(
         int version,
@@ -161,10 +195,10 @@ public sealed class NavGraphCompact : INavGraph
         _regionIndex = regionIndex;
     }
 
-    public Vector3 GetPosition(int nodeId) => _positions[nodeId];
-    public ushort GetRegionId(int nodeId) => _regionIds[nodeId];
+    public Vector3 GetNodePosition(int nodeId) => _positions[nodeId];
+    public ushort GetNodeRegion(int nodeId) => _regionIds[nodeId];
 
-    public int GetFloorIndex(int nodeId)
+    public int GetNodeFloor(int nodeId)
     {
         // Floor data is optional: a null array, or a node past its end, reads as floor 0.
         if (_floorIndices == null || nodeId >= _floorIndices.Length)
@@ -174,9 +208,9 @@ public sealed class NavGraphCompact : INavGraph
 
     // Node edges in mega-array: indices [start, end)
     // Traverse: _edgeTargets[i], cost: _edgeCosts[i] for i in [start,end)
-    public int GetEdgeStart(int nodeId) => _edgeStart[nodeId];
-    public int GetEdgeEnd(int nodeId) => _edgeStart[nodeId + 1];
-    public int GetEdgeTargetByFlatIndex(int edgeIndex) => _edgeTargets[edgeIndex];
+    public int GetNodeFirstEdge(int nodeId) => _edgeStart[nodeId];
+    public int GetNodeLastEdge(int nodeId) => _edgeStart[nodeId + 1];
+    public int GetEdge(int edgeIndex) => _edgeTargets[edgeIndex];
 
     public int GetMaxEdgeTarget()
     {
@@ -185,5 +219,5 @@ public sealed class NavGraphCompact : INavGraph
         return _edgeTargets.Max();
     }
 
-    public float GetEdgeCostByFlatIndex(int edgeIndex) => _edgeCosts[edgeIndex];
+    public float GetEdgeCost(int edgeIndex) => _edgeCosts[edgeIndex];
 }

@@ -35,7 +35,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
 
     public long EdgeCount => _edgeCount;
 
-    public IReadOnlyDictionary<ushort, int[]> RegionIndex => _cachedRegionIndex;
+    public IReadOnlyDictionary<ushort, int[]> RegionNodes => _cachedRegionIndex;
 
     public NavGraphMemoryMapped(string filePath)
     {
@@ -159,7 +159,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public Vector3 GetPosition(int nodeId)
+    public Vector3 GetNodePosition(int nodeId)
     {
         var offset = _positionOffset + (long)nodeId * _positionBytes;
 
@@ -176,7 +176,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public ushort GetRegionId(int nodeId)
+    public ushort GetNodeRegion(int nodeId)
     {
         var offset = _regionOffset + (long)nodeId * sizeof(ushort);
 
@@ -184,7 +184,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public int GetFloorIndex(int nodeId)
+    public int GetNodeFloor(int nodeId)
     {
         var offset = _floorOffset + (long)nodeId * sizeof(int);
 
@@ -192,7 +192,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public int GetEdgeStart(int nodeId)
+    public int GetNodeFirstEdge(int nodeId)
     {
         var offset = _edgeStartOffset + (long)nodeId * sizeof(int);
 
@@ -200,7 +200,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public int GetEdgeEnd(int nodeId)
+    public int GetNodeLastEdge(int nodeId)
     {
         var offset = _edgeStartOffset + (long)(nodeId + 1) * sizeof(int);
 
@@ -208,7 +208,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public int GetEdgeTargetByFlatIndex(int edgeIndex)
+    public int GetEdge(int edgeIndex)
     {
         var offset = _edgeTargetOffset + (long)edgeIndex * sizeof(int);
 
@@ -216,7 +216,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public float GetEdgeCostByFlatIndex(int edgeIndex)
+    public float GetEdgeCost(int edgeIndex)
     {
         var offset = _edgeCostOffset + (long)edgeIndex * _edgeEntrySize;
 
@@ -257,7 +257,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
 
         for (int i = 0; i < compact.NodeCount; i++)
         {
-            var pos = compact.GetPosition(i);
+            var pos = compact.GetNodePosition(i);
             writer.Write(pos.X);
             writer.Write(pos.Y);
             writer.Write(pos.Z);
@@ -265,33 +265,33 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
 
         for (int i = 0; i < compact.NodeCount; i++)
         {
-            writer.Write(compact.GetRegionId(i));
+            writer.Write(compact.GetNodeRegion(i));
         }
 
         for (int i = 0; i <= compact.NodeCount; i++)
         {
-            writer.Write(i < compact.NodeCount ? compact.GetEdgeStart(i) : (int)compact.EdgeCount);
+            writer.Write(i < compact.NodeCount ? compact.GetNodeFirstEdge(i) : (int)compact.EdgeCount);
         }
 
         for (int i = 0; i < compact.EdgeCount; i++)
         {
-            writer.Write(compact.GetEdgeTargetByFlatIndex(i));
+            writer.Write(compact.GetEdge(i));
         }
 
         for (int i = 0; i < compact.EdgeCount; i++)
         {
-            writer.Write(compact.GetEdgeCostByFlatIndex(i));
+            writer.Write(compact.GetEdgeCost(i));
         }
 
         for (int i = 0; i < compact.NodeCount; i++)
         {
-            writer.Write(compact.GetFloorIndex(i));
+            writer.Write(compact.GetNodeFloor(i));
         }
 
-        var indexCount = compact.RegionIndex.Count;
+        var indexCount = compact.RegionNodes.Count;
         writer.Write(indexCount);
 
-        foreach (var kvp in compact.RegionIndex)
+        foreach (var kvp in compact.RegionNodes)
         {
             writer.Write(kvp.Key);
             writer.Write(kvp.Value.Length);

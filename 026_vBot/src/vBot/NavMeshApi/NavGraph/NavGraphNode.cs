@@ -10,9 +10,9 @@ public class NavGraphNode
 
     public ushort RegionId { get; set; }
 
-    public int FloorIndex { get; set; }
+    public int JunctionRegionId { get; set; }
 
-    public List<int> Edges { get; set; } = new();
+    public List<int> Neighbors { get; set; } = new();
 
-    public List<float> EdgeCosts { get; set; } = new();
+    public List<float> NeighborCosts { get; set; } = new();
 }

@@ -18,7 +18,7 @@ public static class NavGraphSerializer
     /// shorter per node, and readers must branch on the version they read.
     /// </summary>
     private const int Version = 4;
-    private const string GlobalNeighborsIndexFileName = "navgraph.idx";
+    private const string GlobalNeighborsIndexFileName = "__navgraph.idx";
     private const string RegionPrefix = "region_";
     private const string RegionExtension = ".nvgr";
 
@@ -63,7 +63,7 @@ public static class NavGraphSerializer
 
     /// <summary>
     /// Saves a NavGraph to a directory using per-region file splitting:
-    /// - navgraph.idx: sorted region ids and the node count
+    /// - __navgraph.idx: sorted region ids and the node count
     /// - region_XXXX.nvgr: the nodes owned by each region
     /// Region files that no longer belong to the graph are deleted afterwards.
     /// </summary>
@@ -499,18 +499,18 @@ public static class NavGraphSerializer
                 w.Write(position.X);
                 w.Write(position.Y);
                 w.Write(position.Z);
-                w.Write(graph.GetNodeRegionId(srcNode));
-                w.Write(graph.GetNodeJunctionId(srcNode));
+                w.Write(graph.GetNodeRegion(srcNode));
+                w.Write(graph.GetNodeFloor(srcNode));
 
-                int start = graph.GetNodeNeighborStart(srcNode);
-                int end = graph.GetNodeNeighborEnd(srcNode);
+                int start = graph.GetNodeFirstEdge(srcNode);
+                int end = graph.GetNodeLastEdge(srcNode);
                 // The neighbors of a node occupy the half-open slot range from start to end, so
                 // the count is end minus start.
                 w.Write(end - start);
                 for (int ni = start; ni < end; ni++)
                 {
-                    w.Write(graph.GetNeighborId(ni));
-                    w.Write(graph.GetNeighborCost(ni));
+                    w.Write(graph.GetEdge(ni));
+                    w.Write(graph.GetEdgeCost(ni));
                 }
             }
 
@@ -524,7 +524,7 @@ public static class NavGraphSerializer
         int maxRegionNodeId = graph.NodeCount <= 0
             ? -1
             : graph.RegionNodes.Values.SelectMany(ids => ids).Max();
-        int maxNeighborId = graph.MaxNeighborId;
+        int maxNeighborId = graph.GetMaxEdgeTarget();
         // nodeCount is one past the largest owned or neighbor id. A highest owned id of 41 and a
         // MaxNeighborId of 57 give 58.
         int nodeCount = Math.Max(maxRegionNodeId, maxNeighborId) + 1;
@@ -797,7 +797,7 @@ public static class NavGraphSerializer
 
                     float cost = r.ReadSingle();
                     // NaN, infinities and negative costs are rejected. A cost of zero is allowed.
-                    if (!float.IsFinite(cost) || cost < 0f)
+                    if (float.IsNaN(cost) || float.IsInfinity(cost) || cost < 0f)
                         throw new InvalidDataException($"Invalid cost {cost} for edge {id} -> {neighborId} in region file '{regionFile}'");
 
                     neighborIds[slot] = neighborId;

@@ -172,6 +172,21 @@ public class ValidationReport
 			validationTime = value;
 		}
 	}
+
+	// The validator's names for the same values.
+	public int LargestComponentSize { get => MainComponentNodes; set => MainComponentNodes = value; }
+
+	public float LargestComponentPercent { get => MainComponentPercent; set => MainComponentPercent = value; }
+
+	public List<int> OffMeshNodes => InvalidNodes;
+
+	public List<int> OrphanedNodes => DisconnectedNodes;
+
+	public List<(int, int, string)> FailedArcs => InvalidEdges;
+
+	public int ArcsChecked { get => TotalEdgesValidated; set => TotalEdgesValidated = value; }
+
+	public int MissingSurfaceArcs { get => InvalidEdgeCount; set => InvalidEdgeCount = value; }
 }
 public class CoverageGap
 {
@@ -216,6 +231,10 @@ public class CoverageGap
 			nearestNodeDistance = value;
 		}
 	}
+
+	public ushort Area { get => RegionId; set => RegionId = value; }
+
+	public float DistanceToNearestNeighbor { get => NearestNodeDistance; set => NearestNodeDistance = value; }
 }
 /// <summary>
 /// Unlike ValidationReport, InvalidEdges here is only a count, with no per-edge details.
@@ -277,4 +296,12 @@ public class QuickValidationResult
 			validationTime = value;
 		}
 	}
+
+	public int SampleSize { get => SampledEdges; set => SampledEdges = value; }
+
+	public int MissingArcs { get => InvalidEdges; set => InvalidEdges = value; }
+
+	public TimeSpan Elapsed { get => ValidationTime; set => ValidationTime = value; }
+
+	public float HealthScore { get => EstimatedErrorRate; set => EstimatedErrorRate = value; }
 }

@@ -5,5 +5,8 @@ namespace vBot.Statistics.Stats.Calculators;
 /// </summary>
 internal enum UpdateMode {
     Periodic,
-    OnChange
+    OnChange,
+    UPDATE_PER_SECOND = Periodic,
+    Live = Periodic,
+    Static = OnChange
 }

@@ -1,6 +1,6 @@
-using renlaTra.Core.Services;
+using vBot.Core.Services;
 
-namespace renlaTra.Statistics.Stats.Calculators.Live;
+namespace vBot.Statistics.Stats.Calculators.Live;
 
 internal class RollingAverageCalculator : IStatistic
 {

@@ -1,6 +1,6 @@
-using renlaTra.Core.Services;
+using vBot.Core.Services;
 
-namespace renlaTra.Statistics.Stats.Calculators.Live;
+namespace vBot.Statistics.Stats.Calculators.Live;
 
 internal class RollingSumCalculator : IStatistic
 {
@@ -34,9 +34,8 @@ internal class RollingSumCalculator : IStatistic
         _list[_currentIndex] = xpDiff;
         _previousXp = currentXp;
 
-        // This uses integer division, so the average is truncated before scaling. A sum of 90
-        // gives 1 * 3600 = 3600.
-        return _list.Sum() / _list.Length * 3600;
+        // The slot average times 3600. A sum of 90 gives 1.5 * 3600 = 5400.
+        return _list.Sum() / (double)_list.Length * 3600;
     }
 
     public void Reset()

@@ -1,6 +1,6 @@
-using renlaTra.Core.Services;
+using vBot.Core.Services;
 
-namespace renlaTra.Statistics.Stats.Calculators.Static;
+namespace vBot.Statistics.Stats.Calculators.Static;
 
 internal class InventoryItemCounter : IStatistic
 {

@@ -1,7 +1,7 @@
-using renlaTra.Core.Services;
-using renlaTra.Core.Utils;
+using vBot.Core.Services;
+using vBot.Core.Utils;
 
-namespace renlaTra.Statistics.Stats.Calculators.Static;
+namespace vBot.Statistics.Stats.Calculators.Static;
 
 internal class RunningTickCounter : IStatistic
 {

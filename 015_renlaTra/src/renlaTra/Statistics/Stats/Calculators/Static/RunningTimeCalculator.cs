@@ -1,7 +1,7 @@
-using renlaTra.Core.Services;
-using renlaTra.Core.Utils;
+using vBot.Core.Services;
+using vBot.Core.Utils;
 
-namespace renlaTra.Statistics.Stats.Calculators.Static;
+namespace vBot.Statistics.Stats.Calculators.Static;
 
 /// <summary>
 /// Bot running time calculator. (eg 01:52:00)
@@ -39,7 +39,7 @@ internal class RunningTimeCalculator : IStatistic
 
         var time = new TimeSpan(_time);
 
-        return $"{time.Hours:00}:{time.Minutes:00}:{time.Seconds:00}";
+        return $"{(int)time.TotalHours:00}:{time.Minutes:00}:{time.Seconds:00}";
     }
 
     public void Reset()

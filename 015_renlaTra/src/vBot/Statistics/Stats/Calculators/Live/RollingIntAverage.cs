@@ -8,9 +8,9 @@ internal class RollingIntAverage : IStatistic
 {
     private int _currentIndex = -1;
 
-    private int _totalLoot;
-    private int _lastTotalLoot;
-    private int[] _lootValues;
+    private long _totalLoot;
+    private long _lastTotalLoot;
+    private long[] _lootValues;
     public string Name => "GOLDPERHOUR";
     public string Label => "Gold/hour".Translate();
     public StatisticsGroup Group => StatisticsGroup.LOOT;
@@ -31,18 +31,18 @@ internal class RollingIntAverage : IStatistic
     public void Reset()
     {
         _lastTotalLoot = 0;
-        _lootValues = new int[60];
+        _lootValues = new long[60];
         _totalLoot = 0;
     }
 
     public void Initialize()
     {
-        _lootValues = new int[60];
-        LiveEventHandler.Subscribe("OnNewGold", UpdateLoot);
+        _lootValues = new long[60];
+        LiveEventHandler.Subscribe<long>("OnNewGold", UpdateLoot);
     }
 
-    private void UpdateLoot()
+    private void UpdateLoot(long amount)
     {
-        _totalLoot++;
+        _totalLoot += amount;
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using vBot.Core.API;
-using vBot.Core.Bot;
 using vBot.Statistics.Stats.Data;
 using vBot.Statistics.Stats.Data.Analyzes;
 

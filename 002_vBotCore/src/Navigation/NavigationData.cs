@@ -1,0 +1,19 @@
+using vBot.NavMeshApi;
+using vBot.NavMeshApi.NavGraph;
+
+namespace vBot.Core.Navigation;
+
+/// <summary>The navigation data of the client folder: the navmesh (navmesh/nv_*.nvm) and the navigation graph (navgraph/).</summary>
+public static class NavigationData
+{
+    /// <summary>Loads what the folder holds; a missing part stays unloaded (no walls known, or no paths).</summary>
+    public static void Load(string clientPath)
+    {
+        NavMeshManager.Clear();
+        var meshDir = Path.Combine(clientPath, "navmesh");
+        var graphDir = Path.Combine(clientPath, "navgraph");
+        var meshes = Directory.Exists(meshDir) ? NavMeshManager.LoadDirectory(meshDir) : 0;
+        NavGraphAStarPathfinder.DefaultGraph = Directory.Exists(graphDir) ? NavGraphSerializer.LoadFromDirectoryCompact(graphDir) : null;
+        Log.Notify($"Navigation data loaded from {clientPath}: {meshes} navmesh regions, {NavGraphAStarPathfinder.DefaultGraph?.NodeCount ?? 0} graph nodes.");
+    }
+}

@@ -1,0 +1,52 @@
+using System.Numerics;
+using vBot.NavMeshApi.Edges;
+
+namespace vBot.NavMeshApi.Dungeon;
+
+/// <summary>A cell of a dungeon's voxel grid: the blocks that overlap it.</summary>
+public class DungeonVoxel
+{
+    public List<NavMeshInstBlock> Blocks { get; } = [];
+}
+
+/// <summary>The wall edges of a block: between two cells (binary) or on the outside (unary).</summary>
+public class NavMeshBlockExtension
+{
+    public List<NavMeshEdge> BinaryEdges { get; } = [];
+
+    public List<NavMeshEdge> UnaryEdges { get; } = [];
+}
+
+/// <summary>A placed block of a dungeon, on one floor; its edges are in block-local coordinates.</summary>
+public class NavMeshInstBlock
+{
+    public int FloorIndex { get; set; }
+
+    public Vector3 Position { get; set; }
+
+    public NavMeshBlockExtension? Extension { get; set; }
+
+    public (Vector3 Start, Vector3 End) GetLine(NavMeshEdge edge)
+        => (Position + new Vector3(edge.Line.Start.X, 0f, edge.Line.Start.Y), Position + new Vector3(edge.Line.End.X, 0f, edge.Line.End.Y));
+}
+
+/// <summary>The mesh of a dungeon region: its placed blocks and their voxel grid.</summary>
+public class NavMeshDungeon : NavMesh
+{
+    private readonly RID _region;
+
+    public NavMeshDungeon(RID region)
+    {
+        _region = region;
+    }
+
+    public override NavMeshType Type => NavMeshType.Dungeon;
+
+    public override RID Region => _region;
+
+    public List<NavMeshInstBlock> Blocks { get; } = [];
+
+    public DungeonVoxelGrid Voxels { get; } = new();
+
+    public IEnumerable<NavMeshInstBlock> GetNavigationBlocks() => Blocks;
+}

@@ -1,0 +1,33 @@
+using System.Numerics;
+using vBot.NavMeshApi.Edges;
+
+namespace vBot.NavMeshApi;
+
+public enum NavMeshType
+{
+    Terrain,
+    Dungeon,
+    Object
+}
+
+public enum NavMeshRaycastType
+{
+    Default,
+    Complicated,
+    DETOUR,
+    DETOUR_RAY_RAYCAST
+}
+
+public enum NavMeshRaycastResult
+{
+    Collided,
+    Reached
+}
+
+/// <summary>Where a ray stopped: the world position and the wall edge it met, if any.</summary>
+public class NavMeshRaycastHit
+{
+    public Vector3 Position { get; set; }
+
+    public NavMeshEdge? Edge { get; set; }
+}

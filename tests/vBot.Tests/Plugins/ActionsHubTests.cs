@@ -1,0 +1,31 @@
+using vBot.ActionsHub;
+using vBot.ActionsHub.Network;
+using vBot.Core.Client;
+using vBot.Core.Event;
+using Xunit;
+
+namespace vBot.Tests.Plugins;
+
+/// <summary>The Actions hub (005): its two hooked actions reach DetectPotionHook, which reads the potions from the reference data.</summary>
+public class ActionsHubTests
+{
+    [Fact]
+    public void BothHookedActionsRebuildThePotionIdSets()
+    {
+        var root = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(root.FullName, "data", "SampleClient")))
+            root = root.Parent;
+        var references = ReferenceManager.Load(Path.Combine(root.FullName, "data", "SampleClient"));
+        var potion = references.GetRefItems().Single(i => i.IsHpPotion);
+        var rebuilt = 0;
+        DetectPotionHook.IdSetsRegistered += () => rebuilt++;
+        new NetworkHubPlugin().Initialize();
+
+        EventManager.FireEvent("NetworkPlugin.Ignore");
+        Assert.Equal(1, rebuilt);
+        Assert.Equal(new[] { potion.ID }, DetectPotionHook.HpPotionIds);
+
+        EventManager.FireEvent("ShoppingPlugin.ClearIgnoreItems");
+        Assert.Equal(2, rebuilt);
+    }
+}

@@ -1,0 +1,100 @@
+using Items.Views;
+using vBot.Core;
+using vBot.Core.Client;
+using Xunit;
+
+namespace vBot.Tests.Plugins;
+
+/// <summary>The item browser (004) over the sample reference data, as the program's Items tab shows it.</summary>
+[Collection("Core statics")]
+public class ItemsViewsTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "vbot-items-" + Guid.NewGuid().ToString("N"));
+
+    public ItemsViewsTests()
+    {
+        Directory.CreateDirectory(_dir);
+        Kernel.BasePath = _dir;
+        GlobalConfig.Load(Path.Combine(_dir, "settings.json"));
+        ReferenceManager.Load(InventoryTests.FindSample());
+        PlayerConfig.Load("Items");
+    }
+
+    public void Dispose()
+    {
+        PlayerConfig.FlushAndSuspendSave();
+        Kernel.BasePath = AppContext.BaseDirectory;
+    }
+
+    private static string[] Codes(Main view) => view.items.Select(i => i.CodeName).ToArray();
+
+    private static void WaitFor(Main view, params string[] codes) =>
+        Assert.True(InventoryTests.Within(5000, () => Codes(view).SequenceEqual(codes)), string.Join(",", Codes(view)));
+
+    [Fact]
+    public void ChoosingCategoryGradeOrNameListsTheMatchingItemsAndTheReloadKeyLoadsAgain()
+    {
+        var view = Assert.IsType<Main>(new ItemsPlugin().View);
+
+        view.categoryBox.SelectedIndex = 2;
+        WaitFor(view, "ITEM_CH_SWORD_01_A");
+        view.nameBox.Text = "herb";
+        view.categoryBox.SelectedIndex = 0;
+        WaitFor(view, "ITEM_ETC_HP_POTION_01");
+        view.nameBox.Text = "";
+        view.categoryCombo.SelectedIndex = 4;
+        // By required level: the level 1 potion before the level 5 sword; both fit either gender.
+        WaitFor(view, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
+        view.gradeBox.SelectedIndex = 1;
+        WaitFor(view, "ITEM_CH_SWORD_01_A");
+
+        // Only the key of ConstantSource.aqh(17) (the stand-in's 17) reloads; others pass through.
+        view.gradeBox.SelectedIndex = 0;
+        WaitFor(view, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
+        view.nameBox.Text = "sword";
+        var other = new KeyEventArgs(Keys.A);
+        view.OnNameKeyDown(view.nameBox, other);
+        Assert.False(other.SuppressKeyPress);
+        var reload = new KeyEventArgs((Keys)17);
+        view.OnNameKeyDown(view.nameBox, reload);
+        Assert.True(reload.SuppressKeyPress);
+        WaitFor(view, "ITEM_CH_SWORD_01_A");
+    }
+
+    [Fact]
+    public async Task ApplyLoadsTheSampleShopsGoodsGroupedAndFilteredByName()
+    {
+        var view = new Main();
+
+        await view.LoadShopGoodsAsync(5, "", false);
+        var group = Assert.Single(view.itemListView.Groups.Cast<ListViewGroup>());
+        Assert.Equal("GROUP_STORE_CH_POTION", group.Name);
+        var row = Assert.Single(view.itemListView.Items.Cast<ListViewItem>());
+        Assert.Equal("ITEM_ETC_HP_POTION_01", row.Name);
+        Assert.Same(group, row.Group);
+
+        await view.LoadShopGoodsAsync(3, "sword", false);
+        Assert.Empty(view.itemListView.Items);
+    }
+
+    [Fact]
+    public void SavedOptionsAndListedItemsComeBackOnTheNextStart()
+    {
+        var view = new Main();
+        view.categoryBox.SelectedIndex = 2;
+        WaitFor(view, "ITEM_CH_SWORD_01_A");
+        view.ShowValueCheck.Checked = true;
+        view.autoLootCheck.Checked = false;
+        view.codeTextBox.Text = "77";
+        view.SaveSettings();
+
+        PlayerConfig.Load("Items");
+        var next = new Main();
+        Assert.True(next.ShowValueCheck.Checked);
+        Assert.False(next.autoLootCheck.Checked);
+        Assert.Equal("77", next.codeTextBox.Text);
+        Assert.Empty(next.items);
+        next.ApplyFilterState();
+        WaitFor(next, "ITEM_CH_SWORD_01_A");
+    }
+}

@@ -1,0 +1,144 @@
+using vBot.Core;
+using vBot.Core.Client;
+using vBot.Core.Objects;
+using vBot.Core.Objects.Quests;
+using vBot.Core.Objects.Spawn;
+using vBot.Quest;
+using vBot.Quest.Data;
+using vBot.Quest.Engine;
+using vBot.Quest.Views;
+using Xunit;
+
+namespace vBot.Tests.Plugins;
+
+/// <summary>The quest plug-in (022) over the bundled quests and the sample reference quests.</summary>
+[Collection("Core statics")]
+public class QuestTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "vbot-quest-" + Guid.NewGuid().ToString("N"));
+    private readonly vBot.Quest.Views.Main _view;
+
+    public QuestTests()
+    {
+        Directory.CreateDirectory(_dir);
+        Kernel.BasePath = _dir;
+        GlobalConfig.Load(Path.Combine(_dir, "settings.json"));
+        ReferenceManager.Load(InventoryTests.FindSample());
+        PlayerConfig.Load("Quest");
+        Game.Player = new Player { Level = 5 };
+        var plugin = new QuestPlugin();
+        plugin.Initialize();
+        _view = Assert.IsType<vBot.Quest.Views.Main>(plugin.View);
+    }
+
+    public void Dispose()
+    {
+        PlayerConfig.FlushAndSuspendSave();
+        Game.Player = null;
+        Game.SelectedEntity = null;
+        SpawnManager.Clear();
+        Kernel.BasePath = AppContext.BaseDirectory;
+    }
+
+    private static QuestDefinition Tutorial => QuestStore.Instance.FindByName("QNO_CH_TUTORIAL_01");
+
+    [Fact]
+    public void TheListShowsTheCatalogueWithTheQuestLogsStatusAndFindsByIdAndName()
+    {
+        Game.Player.QuestLog.CompletedQuests = new uint[] { 1 };
+        Game.Player.QuestLog.ActiveQuests[9] = new ActiveQuest { Id = 9 };
+
+        _view.RefreshList();
+
+        var rows = _view.QuestList.Items.Cast<ListViewItem>().ToDictionary(r => r.Name, r => r.SubItems[3].Text);
+        Assert.Equal("Completed", rows["1"]);
+        Assert.Equal("", rows["100000"]);
+        Assert.Equal("Active", rows["9"]);
+        Assert.Equal("First Steps", _view.Find("1").Name);
+        Assert.Equal("QNO_CH_TUTORIAL_01", Assert.Single(_view.QuestList.SelectedItems.Cast<ListViewItem>()).Tag is QuestDefinition q ? q.Key : null);
+        Assert.Equal(100000u, _view.Find("The Merchant's Herbs").Id);
+        Assert.Null(_view.Find("nothing"));
+    }
+
+    [Fact]
+    public void ATrackedQuestIsSavedComesBackBesideTheAlchemyWindowAndAtMostFourAreShown()
+    {
+        _view.Tracker.AddQuest(1);
+        Assert.Equal(new uint[] { 1 }, PlayerConfig.GetArray<uint>("vBot.QuestLog.TrackedQuests"));
+
+        PlayerConfig.SetArray("vBot.QuestLog.TrackedQuests", new uint[] { 1, 2, 3, 4, 5 });
+        using var alchemy = new Form { Name = "Alchemy", StartPosition = FormStartPosition.Manual, Location = new Point(100, 60) };
+        alchemy.Show();
+        using var panel = new QuestPanel();
+        Assert.True(panel.HasQuest(1));
+        Assert.False(panel.HasQuest(5));
+        panel.Show();
+        Assert.Equal(new Point(104, 60), panel.Location);
+    }
+
+    [Fact]
+    public void QuestFormShowsLevelTypeRequiredItemsAndReward()
+    {
+        using var form = new QuestForm(Tutorial);
+        var texts = All(form).Select(c => c.Text).ToList();
+
+        Assert.Contains("Lv.1", texts);
+        Assert.Contains("Hunt", texts);
+        Assert.Contains("Kill Mangnyang x5", texts);
+        Assert.Contains("100", texts);
+        Assert.Contains(texts, t => t.StartsWith("HP Recovery Herb"));
+    }
+
+    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+    [Fact]
+    public void AutoQuestTakesTheFirstAvailableQuestAndHandsItInOnceItsNpcIsInSight()
+    {
+        var controller = new AutoQuestController(QuestStore.Instance);
+        var engine = new QuestDeliveryEngine();
+
+        Assert.True(controller.Start(engine));
+        Assert.Same(Tutorial, controller.State.Data);
+        Assert.Same(Tutorial, Assert.Single(engine.Pending));
+
+        var npc = new SpawnedEntity { UniqueId = 55, Id = 2000 };
+        SpawnManager.Add(npc);
+        Assert.True(engine.TryDeliver());
+        Assert.Same(npc, Game.SelectedEntity);
+        Assert.Empty(engine.Pending);
+    }
+
+    [Fact]
+    public void AvailableQuestsNeedTheLevelTheirPrerequisitesAndNotBeingDoneOrHidden()
+    {
+        var store = QuestStore.Instance;
+        var none = new HashSet<uint>();
+        Assert.Equal(new[] { "QNO_CH_TUTORIAL_01" }, store.GetAvailableQuests(5, none, none).Select(q => q.Key));
+        Assert.Equal(new[] { "QNO_CH_TUTORIAL_02" }, store.GetAvailableQuests(5, new HashSet<uint> { 1 }, none).Select(q => q.Key));
+        Assert.Empty(store.GetAvailableQuests(0, none, none));
+        Assert.Empty(store.GetAvailableQuests(5, none, new HashSet<uint> { 1 }));
+        Tutorial.IsHidden = true;
+        try
+        {
+            Assert.Empty(store.GetAvailableQuests(5, none, none));
+        }
+        finally
+        {
+            Tutorial.IsHidden = false;
+        }
+    }
+
+    [Fact]
+    public void RecordsAndObjectivesReadBackWhatTheyWrite()
+    {
+        var record = new QuestRecord { Id = 7, Name = "n", Category = "c", Summary = "s", X = 1.5f, Y = -2.25f, Level = 9, Experience = 300, IsRepeatable = false };
+        var back = QuestRecord.Parse(record.Serialize());
+        Assert.Equal((7u, "n", 1.5f, -2.25f, record.CompletedAt, 9, 300u, false), (back.Id, back.Name, back.X, back.Y, back.CompletedAt, back.Level, back.Experience, back.IsRepeatable));
+        Assert.Equal(-1, QuestRecord.Parse("1|n|c|s|0|0|0").Level);
+        Assert.Null(QuestRecord.Parse("1|n|c"));
+
+        Assert.True(vBot.Quest.Engine.QuestObjective.TryParse(new vBot.Quest.Engine.QuestObjective(3, 4, 1.25f, 2f, 3f, 10).Serialize().Replace("|", " | "), out var objective));
+        Assert.Equal((3u, (ushort)4, 1.25f, 10), (objective.Id, objective.Level, objective.X, objective.Radius));
+        Assert.False(vBot.Quest.Engine.QuestObjective.TryParse("1|2|3", out _));
+    }
+}

@@ -1,0 +1,16 @@
+namespace vBot.Tests.Plugins;
+
+/// <summary>Runs the message loop of the test's thread (window timers, posted continuations) until a condition holds.</summary>
+internal static class UiPump
+{
+    public static bool Until(Func<bool> condition, int ms = 5000)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(ms);
+        while (!condition() && DateTime.UtcNow < until)
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+        return condition();
+    }
+}

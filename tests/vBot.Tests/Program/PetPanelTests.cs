@@ -1,0 +1,75 @@
+using System.Reflection;
+using vBot.Core;
+using vBot.Core.Objects;
+using vBot.Core.Objects.Cos;
+using vBot.Views.Controls.Cos;
+using Xunit;
+
+namespace vBot.Tests.Program;
+
+// The panels read Game.Player, which the run-loop tests leave alone.
+[Collection("Bot run loop")]
+public class PetPanelTests
+{
+    static T Field<T>(object owner, string name)
+    {
+        for (Type type = owner.GetType(); type != null; type = type.BaseType!)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            if (field != null)
+                return (T)field.GetValue(owner)!;
+        }
+        throw new MissingFieldException(name);
+    }
+
+    // The panels' event names come from the hidden string table; its stand-in hands back the ids.
+    [Fact]
+    public void GrowthPanelShowsHealthExperienceAndStaminaAndFollowsTheHealthEvent()
+    {
+        var growth = new Growth { Name = "Wolf", Level = 3, Health = 50, MaxHealth = 100, CurrentHungerPoints = 70, Experience = 5 };
+        Game.Player = new Player { Growth = growth };
+        try
+        {
+            using var panel = new CostumeSkillPanel();
+            panel.Initialize();
+            Assert.Equal("Wolf", Field<Label>(panel, "headerLabel").Text);
+            Assert.Equal(50, Field<ProgressBar>(panel, "progressBar").Value);
+            Assert.Equal(50, panel.MiniCos.HealthBar.Value);
+            Assert.Equal(70, Field<ProgressBar>(panel, "staminaBar").Value);
+            Assert.Equal(70, panel.MiniCos.StaminaBar.Value);
+
+            growth.Health = 80;
+            EventManager.FireEvent("574");
+            Assert.Equal(80, Field<ProgressBar>(panel, "progressBar").Value);
+            Assert.Equal(100, panel.MiniCos.HealthBar.Maximum);
+        }
+        finally
+        {
+            Game.Player = null!;
+        }
+    }
+
+    [Fact]
+    public void FellowPanelShowsHealthAndHungerAndFollowsTheHungerEvent()
+    {
+        var fellow = new Fellow { Name = "Owl", Level = 2, Health = 30, MaxHealth = 60, CurrentHungerPoints = 90 };
+        Game.Player = new Player { Fellow = fellow };
+        try
+        {
+            using var panel = new CostumeVitalsPanel();
+            panel.Initialize();
+            Assert.Equal("Owl", Field<Label>(panel, "headerLabel").Text);
+            Assert.Equal(30, panel.MiniCos.HealthBar.Value);
+            Assert.Equal(90, Field<ProgressBar>(panel, "hungerBar").Value);
+
+            fellow.CurrentHungerPoints = 40;
+            EventManager.FireEvent("812");
+            Assert.Equal(40, Field<ProgressBar>(panel, "hungerBar").Value);
+            Assert.Equal(40, panel.MiniCos.HungerBar.Value);
+        }
+        finally
+        {
+            Game.Player = null!;
+        }
+    }
+}
