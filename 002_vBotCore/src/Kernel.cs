@@ -4,7 +4,7 @@ namespace vBot.Core;
 /// The program's shared state: what the command line named, the chosen server profile, and the
 /// application's end.
 /// </summary>
-public static class Kernel
+public static partial class Kernel
 {
     /// <summary>Server profile named on the command line, or null.</summary>
     public static string SpecifiedServerConfig { get; set; }

@@ -38,6 +38,9 @@ namespace vBot
     internal static class DesignModeQuery
     {
         internal static bool IsActive() => System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime;
+
+        /// <summary>The script recorder's colour set: dark with the dark theme.</summary>
+        internal static bool gwq() => vBot.Core.Theming.VBotThemeManager.IsDarkMode;
     }
 
     internal static class Translator
@@ -72,6 +75,8 @@ namespace vBot
     internal static class SlotHolder160
     {
         internal static string Translate(string text) => text;
+
+        internal static string iby(string text) => Translate(text);
     }
 
     internal static class SlotHolder166
@@ -230,6 +235,8 @@ namespace vBot
         internal static vBot.Core.Objects.Player GetCharacter() => vBot.Core.Game.Player;
 
         internal static bool IsInGame() => vBot.Core.Game.Ready;
+
+        internal static vBot.Core.Objects.Player Player => vBot.Core.Game.Player;
     }
 }
 

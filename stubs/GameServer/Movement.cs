@@ -4,17 +4,22 @@
 // looked for above the program's folder) covers the way, the walk stops short of a wall or of a
 // cell that can't be walked. It answers 0xB021 (the character's id, 1, the destination, the start)
 // when the walk starts and 0xB021 (the id, 0, the position) when the character stops.
+// A teleport request (CustomOpcodes.Teleport: the NPC's id, 2, the target teleport id) puts the
+// character on the target's landing point from the sample teleportdata.txt: 1 and a 0xB021 stop
+// there, or 2 for an unknown teleport.
 using System.Numerics;
 using vBot.Core.Network;
+using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
 using vBot.NavMeshApi;
+using Region = vBot.Core.Objects.Region;
 
 namespace vBot.Stubs.GameServer;
 
 public static partial class Program
 {
-    private const ushort MoveRequest = 0x7021;
-    private const ushort MoveAnswer = 0xB021;
+    private const ushort MoveRequest = Opcodes.Movement;
+    private const ushort MoveAnswer = Opcodes.EntityMovement;
     private const float WalkSpeed = 40f;
 
     private static readonly Lazy<bool> NavMeshLoaded = new(() =>
@@ -27,6 +32,25 @@ public static partial class Program
         }
         return false;
     });
+
+    /// <summary>The landing point of a teleport, from the sample client's teleportdata.txt.</summary>
+    private static Position? Landing(uint teleportId)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, "data", "SampleClient", "server_dep", "silkroad", "textdata", "teleportdata.txt");
+            if (!File.Exists(path))
+                continue;
+            // Service|ID|CodeName|AssocRefObjCodeName|AssocRefObjId|ZoneName|GenRegionID|GenPos_X|GenPos_Y|GenPos_Z
+            foreach (var f in File.ReadAllLines(path).Where(l => !l.StartsWith("//")).Select(l => l.Split('|')))
+            {
+                if (f.Length >= 10 && f[1] == teleportId.ToString())
+                    return new Position(new Region(ushort.Parse(f[6])), float.Parse(f[7]), float.Parse(f[9]), float.Parse(f[8]));
+            }
+            return null;
+        }
+        return null;
+    }
 
     private sealed partial class Session
     {
@@ -78,6 +102,23 @@ public static partial class Program
                 }
                 Reply(MoveAnswer, p => { p.WriteUInt(_uniqueId); p.WriteByte(0); Write(p, destination); });
             });
+        }
+
+        private void Teleport(Packet packet)
+        {
+            packet.ReadUInt32();
+            var landing = packet.ReadByte() == 2 ? Landing(packet.ReadUInt32()) : null;
+            Reply((ushort)(CustomOpcodes.Teleport + 0x4000), p => p.WriteByte((byte)(landing != null ? 1 : 2)));
+            if (landing is not { } position)
+                return;
+
+            lock (_walkLock)
+            {
+                _position = position;
+                _walkSeconds = 0;
+                _walkId++;
+            }
+            Reply(MoveAnswer, p => { p.WriteUInt(_uniqueId); p.WriteByte(0); Write(p, position); });
         }
 
         private static void Write(Packet packet, Position position)

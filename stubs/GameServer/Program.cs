@@ -151,6 +151,9 @@ public static partial class Program
                 case MoveRequest when _uniqueId != 0:
                     Move(packet);
                     break;
+                case var teleport when teleport == CustomOpcodes.Teleport && _uniqueId != 0:
+                    Teleport(packet);
+                    break;
                 case Opcodes.Logout:
                     Reply(Opcodes.LogoutResponse, p => p.WriteByte(1));
                     _conn.Disconnect();

@@ -6,6 +6,20 @@ namespace vBot.Core
     public static partial class Log
     {
         public static void AppendLine(string message) => Notify(message);
+        public static void Write(string message) => Notify(message);
+    }
+
+    public static partial class Kernel
+    {
+        private static int _basicSkillUseTick;
+
+        /// <summary>When the player's basic attack last started (Game.TickCount); 0 for none.</summary>
+        public static int BasicSkillUseTick() => _basicSkillUseTick;
+
+        public static void ClearBasicSkillWindow() => _basicSkillUseTick = 0;
+
+        /// <summary>The caller reports work in progress, which already holds the script back.</summary>
+        public static void DeferScript() { }
     }
 }
 
@@ -20,6 +34,49 @@ namespace vBot.Core.Components
     internal static class ErrorLogger
     {
         public static void Log(string message) => vBot.Core.Log.Error(message);
+    }
+
+    /// <summary>The character's settings keys of the resurrection.</summary>
+    internal static class ConfigKeys
+    {
+        public const string ResurrectionSkill = "vBot.Party.Resurrection.Skill";
+        public const string GroupResurrectionSkill = "vBot.Party.Resurrection.GroupSkill";
+        public const string GroupResurrectionMinTargets = "vBot.Party.Resurrection.GroupMinTargets";
+        public const string ResurrectionRange = "vBot.Party.Resurrection.Range";
+    }
+
+    internal static class MathExtension
+    {
+        public static double DistanceBetween(ref Objects.Position from, Objects.Position to) => from.DistanceTo(to);
+    }
+
+    /// <summary>Why a cast did not go out.</summary>
+    internal static class GravityCore
+    {
+        public static class Reasons
+        {
+            public const string Recharging = "Recharging";
+            public const string NotCastable = "NotCastable";
+        }
+    }
+
+    /// <summary>Casts a skill when it is ready; otherwise says why not.</summary>
+    internal static class SkillEvaluator
+    {
+        public static bool TryCast(Objects.Skill.SkillInfo skill, uint target, bool buff, bool awaitResponse, out string reason)
+        {
+            reason = skill.HasCooldown ? GravityCore.Reasons.Recharging : skill.CanBeCasted ? null : GravityCore.Reasons.NotCastable;
+            if (reason != null)
+                return false;
+            skill.Cast(target, buff, awaitResponse);
+            return true;
+        }
+    }
+
+    /// <summary>Skill parameter codes; the area parameter's code is not known here, so none matches.</summary>
+    internal enum ReferenceParameter
+    {
+        AreaDamage = -1,
     }
 
     /// <summary>The app-wide switches the components read (app settings keys "vBot.*").</summary>

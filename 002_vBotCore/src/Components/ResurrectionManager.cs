@@ -10,6 +10,7 @@ using vBot.Core.Objects.Party;
 using vBot.Core.Objects.Reference;
 using vBot.Core.Objects.Skill;
 using vBot.Core.Objects.Spawn;
+using vBot.Core.Utils;
 
 namespace vBot.Core.Components
 {
@@ -296,7 +297,7 @@ namespace vBot.Core.Components
             // The goal keeps the player's current height instead of the body's.
             goal.Y = myPosition.Y;
 
-            Kernel.Player.MoveTo(goal, false, true);
+            Kernel.Player.MoveTo(goal);
             _lastMoveTick = now;
             Log.Debug(string.Format(Strings.ResurrectionApproaching, name, distance));
         }
@@ -400,12 +401,12 @@ namespace vBot.Core.Components
                     continue;
                 }
 
-                SpawnedPlayer live = member.Entity;
+                SpawnedPlayer live = GetEntity(member);
                 Position targetPosition;
 
                 if (live != null)
                 {
-                    if (live.Life.State != LifeState.Dead)
+                    if (live.State.LifeState != LifeState.Dead)
                     {
                         _unspawnedDeadSinceTick.Remove(member.Name);
                         continue;
@@ -492,10 +493,10 @@ namespace vBot.Core.Components
                     continue;
                 }
 
-                SpawnedPlayer spawned = member.Entity;
+                SpawnedPlayer spawned = GetEntity(member);
                 // Spawned members count as dead here when they are in any state other than Alive.
                 // Unspawned ones count as dead while party HP reads zero.
-                if (spawned != null ? spawned.Life.State != LifeState.Alive : GetPartyHpPercent(member) <= 0)
+                if (spawned != null ? spawned.State.LifeState != LifeState.Alive : GetPartyHpPercent(member) <= 0)
                 {
                     deadMembers.Add(member.Name);
                 }
@@ -588,7 +589,9 @@ namespace vBot.Core.Components
                 return DefaultGroupAreaRadiusUnits;
             }
 
-            int index = definition.Params.IndexOf((int)ReferenceParameter.AreaDamage);
+            // Params is the record's text; its numbers are read as the parameter list.
+            List<int> parameters = (definition.Params ?? string.Empty).Split('|', ',', ' ', ':').Select(p => int.TryParse(p, out int v) ? v : 0).ToList();
+            int index = parameters.IndexOf((int)ReferenceParameter.AreaDamage);
             if (index < 0)
             {
                 return DefaultGroupAreaRadiusUnits;
@@ -596,12 +599,12 @@ namespace vBot.Core.Components
 
             // The radius sits three entries after the area marker, so a list too short to hold it
             // uses the default.
-            if (index + 3 >= definition.Params.Count)
+            if (index + 3 >= parameters.Count)
             {
                 return DefaultGroupAreaRadiusUnits;
             }
 
-            int radius = definition.Params[index + 3];
+            int radius = parameters[index + 3];
             if (radius <= 0)
             {
                 return DefaultGroupAreaRadiusUnits;

@@ -134,9 +134,9 @@ namespace vBot.Core.Components
                             }
                         }
 
-                        // The current slot is not retried here. The other slots are tried in
-                        // wrapping order: with index 1 and 4 entries, the order is 2, 3, 0.
-                        for (var offset = 1; offset < skillCount; offset++)
+                        // The slots are tried in wrapping order from the current one: with index 1
+                        // and 4 entries, the order is 1, 2, 3, 0.
+                        for (var offset = 0; offset < skillCount; offset++)
                         {
                             var slot = (_skillOrderIndex + offset) % skillCount;
                             var candidateConfiguredSkill = SkillConfig[rarity][slot];

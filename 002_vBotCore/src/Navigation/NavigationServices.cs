@@ -73,6 +73,64 @@ namespace vBot.Core.Navigation
         public const string SubpathProject = "Project.Pather.txt";
     }
 
+    internal static class ConsoleLogger
+    {
+        public static void Info(string message) => vBot.Core.Log.Notify(message);
+
+        public static void Warn(string message) => vBot.Core.Log.Warn(message);
+
+        public static void Debug(string message) => vBot.Core.Log.Debug(message);
+    }
+
+    /// <summary>Awaits a packet: registers the callback before the request that it answers goes out.</summary>
+    internal static class CallbackFactory
+    {
+        public static Network.AwaitCallback For(ushort opcode, Func<Network.Packet, Network.AwaitCallbackResult> check)
+        {
+            var callback = new Network.AwaitCallback(check, opcode);
+            Network.PacketManager.AddCallback(callback);
+            return callback;
+        }
+    }
+
+    /// <summary>A teleport's NPC code name (its associated object), from the reference data.</summary>
+    public static class DynamicFlightTeleportInfo
+    {
+        public static string GetNpcCodeName(uint teleportId)
+            => Game.ReferenceManager?.GetTeleports().FirstOrDefault(t => t.ID == teleportId)?.AssocRefObjCodeName ?? string.Empty;
+
+        public static string NormalizeCodeName(string codeName) => string.IsNullOrWhiteSpace(codeName) ? string.Empty : codeName.Trim().ToUpperInvariant();
+    }
+
+    /// <summary>
+    /// Using a teleporter NPC: select it (CustomOpcodes.Select, answered by SelectResultOpcode: 1 on
+    /// success, else 2 and an error code), then ask for the destination (CustomOpcodes.Teleport:
+    /// the NPC's unique id, 2, the target teleport id).
+    /// </summary>
+    public static class TeleportNpc
+    {
+        public static ushort SelectResultOpcode => (ushort)(Network.CustomOpcodes.Select + 0x4000);
+
+        public static Task InteractAsync(uint npcUniqueId, uint targetTeleportId)
+        {
+            var select = new Network.Packet(Network.CustomOpcodes.Select);
+            select.WriteUInt(npcUniqueId);
+            Network.PacketManager.SendPacket(select, Network.PacketDestination.Server);
+            var teleport = new Network.Packet(Network.CustomOpcodes.Teleport);
+            teleport.WriteUInt(npcUniqueId);
+            teleport.WriteByte(2);
+            teleport.WriteUInt(targetTeleportId);
+            Network.PacketManager.SendPacket(teleport, Network.PacketDestination.Server);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>The reference object of a spawned NPC (its code name and names).</summary>
+    public static class SpawnedBionicExtensions
+    {
+        public static RefObjChar? GameObject(this Objects.Spawn.SpawnedBionic bionic) => bionic.Record;
+    }
+
     internal static class RegionLookup
     {
         public static Region spp(ushort regionId) => new(regionId);

@@ -77,7 +77,9 @@ public static class PacketManager
         }
 
         IPacketHandler[] handlers;
-        lock (_handlers) handlers = _handlers.Where(h => h.Opcode == packet.Opcode && h.Destination == destination).ToArray();
+        // A destination other than Server (handlers whose destination comes from the number table)
+        // means the client.
+        lock (_handlers) handlers = _handlers.Where(h => h.Opcode == packet.Opcode && (h.Destination == PacketDestination.Server) == (destination == PacketDestination.Server)).ToArray();
         foreach (var handler in handlers)
         {
             try

@@ -86,4 +86,9 @@ public static class Strings
     public const string Lua_failed_at_OnStart__ = "Lua_failed_at_OnStart__";
     public const string Starting_bot_instance___ = "Starting_bot_instance___";
     public const string Stopping_bot_instance___ = "Stopping_bot_instance___";
+    public const string ResurrectionApproaching = "ResurrectionApproaching";
+    public const string ResurrectionGroupDispatch = "ResurrectionGroupDispatch";
+    public const string ResurrectionPreemptedBasicAttack = "ResurrectionPreemptedBasicAttack";
+    public const string ResurrectionUnreachable = "ResurrectionUnreachable";
+    public const string ResurrectionWaitingRelease = "ResurrectionWaitingRelease";
 }

@@ -6,10 +6,7 @@ using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Components;
-using vBot.Core.Constants;
-using vBot.Core.Game.Functions;
 using vBot.Core.Objects.Spawn;
-using vBot.Core.PluginSystem;
 using vBot.Views.Dialog;
 
 namespace vBot.Views;
@@ -359,12 +356,12 @@ public partial class ScriptRecorder : Form
     {
         List<CommandEntry> shopItems = new();
 
-        RefShopGroup refShopGroup = GameClient.Service<IRefDataManager>().GetRefShopGroup(refShopGroupCode);
+        RefShopGroup refShopGroup = Game.ReferenceManager.GetShopGroup(refShopGroupCode);
 
         if (refShopGroup == null)
             return shopItems;
 
-        List<RefShopGood> goods = GameClient.Service<IRefDataManager>().GetRefShopGoods(refShopGroup);
+        List<RefShopGood> goods = Game.ReferenceManager.GetShopGoods(refShopGroup);
 
         if (goods == null)
             return shopItems;
@@ -373,12 +370,12 @@ public partial class ScriptRecorder : Form
         {
             var pkgItem =
                 GameClient.Service<IRefDataManager>()
-                    .GetRefPackageItemScrap(gridItem.RefPackageItemCodeName);
+                    .GetPackageItem(gridItem.RefPackageItemCodeName);
 
-            if (pkgItem?.GetRefItem() != null)
+            if (pkgItem?.RefItem() != null)
             {
                 // Falls back to the package code name when no display string exists.
-                var name = AssetsManager.GetServerString(pkgItem.GetRefItem().NameStrID128) ??
+                var name = AssetsManager.GetServerString(pkgItem.RefItem().NameStrID128) ??
                            gridItem.RefPackageItemCodeName;
 
                 shopItems.Add(new CommandEntry(gridItem.RefPackageItemCodeName, name, null));

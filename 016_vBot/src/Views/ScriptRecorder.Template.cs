@@ -5,20 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using vBot.Core;
-using vBot.Core.Game.Proxy.Events;
-using vBot.Core.Game.Proxy.Events.Args;
-using vBot.Core.Game.Proxy.Types;
-using vBot.Core.Networking;
 using vBot.Core.Objects;
-using vBot.Core.Shortcuts;
 using vBot.Core.Components.Scripting;
-using vBot.Core.Components.Scripting.Variables;
-using vBot.Core.Components.Scripting.Controls;
-using vBot.Core.UI.ScriptEditor;
-using vBot.Helpers;
-using vBot.Core.Constants;
-using vBot.Global;
-using vBot.Core.Api;
 
 namespace vBot.Views
 {

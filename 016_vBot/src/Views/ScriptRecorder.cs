@@ -161,7 +161,7 @@ public partial class ScriptRecorder : Form
             return;
 
         if (scriptBox.Text.Split('\n', StringSplitOptions.None).Length >= index)
-            HighlightLine(index != 0 ? index + 1 : 0, Color.LimeGreen);
+            HighlightLine(index, Color.LimeGreen);
     }
 
     private void ShowDestination()
@@ -171,14 +171,14 @@ public partial class ScriptRecorder : Form
 
         // While the player rides a vehicle, the vehicle's destination is recorded instead of the
         // player's.
-        SpawnedEntity entity = Game.Player;
+        PlayerMovement movement = Game.Player.Movement;
         if (Game.Player.HasActiveVehicle)
-            entity = Game.Player.Vehicle.Bionic;
+            movement = Game.Player.Vehicle.Bionic.Movement;
 
-        if (!entity.Movement.HasDestination)
+        if (!movement.HasDestination)
             return;
 
-        var destination = entity.Movement.Destination;
+        var destination = movement.Destination;
         string line;
 
         // Inside a dungeon, the move is written as offsets within the region followed by the

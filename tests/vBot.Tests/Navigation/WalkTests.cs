@@ -1,8 +1,10 @@
 using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Navigation.Autowalk;
+using vBot.Core.Navigation.DynamicWorld;
 using vBot.Core.Network;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Spawn;
 using vBot.Tests.Network;
 using Session = vBot.Stubs.GameClient.Program.Session;
 using Xunit;
@@ -54,5 +56,30 @@ public class WalkTests : IDisposable
         var here = Game.Player.Position;
         Assert.False(await new NavMeshAutowalker().WalkToCoordinatesAsync(100f, 100f, 2f, cts.Token));
         Assert.InRange(Game.Player.Position.DistanceTo(here), 0, 1);
+    }
+
+    /// <summary>The gate NPC (teleport 1's object) stands west of the character; teleport 1 leads to 2 in region 25001.</summary>
+    [Fact]
+    public async Task TeleportHop_WalksToTheNpc_SelectsIt_AndEndsInTheTargetRegion()
+    {
+        var session = new Session("fred", "derf", "fred_1");
+        session.Connect(_proxy.Port);
+        Assert.True(session.InWorld.Wait(10000), session.Refusal);
+        var gate = new SpawnedNpc { UniqueId = 777, Id = 2001, Position = new Position(6336f + 164f, 960f + 110f) };
+        SpawnManager.Add(gate);
+        try
+        {
+            var service = new DynamicTeleportService((x, z, tolerance, token) => new NavMeshAutowalker().WalkIntoInteractionRangeAsync(x, z, tolerance, token));
+            using var cts = new CancellationTokenSource(60000);
+            var hop = await service.ExecuteTeleportHopAsync(1, 2, cts.Token);
+
+            Assert.Equal(TeleportHopStatus.Success, hop.Status);
+            Assert.Equal(25001, Game.Player.Position.Region.Id);
+            Assert.Equal(100f, Game.Player.Position.XOffset, 1);
+        }
+        finally
+        {
+            SpawnManager.Remove(777);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Reflection;
 using vBot.Core;
+using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Cos;
 using vBot.Views.Controls.Cos;

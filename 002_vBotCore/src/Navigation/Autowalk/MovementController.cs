@@ -1,4 +1,5 @@
 using vBot.Core.Network;
+using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
 
 namespace vBot.Core.Navigation.Autowalk;
@@ -11,14 +12,14 @@ public enum MoveCommandClassification
 }
 
 /// <summary>
-/// Moves the player: sends the movement request (0x7021: byte 1, then the destination as region,
-/// x, y, z) to the game server and waits for its answer (0xB021, see MovementHandler), which moves
+/// Moves the player: sends the movement request (0x7021: byte 1, then the destination as
+/// Packet.ReadPosition reads it: region, world x, y, z) to the game server and waits for its answer (0xB021, see MovementHandler), which moves
 /// the player of the world model.
 /// </summary>
 public sealed class MovementController
 {
-    public const ushort MoveRequestOpcode = 0x7021;
-    public const ushort MoveResponseOpcode = 0xB021;
+    public const ushort MoveRequestOpcode = Opcodes.Movement;
+    public const ushort MoveResponseOpcode = Opcodes.EntityMovement;
     private const int ResponseTimeoutMs = 2000;
 
     public static MovementController Instance { get; } = new();

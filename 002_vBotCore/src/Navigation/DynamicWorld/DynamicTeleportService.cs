@@ -8,8 +8,6 @@ using vBot.Core.Components;
 using vBot.Core.Network;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
-using vBot.Core.Objects.Territories;
-using vBot.Update.Core.Logger;
 
 namespace vBot.Core.Navigation.DynamicWorld
 {
@@ -132,7 +130,7 @@ namespace vBot.Core.Navigation.DynamicWorld
                 ct.ThrowIfCancellationRequested();
 
                 // 1. Walk to NPC
-                var player = vBot.Core.Objects.Player.Instance();
+                var player = vBot.Core.Objects.Player.Instance;
                 // A missing player ends the hop at once with RetryLater, even if attempts remain.
                 if (player?.Movement == null)
                 {
@@ -142,12 +140,12 @@ namespace vBot.Core.Navigation.DynamicWorld
 
                 // Use tight arrival tolerance for NPC interaction (NPCs usually need close proximity)
                 var walkArrivalTolerance = 1.5f;
-                ConsoleLogger.Info($"[Teleport] Walking to NPC {npc.CodeName} at ({npc.Movement.Source.X:F1}, {npc.Movement.Source.Z:F1})");
+                ConsoleLogger.Info($"[Teleport] Walking to NPC {npc.CodeName} at ({npc.Movement.Source.X:F1}, {npc.Movement.Source.Y:F1})");
                 
                 // The NPC position is read when the walk starts. If the walk times out, it returns
                 // false rather than throwing, so the code can search again.
                 var walkOk = await WithTimeoutAsync(
-                    token => _autowalkFunc(npc.Movement.Source.X, npc.Movement.Source.Z, walkArrivalTolerance, token),
+                    token => _autowalkFunc(npc.Movement.Source.X, npc.Movement.Source.Y, walkArrivalTolerance, token),
                     walkTimeoutMs,
                     ct);
 
@@ -163,9 +161,9 @@ namespace vBot.Core.Navigation.DynamicWorld
                         var retryFound = TryFindNpc(out var retryNpc, 3.4028235E+38f);
                         if (retryFound)
                         {
-                            ConsoleLogger.Info($"[Teleport] Found NPC {retryNpc.CodeName} at new position ({retryNpc.Movement.Source.X:F1}, {retryNpc.Movement.Source.Z:F1})");
+                            ConsoleLogger.Info($"[Teleport] Found NPC {retryNpc.CodeName} at new position ({retryNpc.Movement.Source.X:F1}, {retryNpc.Movement.Source.Y:F1})");
                             var retryWalkOk = await WithTimeoutAsync(
-                                token => _autowalkFunc(retryNpc.Movement.Source.X, retryNpc.Movement.Source.Z, walkArrivalTolerance, token),
+                                token => _autowalkFunc(retryNpc.Movement.Source.X, retryNpc.Movement.Source.Y, walkArrivalTolerance, token),
                                 walkTimeoutMs,
                                 ct);
                             if (!retryWalkOk)
@@ -223,11 +221,11 @@ namespace vBot.Core.Navigation.DynamicWorld
                 // The callback is set up before the interaction request goes out, so it is already
                 // waiting when the reply arrives.
                 var ackCallback = CallbackFactory.For(
-                    Server.TS_SELECT_NPC_RESULT,
+                    TeleportNpc.SelectResultOpcode,
                     AckCallback);
 
-                // Interact with the NPC
-                await Bot.Npc.InteractNpcWithGameObject(npc.Id);
+                // Interact with the NPC: select it, then ask it for the target teleport.
+                await TeleportNpc.InteractAsync(npc.UniqueId, targetTeleportId);
 
                 // Wait for ack
                 var ackWait = ackCallback.Task;
@@ -236,7 +234,7 @@ namespace vBot.Core.Navigation.DynamicWorld
                 // ThrowIfCancellationRequested check in the wait loop.
                 var ackResult2 = await Task.WhenAny(ackWait, Task.Delay(ackTimeoutMs, ct));
 
-                if (ackResult2 != ackWait || ackWait.Result != false)
+                if (ackResult2 == ackWait)
                 {
                     if (ackResult == 1)
                     {
@@ -272,7 +270,7 @@ namespace vBot.Core.Navigation.DynamicWorld
                     // Try to find the actual arrival NPC so the pipeline can walk to it next.
                     if (isScheduledTransportHop)
                     {
-                        var player2 = vBot.Core.Objects.Player.Instance();
+                        var player2 = vBot.Core.Objects.Player.Instance;
                         if (player2?.Movement != null)
                         {
                             var arrivalFound = false;
@@ -365,7 +363,7 @@ namespace vBot.Core.Navigation.DynamicWorld
             // The spawn list is copied once so that filtering and sorting work on a single
             // snapshot.
             var bionicList = bionics.ToList();
-            var playerPos = Player.Instance().Movement.Source;
+            var playerPos = Player.Instance.Movement.Source;
             var candidates = bionicList
                 .Where(n => n.GameObject() != null
                             && MatchesAnyCandidate(n.GameObject().CodeName, candidateSet)
@@ -444,7 +442,7 @@ namespace vBot.Core.Navigation.DynamicWorld
             {
                 ct.ThrowIfCancellationRequested();
 
-                var player = Player.Instance();
+                var player = Player.Instance;
                 if (player != null && player.Movement != null)
                 {
                     // Check for region change (teleport completed)
@@ -455,13 +453,13 @@ namespace vBot.Core.Navigation.DynamicWorld
                     }
                     
                     // Check for "player ready" packet (teleport completed in-place)
-                    if (gameReadyCallback?.WillBeInvoked == true)
+                    if (gameReadyCallback?.IsCompleted == true)
                     {
                         return true;
                     }
                 }
 
-                if (Stopwatch.GetElapsedTime(sw).TotalMilliseconds > timeoutMs)
+                if ((Stopwatch.GetTimestamp() - sw) * 1000.0 / Stopwatch.Frequency > timeoutMs)
                 {
                     return false;
                 }
@@ -659,7 +657,7 @@ namespace vBot.Core.Navigation.DynamicWorld
             }
 
             var bionicList = bionics.ToList();
-            var playerPos = Player.Instance().Movement;
+            var playerPos = Player.Instance.Movement;
 
             // Find NPCs near the building position (search within radius)
             // This will find NPCs that are ON the building, not just near the player
@@ -712,11 +710,6 @@ namespace vBot.Core.Navigation.DynamicWorld
             // A bare GATE_ prefix counts as no name, so it never becomes a candidate on its own.
             if (string.Equals(normalized, "GATE_", StringComparison.OrdinalIgnoreCase))
                 return string.Empty;
-
-            if (normalized.StartsWith("STORE_", StringComparison.OrdinalIgnoreCase))
-            {
-                normalized = normalized.Substring(3);
-            }
 
             return normalized;
         }

@@ -23,9 +23,9 @@ public class PartyMember
 
     public string Guild { get; set; }
 
-    public uint Mastery1 { get; set; }
+    public uint MasteryId1 { get; set; }
 
-    public uint Mastery2 { get; set; }
+    public uint MasteryId2 { get; set; }
 
     /// <summary>uint member id, string name, uint ref object id, byte level, byte hp/mp, position, string guild, uint mastery 1, uint mastery 2.</summary>
     public static PartyMember FromPacket(Packet packet) => new()
@@ -37,8 +37,8 @@ public class PartyMember
         HealthMana = packet.ReadByte(),
         Position = packet.ReadPosition(),
         Guild = packet.ReadString(),
-        Mastery1 = packet.ReadUInt(),
-        Mastery2 = packet.ReadUInt()
+        MasteryId1 = packet.ReadUInt(),
+        MasteryId2 = packet.ReadUInt()
     };
 
     public override string ToString() => Name;

@@ -20,7 +20,13 @@ public class SpawnedBionic : SpawnedEntity
     /// <summary>The reference record of this entity, or null.</summary>
     public RefObjChar Record => Game.ReferenceManager?.GetCharObj(Id);
 
+    public string CodeName => Record?.CodeName ?? string.Empty;
+
     public RefObjChar Details => Record;
+
+    public RefObjChar ReferenceObject => Record;
+
+    public RefObjChar RefObject => Record;
 
     public string Name => Record?.GetRealName() ?? string.Empty;
 

@@ -1,5 +1,4 @@
 using vBot.Core;
-using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Event;
 using vBot.Protection.Views;
 
@@ -27,10 +26,10 @@ public static class PotionProtection
         if (player == null)
             return;
 
-        if (IsBelow("UseHP", "HPPercent", player.Health, player.MaximumHealth))
-            UsePotion(item => item.IsHpPotion);
-        if (IsBelow("UseMP", "MPPercent", player.Mana, player.MaximumMana))
-            UsePotion(item => item.IsMpPotion);
+        if (IsBelow("UseHP", "HPPercent", player.Health, player.MaximumHealth) && player.UseHealthPotion())
+            Log.Notify("[Protection] Used an HP potion");
+        if (IsBelow("UseMP", "MPPercent", player.Mana, player.MaximumMana) && player.UseManaPotion())
+            Log.Notify("[Protection] Used an MP potion");
     }
 
     private static bool IsBelow(string useTag, string percentTag, int value, int maximum)
@@ -40,14 +39,5 @@ public static class PotionProtection
                && maximum > 0
                && int.TryParse(PlayerConfig.Get(prefix + percentTag, "0"), out int percent)
                && value * 100L < maximum * (long)percent;
-    }
-
-    private static void UsePotion(Func<RefObjItem, bool> kind)
-    {
-        var potion = Game.Player.Inventory?.Items?.FirstOrDefault(item => item.Record != null && kind(item.Record));
-        if (potion == null)
-            return;
-        potion.Use();
-        Log.Notify("[Protection] Used " + potion.Record.GetRealName());
     }
 }

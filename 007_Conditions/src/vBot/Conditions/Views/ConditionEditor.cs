@@ -83,6 +83,7 @@ namespace vBot.Conditions.Views
             _runOnce.Checked = condition.RunOnce;
             foreach (var step in condition.ActionSteps ?? new System.Collections.Generic.List<ActionStep>())
                 _steps.Items.Add(new StepItem(step));
+            vBot.Core.Theming.VBotThemeManager.ApplyTheme(this);
         }
 
         /// <summary>Writes the fields back into the condition.</summary>
