@@ -563,3 +563,12 @@ namespace vBot.Utils
         internal static Image GetImage(vBot.Core.Client.ReferenceObjects.RefObjCommon record) => new Bitmap(32, 32);
     }
 }
+
+namespace vBot.Core
+{
+    /// <summary>The program's folders.</summary>
+    internal static class Options
+    {
+        internal static string GetScriptDirectory() => Path.Combine(Kernel.BasePath, "Scripts");
+    }
+}

@@ -48,7 +48,7 @@ public static class AlchemyManager
         // A null or empty item list is logged as "none".
         string value = ((ActiveAlchemyItems == null || ActiveAlchemyItems.Count == 0)
             ? "none"
-            : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Container?.Slot} id={i?.Id} name={i?.RefObjItem?.Name}")));
+            : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
         Logger2.npu($"Alchemy session opened. items=[{value}] timeout=25s");
     }
 
@@ -233,7 +233,7 @@ public static class AlchemyManager
 
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(361));
         packet.WriteByte((byte)AlchemyAction.Fuse);
-        packet.WriteByte((byte)AlchemyType.Sagacious);
+        packet.WriteByte((byte)AlchemyType.Manufacture);
         // The length is capped at 10 above, so this cast never truncates.
         packet.WriteByte((byte)materialSlots.Length);
         byte[] array2 = materialSlots;
@@ -275,7 +275,7 @@ public static class AlchemyManager
         list.Add(inventoryItem);
         ActiveAlchemyItems = list;
         // The script event is raised before the session timer starts.
-        ScriptEventRaiser.nmx(StringTable.ndx(29793), new object[] { AlchemyAction.Fuse, AlchemyType.Dismantle });
+        ScriptEventRaiser.nmx(StringTable.ndx(29793), new object[] { AlchemyAction.Fuse, AlchemyType.Disjoin });
         IsFusing = true;
         StartTimer();
         return true;
@@ -291,7 +291,7 @@ public static class AlchemyManager
         long num = ((_fusingStartedUtc != default(DateTime)) ? ((long)(DateTime.UtcNow - _fusingStartedUtc).TotalMilliseconds) : (-1L));
         string value = ((ActiveAlchemyItems == null || ActiveAlchemyItems.Count == 0)
             ? "none"
-            : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Container?.Slot} id={i?.Id} name={i?.RefObjItem?.Name}")));
+            : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
         Logger2.npu($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
         StopTimer();
         SingletonHolder5682.aakf();

@@ -27,6 +27,7 @@ namespace vBot.Core.Components
 {
     internal static class Logger3
     {
+        public static void odt(string message) => vBot.Core.Log.Warn(message);
         public static void Log(string message) => vBot.Core.Log.Warn(message);
         public static void Error(string message) => vBot.Core.Log.Error(message);
     }
@@ -34,6 +35,62 @@ namespace vBot.Core.Components
     internal static class ErrorLogger
     {
         public static void Log(string message) => vBot.Core.Log.Error(message);
+    }
+
+    /// <summary>The hidden number table under the alchemy's name (see ConstantProvider).</summary>
+    internal static class ValueSource
+    {
+        public static int ned(int id) => ConstantProvider.ned(id);
+        public static double neg(int id) => ConstantProvider.neg(id);
+    }
+
+    internal static class ObjectManager
+    {
+        public static Objects.Player Self => Game.Player;
+    }
+
+    internal static class PacketHandler
+    {
+        public static Network.Packet CreatePacket(ushort opcode) => new Network.Packet(opcode);
+    }
+
+    /// <summary>Finishes a packet for sending.</summary>
+    internal static class PacketAdvancer
+    {
+        public static void uji(Network.Packet packet) => packet.Lock();
+    }
+
+    internal static class NetworkManager
+    {
+        public static void SendPacket(Network.Packet packet) => Network.PacketManager.SendPacket(packet, Network.PacketDestination.Server);
+    }
+
+    /// <summary>The alchemy request that went out, for the log.</summary>
+    internal static class SharedSlot414
+    {
+        public static void wch(Network.Packet packet) => vBot.Core.Log.Debug($"Alchemy request 0x{packet.Opcode:X4} sent.");
+    }
+
+    /// <summary>After a cancel: the alchemy state is reverted.</summary>
+    internal static class SingletonHolder5672
+    {
+        public static void aakd() => AlchemyManager.Stop();
+    }
+
+    /// <summary>After a stuck session timed out: the alchemy state is reverted.</summary>
+    internal static class SingletonHolder5682
+    {
+        public static void aakf() => AlchemyManager.Stop();
+    }
+
+    internal static class ScriptEventRaiser
+    {
+        public static void nmx(string name, object[] args) => Event.EventManager.FireEvent(name, args);
+    }
+
+    internal static class ItemNameExtensions
+    {
+        public static string GetDisplayName(this Client.ReferenceObjects.RefObjItem item) => item.GetRealName();
     }
 
     /// <summary>The character's settings keys of the resurrection.</summary>

@@ -153,9 +153,9 @@ public class Proxy
         server.Disconnect();
         if (!Game.Ready && !Game.Started)
             return;
-        Game.Ready = false;
-        Game.Started = false;
+        Game.Reset();
         Log.Notify(LogCategory.System, "Disconnected from the game server.");
+        EventManager.FireEvent("OnLeaveGame");
         EventManager.FireEvent("OnDisconnected");
     }
 }

@@ -12,6 +12,8 @@ public class InventoryItem
     /// <summary>Reference id of the item (RefObjItem).</summary>
     public uint ItemId { get; set; }
 
+    public uint Id => ItemId;
+
     public ushort Amount { get; set; }
 
     public ushort Quantity { get => Amount; set => Amount = value; }

@@ -12,6 +12,7 @@ namespace vBot.Views
         private ToolStripMenuItem ContextItemOne;
         private ToolStripMenuItem OptionsMenuItemTwo;
         private ToolStripMenuItem AboutMenuItem;
+        private ToolStripMenuItem ScriptRecorderMenuItem;
         private TabControl MainTabs2;
         private TabPage GeneralTab;
         private TabPage BotTab;
@@ -49,6 +50,7 @@ namespace vBot.Views
             ContextItemOne = new ToolStripMenuItem("Botbases") { Enabled = false };
             OptionsMenuItemTwo = new ToolStripMenuItem("Plugins");
             AboutMenuItem = new ToolStripMenuItem("About");
+            ScriptRecorderMenuItem = new ToolStripMenuItem("Script Recorder");
             MainTabs2 = new TabControl();
             GeneralTab = new TabPage("General") { Name = "vBot.General" };
             BotTab = new TabPage("Bot") { Name = "vBot.Bot" };
@@ -74,6 +76,7 @@ namespace vBot.Views
 
             SuspendLayout();
             BotMenuItem.DropDownItems.Add(ContextItemOne);
+            BotMenuItem.DropDownItems.Add(ScriptRecorderMenuItem);
             menuStrip.Items.AddRange(new ToolStripItem[] { BotMenuItem, OptionsMenuItemTwo, AboutMenuItem });
 
             LoginGroup.Controls.AddRange(new Control[] { FirstBox, SecondBox, EnableCheck, ActionButton, ClickLabel, MessageLabel });
@@ -98,6 +101,7 @@ namespace vBot.Views
             StartPosition = FormStartPosition.CenterScreen;
             Load += Main_Load;
             AboutMenuItem.Click += (_, _) => { using var about = new AboutDialog(); about.ShowDialog(this); };
+            ScriptRecorderMenuItem.Click += (_, _) => ScriptRecorder.Open();
             ActionButton.Click += async (_, _) => await LoginAsync();
             // Start runs the botbase chosen in the Botbases menu ("vBot.BotName"); Stop ends it.
             PrimaryButton.Click += (_, _) => { var botbase = PluginRegistry.Get(BotContext.Get()).Values.FirstOrDefault(DelegateCache.Instance2.MatchesBotName); if (botbase == null) return; vBot.Core.Kernel.Bot.SetBotbase(botbase); vBot.Core.Kernel.Bot.Start(); SecondaryButton.Enabled = true; };

@@ -369,7 +369,7 @@ public partial class ScriptRecorder : Form
         foreach (var gridItem in goods)
         {
             var pkgItem =
-                GameClient.Service<IRefDataManager>()
+                Game.ReferenceManager
                     .GetPackageItem(gridItem.RefPackageItemCodeName);
 
             if (pkgItem?.RefItem() != null)

@@ -320,7 +320,7 @@ public partial class ScriptRecorder : Form
             {
                 File.WriteAllText(scriptName, scriptBox.Text);
                 Log.Notify($"Script saved to: {scriptName}");
-                Log.Debug("Recording {0} commands. Done! ({1})", pageIndex, scriptName);
+                Log.Debug(string.Format("Recording {0} commands. Done! ({1})", pageIndex, scriptName));
             }
             catch (Exception ex)
             {
@@ -349,7 +349,7 @@ public partial class ScriptRecorder : Form
             {
                 File.WriteAllText(fileDialog.FileName, scriptBox.Text);
                 Log.Notify($"Script saved to: {fileDialog.FileName}");
-                Log.Debug("Recording {0} commands. Done! ({1})", pageIndex, fileDialog.FileName);
+                Log.Debug(string.Format("Recording {0} commands. Done! ({1})", pageIndex, fileDialog.FileName));
             }
             catch (Exception ex)
             {

@@ -25,10 +25,10 @@ public class ResurrectionTests
         PlayerConfig.Set("vBot.Party.Resurrection.Skill", 301u);
         var here = new Position(100f, 100f, new Region(25000));
         var res = new SkillInfo(301, true);
-        Game.Player = new Player { Name = "Healer", Mana = 100 };
+        Game.Player = new Player { Name = "Healer", Mana = 100, UniqueId = 1 };
         Game.Player.Movement.Source = here;
         Game.Player.Skills.KnownSkills.Add(res);
-        Game.Party = new Party { Members = { new PartyMember { Name = "Healer", HealthMana = 0xFF }, new PartyMember { Name = "Bob", Position = here, HealthMana = 0xFF } } };
+        Game.Party = new Party { Members = { new PartyMember { MemberId = 1, Name = "Healer", HealthMana = 0xFF }, new PartyMember { MemberId = 2, Name = "Bob", Position = here, HealthMana = 0xFF } } };
         var bob = new SpawnedPlayer { Name = "Bob", UniqueId = 77 };
         bob.Movement.Source = new Position(103f, 100f, new Region(25000));
         bob.State.LifeState = LifeState.Alive;

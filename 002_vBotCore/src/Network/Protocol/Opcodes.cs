@@ -31,7 +31,13 @@ public static class Opcodes
     /// <summary>Byte result.</summary>
     public const ushort CharacterSelectResponse = 0xB001;
 
-    /// <summary>Agent to client: uint unique id, string name, byte level, uint hp, uint max hp, uint mp, uint max mp, position.</summary>
+    /// <summary>
+    /// Agent to client: uint unique id, string name, byte level, uint hp, uint max hp, uint mp,
+    /// uint max mp, position; then ulong gold, uint skill points, long experience, long experience
+    /// of the level, ushort strength, ushort intelligence, byte inventory size, byte item count and
+    /// the items (see InventoryItem.FromPacket), byte mastery count and (uint id, byte level) each,
+    /// byte skill count and (uint id, bool enabled) each.
+    /// </summary>
     public const ushort CharacterData = 0x3013;
 
     /// <summary>Client to agent, empty: the client has loaded the world.</summary>
@@ -83,4 +89,26 @@ public static class Opcodes
 
     /// <summary>Client to agent: uint npc unique id (the teleporter the return point is set at).</summary>
     public const ushort SetReturnPoint = 0x7059;
+
+    /// <summary>
+    /// Agent to client: byte kind (1 monster, 2 NPC, 3 player, 4 item, 5 portal), uint unique id,
+    /// uint reference id, position; a monster then byte rarity, uint hp; a player string name,
+    /// byte job, string guild; an item ushort amount, uint owner id; a portal string owner.
+    /// </summary>
+    public const ushort EntitySpawn = 0x3015;
+
+    /// <summary>Agent to client: uint unique id.</summary>
+    public const ushort EntityDespawn = 0x3016;
+
+    /// <summary>Agent to client: uint unique id, uint hp, uint mp.</summary>
+    public const ushort EntityHealth = 0x3057;
+
+    /// <summary>Agent to client: uint unique id, byte life state.</summary>
+    public const ushort EntityLifeState = 0x30BF;
+
+    /// <summary>Agent to client: byte level, long experience, long experience of the level.</summary>
+    public const ushort Experience = 0x3056;
+
+    /// <summary>Agent to client: ulong gold.</summary>
+    public const ushort Gold = 0x304E;
 }
