@@ -22,6 +22,11 @@ namespace vBot.Core
 
         public IBotbase? Botbase { get; private set; }
 
+        /// <summary>A run of the bot, as a botbase keeps it.</summary>
+        public sealed class Session
+        {
+        }
+
         public void SetBotbase(IBotbase botBase)
         {
             Botbase = botBase;

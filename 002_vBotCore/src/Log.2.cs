@@ -11,6 +11,8 @@ public static partial class Log
 
     public static void Append(LogCategory category, string message) => AppendWithFallbacks(LogLevel.Information, message, category);
 
+    public static void Notice(object message) => Notify(message);
+
     public static void CreateLog(string message) => Notify(message);
 
     public static void Exception(Exception exception)

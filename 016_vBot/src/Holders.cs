@@ -237,6 +237,9 @@ namespace vBot
         internal static bool IsInGame() => vBot.Core.Game.Ready;
 
         internal static vBot.Core.Objects.Player Player => vBot.Core.Game.Player;
+
+        /// <summary>The character as the HUD panels read it; null before a character is in the game.</summary>
+        internal static CurrentCharacter Current => vBot.Core.Game.Player == null ? null : new CurrentCharacter(vBot.Core.Game.Player);
     }
 }
 
@@ -247,6 +250,8 @@ namespace vBot
         internal static string Get(string key) => key;
 
         internal static string GetLang(string section, string key, string fallback) => fallback;
+
+        internal const string STRINGS_CHANGED = "OnLanguageChanged";
     }
 
     internal static class EventDispatcher
@@ -570,5 +575,118 @@ namespace vBot.Core
     internal static class Options
     {
         internal static string GetScriptDirectory() => Path.Combine(Kernel.BasePath, "Scripts");
+    }
+}
+
+namespace vBot
+{
+    /// <summary>
+    /// The character as the HUD panels name its values: the level, skill points, gold, speed and
+    /// stat points stand where the panels say magic level, soul, capacity, speed and stamina.
+    /// </summary>
+    internal sealed class CurrentCharacter
+    {
+        private readonly vBot.Core.Objects.Player player;
+
+        internal CurrentCharacter(vBot.Core.Objects.Player player) => this.player = player;
+
+        public string Name => player.Name;
+
+        public byte MagicLevel => player.Level;
+
+        public uint Soul => player.SkillPoints;
+
+        public ulong Cap => player.Gold;
+
+        public float Speed => player.RawSpeed;
+
+        public ushort Stamina => player.StatPoints;
+
+        public int HP => player.Health;
+
+        public int MaxHP => player.MaximumHealth;
+
+        public int Mana => player.Mana;
+
+        public int MaxMana => player.MaximumMana;
+
+        public void GetExperienceProgress(ref int current, ref int maximum) => player.GetExperience(ref current, ref maximum);
+
+        /// <summary>The world model keeps no NPC dialog: no dialog is ever open.</summary>
+        public NpcTalk NpcTalk { get; } = new NpcTalk();
+    }
+
+    internal sealed class NpcTalk
+    {
+        public DialogState CurrentDialogState => null;
+    }
+
+    internal sealed class DialogState
+    {
+        public bool IsClosed { get; set; }
+    }
+
+    /// <summary>Another name of EventManager; the HUD's character events under this program's names.</summary>
+    internal sealed class DispatcherManager
+    {
+        internal static DispatcherManager Manager { get; } = new DispatcherManager();
+
+        private static readonly Dictionary<string, string> Names = new()
+        {
+            ["Character.LoggingIn"] = "OnCharacterSelection",
+            ["Character.LoggedOut"] = "OnDisconnected",
+            ["Character.HealthChanged"] = "OnUpdateHPMP",
+            ["Character.ManaChanged"] = "OnUpdateHPMP",
+            ["Character.CapacityChanged"] = "OnUpdateGold",
+            ["Character.ExperienceChanged"] = "OnUpdateExperience",
+            ["Character.MagicLevelChanged"] = "OnLevelUp",
+            ["Character.SoulChanged"] = "OnUpdateSkillPoints",
+        };
+
+        private static string Name(string name) => Names.TryGetValue(name, out string own) ? own : name;
+
+        internal void Subscribe(string name, Action handler) => EventManager.SubscribeEvent(Name(name), handler);
+
+        internal void Subscribe<T>(string name, Action<T> handler) => EventManager.SubscribeEvent(Name(name), handler);
+
+        internal void Unsubscribe(string name, Action handler) => EventManager.UnsubscribeEvent(Name(name), handler);
+
+        internal void Unsubscribe<T>(string name, Action<T> handler) => EventManager.UnsubscribeEvent(Name(name), handler);
+    }
+
+    /// <summary>Another name of EventManager, for the target panel.</summary>
+    internal static class EventHub
+    {
+        internal static void Subscribe(string name, Delegate handler) => EventManager.SubscribeEvent(name, handler);
+
+        internal static void Unsubscribe(string name, Delegate handler) => EventManager.UnsubscribeEvent(name, handler);
+    }
+
+    /// <summary>The target panel's names of spawned entities.</summary>
+    internal static class Bionic
+    {
+        internal static class NameHelper
+        {
+            internal static string FormatPlayerName(vBot.Core.Objects.Spawn.SpawnedPlayer player) => player.Name;
+        }
+
+        internal static class BattleList
+        {
+            internal static vBot.Core.Objects.Spawn.SpawnedBionic Target =>
+                vBot.Core.Game.Player == null ? null : vBot.Core.Objects.Spawn.SpawnManager.GetEntity<vBot.Core.Objects.Spawn.SpawnedBionic>(vBot.Core.Game.Player.TargetId);
+        }
+    }
+
+    internal sealed class ColorOTFormatter
+    {
+        internal static ColorOTFormatter Default { get; } = new ColorOTFormatter();
+
+        internal string Format(string name, bool plain) => name;
+    }
+
+    /// <summary>The target panel's second line for a monster: its rarity.</summary>
+    internal static class Monster
+    {
+        internal static string GetDialog(vBot.Core.Objects.Spawn.SpawnedMonster monster) => monster.Rarity.ToString();
     }
 }

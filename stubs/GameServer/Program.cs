@@ -5,7 +5,8 @@
 // token. The agent checks the token, lists the user's characters (<user>_1 and <user>_2, levels 1
 // and 2), sends the selected character's data (all computed from its name and level) and its
 // spawn, answers a logout and closes, and answers any other request 0x6xxx/0x7xxx with
-// 0xAxxx/0xBxxx: the byte 1 followed by the request's own payload.
+// 0xAxxx/0xBxxx: the byte 1 followed by the request's own payload. The world around the character
+// is in World.cs, its walks in Movement.cs.
 // Usage: GameServer.exe <gatewayPort> <agentPort>
 using System.Collections.Concurrent;
 using System.Net;
@@ -74,6 +75,7 @@ public static partial class Program
         private readonly bool _isAgent;
         private bool _handshakeDone;
         private string? _user;
+        private string? _character;
         private uint _uniqueId;
 
         public Session(Socket socket, ushort agentPort, bool isAgent, Shared shared)
@@ -147,6 +149,24 @@ public static partial class Program
                     break;
                 case Opcodes.GameReady when _uniqueId != 0:
                     Reply(Opcodes.CharacterSpawn, p => p.WriteUInt(_uniqueId));
+                    SpawnWorld();
+                    break;
+                case Opcodes.ItemMove when _uniqueId != 0:
+                    MoveItem(packet);
+                    break;
+                case Opcodes.ItemUse when _uniqueId != 0:
+                    UseItem(packet);
+                    break;
+                case Opcodes.AcceptanceResponse when _uniqueId != 0:
+                    Answer(packet);
+                    break;
+                case Opcodes.Action when _uniqueId != 0:
+                    Act(packet);
+                    break;
+                case var select when select == CustomOpcodes.Select && _uniqueId != 0:
+                    var selected = packet.ReadUInt32();
+                    Reply((ushort)(select + 0x4000), p => { p.WriteByte(1); p.WriteUInt(selected); });
+                    Select(selected);
                     break;
                 case MoveRequest when _uniqueId != 0:
                     Move(packet);
@@ -196,6 +216,7 @@ public static partial class Program
 
             level = byte.Parse(name.Substring(prefix.Length));
             _uniqueId = (uint)name.GetHashCode() & 0x7FFFFFFF | 1;
+            _character = name;
             Reply(Opcodes.CharacterData, p =>
             {
                 p.WriteUInt(_uniqueId);
@@ -211,6 +232,7 @@ public static partial class Program
                 p.WriteSingle(_position.X);
                 p.WriteSingle(_position.Y);
                 p.WriteSingle(0f);
+                WriteDetails(p, level);
             });
         }
 

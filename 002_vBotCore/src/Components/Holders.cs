@@ -35,6 +35,8 @@ namespace vBot.Core.Components
     internal static class ErrorLogger
     {
         public static void Log(string message) => vBot.Core.Log.Error(message);
+
+        public static void noh(string message) => vBot.Core.Log.Error(message);
     }
 
     /// <summary>The hidden number table under the alchemy's name (see ConstantProvider).</summary>
@@ -93,6 +95,109 @@ namespace vBot.Core.Components
         public static string GetDisplayName(this Client.ReferenceObjects.RefObjItem item) => item.GetRealName();
     }
 
+    internal static class GameEvents
+    {
+        public static void On(string name, Action handler) => Event.EventManager.SubscribeEvent(name, handler);
+    }
+
+    /// <summary>No waypoint script runs inside the core; the scripting part runs scripts.</summary>
+    internal static class WaypointScriptHelper
+    {
+        public static bool ScriptRunning() => false;
+        public static string GetLoadedScriptFilePath() => null;
+    }
+
+    /// <summary>The bot traces (follows) a player while its trace mode is on; the core has none.</summary>
+    internal static class BotState
+    {
+        public static bool IsTrace() => false;
+    }
+
+    internal static class ConnectionChecker
+    {
+        public static bool IsConnected() => Globals.IsConnected;
+    }
+
+    internal static class PlayerProvider
+    {
+        public static Objects.Player GetPlayer() => Game.Player;
+    }
+
+    internal static class StaticHolder381
+    {
+        public static bool IsDead(Objects.Player player) => player.State.LifeState == Objects.LifeState.Dead;
+    }
+
+    internal static class StringEmptyExtensions
+    {
+        public static bool IsNullEmpty(this string text) => string.IsNullOrEmpty(text);
+    }
+
+    /// <summary>Named callbacks run once a second on a timer.</summary>
+    internal static class TimerCallbackManager
+    {
+        private static readonly Dictionary<string, System.Threading.Timer> _timers = new();
+
+        public static void AddTimer(string name, Action callback)
+        {
+            lock (_timers)
+                _timers[name] = new System.Threading.Timer(_ => callback(), null, 1000, 1000);
+        }
+    }
+
+    internal static class WorldState
+    {
+        public static Objects.Player nnx() => Game.Player;
+        public static Objects.Player GetLocalPlayer() => Game.Player;
+    }
+
+    /// <summary>The movement telemetry's switches (app settings keys "vBot.*").</summary>
+    internal static class Settings
+    {
+        public static class Bot
+        {
+            public static bool StallDetectionReport => GlobalConfig.Get("vBot.StallDetectionReport", false);
+            public static bool StallDetectionDisabled => GlobalConfig.Get("vBot.StallDetectionDisabled", false);
+        }
+    }
+
+    /// <summary>The client's prediction state; the proxy does not see it, so it reports none.</summary>
+    internal static class ClientStateManager
+    {
+        public static int PredictionCount => 0;
+        public static string DominantJumpCause() => null;
+    }
+
+    /// <summary>A stall notice goes to the log's warning feed.</summary>
+    internal static class StaticHolder304
+    {
+        public static void Publish(string message) => vBot.Core.Log.Warn(message);
+    }
+
+    /// <summary>Echoes are sampled while the game session is up.</summary>
+    internal static class SingletonHolder0912
+    {
+        public static bool IsActive() => Globals.IsConnected;
+    }
+
+    /// <summary>The navigation data keeps no per-region cache to trim around the player.</summary>
+    internal static class SingletonHolder1972
+    {
+        public static void zff(vBot.NavMeshApi.RID region, int keepRadius) { }
+    }
+
+    /// <summary>Shared caches: the minimap tiles.</summary>
+    internal static class StaticHolder225
+    {
+        public static void abbp() => MinimapDiskCache.Flush();
+    }
+
+    /// <summary>Resource caches: the skill icons.</summary>
+    internal static class StaticHolder226
+    {
+        public static void abbr() => Client.SkillIconCache.Clear();
+    }
+
     /// <summary>The character's settings keys of the resurrection.</summary>
     internal static class ConfigKeys
     {
@@ -140,6 +245,15 @@ namespace vBot.Core.Components
     internal static class vBotConfig
     {
         public static bool DiagnosticsMemory => GlobalConfig.Get("vBot.DiagnosticsMemory", false);
+    }
+}
+
+namespace vBot.Core.Managers
+{
+    /// <summary>The client's idle time between frames; the proxy does not see it.</summary>
+    internal static class FPSManager
+    {
+        public static double Elapsed => 0;
     }
 }
 

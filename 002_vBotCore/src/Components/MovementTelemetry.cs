@@ -215,7 +215,7 @@ namespace vBot.Core.Components
             // Order sets priority: death first, then the client state's dominant cause, then a
             // round-trip spike.
             var dead = WorldState.GetLocalPlayer();
-            if (dead != null && dead.IsDead)
+            if (dead != null && dead.State.LifeState == LifeState.Dead)
                 return "death/respawn";
 
             var cause = ClientStateManager.DominantJumpCause();
@@ -455,7 +455,7 @@ namespace vBot.Core.Components
 
         private static double DistanceToSegment(Position point, Position a, Position b)
         {
-            var ax = a.XTile; var ay = a.YTile;
+            var ax = (double)a.XTile; var ay = (double)a.YTile;
             var dx = b.XTile - ax;
             var dy = b.YTile - ay;
             var lenSq = dx * dx + dy * dy;

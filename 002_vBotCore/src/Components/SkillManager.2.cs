@@ -23,6 +23,17 @@ namespace vBot.Core.Components
         public static Func<SpawnedEntity> GetCombatSelection { get; set; }
 
         private static Player Character => Game.Player;
+
+        /// <summary>A pet's items are being moved to the player; casting waits meanwhile.</summary>
+        public static bool PetTransferInProgress { get; set; }
+
+        /// <summary>Whether the weapon lets a buff go now: Ready, Blocked (not now), RedHold (held back, counted as a failure).</summary>
+        public enum BuffWeaponPreparationState
+        {
+            Ready,
+            Blocked,
+            RedHold
+        }
     }
 
     /// <summary>The training settings of the character ("vBot.Training.*").</summary>

@@ -143,7 +143,7 @@ public static class TravelSpeedDrugHelper
             return;
 
         var inventory = PlayerProvider.GetPlayer().Inventory;
-        var item = inventory.FindItem(p => p.Data()?.IsSpeedDrug() == true);
+        var item = inventory.FindItem(p => p.Data?.IsSpeedDrug == true);
         if (item == null)
             return;
 
@@ -155,7 +155,7 @@ public static class TravelSpeedDrugHelper
     private static bool HasActiveSpeedDrugBuff()
     {
         // Skills without data never match.
-        return PlayerProvider.GetPlayer().GetSkill().SkillList.Any(p => p.Data()?.Params.Any(x => x == SpeedDrugBuffParam) == true);
+        return PlayerProvider.GetPlayer().State.ActiveBuffs.ToList().Any(p => p.Data?.Params.Contains(SpeedDrugBuffParam.ToString()) == true);
     }
 
     private static bool IsWalkbackScriptFile(string filePath)

@@ -2,6 +2,7 @@ using System;
 using System.Runtime;
 using System.Runtime.InteropServices;
 using vBot.Core.Objects;
+using vBot.NavMeshApi;
 using vBot.NavMeshApi.Mathematics;
 
 namespace vBot.Core.Components;

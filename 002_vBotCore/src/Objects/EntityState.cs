@@ -13,6 +13,14 @@ public class EntityState
 
     public BadEffect BadEffects { get; set; }
 
+    public BodyState BodyState { get; set; }
+
+    public PvpState PvpState { get; set; }
+
+    public BattleState BattleState { get; set; }
+
+    public ScrollState ScrollState { get; set; }
+
     public object ActiveBuffsLock { get; } = new();
 
     /// <summary>Buffs on the entity; each one's Token is the server's id for that cast.</summary>

@@ -115,3 +115,32 @@ public enum ItemAttributeGroup : byte
     PhysicalAbsorbRatio,
     MagicalAbsorbRatio
 }
+
+public enum BodyState : byte
+{
+    None = 0,
+    Berzerk = 1,
+    Untouchable = 2,
+    Invincible = 3,
+    Invisible = 4
+}
+
+public enum PvpState : byte
+{
+    None = 0,
+    Purple = 1,
+    Red = 2
+}
+
+public enum BattleState : byte
+{
+    None = 0,
+    InBattle = 1
+}
+
+public enum ScrollState : byte
+{
+    None = 0,
+    ReturnScroll = 1,
+    JobScroll = 2
+}

@@ -1,6 +1,7 @@
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Network;
 using vBot.Core.Network.Protocol;
+using vBot.Core.Objects.Skill;
 
 namespace vBot.Core.Objects;
 
@@ -12,7 +13,7 @@ public partial class Player
 
     public static Player Instance => Game.Player;
 
-    /// <summary>Asks the server to walk to the destination; the movement packet it answers with moves the player.</summary>
+    /// <summary>Asks the server to walk to the destination (region, world x, y, z as Packet.ReadPosition reads it); the movement packet it answers with moves the player.</summary>
     public bool MoveTo(Position destination)
     {
         if (State.LifeState == LifeState.Dead)
@@ -20,9 +21,9 @@ public partial class Player
         var packet = new Packet(Opcodes.Movement);
         packet.WriteByte(1);
         packet.WriteUShort(destination.Region.Id);
-        packet.WriteSingle(destination.XOffset);
-        packet.WriteSingle(destination.YOffset);
-        packet.WriteSingle(destination.ZOffset);
+        packet.WriteSingle(destination.X);
+        packet.WriteSingle(destination.Y);
+        packet.WriteSingle(destination.Z);
         PacketManager.SendPacket(packet, PacketDestination.Server);
         return true;
     }
@@ -61,6 +62,26 @@ public partial class Player
             amount += Inventory.GetItems(i => i.Record != null && i.Record.IsAmmunition).Sum(i => i.Amount);
         return amount;
     }
+
+    /// <summary>The shard system (server setting) is off.</summary>
+    public bool ShardSystemDisabled { get; private set; }
+
+    public void DisableShardSystem(bool disabled) => ShardSystemDisabled = disabled;
+
+    /// <summary>Running buffs without an end (toggles and auras).</summary>
+    public List<SkillInfo> GetContinuousActiveBuffList()
+    {
+        lock (State.ActiveBuffsLock) return State.ActiveBuffs.Where(b => b.Duration == 0).ToList();
+    }
+
+    /// <summary>Skills of the mech transform, ride, radar and summon while one is running.</summary>
+    public SkillInfo BionicMechTransform { get; set; }
+
+    public SkillInfo BionicMechRide { get; set; }
+
+    public SkillInfo BionicMechRadar { get; set; }
+
+    public SkillInfo BionicMechSummon { get; set; }
 
     /// <summary>Uses the first bag item whose record matches; false when there is none.</summary>
     private bool UseItem(Func<RefObjItem, bool> match)

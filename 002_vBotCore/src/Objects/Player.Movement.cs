@@ -16,4 +16,12 @@ public class PlayerMovement
     public Position Source { get; set; }
 
     public Position Destination { get; set; }
+
+    public MovementType Type { get; set; }
+}
+
+public enum MovementType : byte
+{
+    WALK = 0,
+    RUNNING = 1
 }

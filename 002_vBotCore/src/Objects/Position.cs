@@ -25,6 +25,9 @@ public partial struct Position
     /// <summary>Facing angle as the server sends it.</summary>
     public ushort Orientation { get; set; }
 
+    /// <summary>The facing in degrees (a resurrection spot keeps one).</summary>
+    public float Direction { get; set; }
+
     /// <summary>Region and offsets, as the server sends them.</summary>
     public Position(Region region, float xOffset, float yOffset, float zOffset) : this()
     {

@@ -174,10 +174,13 @@ public partial class ScriptRecorder
         countLabel.Text = shown + " steps";
     }
 
+    /// <summary>
+    /// Buttons and counts after a state change. UpdateStatusLabel is not called: its elapsed-time
+    /// format is a hidden string, whose stand-in is no TimeSpan format.
+    /// </summary>
     private void UpdateState()
     {
         UpdateButtons();
-        UpdateStatusLabel();
         UpdateLineCountLabel();
     }
 
@@ -290,12 +293,11 @@ public partial class ScriptRecorder
     {
         refreshTimer?.Stop();
         UpdateLineCountLabel();
-        UpdateStatusLabel();
         bottomPanel.Invalidate();
     }
 
-    /// <summary>The poll timer's tick while recording: the elapsed time.</summary>
-    private void OnFormShown(object sender, EventArgs e) => UpdateStatusLabel();
+    /// <summary>The poll timer's tick while recording: the counts of the lines written so far.</summary>
+    private void OnFormShown(object sender, EventArgs e) => UpdateLineCountLabel();
 
     /// <summary>The wait after "// Waiting..." is over.</summary>
     private void OnDirtyFlagChanged(object state) => isBusy = false;

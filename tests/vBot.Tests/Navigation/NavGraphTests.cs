@@ -133,6 +133,23 @@ public class NavGraphTests
         Directory.Delete(dir, true);
     }
 
+    /// <summary>A region id holds the grid column (low byte) and row; dungeons (top bit) have no grid origin.</summary>
+    [Fact]
+    public void RegionIds_ConvertBetweenGridWorldAndOffsets()
+    {
+        var region = new RID(25000);
+        Assert.Equal((168, 97, false), (region.GridX, region.GridZ, region.IsDungeon));
+        Assert.Equal(25000, new RID(168, 97).Id);
+        Assert.Equal(new Vector3(168 * 1920, 0, 97 * 1920), region.Origin);
+        Assert.True(new RID(32769).IsDungeon);
+        Assert.Equal(Vector3.Zero, new RID(32769).Origin);
+
+        var world = new NavMeshTransform(new Vector3(169 * 1920 + 5, 3, 97 * 1920 + 7));
+        Assert.Equal(25001, world.RegionId);
+        Assert.Equal(new Vector3(5, 3, 7), world.Offset);
+        Assert.Equal(world.WorldPosition, new NavMeshTransform(region, new Vector3(1925, 3, 7)).WorldPosition);
+    }
+
     [Fact]
     public void Raycast_StopsAtTheWallAndPassesAroundIt()
     {

@@ -36,15 +36,16 @@ public class ItemsViewsTests : IDisposable
     {
         var view = Assert.IsType<Main>(new ItemsPlugin().View);
 
-        view.categoryBox.SelectedIndex = 2;
-        WaitFor(view, "ITEM_CH_SWORD_01_A");
+        // By required level: the level 1 potion before the level 5 sword; both fit either gender.
+        view.categoryCombo.SelectedIndex = 4;
+        WaitFor(view, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
+        // Category 7 asks for TypeID 3/3/15, which no sample item has.
+        view.categoryBox.SelectedIndex = 7;
+        WaitFor(view);
         view.nameBox.Text = "herb";
         view.categoryBox.SelectedIndex = 0;
         WaitFor(view, "ITEM_ETC_HP_POTION_01");
         view.nameBox.Text = "";
-        view.categoryCombo.SelectedIndex = 4;
-        // By required level: the level 1 potion before the level 5 sword; both fit either gender.
-        WaitFor(view, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
         view.gradeBox.SelectedIndex = 1;
         WaitFor(view, "ITEM_CH_SWORD_01_A");
 
@@ -81,7 +82,7 @@ public class ItemsViewsTests : IDisposable
     public void SavedOptionsAndListedItemsComeBackOnTheNextStart()
     {
         var view = new Main();
-        view.categoryBox.SelectedIndex = 2;
+        view.gradeBox.SelectedIndex = 1;
         WaitFor(view, "ITEM_CH_SWORD_01_A");
         view.ShowValueCheck.Checked = true;
         view.autoLootCheck.Checked = false;

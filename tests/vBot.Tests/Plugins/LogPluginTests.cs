@@ -45,6 +45,7 @@ public class LogPluginTests
         File.Delete(file);
         using var view = new LogPlugin().View;
         Game.Player = new Player { Name = "tester_1" };
+        GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-log-" + Guid.NewGuid().ToString("N") + ".json"));
         LogSettings.SaveToFile = true;
         try
         {

@@ -55,7 +55,7 @@ public class QuestTests : IDisposable
         Assert.Equal("", rows["100000"]);
         Assert.Equal("Active", rows["9"]);
         Assert.Equal("First Steps", _view.Find("1").Name);
-        Assert.Equal("QNO_CH_TUTORIAL_01", Assert.Single(_view.QuestList.SelectedItems.Cast<ListViewItem>()).Tag is QuestDefinition q ? q.Key : null);
+        Assert.Equal(new[] { "1" }, _view.QuestList.Items.Cast<ListViewItem>().Where(r => r.Selected).Select(r => r.Name));
         Assert.Equal(100000u, _view.Find("The Merchant's Herbs").Id);
         Assert.Null(_view.Find("nothing"));
     }

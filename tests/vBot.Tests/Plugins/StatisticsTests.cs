@@ -48,8 +48,8 @@ public class StatisticsTests
             var gold = new RollingIntAverage();
             gold.Initialize();
             gold.Reset();
-            EventManager.FireEvent("OnPickupGold", 500L);
-            Assert.Equal(30000d, gold.GetValue());
+            EventManager.FireEvent("OnPickupGold", 600L);
+            Assert.Equal(36000d, gold.GetValue());
         }
         finally
         {

@@ -67,6 +67,9 @@ public class RefSkill : IKeyedLoadable<uint>
         return true;
     }
 
+    /// <summary>The skill's name as the log shows it.</summary>
+    public string ServiceName => GetRealName();
+
     /// <summary>
     /// The name text of UI_SkillName; the code when there is none.
     /// </summary>

@@ -44,7 +44,7 @@ public static class ScriptWalkStats
         lock (Sync)
         {
             _scriptName = scriptName;
-            _startedAtMs = Environment.TickCount64;
+            _startedAtMs = (System.Diagnostics.Stopwatch.GetTimestamp() / (System.Diagnostics.Stopwatch.Frequency / 1000));
             _moveCommands = 0;
             _requestsSent = 0;
             _resends = 0;
@@ -107,7 +107,7 @@ public static class ScriptWalkStats
                 return;
 
             // Measured from Begin, so it includes time spent outside walks.
-            double totalMs = Environment.TickCount64 - _startedAtMs;
+            double totalMs = (System.Diagnostics.Stopwatch.GetTimestamp() / (System.Diagnostics.Stopwatch.Frequency / 1000)) - _startedAtMs;
             // Overhead is walked time beyond the ideal time, floored at 0. For example, 12,000 ms
             // walked against 9,000 ideal gives 3.0s, or 25% of walked.
             double elapsedMs = Math.Max(0, _walkedMs - _theoreticalMs);
@@ -128,7 +128,7 @@ public static class ScriptWalkStats
     /// </summary>
     public static void Heartbeat()
     {
-        double now = Environment.TickCount64;
+        double now = (System.Diagnostics.Stopwatch.GetTimestamp() / (System.Diagnostics.Stopwatch.Frequency / 1000));
         // This reads the double in one step without taking Sync. The stamp starts at 0, so the
         // first call normally logs.
         double last = Interlocked.CompareExchange(ref _lastHeartbeatMs, 0, 0);

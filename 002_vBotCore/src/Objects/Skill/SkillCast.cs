@@ -66,9 +66,9 @@ internal static class MA
                 packet.WriteUInt(skill.Id);
                 packet.WriteByte(2);
                 packet.WriteUShort(target.Region.Id);
-                packet.WriteSingle(target.XOffset);
-                packet.WriteSingle(target.ZOffset);
-                packet.WriteSingle(target.YOffset);
+                packet.WriteSingle(target.X);
+                packet.WriteSingle(target.Y);
+                packet.WriteSingle(target.Z);
                 PacketManager.SendPacket(packet, PacketDestination.Server);
                 skill.MarkCooldownAccepted();
             }

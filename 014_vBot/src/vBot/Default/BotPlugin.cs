@@ -12,9 +12,9 @@ using vBot.Default.Extensions;
 
 namespace vBot.Default;
 
-public class BotPlugin : IBotbase
+public partial class BotPlugin : IBotbase
 {
-	public string Name => "Default";
+	public string Name => "vBot.Default";
 	public string DisplayName => "Default";
 	public string TabText => Tools.TranslateText(this);
 	public Area Area => AreaHelper.ResurrectionArea;

@@ -1,6 +1,4 @@
 using vBot.Core.Controls;
-using vBot.Game;
-using vBot.Managers;
 using System;
 
 namespace vBot.Views.Controls

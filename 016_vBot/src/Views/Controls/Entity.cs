@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
-using vBot.Helpers;
 
 namespace vBot.Views.Controls
 {

@@ -33,7 +33,7 @@ namespace vBot.Core.Components.Scripting.Commands
             {
                 IsBusy = true;
 
-                global::Logger.Log(LogCategory.Script, StringTable.Get(113304));
+                Logger.Log(LogCategory.Script, StringTable.Get(113304));
 
                 result = Challenge(arguments);
             }

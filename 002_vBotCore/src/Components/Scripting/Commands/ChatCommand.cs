@@ -72,11 +72,11 @@ internal class ChatCommand : IScriptCommand
             }
 
             receiver = arguments[1].Trim();
-            message = string.Join(StringTable.Get(128018), arguments[2..]).Trim();
+            message = string.Join(StringTable.Get(128018), arguments.Skip(2)).Trim();
         }
         else
         {
-            message = string.Join(StringTable.Get(128018), arguments[1..]).Trim();
+            message = string.Join(StringTable.Get(128018), arguments.Skip(1)).Trim();
         }
 
         // This check runs after joining and trimming, so arguments that are only spaces are

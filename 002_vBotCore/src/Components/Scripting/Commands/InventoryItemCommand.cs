@@ -33,7 +33,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 // becomes one search term.
                 var itemName = NameNormalizer.Normalize(string.Join(StringTable.Get(115459), arguments));
 
-                global::Logger.Log(LogCategory.Script, StringTable.Get(115457) + itemName);
+                Logger.Log(LogCategory.Script, StringTable.Get(115457) + itemName);
 
                 // Three passes, from strictest to loosest: exact code name ignoring case, code
                 // name containing the term, formatted name containing the term. A later pass runs
@@ -65,13 +65,13 @@ namespace vBot.Core.Components.Scripting.Commands
                     return false;
                 }
 
-                global::Logger.Log(LogCategory.Script, $"{StringTable.Get(115531)}{InventoryItemGetter.Get(special).CodeName}{StringTable.Get(115621)}{ItemSlotReader.Get(special)}{StringTable.Get(115629)}");
+                Logger.Log(LogCategory.Script, $"{StringTable.Get(115531)}{InventoryItemGetter.Get(special).CodeName}{StringTable.Get(115621)}{ItemSlotReader.Get(special)}{StringTable.Get(115629)}");
 
                 var used = ItemUsage.Use(special, ConstantCodec.GetInt(92));
 
                 if (used)
                 {
-                    global::Logger.Log(LogCategory.Script, StringTable.Get(115627) + InventoryItemGetter.Get(special).CodeName);
+                    Logger.Log(LogCategory.Script, StringTable.Get(115627) + InventoryItemGetter.Get(special).CodeName);
 
                     // The pause happens only after a successful use. A failed use returns false at
                     // once.

@@ -93,7 +93,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 return true;
             }
 
-            global::Logger.Log(LogCategory.Script, "[FOLLOWING " + scriptCodeName + "]");
+            Logger.Log(LogCategory.Script, "[FOLLOWING " + scriptCodeName + "]");
 
             var result = Holder332.Follow(followed);
 

@@ -37,7 +37,7 @@ namespace vBot.Core.Components.Scripting.Commands
             if (arguments == null || arguments.Length < CommandState.GetRequiredArgumentsCount(this))
             {
                 Log.WriteAction("Invalid buy command format!");
-                Log.Write(LogLevel.Info,
+                Log.Write(LogLevel.Information,
                     $"Usage {Name}: " + string.Join(" ", arguments ?? Array.Empty<string>()));
                 return false;
             }

@@ -30,14 +30,14 @@ namespace vBot.Core.Components.Scripting.Commands
                     return false;
                 }
 
-                global::Logger.Log(LogCategory.Script, StringTable.Get(119693));
+                Logger.Log(LogCategory.Script, StringTable.Get(119693));
 
                 // The start position is captured once. Changing region counts as moving even when
                 // the distance check would not.
                 var startPosition = player.Movement.Source;
                 var startRegion = player.Movement.Source.Region.Id;
 
-                Logger.Log(LogLevel.Info, $"{StringTable.Get(121557)}{player.Movement.Source}{StringTable.Get(123920)}{player.Movement.Source.Region.Id}{StringTable.Get(124004)}");
+                Logger.Log(LogLevel.Information, $"{StringTable.Get(121557)}{player.Movement.Source}{StringTable.Get(123920)}{player.Movement.Source.Region.Id}{StringTable.Get(124004)}");
 
                 // If this check fails, the command fails before any waiting.
                 if (!Holder334.Check(player))
@@ -49,12 +49,12 @@ namespace vBot.Core.Components.Scripting.Commands
                     return false;
                 }
 
-                var now = global::TimeProvider.Now();
+                var now = DateTime.UtcNow;
                 // Waits until now plus ConstantCodec.GetDouble(20). Running out of time still
                 // returns true, the same as detected movement.
                 var deadline = SingletonHolder4762.Add(ref now, ConstantCodec.GetDouble(20));
 
-                while (TimeComparer.IsBefore(global::TimeProvider.Now(), deadline))
+                while (TimeComparer.IsBefore(DateTime.UtcNow, deadline))
                 {
                     // Sleeps before each check, so movement is never seen sooner than one interval
                     // after start.
@@ -70,7 +70,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 // This extra pause applies after both timeout and movement.
                 Throttle.Sleep(ConstantCodec.GetInt(590));
 
-                Logger.Log(LogLevel.Info, $"{StringTable.Get(126865)}{player.Movement.Source.Region.Id}{StringTable.Get(126921)}{player.Movement.Source}{StringTable.Get(124004)}");
+                Logger.Log(LogLevel.Information, $"{StringTable.Get(126865)}{player.Movement.Source.Region.Id}{StringTable.Get(126921)}{player.Movement.Source}{StringTable.Get(124004)}");
 
                 return true;
             }

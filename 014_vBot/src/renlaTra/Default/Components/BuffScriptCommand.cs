@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using renlaTra.Core;
-using renlaTra.Core.Client.ReferenceObjects;
-using renlaTra.Core.Components.Scripting;
-using renlaTra.Core.Notifications;
-using renlaTra.Core.Objects;
+using vBot.Core;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Components.Scripting;
+using vBot.Core.Notifications;
+using vBot.Core.Objects;
 
-namespace renlaTra.Default.Components
+namespace vBot.Default.Components
 {
     internal partial class BuffScriptCommand : IScriptCommand
     {

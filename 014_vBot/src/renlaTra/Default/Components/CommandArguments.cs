@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using renlaTra.Core.Notifications;
+using vBot.Core;
 
-namespace renlaTra.Default.Components
+namespace vBot.Default.Components
 {
     internal static class CommandArguments
     {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using renlaTra.Core;
-using renlaTra.Core.Components.Scripting;
-using renlaTra.Core.Notifications;
+using vBot.Core;
+using vBot.Core.Components.Scripting;
+using vBot.Core.Notifications;
 
-namespace renlaTra.Default.Components
+namespace vBot.Default.Components
 {
     internal class LogValueCommand : IScriptCommand
     {

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using renlaTra.Core;
-using renlaTra.Core.Components.Scripting;
-using renlaTra.Core.Notifications;
+using vBot.Core;
+using vBot.Core.Components.Scripting;
+using vBot.Core.Notifications;
 
-namespace renlaTra.Default.Components
+namespace vBot.Default.Components
 {
     internal class RunTaskCommand : IScriptCommand
     {

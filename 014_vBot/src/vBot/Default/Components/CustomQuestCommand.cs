@@ -926,7 +926,7 @@ namespace vBot.Default.Components
 
                 var codeName = Game.ReferenceManager.GetCodeNameFromNameString(text);
                 if (!string.IsNullOrEmpty(codeName) && codeName != text)
-                    return (text, codeName, default);
+                    return (codeName, text, default);
             }
             catch
             {

@@ -43,13 +43,14 @@ namespace vBot.Default.Components
             if (LocalPlayerProvider.dfa() == null)
                 return;
 
+            var source = LocalPlayerProvider.dfa().Movement.Source;
             // Already within the first threshold of the target: no movement.
-            if (vx.eks(ref LocalPlayerProvider.dfa().Movement.Source, target) <= IntDecoder.cwx(6))
+            if (vx.eks(ref source, target) <= IntDecoder.cwx(6))
                 return;
 
             // Movement is issued only between the two thresholds; beyond the second one the method
             // returns without moving.
-            if (vx.eks(ref LocalPlayerProvider.dfa().Movement.Source, target) <= IntDecoder.cwx(7))
+            if (vx.eks(ref source, target) <= IntDecoder.cwx(7))
             {
                 abe.evg(LocalPlayerProvider.dfa(), target, true, false);
                 // Waits after issuing the move before the method returns.

@@ -1,6 +1,7 @@
 namespace vBot.Default.Components
 {
     using System.Collections.Generic;
+    using vBot.Core;
     using vBot.Core.Components.Scripting;
     using vBot.Core.Network;
     using vBot.Core.Objects;

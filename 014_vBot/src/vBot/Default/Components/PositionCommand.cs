@@ -89,10 +89,9 @@ namespace vBot.Default.Components
 			}
 
 			int radiusIndex = args.Length == 5 ? 4 : 2;
-			// Radius is parsed as hex, so "10" gives a range of 16.
 			if (!float.TryParse(args[index], NumberStyles.Float, NumberFormatInfo.InvariantInfo, out float x) ||
 				!float.TryParse(args[index + 1], NumberStyles.Float, NumberFormatInfo.InvariantInfo, out float y) ||
-				!int.TryParse(args[radiusIndex], NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo, out scope.Range))
+				!int.TryParse(args[radiusIndex], NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out scope.Range))
 			{
 				Logger.Error($"[resurrect] Invalid X, Y, or Direction (deg) value was given.");
 				return false;
@@ -153,7 +152,7 @@ namespace vBot.Default.Components
 
 						if (Environment.TickCount - clearSinceMs >= PauseTimeoutMs)
 						{
-							Log.Notice($"[resurrect] Waiting for the player, but he seems to be in a busy state for too long, action will be canceled.");
+							Log.Notice($"[resurrect] No enemies near the location for {PauseTimeoutMs / 1000} s.");
 							break;
 						}
 					}
@@ -180,10 +179,11 @@ namespace vBot.Default.Components
 		}
 
 		/// <summary>
-		/// Only polls every 500 ms until the player is within radius. It issues no movement itself.
+		/// Walks the player to the target, then polls every 500 ms until he is within radius.
 		/// </summary>
 		private void MoveThenPause(Position target, int radius)
 		{
+			LocalPlayerProvider.GetPlayer()?.MoveTo(target);
 			while (!cancelled && BotProvider.GetBot().Running && Game.IsInGame)
 			{
 				if (LocalPlayerProvider.GetPlayer().Movement.Source.DistanceFrom(target) <= radius)

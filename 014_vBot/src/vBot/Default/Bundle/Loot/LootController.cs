@@ -4,7 +4,7 @@ using vBot.Core;
 using vBot.NavMeshApi;
 namespace vBot.Default.Bundle.Loot
 {
-    class LootController : IWorker
+    partial class LootController : IWorker
     {
         private LootSettings settings;
         /// <summary>

@@ -17,7 +17,7 @@ namespace vBot.Default.Bundle.PartyBuffing
     /// stage that acts returns and ends the tick. Retry state is keyed by MakeKey; reach, range and
     /// heal state is keyed by member name.
     /// </summary>
-    internal class PartyBuffer : BotRoutine
+    internal partial class PartyBuffer : BotRoutine
     {
         private bool isRefreshing;
         private bool isRunning;

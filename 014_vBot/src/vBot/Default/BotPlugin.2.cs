@@ -1,0 +1,40 @@
+using vBot.Core;
+using vBot.Default.Bundle.Loot;
+using vBot.Default.Bundle.Movement;
+using vBot.Default.Bundle.PartyBuffing;
+
+namespace vBot.Default;
+
+/// <summary>What the bot run loop calls: the start, one tick of the workers, the stop.</summary>
+public partial class BotPlugin
+{
+    private PartyBuffer partyBuffer;
+    private LootController lootController;
+    internal MovementState Movement { get; private set; }
+
+    public void Worker()
+    {
+        Register();
+        partyBuffer ??= new PartyBuffer();
+        lootController ??= new LootController();
+        Movement = new MovementState();
+        partyBuffer.Refresh();
+        lootController.Refresh();
+        Start();
+    }
+
+    /// <summary>The party's buffs come first; the loot waits while the buffer acts.</summary>
+    public void Update()
+    {
+        partyBuffer?.Invoke();
+        if (partyBuffer is { IsRunning: false })
+            lootController?.Invoke();
+    }
+
+    public void Dispose()
+    {
+        partyBuffer?.Stop();
+        lootController?.Stop();
+        Stop();
+    }
+}

@@ -1,0 +1,23 @@
+namespace vBot.Default.Views
+{
+    /// <summary>
+    /// The Default botbase's tab: a split view whose left panel the main window fills with the
+    /// character sidebar.
+    /// </summary>
+    public class Main : UserControl
+    {
+        private readonly SplitContainer splitContainer;
+
+        public Main()
+        {
+            splitContainer = new SplitContainer
+            {
+                Name = "splitContainer",
+                Dock = DockStyle.Fill,
+                FixedPanel = FixedPanel.Panel1,
+                SplitterDistance = 230
+            };
+            Controls.Add(splitContainer);
+        }
+    }
+}
