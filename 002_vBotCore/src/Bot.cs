@@ -27,6 +27,16 @@ namespace vBot.Core
         {
         }
 
+        /// <summary>The characters in game (this session's one); null outside the game.</summary>
+        public static IReadOnlyList<Player>? Characters => Game.Player == null ? null : new[] { Game.Player };
+
+        /// <summary>Hands the chat lines to the handler, registered under the name (again: replaced).</summary>
+        public static void RegisterPrivateHandler(string name, Action<string, string, ChatType> handler)
+        {
+            ChatManager.Unsubscribe(name, handler);
+            ChatManager.Subscribe(name, handler);
+        }
+
         public void SetBotbase(IBotbase botBase)
         {
             Botbase = botBase;

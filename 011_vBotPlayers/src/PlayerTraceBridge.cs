@@ -41,10 +41,11 @@ public static class PlayerTraceBridge
         var wasTraced = PlayerConfig.Get("vBot.Party.TracePlayer", false) || !string.IsNullOrWhiteSpace(PlayerConfig.Get("vBot.Party.TracePlayerName", string.Empty));
 
         // A running controller is stopped and reported as true, even if no trace settings were
-        // saved; the saved settings below are left as they are.
+        // saved; its saved settings are cleared as well.
         if (BotController.IsRunning)
         {
             BotController.Stop("Chat/Script");
+            ClearLegacyTraceState();
             return true;
         }
 

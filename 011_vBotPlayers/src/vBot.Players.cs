@@ -62,51 +62,13 @@ namespace vBot.Players
 
         public void Initialize()
         {
-            // The startup handler is registered before the loop, so it is registered whatever path
-            // the loop takes.
+            // The startup handler is registered first.
             EventRegistry.auj(StringTable.GetString(29073), new Action(HandleStartup));
-            int value = ResourceData.GetInt(2);
-            int num = -7;
-            // The loop's only exit is value 51. The load-players handler and the log line run only
-            // if the XOR-driven state sequence passes through values 49 and 50.
-            while (true)
-            {
-                num ^= ResourceData.GetInt(80);
-                switch (num)
-                {
-                    case -50:
-                        value = ResourceData.GetInt(2);
-                        num = -7;
-                        continue;
-                    case -49:
-                        switch (value)
-                        {
-                            case 49:
-                                EventRegistry.auj(StringTable.GetString(28751), new Action(HandleLoadPlayers));
-                                value = 6;
-                                break;
-                            case 50:
-                                Logger.aul((LogCategory)ResourceData.GetInt(0), StringTable.GetString(28850));
-                                value = 7;
-                                break;
-                            case 51:
-                                return;
-                            default:
-                                num = -25;
-                                continue;
-                        }
-                        value ^= ResourceData.GetInt(41);
-                        num = StateSource.alp(41);
-                        continue;
-                    case -48:
-                        value ^= ResourceData.GetInt(41);
-                        num = StateSource.alp(41);
-                        continue;
-                    default:
-                        num = StateSource.alp(41);
-                        continue;
-                }
-            }
+            // The load-players handler, then the log line: the path of the original's state loop
+            // (states 49, 50, then 51 to return), whose hidden values the number-table stand-ins
+            // cannot reproduce (with them the loop never ends).
+            EventRegistry.auj(StringTable.GetString(28751), new Action(HandleLoadPlayers));
+            Logger.aul((LogCategory)ResourceData.GetInt(0), StringTable.GetString(28850));
         }
 
         private static void HandleStartup()

@@ -17,6 +17,23 @@ namespace vBot
 
         public static bool Running { get; private set; }
 
+        /// <summary>
+        /// Lets parts that do not reference the program play and stop scripts: the events
+        /// "vBot.Script.Run" (the file's path) and "vBot.Script.Stop" (force: do not wait).
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Attach()
+        {
+            vBot.Core.Event.EventManager.SubscribeEvent("vBot.Script.Run", new Action<string>(path =>
+            {
+                if (!System.IO.File.Exists(path))
+                    Log.Warn("[Script] Not found: " + path);
+                else
+                    Task.Run(() => Run(System.IO.File.ReadAllLines(File = path)));
+            }));
+            vBot.Core.Event.EventManager.SubscribeEvent("vBot.Script.Stop", new Action<bool>(force => Stop(!force)));
+        }
+
         /// <summary>The script file last played.</summary>
         public static string File { get; set; }
 
@@ -81,6 +98,7 @@ namespace vBot
         private static List<IScriptCommand> commands;
 
         public static IEnumerable<IScriptCommand> GetCommands() => commands ??= typeof(IScriptCommand).Assembly.GetTypes()
+            .Concat(vBot.Core.Plugins.PluginManager.Instance.Botbases.Values.Select(b => b.GetType().Assembly).Distinct().SelectMany(a => a.GetTypes()))
             .Where(t => !t.IsAbstract && !t.IsInterface && typeof(IScriptCommand).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
             .Select(t => (IScriptCommand)Activator.CreateInstance(t, true))
             .ToList();

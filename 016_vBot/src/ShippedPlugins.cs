@@ -17,6 +17,8 @@ namespace vBot
             Add(new vBot.xPacketTool.PacketToolPlugin());
             Add(new vBot.Helper.HelperPlugin());
             Add(new vBot.ActionsHub.NetworkHubPlugin());
+            Add(new vBot.Players.PlayerPlugin());
+            Add(new vBot.LeaderCommands.LeaderCommandsPlugin());
             Add(new vBot.Statistics.StatisticsPlugin());
             Add(new vBot.Protection.ProtectionPlugin());
             Add(new vBot.Notifications.NotificationPlugin());
@@ -24,6 +26,7 @@ namespace vBot
             Add(new Items.Views.ItemsPlugin());
             Add(new vBot.Inventory.InventoryPlugin());
             Add(new vBot.Quest.QuestPlugin());
+            Add(new vBot.Default.BotPlugin());
         }
 
         private static void Add(IPlugin plugin) => PluginManager.Instance.Plugins[plugin.InternalName] = plugin;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using vBot.Core;
 using vBot.Core.Controls;
+using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Core.Plugins;
 using vBot.Core.Theming;
@@ -148,7 +149,7 @@ namespace vBot.LeaderCommands.Views
         builder.AppendLine(Language.Get("leader_commands.help.title", "Leader Commands"));
         builder.AppendLine();
         builder.AppendLine("----------------------------------------");
-        builder.AppendLine(Language.Get("leader_commands.help.usage", "Commands accepted from the leader in party chat:"));
+        builder.AppendLine(Language.Get("leader_commands.help.usage", "Commands accepted from the leader in a private message:"));
         builder.AppendLine("----------------------------------------");
         builder.AppendLine($"1. {Language.Get("leader_commands.help.command_1", "Leader command 1")}");
         builder.AppendLine($"2. {Language.Get("leader_commands.help.command_2", "Leader command 2")}");

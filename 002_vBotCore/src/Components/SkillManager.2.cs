@@ -27,6 +27,14 @@ namespace vBot.Core.Components
         /// <summary>A pet's items are being moved to the player; casting waits meanwhile.</summary>
         public static bool PetTransferInProgress { get; set; }
 
+        /// <summary>Asks the server to cancel the character's current action (0x7074 [2]).</summary>
+        public static void CancelAction()
+        {
+            var packet = new Network.Packet(Network.Protocol.Opcodes.Action);
+            packet.WriteByte(2);
+            Network.PacketManager.SendPacket(packet, Network.PacketDestination.Server);
+        }
+
         /// <summary>Whether the weapon lets a buff go now: Ready, Blocked (not now), RedHold (held back, counted as a failure).</summary>
         public enum BuffWeaponPreparationState
         {

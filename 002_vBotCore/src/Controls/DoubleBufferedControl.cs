@@ -19,6 +19,20 @@ namespace vBot.Core.Controls
             ControlAdded += (_, e) => ApplyDefaultColors(e.Control);
         }
 
+        /// <summary>Turns double buffering on for every control inside this one.</summary>
+        public void DoubleBufferControls()
+        {
+            var property = typeof(Control).GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var pending = new Stack<Control>(Controls.Cast<Control>());
+            while (pending.Count > 0)
+            {
+                var control = pending.Pop();
+                property.SetValue(control, true);
+                foreach (Control child in control.Controls)
+                    pending.Push(child);
+            }
+        }
+
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);

@@ -12,6 +12,8 @@ namespace vBot.Core.Theming
         /// <summary>Themes a control in the configured mode (another name of ApplyIfDark).</summary>
         public static void ApplyTheme(Control control) => ApplyIfDark(control);
 
+        public static bool IsDark => IsDarkMode;
+
         /// <summary>Themes a control that follows the theme (another name of ApplyIfDark).</summary>
         public static void Register(Control control) => ApplyIfDark(control);
 

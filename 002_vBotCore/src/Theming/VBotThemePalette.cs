@@ -37,4 +37,5 @@ public sealed class VBotThemePalette
     public Color ForeColor => Foreground;
     public Color BackColor => Background;
     public Color TextSecondary => MutedForeground;
+    public Color SecondaryText => MutedForeground;
 }

@@ -135,12 +135,12 @@ namespace vBot.Scripting.API
             // earlier write it as a ushort.
             if (Game.ClientType > Game.ClientVersion.SR_554)
             {
-                packet.WriteInt(item.Record.Tid);
+                packet.WriteInt(item.Record.ID);
                 packet.WriteByte(0);
             }
             else
             {
-                packet.WriteUShort(item.Record.Tid);
+                packet.WriteUShort(item.Record.ID);
             }
 
             packet.WriteConditonalString(message);

@@ -162,7 +162,7 @@ public static class Player
                     p.Name?.Equals(GamePlayer?.Name, StringComparison.OrdinalIgnoreCase) == true,
                     out SpawnedPlayer self))
                     return string.Empty;
-                return self?.Guild?.Name ?? string.Empty;
+                return self?.Guild ?? string.Empty;
             }
             catch { return string.Empty; }
         }
@@ -330,7 +330,7 @@ public static class Player
         {
             try
             {
-                var result = await _autowalker.WalkToAsync(destination, null, cts.Token);
+                var result = await _autowalker.WalkToPositionAsync(destination, null, cts.Token);
                 // A failed result after cancellation is expected and is not logged.
                 if (!cts.Token.IsCancellationRequested && !result.Success)
                     Log.Warn("WalkTo failed: " + (result.Error ?? "unknown error"));

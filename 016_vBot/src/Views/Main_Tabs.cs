@@ -283,14 +283,16 @@ namespace vBot.Views
                 page.Controls.Add(new vBot.Views.Tabs.PluginsTab());
             vBot.CustomPlugins.CustomPluginManager.Load(strip);
 
-            // The pet panels: growth pet and fellow pet, filled when the character loads.
-            TabPage pets = GetOrCreateTabPage(strip, "Pets", EasyTranslation.GetText("tabPets", "Main", "Pets"));
-            if (pets.Controls.Count == 0)
+            // The character and target HUDs and the pet panels (growth pet, fellow pet); the pet
+            // panels are filled when the character loads.
+            TabPage character = GetOrCreateTabPage(strip, "Character", EasyTranslation.GetText("tabCharacter", "Main", "Character"));
+            if (character.Controls.Count == 0)
             {
                 var petPanels = new vBot.Views.Controls.CosControlBase[] { new vBot.Views.Controls.Cos.CostumeSkillPanel(), new vBot.Views.Controls.Cos.CostumeVitalsPanel() };
                 var flow = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+                flow.Controls.AddRange(new Control[] { new vBot.Views.Controls.Character { Visible = true }, new vBot.Views.Controls.Entity() });
                 flow.Controls.AddRange(petPanels);
-                pets.Controls.Add(flow);
+                character.Controls.Add(flow);
                 EventManager.SubscribeEvent("OnLoadCharacter", new Action(() => Array.ForEach(petPanels, panel => panel.Initialize())));
             }
         }

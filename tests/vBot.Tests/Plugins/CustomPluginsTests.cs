@@ -41,7 +41,7 @@ public class CustomPluginsTests
             Assert.True(Pump(() => Status("view_ok.csx") == "Not Loaded"), string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text);
 
             Find<Button>(view, b => b.Text == "Reload All").PerformClick();
-            Assert.True(Pump(() => Status("view_ok.csx") == "Loaded" && Status("view_bad.csx") == "CompileError"), string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text);
+            Assert.True(Pump(() => Status("view_ok.csx") == "Loaded" && Status("view_bad.csx") == "CompileError"), string.Join(",", ScriptEngine.Instance.GetLoadedScripts().Select(x => x.FileName + "=" + x.Status + x.ErrorMessage)) + string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text);
             var tabs = Find<TabControl>(view, _ => true);
             Assert.True(Pump(() => tabs.TabPages.Cast<TabPage>().Any(t => t.Text == "view_ok" && Find<Label>(t, l => l.Text == "in the panel") != null)));
         }

@@ -81,6 +81,7 @@ public class PacketToolTests : IDisposable
         PacketFilterSettings.LogClientPackets = false;
         PacketFilterSettings.AutoFilter = true;
         EditModeForm.SaveFiltersSafely(new List<ushort>());
+        EditModeForm.LoadFiltersFromConfig();
         PacketLogger.ShowBytes = true;
         Assert.True(Enter("tools", "tools_2").InWorld.IsSet);
 

@@ -12,15 +12,20 @@ public partial class BotPlugin
     private LootController lootController;
     internal MovementState Movement { get; private set; }
 
+    /// <summary>
+    /// Registers the commands and starts; the workers then read their settings, the loot's
+    /// before the party buffer's.
+    /// </summary>
     public void Worker()
     {
         Register();
-        partyBuffer ??= new PartyBuffer();
-        lootController ??= new LootController();
-        Movement = new MovementState();
-        partyBuffer.Refresh();
-        lootController.Refresh();
+        BotCommand.Started = DateTime.Now;
         Start();
+        Movement = new MovementState();
+        lootController ??= new LootController();
+        lootController.Refresh();
+        partyBuffer ??= new PartyBuffer();
+        partyBuffer.Refresh();
     }
 
     /// <summary>The party's buffs come first; the loot waits while the buffer acts.</summary>

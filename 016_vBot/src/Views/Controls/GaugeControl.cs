@@ -20,6 +20,9 @@ namespace vBot.Views.Controls
 
         public bool ShowText { get; set; }
 
+        /// <summary>The bar fills from the right edge.</summary>
+        public bool RightToLeftLayout { get; set; }
+
         public int Maximum
         {
             get => _maximum;
@@ -37,7 +40,7 @@ namespace vBot.Views.Controls
             base.OnPaint(e);
             int width = (int)((long)Width * _value / _maximum);
             using (var brush = new SolidBrush(BarColor))
-                e.Graphics.FillRectangle(brush, 0, 0, width, Height);
+                e.Graphics.FillRectangle(brush, RightToLeftLayout ? Width - width : 0, 0, width, Height);
             e.Graphics.DrawRectangle(SystemPens.ControlDark, 0, 0, Width - 1, Height - 1);
             string text = ShowPercentage ? $"{100L * _value / _maximum}%" : ShowValue || ShowText ? $"{_value}/{_maximum}" : null;
             if (text != null)

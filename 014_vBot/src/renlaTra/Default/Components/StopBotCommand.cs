@@ -21,10 +21,10 @@ namespace vBot.Default.Components
             try
             {
                 IsBusy = true;
-                // A null bot skips the stop call. The message is logged and true returned whether
-                // or not the stop call ran.
+                // A null or stopped bot skips the stop call. The message is logged and true
+                // returned whether or not the stop call ran.
                 Bot? bot = BotProvider.GetBot();
-                if (bot != null && !bot.Running)
+                if (bot != null && bot.Running)
                 {
                     BotController.Stop(BotProvider.GetBot());
                 }

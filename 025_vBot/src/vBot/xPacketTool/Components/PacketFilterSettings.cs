@@ -37,7 +37,7 @@ namespace vBot.xPacketTool.Components
             // through the setter.
             get
             {
-                var values = PlayerConfig.Get<List<string>>("xPacketTool.PacketFilters", new List<string>());
+                var values = PlayerConfig.GetArray<string>("xPacketTool.PacketFilters");
                 // Unparseable entries become 0 and are dropped, so 0 can never be stored. For
                 // example, ["10", "abc", "0"] reads as [10].
                 return values.Select(v => ushort.TryParse(v, out var n) ? n : (ushort)0)

@@ -8,9 +8,9 @@ using Xunit;
 
 namespace vBot.Tests.Program;
 
-// The panels read Game.Player, which the run-loop tests leave alone.
+// The panels read Game.Player, so these run alone with the other run-loop tests.
 [Collection("Bot run loop")]
-public class PetPanelTests
+public class PanelTests
 {
     static T Field<T>(object owner, string name)
     {
@@ -67,6 +67,38 @@ public class PetPanelTests
             EventManager.FireEvent("812");
             Assert.Equal(40, Field<ProgressBar>(panel, "hungerBar").Value);
             Assert.Equal(40, panel.MiniCos.HungerBar.Value);
+        }
+        finally
+        {
+            Game.Player = null!;
+        }
+    }
+
+    [Fact]
+    public void CharacterHudShowsNameLevelGaugesAndStatsAndFollowsTheCharacterEvents()
+    {
+        var player = new Player { Name = "Me", Level = 12, Health = 300, MaximumHealth = 500, Mana = 100, MaximumMana = 200, Gold = 1234, SkillPoints = 55, StatPoints = 3, Experience = 10, ExperienceToLevel = 40 };
+        using var hud = new vBot.Views.Controls.Character { Visible = true };
+        using var host = new Form();
+        host.Controls.Add(hud);
+        host.Show();
+        Game.Player = player;
+        try
+        {
+            EventManager.FireEvent("OnLanguageChanged");
+            Assert.Equal("Me", Field<Label>(hud, "labelNumberMagic").Text);
+            Assert.Equal("/12", Field<Label>(hud, "labelNumberMana").Text);
+            Assert.Equal(300, Field<vBot.Views.Controls.GaugeControl>(hud, "progressBarLevel").Value);
+            Assert.Equal(200, Field<vBot.Views.Controls.GaugeControl>(hud, "progressBarHealth").Maximum);
+            Assert.Equal(40, Field<vBot.Views.Controls.GaugeControl>(hud, "progressBarMana").Maximum);
+            Assert.Equal(1234.ToString("#,0"), Field<Label>(hud, "labelNumberSpeed").Text);
+
+            player.Health = 250;
+            player.Level = 13;
+            EventManager.FireEvent("OnUpdateHPMP");
+            EventManager.FireEvent("OnLevelUp", (byte)13);
+            Assert.Equal(250, Field<vBot.Views.Controls.GaugeControl>(hud, "progressBarLevel").Value);
+            Assert.Equal("/13", Field<Label>(hud, "labelNumberMana").Text);
         }
         finally
         {
