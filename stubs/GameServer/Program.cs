@@ -65,6 +65,9 @@ public static partial class Program
     {
         public readonly ConcurrentDictionary<uint, string> Tokens = new();
         public int AgentSessions;
+
+        /// <summary>The agent sessions by their character's name, for private chat.</summary>
+        public readonly ConcurrentDictionary<string, Session> Characters = new();
     }
 
     private sealed partial class Session
@@ -174,6 +177,9 @@ public static partial class Program
                 case var teleport when teleport == CustomOpcodes.Teleport && _uniqueId != 0:
                     Teleport(packet);
                     break;
+                case Opcodes.ChatRequest when _uniqueId != 0:
+                    Chat(packet);
+                    break;
                 case Opcodes.Logout:
                     Reply(Opcodes.LogoutResponse, p => p.WriteByte(1));
                     _conn.Disconnect();
@@ -217,6 +223,7 @@ public static partial class Program
             level = byte.Parse(name.Substring(prefix.Length));
             _uniqueId = (uint)name.GetHashCode() & 0x7FFFFFFF | 1;
             _character = name;
+            _shared.Characters[name] = this;
             Reply(Opcodes.CharacterData, p =>
             {
                 p.WriteUInt(_uniqueId);

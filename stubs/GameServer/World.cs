@@ -189,11 +189,12 @@ public static partial class Program
             p.WriteUInt(0);
         }
 
-        /// <summary>byte 1, byte action, uint skill, byte target kind, uint target: a cast on a monster kills it.</summary>
+        /// <summary>byte 1, byte action, uint skill, byte target kind, uint target: a cast on a monster kills it.
+        /// A cancel ([2]) and a trace ([1, 3, 1, uint target]) change nothing here.</summary>
         private void Act(Packet packet)
         {
-            packet.ReadByte();
-            packet.ReadByte();
+            if (packet.ReadByte() != 1 || packet.ReadByte() == 3)
+                return;
             packet.ReadUInt();
             if (packet.ReadByte() != 1)
                 return;

@@ -62,6 +62,9 @@ public class ReferenceManager
     public RefObjCommon GetRefObjCommon(uint id) => _items.TryGetValue(id, out var item) ? item : GetCharObj(id);
 
     public IEnumerable<RefTeleport> GetTeleports() => _teleports.Values;
+
+    /// <summary>The teleports of the current reference data; none before the first load.</summary>
+    public static IEnumerable<RefTeleport> TeleportData => ReferenceManagerInstance?.GetTeleports() ?? Enumerable.Empty<RefTeleport>();
     public List<RefTeleportLink> GetTeleportLinks() => _teleportLinks;
     public Dictionary<uint, RefTeleportBuilding> GetTeleportBuildings() => _teleportBuildings;
 

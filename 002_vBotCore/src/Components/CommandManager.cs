@@ -9,7 +9,7 @@ namespace vBot.Core.Components
 {
     public static class CommandManager
     {
-        private static void AddLog(string message) => Log.Debug(message);
+        private static void AddLog(string message) => Log.Notify(message);
         private static void AddErrorLog(string message) => Log.Error(message);
 
         private static Dictionary<string, ICommandExecutor>? _commands = null;

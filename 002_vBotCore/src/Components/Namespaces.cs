@@ -16,3 +16,5 @@ namespace vBot.Core.Events { }
 namespace vBot.Core.Extensions.ScriptSystem { }
 namespace vBot.Core.Helpers.RenrivoHelpers { }
 namespace vBot.Core.Environments { }
+namespace vBot.Core.Objects.Internal { }
+namespace vBot.Core.ProxifiedObjects { }

@@ -91,6 +91,10 @@ public class CharacterInventory : IEnumerable<InventoryItem>
     /// Asks the server to order the bag by TypeID1-4 (ascending or descending) from the first bag
     /// slot on, one move per misplaced item, worked out on a copy of the layout.
     /// </summary>
+    public void Sort() => Sort(true);
+
+    public void Order(bool ascending) => Sort(ascending);
+
     public void Sort(bool ascending)
     {
         List<InventoryItem> sorted;

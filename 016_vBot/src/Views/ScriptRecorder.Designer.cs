@@ -167,8 +167,9 @@ public partial class ScriptRecorder
         int shown = 0;
         foreach (Button button in choiceFlowPanel.Controls.OfType<Button>())
         {
-            button.Visible = filter.Length == 0 || button.Text.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0;
-            if (button.Visible)
+            bool match = filter.Length == 0 || button.Text.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0;
+            button.Visible = match;
+            if (match)
                 shown++;
         }
         countLabel.Text = shown + " steps";

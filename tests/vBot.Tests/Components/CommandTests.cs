@@ -31,3 +31,40 @@ public class CommandTests
         Assert.Equal("Repeats its arguments", CommandManager.GetCommandDescriptions()["Echo"]);
     }
 }
+
+[Collection("Bot run loop")]
+public class ChatCommandTests
+{
+    [Fact]
+    public void DollarLineTypedInGameChat_RunsTheCommand_AndAnUnknownOneIsReported()
+    {
+        ushort gateway = Network.ProxyTests.FreePort(), agent = Network.ProxyTests.FreePort();
+        var servers = vBot.Stubs.GameServer.Program.Start(gateway, agent);
+        var proxy = vBot.Core.Kernel.Proxy = new vBot.Core.Network.Proxy("127.0.0.1", gateway, Network.ProxyTests.FreePort());
+        var lines = new List<string>();
+        Action<string, object[]> onFired = (name, args) => { if (args?.Length > 0 && args[0] is string line) lock (lines) lines.Add(line); };
+        vBot.Core.Event.EventManager.EventFired += onFired;
+        try
+        {
+            proxy.Start();
+            var session = new vBot.Stubs.GameClient.Program.Session("alice", "ecila", "alice_2");
+            session.Connect(proxy.Port);
+            Assert.True(session.InWorld.Wait(10000));
+            EchoCommand.LastArgs = null;
+
+            session.Whisper("alice_1", "$echo$from chat");
+            Assert.True(SpinWait.SpinUntil(() => EchoCommand.LastArgs != null, 5000));
+            Assert.Equal(new[] { "from chat" }, EchoCommand.LastArgs);
+
+            session.Whisper("alice_1", "$nosuch");
+            Assert.True(SpinWait.SpinUntil(() => { lock (lines) return lines.Any(l => l.Contains("No executor found for: nosuch")); }, 5000));
+        }
+        finally
+        {
+            vBot.Core.Event.EventManager.EventFired -= onFired;
+            proxy.Stop();
+            foreach (var server in servers)
+                server.Stop();
+        }
+    }
+}

@@ -35,6 +35,12 @@ public class UpdateManagerTests
             manager.OnStatusChanged += status.Add;
             var good = "ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad";
 
+            // The stand-in serves a manifest it cannot sign for the embedded key: refused.
+            vBot.Update.Core.Services.ConfigService.SaveManifest(Path.Combine(served, "update-manifest.json"), new UpdateManifest { Version = "9.9.9" });
+            var check = await manager.CheckForUpdateAsync("1.0.0");
+            Assert.Equal("Invalid update manifest signature", check.Error);
+            Assert.False(check.IsUpdateAvailable);
+
             var bad = new UpdateManifest { Files = { new UpdateFile { RelativePath = "a.txt", Hash = new string('0', 64), Action = UpdateAction.Update } } };
             Assert.False(await manager.DownloadAndApplyUpdateAsync(bad, "vBot.exe"));
             Assert.Contains("Update failed: hash mismatch for a.txt.", status);

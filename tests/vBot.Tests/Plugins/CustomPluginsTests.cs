@@ -38,10 +38,10 @@ public class CustomPluginsTests
         {
             var list = Find<ListView>(view, _ => true);
             string Status(string name) => list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == name)?.SubItems[1].Text;
-            Assert.True(Pump(() => Status("view_ok.csx") == "Not Loaded"), string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text);
+            Assert.True(Pump(() => Status("view_ok.csx") == "Not Loaded"));
 
             Find<Button>(view, b => b.Text == "Reload All").PerformClick();
-            Assert.True(Pump(() => Status("view_ok.csx") == "Loaded" && Status("view_bad.csx") == "CompileError"), string.Join(",", ScriptEngine.Instance.GetLoadedScripts().Select(x => x.FileName + "=" + x.Status + x.ErrorMessage)) + string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text);
+            Assert.True(Pump(() => Status("view_ok.csx") == "Loaded" && Status("view_bad.csx") == "CompileError"));
             var tabs = Find<TabControl>(view, _ => true);
             Assert.True(Pump(() => tabs.TabPages.Cast<TabPage>().Any(t => t.Text == "view_ok" && Find<Label>(t, l => l.Text == "in the panel") != null)));
         }

@@ -22,6 +22,7 @@ public class HelperPluginTests
     {
         var context = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-helper-" + Guid.NewGuid().ToString("N") + ".json"));
         var port = Network.ProxyTests.FreePort();
         var service = Stubs.HelperService.Program.Start(port);
         GlobalConfig.Set("renlaTra.Helper.ApiUrl", $"http://127.0.0.1:{port}/api/helper/ask");

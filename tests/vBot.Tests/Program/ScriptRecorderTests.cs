@@ -105,6 +105,13 @@ public class ScriptRecorderTests
             dialog => dialog.Controls.OfType<TextBox>().Single().Text = "3");
         Assert.Equal("12793NPC_CH_POTION126343", line);
 
+        // Talk: the NPC, the iterations, then one of its shop goods as the dialog line.
+        line = Answer(() => (string)Call(recorder, "PromptForNpcDialogLine"),
+            dialog => dialog.Controls.OfType<ListBox>().Single().SelectedIndex = 0,
+            dialog => dialog.Controls.OfType<TextBox>().Single().Text = "2",
+            dialog => dialog.Controls.OfType<ListBox>().Single().SelectedIndex = 1);
+        Assert.Equal("15944NPC_CH_POTION161442" + "16144PACKAGE_ITEM_ETC_HP_POTION_01", line);
+
         // Command text: a blank distance records nothing; a distance gets its prefix.
         Assert.Equal("", Answer(() => (string)Call(recorder, "PromptForCommandText"), _ => { }));
         Assert.Equal("15506144241579015529" + "10", Answer(() => (string)Call(recorder, "PromptForCommandText"), dialog => dialog.Controls.OfType<TextBox>().First().Text = "10"));

@@ -75,6 +75,15 @@ public static class Opcodes
     /// <summary>Client to agent: byte 1, byte action (1 attack, 2 pick up, 4 cast), uint id, byte target kind, target.</summary>
     public const ushort Action = 0x7074;
 
+    /// <summary>Client to agent: byte chat type, byte 1, string receiver (private only), string message.</summary>
+    public const ushort ChatRequest = 0x7025;
+
+    /// <summary>Byte result; else byte error (3: no such character in the world).</summary>
+    public const ushort ChatResponse = 0xB025;
+
+    /// <summary>Agent to client: byte chat type, string sender, string message.</summary>
+    public const ushort ChatReceive = 0x3026;
+
     /// <summary>Client to agent: byte 1, ushort region, float x, y, z offsets.</summary>
     public const ushort Movement = 0x7021;
 

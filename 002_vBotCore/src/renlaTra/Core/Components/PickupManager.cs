@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Concurrent;
-using renlaTra.Core.Client.ReferenceObjects;
-using renlaTra.Core.Network;
-using renlaTra.Core.Objects;
-using renlaTra.Core.Objects.Internal;
-using renlaTra.Core.Objects.Spawn;
-using renlaTra.Core.ProxifiedObjects;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Network;
+using vBot.Core.Objects;
+using vBot.Core.Objects.Internal;
+using vBot.Core.Objects.Spawn;
+using vBot.Core.ProxifiedObjects;
+using InventoryItemCollection = vBot.Core.Objects.CharacterInventory;
 
-namespace renlaTra.Core.Components;
+namespace vBot.Core.Components;
 
 using System.Collections.Generic;
 using System.Linq;

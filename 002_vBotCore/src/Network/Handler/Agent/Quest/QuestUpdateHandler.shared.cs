@@ -1,4 +1,5 @@
 using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Event;
 using vBot.Core.Objects.Quests;
 
 namespace vBot.Core.Network.Handler.Agent.Quest;
@@ -43,6 +44,7 @@ internal class QuestUpdateHandler : IPacketHandler
         {
             Logger.nnb((LogCategory)ConstantProvider.ned(12), MessageFormatter.nof("Quest status is set to none: ", SharedSlot156.vil(refQuest)));
             SharedSlot154.vih(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num);
+            EventManager.FireEvent("RemoveQuest", num);
         }
         if ((byte)updateType == ConstantProvider.ned(0))
         {
@@ -50,6 +52,7 @@ internal class QuestUpdateHandler : IPacketHandler
             // already read.
             ActiveQuest value = QuestReader.tpt(packet, num);
             QuestStore.tpv(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, value);
+            EventManager.FireEvent("AddQuest", num);
             Logger.nnb((LogCategory)ConstantProvider.ned(12), MessageFormatter.nof("Quest has been added: ", SharedSlot156.vil(SharedSlot155.vij(ref value))));
         }
         if ((byte)updateType == ConstantProvider.ned(6))
