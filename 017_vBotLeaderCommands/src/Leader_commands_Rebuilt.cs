@@ -151,10 +151,10 @@ namespace vBot.LeaderCommands.Views
         builder.AppendLine("----------------------------------------");
         builder.AppendLine(Language.Get("leader_commands.help.usage", "Commands accepted from the leader in a private message:"));
         builder.AppendLine("----------------------------------------");
-        builder.AppendLine($"1. {Language.Get("leader_commands.help.command_1", "Leader command 1")}");
-        builder.AppendLine($"2. {Language.Get("leader_commands.help.command_2", "Leader command 2")}");
-        builder.AppendLine($"3. {Language.Get("leader_commands.help.command_3", "Leader command 3")}");
-        builder.AppendLine($"4. {Language.Get("leader_commands.help.command_4", "Leader command 4")}");
+        builder.AppendLine($"1. {Language.Get("leader_commands.help.command_1", "start: start the bot")}");
+        builder.AppendLine($"2. {Language.Get("leader_commands.help.command_2", "stop: stop the bot")}");
+        builder.AppendLine($"3. {Language.Get("leader_commands.help.command_3", "trace: follow the leader")}");
+        builder.AppendLine($"4. {Language.Get("leader_commands.help.command_4", "notrace: stop following")}");
         builder.AppendLine("----------------------------------------");
         this.textBoxLeaderList.Text = builder.ToString();
         // These explicit colours cover the light theme. ApplyDarkTheme below changes them again

@@ -6,10 +6,12 @@ namespace vBot.Core.Navigation;
 /// <summary>The navigation data of the client folder: the navmesh (navmesh/nv_*.nvm) and the navigation graph (navgraph/).</summary>
 public static class NavigationData
 {
-    /// <summary>Loads what the folder holds; a missing part stays unloaded (no walls known, or no paths).</summary>
+    /// <summary>
+    /// Loads what the folder holds (a region's mesh replaces the one loaded before); without a graph
+    /// there are no paths.
+    /// </summary>
     public static void Load(string clientPath)
     {
-        NavMeshManager.Clear();
         var meshDir = Path.Combine(clientPath, "navmesh");
         var graphDir = Path.Combine(clientPath, "navgraph");
         var meshes = Directory.Exists(meshDir) ? NavMeshManager.LoadDirectory(meshDir) : 0;

@@ -283,6 +283,8 @@ namespace vBot.Views
 						{
 							Control page = TabPageFinder.Find(this, botbase);
 							PluginTabHandler.Handle(this, page, pluginView);
+							// The view is in its page only now, so the sidebar can find its split view.
+							AttachCharacterSidebar(page);
 							tabPage = page as TabPage;
 							if (tabPage != null)
 							{

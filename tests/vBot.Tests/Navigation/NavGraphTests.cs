@@ -101,7 +101,6 @@ public class NavGraphTests
     [Fact]
     public void Validator_ReportsTheIslandAndTheNodesOffTheMesh()
     {
-        NavMeshManager.Clear();
         Assert.Equal(2, NavMeshManager.LoadDirectory(Path.Combine(Sample, "navmesh")));
         var graph = NavGraphSerializer.LoadFromDirectoryCompact(GraphDir);
 
@@ -153,7 +152,6 @@ public class NavGraphTests
     [Fact]
     public void Raycast_StopsAtTheWallAndPassesAroundIt()
     {
-        NavMeshManager.Clear();
         NavMeshManager.LoadDirectory(Path.Combine(Sample, "navmesh"));
         var region = new RID(25000);
         var west = new NavMeshTransform(region, new Vector3(1740, 0, 980));

@@ -84,14 +84,21 @@ public class RoutingTests
             "REGIONID\tX\tY\tCONTINENT\tAREA\tBATTLEFIELD\n25000\t168\t97\tJangan\tTown\t0\n23687\t135\t92\tHotan\tTown\t0\n100\t100\t0\tGiza\tField\t1\n101\t101\t0\tAlexandria\tField\t1\n");
         ReferenceManager.Load(dir);
         TravelZones.ClearCache();
-
-        Assert.Equal(TravelZones.ZONE_JANGAN, TravelZones.GetZone(25000));
-        Assert.Equal("Hotan", TravelZones.GetZoneName(TravelZones.GetZone(23687)));
-        Assert.Equal(TravelZones.ZONE_UNKNOWN, TravelZones.GetZone(999));
-        Assert.True(TravelZones.RequiresTeleport(25000, 23687));
-        Assert.False(TravelZones.RequiresTeleport(100, 101));
-        Assert.False(TravelZones.RequiresTeleport(25000, 999));
-        Directory.Delete(dir, true);
+        try
+        {
+            Assert.Equal(TravelZones.ZONE_JANGAN, TravelZones.GetZone(25000));
+            Assert.Equal("Hotan", TravelZones.GetZoneName(TravelZones.GetZone(23687)));
+            Assert.Equal(TravelZones.ZONE_UNKNOWN, TravelZones.GetZone(999));
+            Assert.True(TravelZones.RequiresTeleport(25000, 23687));
+            Assert.False(TravelZones.RequiresTeleport(100, 101));
+            Assert.False(TravelZones.RequiresTeleport(25000, 999));
+        }
+        finally
+        {
+            TravelZones.ClearCache();
+            ReferenceManager.Load(NavGraphTests.Sample);
+            Directory.Delete(dir, true);
+        }
     }
 
     [Fact]

@@ -12,10 +12,7 @@ public class ActionsHubTests
     [Fact]
     public void BothHookedActionsRebuildThePotionIdSets()
     {
-        var root = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(root.FullName, "data", "SampleClient")))
-            root = root.Parent;
-        var references = ReferenceManager.Load(Path.Combine(root.FullName, "data", "SampleClient"));
+        var references = ReferenceManager.Load(SampleData.ClientPath);
         var potion = references.GetRefItems().Single(i => i.IsHpPotion);
         var rebuilt = 0;
         DetectPotionHook.IdSetsRegistered += () => rebuilt++;

@@ -73,8 +73,6 @@ public class DefaultTests : IDisposable
         Assert.True(InventoryTests.Within(5000, () => Game.Ready && SpawnManager.Any<SpawnedNpcNpc>(_ => true) && SpawnManager.Any<SpawnedItem>(_ => true)));
     }
 
-    private string Dump() { lock (_lines) return string.Join("\n", _lines.Where(l => !l.StartsWith("OnUpdate"))) + " | " + string.Join(",", _answers.Select(a => a.ToString("X"))) + " | " + string.Join(",", Game.Player?.Inventory.Select(i => i.ToString()) ?? new string[0]); }
-
     private bool Logged(string text, int ms = 3000) => InventoryTests.Within(ms, () => { lock (_lines) return _lines.Any(l => l.Contains(text)); });
 
     private bool Answered(ushort opcode) => InventoryTests.Within(3000, () => { lock (_answers) return _answers.Contains(opcode); });
@@ -92,14 +90,14 @@ public class DefaultTests : IDisposable
     {
         var botbase = new BotPlugin();
         PluginManager.Instance.Botbases[botbase.Name] = botbase;
-        Game.Player = new Player { Name = "me" };
         using var main = new vBot.Views.Main();
+        Game.Player = new Player { Name = "me" };
         var start = (Button)typeof(vBot.Views.Main).GetField("PrimaryButton", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(main);
-        start.Enabled = true;
         try
         {
-            start.PerformClick();
-            Assert.True(Logged("vBot.Script.Run " + Path.Combine(_dir, "Scripts", "townhelper.py")), Dump());
+            // The window is not shown, so the click is raised on the button itself.
+            typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(start, new object[] { EventArgs.Empty });
+            Assert.True(Logged("vBot.Script.Run " + Path.Combine(_dir, "Scripts", "townhelper.py")));
             Assert.Same(botbase, Kernel.Bot.Botbase);
             Assert.True(SpinWait.SpinUntil(() => !Kernel.Bot.Running, 2000));
 
@@ -121,15 +119,14 @@ public class DefaultTests : IDisposable
     public void TheRunningBotbaseReadsTheLootOptionsAndAsksForTheItemOnTheGround()
     {
         EnterWorld();
+        // Auto loot, gold and items (the keys are the hidden table's ids).
         PlayerConfig.Set("26919", true);
+        PlayerConfig.Set("26794", true);
         PlayerConfig.Set("26749", true);
-        var dbg = new BotPlugin(); string err = "";
-        try { dbg.Worker(); } catch (Exception e) { err += e.ToString(); }
-        try { dbg.Update(); } catch (Exception e) { err += e.ToString(); }
-        SpawnManager.TryGetEntities<SpawnedItem>(out var its);
-        Assert.True(false, LootController.Pending.Count + " " + PlayerConfig.Get<bool>("26919", false) + PlayerConfig.Get<bool>("26749", false) + string.Join(";", its.Select(i => $"{i.Id} {i.HasOwner} {i.DistanceToPlayer} {i.Record?.IsGold}")));
+        Kernel.Bot.SetBotbase(new BotPlugin());
+        Kernel.Bot.Start();
 
-        Assert.True(InventoryTests.Within(3000, () => LootController.Pending.Count > 0), Dump());
+        Assert.True(InventoryTests.Within(3000, () => LootController.Pending.Count > 0));
         Assert.True(SpawnManager.TryGetEntity<SpawnedItem>(LootController.Pending.Single(), out var herb));
         Assert.Equal(5u, herb.Id);
     }
@@ -147,9 +144,9 @@ public class DefaultTests : IDisposable
         Assert.True(Logged("alice_2 Lv"));
         Assert.True(new SendPacketCommand().Execute(new[] { "7" }));
 
-        Assert.True(new FindItemCommand().Execute(new[] { "hp herb" }), Dump());
+        Assert.True(new FindItemCommand().Execute(new[] { "recovery herb" }));
         Assert.True(Answered(0xB04C));
-        Assert.True(Logged("HP Herb"));
+        Assert.True(Logged("HP Recovery Herb"));
 
         Game.Party.Members.Add(new PartyMember { Name = "Stranger" });
         Assert.True(new LeavePartyCommand().Execute());

@@ -41,6 +41,7 @@ public class LeaderCommandsTests : IDisposable
     [Fact]
     public void APrivateMessageFromTheLeaderRunsItsCommandAndOneFromAnyoneElseDoesNot()
     {
+        vBot.Core.Client.ReferenceManager.Load(SampleData.ClientPath);
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         var servers = Stubs.GameServer.Program.Start(gateway, agent);
         var proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());

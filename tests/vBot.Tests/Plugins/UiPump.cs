@@ -14,3 +14,18 @@ internal static class UiPump
         return condition();
     }
 }
+
+internal static class SampleData
+{
+    /// <summary>The repository's data/SampleClient, found from the test's folder upward.</summary>
+    public static string ClientPath
+    {
+        get
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(root.FullName, "data", "SampleClient")))
+                root = root.Parent;
+            return Path.Combine(root.FullName, "data", "SampleClient");
+        }
+    }
+}

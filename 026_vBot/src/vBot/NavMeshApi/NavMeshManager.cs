@@ -12,13 +12,9 @@ public static class NavMeshManager
 {
     private static readonly ConcurrentDictionary<ushort, NavMesh> Meshes = new();
 
-    public static int Count => Meshes.Count;
-
     public static void Add(NavMesh mesh) => Meshes[mesh.Region.Id] = mesh;
 
     public static bool TryGet(ushort regionId, out NavMesh mesh) => Meshes.TryGetValue(regionId, out mesh);
-
-    public static void Clear() => Meshes.Clear();
 
     public static NavMeshTerrain LoadTerrain(string filePath)
     {

@@ -14,6 +14,7 @@ namespace vBot.Default.Views
             {
                 Name = "splitContainer",
                 Dock = DockStyle.Fill,
+                Size = new Size(800, 500),
                 FixedPanel = FixedPanel.Panel1,
                 SplitterDistance = 230
             };

@@ -42,7 +42,7 @@ namespace vBot.xPacketTool.Views
         {
             Name = "xPacketTool";
             Dock = DockStyle.Fill;
-            comboDestination.Items.AddRange(new object[] { PacketDestination.Server, PacketDestination.Client });
+            comboDestination.Items.AddRange(new object[] { "Server", "Client" });
             comboDestination.SelectedIndex = 0;
 
             var filters = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
@@ -120,7 +120,7 @@ namespace vBot.xPacketTool.Views
                 OnLineLogged("Send error: the opcode and bytes are hex, e.g. 7025 and 0A FF");
                 return;
             }
-            PacketLogger.LogPacket(opcode.Value, data, checkEncrypted.Checked, (PacketDestination)comboDestination.SelectedItem);
+            PacketLogger.LogPacket(opcode.Value, data, checkEncrypted.Checked, comboDestination.SelectedIndex == 0 ? PacketDestination.Server : PacketDestination.Client);
         }
 
         private void OnLineLogged(string line)

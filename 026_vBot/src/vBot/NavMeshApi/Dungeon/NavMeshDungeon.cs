@@ -3,10 +3,9 @@ using vBot.NavMeshApi.Edges;
 
 namespace vBot.NavMeshApi.Dungeon;
 
-/// <summary>A cell of a dungeon's voxel grid: the blocks that overlap it.</summary>
+/// <summary>A cell of a dungeon's voxel grid.</summary>
 public class DungeonVoxel
 {
-    public List<NavMeshInstBlock> Blocks { get; } = [];
 }
 
 /// <summary>The wall edges of a block: between two cells (binary) or on the outside (unary).</summary>
@@ -45,8 +44,6 @@ public class NavMeshDungeon : NavMesh
     public override RID Region => _region;
 
     public List<NavMeshInstBlock> Blocks { get; } = [];
-
-    public DungeonVoxelGrid Voxels { get; } = new();
 
     public IEnumerable<NavMeshInstBlock> GetNavigationBlocks() => Blocks;
 }

@@ -6,8 +6,6 @@ namespace vBot.NavMeshApi.Object;
 public class NavMeshObj
 {
     public List<NavMeshCell> Nodes { get; } = [];
-
-    public NavMeshObjGrid? Grid { get; set; }
 }
 
 /// <summary>One square of an object's grid, listing the object cells that overlap it.</summary>

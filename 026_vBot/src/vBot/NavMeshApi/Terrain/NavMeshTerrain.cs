@@ -2,16 +2,12 @@ using System.Numerics;
 using vBot.NavMeshApi.Cells;
 using vBot.NavMeshApi.Edges;
 using vBot.NavMeshApi.Mathematics;
-using vBot.NavMeshApi.Object;
 
 namespace vBot.NavMeshApi.Terrain;
 
 /// <summary>An object placed on the terrain.</summary>
 public class NavMeshInstObj
 {
-    public NavMeshObj? Object { get; set; }
-
-    public Vector3 Position { get; set; }
 }
 
 /// <summary>

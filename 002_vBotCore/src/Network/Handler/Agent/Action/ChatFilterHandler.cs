@@ -17,9 +17,7 @@ internal class ChatFilterHandler : IPacketHandler
         // Non-ASCII characters are then stripped.
         var msg = System.Text.Encoding.GetEncoding(950).GetString(packet.ReadBytes());
         msg = new string(msg.Where(c => c < 128).ToArray());
-        // A check of >= 1 ignores a match at index 0, so a message that starts with "Skill" is not
-        // suppressed.
-        if (msg.IndexOf("Skill", StringComparison.OrdinalIgnoreCase) >= 1 || msg.IndexOf("SkillHandler", StringComparison.OrdinalIgnoreCase) >= 1 || msg.IndexOf("SnackBarHandler", StringComparison.OrdinalIgnoreCase) >= 1)
+        if (msg.IndexOf("Skill", StringComparison.OrdinalIgnoreCase) >= 0 || msg.IndexOf("SkillHandler", StringComparison.OrdinalIgnoreCase) >= 0 || msg.IndexOf("SnackBarHandler", StringComparison.OrdinalIgnoreCase) >= 0)
             return;
 
         SharedSlot439.wef(ConstantProvider.ned(90), (byte)ConstantProvider.ned(52));

@@ -162,7 +162,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 break;
             case PartyUpdateType.ExitGameParty:
                 SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
-                ScriptEventRaiser.nmx("EnterGameParty parsed succesfully", Array.Empty<object>());
+                ScriptEventRaiser.nmx("ExitGameParty parsed succesfully", Array.Empty<object>());
                 break;
             // A settings change reads nothing more and raises no event.
             case PartyUpdateType.SettingsChanged:

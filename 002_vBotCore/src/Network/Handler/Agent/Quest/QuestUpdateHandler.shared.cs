@@ -39,6 +39,7 @@ internal class QuestUpdateHandler : IPacketHandler
                 return;
             }
             activeQuest.Status = QuestStatus.Completed;
+            SharedSlot158.vip(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, activeQuest);
         }
         if ((byte)updateType == ConstantProvider.ned(7))
         {
