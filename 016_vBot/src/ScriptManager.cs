@@ -19,7 +19,8 @@ namespace vBot
 
         /// <summary>
         /// Lets parts that do not reference the program play and stop scripts: the events
-        /// "vBot.Script.Run" (the file's path) and "vBot.Script.Stop" (force: do not wait).
+        /// "vBot.Script.Run" (the file's path) and "vBot.Script.Stop" (without waiting: a script's own
+        /// line may ask for it).
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Attach()
@@ -31,7 +32,7 @@ namespace vBot
                 else
                     Task.Run(() => Run(System.IO.File.ReadAllLines(File = path)));
             }));
-            vBot.Core.Event.EventManager.SubscribeEvent("vBot.Script.Stop", new Action<bool>(force => Stop(!force)));
+            vBot.Core.Event.EventManager.SubscribeEvent("vBot.Script.Stop", new Action(() => Stop(false)));
         }
 
         /// <summary>The script file last played.</summary>
@@ -92,7 +93,7 @@ namespace vBot
         }
     }
 
-    /// <summary>The script commands of the core, one instance of each.</summary>
+    /// <summary>The script commands of the core and of the shipped botbases, one instance of each.</summary>
     internal static class ScriptCommandRegistry
     {
         private static List<IScriptCommand> commands;

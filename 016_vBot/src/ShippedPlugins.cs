@@ -27,6 +27,7 @@ namespace vBot
             Add(new vBot.Inventory.InventoryPlugin());
             Add(new vBot.Quest.QuestPlugin());
             Add(new vBot.Default.BotPlugin());
+            Add(new vBot.Map.MapPlugin());
         }
 
         private static void Add(IPlugin plugin) => PluginManager.Instance.Plugins[plugin.InternalName] = plugin;

@@ -80,9 +80,13 @@ public class CharacterInventory : IEnumerable<InventoryItem>
     public static byte FirstSlot => FirstBagSlot;
 
     private int _pendingMoves;
+    private DateTime _lastMoveSent;
 
-    /// <summary>True while moves asked of the server (Sort, MergeStacks) are not all answered.</summary>
-    public bool IsBusy => _pendingMoves > 0;
+    /// <summary>
+    /// True while moves asked of the server (Sort, MergeStacks) are not all applied, for at most
+    /// five seconds after the last one (a refused move is never applied).
+    /// </summary>
+    public bool IsBusy => _pendingMoves > 0 && DateTime.UtcNow - _lastMoveSent < TimeSpan.FromSeconds(5);
 
     /// <summary>Set while the inventory must not be rearranged (a trade or stall is open).</summary>
     public bool IsLocked { get; set; }
@@ -137,7 +141,10 @@ public class CharacterInventory : IEnumerable<InventoryItem>
 
     private void SendMove(byte sourceSlot, byte destinationSlot, ushort amount)
     {
+        if (!IsBusy)
+            _pendingMoves = 0;
         Interlocked.Increment(ref _pendingMoves);
+        _lastMoveSent = DateTime.UtcNow;
         var packet = new Packet(Opcodes.ItemMove);
         packet.WriteByte(0);
         packet.WriteByte(sourceSlot);

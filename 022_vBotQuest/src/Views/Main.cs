@@ -1,6 +1,7 @@
 using System.Linq;
 using vBot.Core;
 using vBot.Core.Controls;
+using vBot.Core.Event;
 using vBot.Quest.Data;
 using vBot.Quest.Engine;
 
@@ -33,6 +34,17 @@ namespace vBot.Quest.Views
             Controls.Add(QuestList);
             Controls.Add(bar);
             VisibleChanged += (_, _) => { if (Visible) RefreshList(); };
+            // The core's quest update handler fires these when the server adds or drops a quest.
+            EventManager.SubscribeEvent("AddQuest", new Action(OnQuestLogChanged));
+            EventManager.SubscribeEvent("RemoveQuest", new Action(OnQuestLogChanged));
+        }
+
+        private void OnQuestLogChanged()
+        {
+            if (IsHandleCreated)
+                BeginInvoke(new Action(RefreshList));
+            else if (!IsDisposed)
+                RefreshList();
         }
 
         private static Button Button(string text, EventHandler click)

@@ -12,7 +12,7 @@ public class CustomPluginsTests
 
     private static bool Pump(Func<bool> condition)
     {
-        for (var i = 0; i < 1200 && !condition(); i++)
+        for (var i = 0; i < 300 && !condition(); i++)
         {
             Application.DoEvents();
             Thread.Sleep(50);
@@ -30,6 +30,9 @@ public class CustomPluginsTests
         ScriptEngine.Instance.HotReloadEnabled = false;
         ScriptEngine.Instance.Initialize(dir);
 
+        // The view's awaits resume on the UI thread, as in the program (not on the test runner's context).
+        var context = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         using var form = new Form { Width = 800, Height = 500 };
         var view = new vBot.CustomPlugins.Views.Main { Dock = DockStyle.Fill };
         form.Controls.Add(view);
@@ -37,17 +40,18 @@ public class CustomPluginsTests
         try
         {
             var list = Find<ListView>(view, _ => true);
-            var tabs = Find<TabControl>(view, _ => true);
             string Status(string name) => list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == name)?.SubItems[1].Text;
-            Assert.True(Pump(() => Status("view_ok.csx") == "Not Loaded"), string.Join(",", ScriptEngine.Instance.GetLoadedScripts().Select(x => x.FileName + "=" + x.Status + x.ErrorMessage)) + "|" + string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text + "|" + string.Join(",", tabs.TabPages.Cast<TabPage>().Select(t => t.Text)));
+            Assert.True(Pump(() => Status("view_ok.csx") == "Not Loaded"));
 
             Find<Button>(view, b => b.Text == "Reload All").PerformClick();
-            Assert.True(Pump(() => Status("view_ok.csx") == "Loaded" && Status("view_bad.csx") == "CompileError"), string.Join(",", ScriptEngine.Instance.GetLoadedScripts().Select(x => x.FileName + "=" + x.Status + x.ErrorMessage)) + "|" + string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text + "|" + string.Join(",", tabs.TabPages.Cast<TabPage>().Select(t => t.Text)));
-            Assert.True(Pump(() => tabs.TabPages.Cast<TabPage>().Any(t => t.Text == "view_ok" && Find<Label>(t, l => l.Text == "in the panel")  != null)), string.Join(",", ScriptEngine.Instance.GetLoadedScripts().Select(x => x.FileName + "=" + x.Status + x.ErrorMessage)) + "|" + string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + ":" + i.SubItems[1].Text)) + "|" + Find<Label>(view, l => l.Name == "statusLabel")?.Text + "|" + string.Join(",", tabs.TabPages.Cast<TabPage>().Select(t => t.Text)));
+            Assert.True(Pump(() => Status("view_ok.csx") == "Loaded" && Status("view_bad.csx") == "CompileError"));
+            var tabs = Find<TabControl>(view, _ => true);
+            Assert.True(Pump(() => tabs.TabPages.Cast<TabPage>().Any(t => t.Text == "view_ok" && Find<Label>(t, l => l.Text == "in the panel") != null)));
         }
         finally
         {
             form.Close();
+            SynchronizationContext.SetSynchronizationContext(context);
             ScriptEngine.Instance.UnloadScript("view_ok.csx");
             ScriptEngine.Instance.UnloadScript("view_bad.csx");
         }

@@ -154,6 +154,16 @@ public class DefaultTests : IDisposable
 
         Assert.True(new MoveToNpcCommand().Execute(new[] { "NPC_CH_POTION", X, Y }));
 
+        // Npc talk sends option 12 + n to the selected NPC and waits briefly for the echo [1, 12 + n]
+        // (opcodes and numbers are the number table's ids), which comes here while it waits.
+        SpawnManager.TryGetEntity<SpawnedNpcNpc>(_ => true, out var npc);
+        Game.SelectedEntity = npc;
+        var talk = Task.Run(() => new NpcTalkCommand().Execute(new[] { "1" }));
+        while (!talk.Wait(1))
+            FromServer(68, p => { p.WriteByte(1); p.WriteByte(13); });
+        Assert.True(talk.Result);
+        Assert.True(Logged($"OnTalkNpc {npc.UniqueId} 13"));
+
         // The radius is a decimal number.
         Assert.True(new PositionCommand().Execute(new[] { X, Y, "10" }));
         Assert.Equal(10, PlayerConfig.Get<int>(Configurables.Resurrect.Radius, 0));
@@ -179,19 +189,22 @@ public class DefaultTests : IDisposable
     }
 
     [Fact]
-    public void RunTaskPlaysTheScriptWhoseVariableLogValuePrintsAndStopBotStopsTheBot()
+    public void RunTaskPlaysTheScriptWhichSetsAndLogsAVariableUntilForcestopAndStopBotStopsTheBot()
     {
         var botbase = new BotPlugin();
         PluginManager.Instance.Botbases[botbase.Name] = botbase;
         var registry = typeof(vBot.Views.Main).Assembly.GetType("vBot.ScriptCommandRegistry")!;
         registry.GetField("commands", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
-        typeof(vBot.Views.Main).Assembly.GetType("vBot.ScriptManager")!.GetProperty("Running")!.GetValue(null);
+        var running = typeof(vBot.Views.Main).Assembly.GetType("vBot.ScriptManager")!.GetProperty("Running")!;
+        running.GetValue(null);
         var task = Path.Combine(_dir, "task.txt");
-        File.WriteAllLines(task, new[] { "Var greeting hi there", new LogValueCommand().Name + " greeting" });
+        File.WriteAllLines(task, new[] { "Var greeting hi there", new LogValueCommand().Name + " greeting", "forcestop", "Var after stop" });
         try
         {
             Assert.True(new RunTaskCommand().Execute(new[] { task }));
             Assert.True(Logged("hi there"));
+            Assert.True(SpinWait.SpinUntil(() => !(bool)running.GetValue(null), 2000));
+            Assert.False(ScriptVariables.TryGetValue("after", null, out _));
 
             Game.Ready = true;
             Kernel.Bot.SetBotbase(new BotLoopBotbase());

@@ -42,7 +42,7 @@ public class InventoryTests : IDisposable
         _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
         _proxy.Start();
         new Session("alice", "ecila", "alice_2").Connect(_proxy.Port);
-        Assert.True(Within(5000, () => Game.Ready && Game.Player != null));
+        Assert.True(Within(5000, () => Game.Ready && Game.Player?.Inventory.GetItemAt(14) != null));
         _onServerPacket = p => { if (p.Opcode == Opcodes.ItemMoveResponse) lock (_answers) _answers.Add(p.GetBytes()); };
         PacketEvents.Subscribe("ServerPacket", _onServerPacket);
         new InventoryPlugin().Initialize();
@@ -77,30 +77,33 @@ public class InventoryTests : IDisposable
         return condition();
     }
 
-    private const uint Sword = 3633, Potion = 5;
+    private const uint Sword = 3633, Herb = 5;
 
-    private static void Put(byte slot, uint itemId, ushort amount) => Game.Player.Inventory.Add(new InventoryItem { Slot = slot, ItemId = itemId, Amount = amount });
+    private static CharacterInventory Bag => Game.Player.Inventory;
 
-    /// <summary>The answers' request bytes: the stand-in's 1, then the move as sent.</summary>
+    /// <summary>The stand-in's answers to item moves: 1, 0, from, to, amount (done) or 2, 1 (refused).</summary>
     private byte[][] Answers(int count)
     {
         Assert.True(Within(3000, () => { lock (_answers) return _answers.Count >= count; }));
-        lock (_answers) return _answers.Select(a => a.Skip(1).ToArray()).ToArray();
+        lock (_answers) return _answers.ToArray();
     }
+
+    // The stand-in's character carries a sword in slot 6 and HP herbs, 30 in slot 13 and 20 in 14.
+    // The number table's stand-in makes RefObjItem.IsWeapon true for every item that is not
+    // equipment, so the herbs serve as the configured weapons here.
 
     [Fact]
     public void MovingThePrimaryWeaponEquipsTheConfiguredSecondaryOne()
     {
-        Put(13, Sword, 1);
-        Put(14, Sword, 1);
-        PlayerConfig.Set("vBot.Inventory.PrimaryWeaponSlot", 13);
+        PlayerConfig.Set("vBot.Inventory.PrimaryWeaponSlot", 6);
         PlayerConfig.Set("vBot.Inventory.PrimaryWeaponId", Sword);
-        PlayerConfig.Set("vBot.Inventory.SecondaryWeaponSlot", 14);
-        PlayerConfig.Set("vBot.Inventory.SecondaryWeaponId", Sword);
+        PlayerConfig.Set("vBot.Inventory.SecondaryWeaponSlot", 13);
+        PlayerConfig.Set("vBot.Inventory.SecondaryWeaponId", Herb);
 
-        EventManager.FireEvent("vBot.Inventory.ItemMove", (byte)13, 0u);
+        EventManager.FireEvent("vBot.Inventory.ItemMove", (byte)6, 0u);
 
-        Assert.Equal(new byte[] { 0, 14, 6, 1, 0 }, Answers(1)[0]);
+        Assert.Equal(new byte[] { 1, 0, 13, 6, 30, 0 }, Answers(1)[0]);
+        Assert.True(Within(2000, () => Bag.GetItemAt(6)?.ItemId == Herb && Bag.GetItemAt(13)?.ItemId == Sword));
     }
 
     [Fact]
@@ -110,27 +113,26 @@ public class InventoryTests : IDisposable
         PlayerConfig.Set("vBot.Inventory.StoreBuyback.Enabled", true);
         PlayerConfig.Set("vBot.Inventory.Sell.SkipEmptySlots", true);
         InventoryAutoSort.LoadState();
-        Put(13, Potion, 30);
-        Put(14, Potion, 40);
-        Put(16, Sword, 1);
 
         EventManager.FireEvent("vBot.Inventory.StartSelling");
-        // The last partial stack goes onto the first; the sort waits while the move is unanswered.
-        Assert.Equal(new byte[] { 0, 14, 13, 40, 0 }, Assert.Single(Answers(1)));
+        // The last partial stack goes onto the first.
+        Assert.Equal(new byte[] { 1, 0, 14, 13, 20, 0 }, Answers(1)[0]);
+        Assert.True(Within(2000, () => Bag.GetItemAt(13)?.Amount == 50 && !Bag.IsBusy));
 
-        Game.Player.Inventory.ApplyMove(14, 13, 40);
-        Assert.Equal(50, Game.Player.Inventory.GetItemAt(13).Amount);
-        EventManager.FireEvent("vBot.Inventory.StartBuyback");
+        Bag.MoveItem(6, 20, 1);
+        Assert.True(Within(2000, () => Bag.GetItemAt(20)?.ItemId == Sword));
         InventoryAutoSort.LoadState();
+        EventManager.FireEvent("vBot.Inventory.StartBuyback");
         EventManager.FireEvent("vBot.Inventory.StartSelling");
-        // Ascending by TypeID1-4: the sword (TypeID2 0) before the potions (TypeID2 7), from slot 13 on.
-        var moves = Answers(3);
-        Assert.Equal(new byte[] { 0, 16, 13, 1, 0 }, moves[1]);
-        Assert.Equal(new byte[] { 0, 16, 14, 50, 0 }, moves[2]);
+        // Ascending by TypeID1-4 from slot 13 on: the sword (TypeID2 0) before the herbs (TypeID2 7).
+        var moves = Answers(4);
+        Assert.Equal(new byte[] { 1, 0, 20, 13, 1, 0 }, moves[2]);
+        Assert.Equal(new byte[] { 1, 0, 20, 14, 50, 0 }, moves[3]);
+        Assert.True(Within(2000, () => Bag.GetItemAt(13)?.ItemId == Sword && Bag.GetItemAt(14)?.Amount == 50));
     }
 
     [Fact]
-    public void ResupplyBuysTheMissingStackFromTheSelectedNpcsShopWhenOnTheArea()
+    public void ResupplyAsksTheSelectedNpcForTheMissingStackWhenOnTheArea()
     {
         var here = Game.Player.Position;
         PlayerConfig.Set("vBot.Area.Region", here.Region.Id);
@@ -138,28 +140,29 @@ public class InventoryTests : IDisposable
         PlayerConfig.Set("vBot.Area.Y", here.YOffset);
         PlayerConfig.Set("vBot.Area.Z", here.ZOffset);
         PlayerConfig.SetArray("vBot.Inventory.ResupplyItems", new[] { "ITEM_ETC_HP_POTION_01" });
-        Put(13, Potion, 10);
-        Game.SelectedEntity = new SpawnedEntity { UniqueId = 777, Id = 2000 };
+        SpawnedEntity merchant = null;
+        Assert.True(Within(3000, () => SpawnManager.TryGetEntity<SpawnedEntity>(e => e.Id == 2000, out merchant)));
+        Game.SelectedEntity = merchant;
 
         EventManager.FireEvent("vBot.Inventory.ResupplyItems");
 
-        Assert.Equal(new byte[] { 8, 0, 0, 40, 0, 9, 3, 0, 0 }, Answers(1)[0]);
+        // The buy (type 8) reaches the stand-in, which sells nothing and refuses it.
+        Assert.Equal(new byte[] { 2, 1 }, Answers(1)[0]);
     }
 
     [Fact]
     public void TheInventoryTabShowsTheSelectedItemsDetailsInAPropertyGrid()
     {
-        Game.Player.Inventory.Add(new InventoryItem { Slot = 13, ItemId = Sword, Amount = 1, OptLevel = 3, Durability = 40 });
         var view = new InventoryPlugin().View;
         var list = view.Controls.OfType<ListBox>().Single();
         typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.Controls.OfType<Button>().Single(), new object[] { EventArgs.Empty });
-        list.SelectedIndex = 0;
+        list.SelectedItem = Bag.GetItemAt(14);
 
         var details = Assert.IsType<ItemDetails>(view.Controls.OfType<PropertyGrid>().Single().SelectedObject);
         var fields = TypeDescriptor.GetProperties(details);
-        Assert.Equal("ITEM_CH_SWORD_01_A", fields["CodeName"].GetValue(details));
-        Assert.Equal((byte)3, fields["UpgradeLevel"].GetValue(details));
-        Assert.Equal(40u, fields["Durability"].GetValue(details));
+        Assert.Equal("ITEM_ETC_HP_POTION_01", fields["CodeName"].GetValue(details));
+        Assert.Equal(50, fields["MaxStack"].GetValue(details));
+        Assert.Equal((byte)0, fields["UpgradeLevel"].GetValue(details));
         Assert.Equal(false, fields["IsRentalItem"].GetValue(details));
     }
 }

@@ -26,15 +26,31 @@ public class ItemsViewsTests : IDisposable
         Kernel.BasePath = AppContext.BaseDirectory;
     }
 
+    /// <summary>The view on this thread's Windows Forms context, whose messages Pump runs.</summary>
+    private static Main NewView(Func<Control> create)
+    {
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        return Assert.IsType<Main>(create());
+    }
+
     private static string[] Codes(Main view) => view.items.Select(i => i.CodeName).ToArray();
 
+    /// <summary>
+    /// Runs the window messages until the condition holds: the view's loads resume on the
+    /// Windows Forms context of the thread that made it, as in the program.
+    /// </summary>
+    private static bool Pump(Func<bool> condition)
+    {
+        return InventoryTests.Within(5000, () => { Application.DoEvents(); return condition(); });
+    }
+
     private static void WaitFor(Main view, params string[] codes) =>
-        Assert.True(InventoryTests.Within(5000, () => Codes(view).SequenceEqual(codes)), string.Join(",", Codes(view)));
+        Assert.True(Pump(() => Codes(view).SequenceEqual(codes)), string.Join(",", Codes(view)));
 
     [Fact]
     public void ChoosingCategoryGradeOrNameListsTheMatchingItemsAndTheReloadKeyLoadsAgain()
     {
-        var view = Assert.IsType<Main>(new ItemsPlugin().View);
+        var view = NewView(() => new ItemsPlugin().View);
 
         // By required level: the level 1 potion before the level 5 sword; both fit either gender.
         view.categoryCombo.SelectedIndex = 4;
@@ -63,25 +79,27 @@ public class ItemsViewsTests : IDisposable
     }
 
     [Fact]
-    public async Task ApplyLoadsTheSampleShopsGoodsGroupedAndFilteredByName()
+    public void ApplyLoadsTheSampleShopsGoodsGroupedAndFilteredByName()
     {
-        var view = new Main();
+        var view = NewView(() => new Main());
 
-        await view.LoadShopGoodsAsync(5, "", false);
+        var load = view.LoadShopGoodsAsync(5, "", false);
+        Assert.True(Pump(() => load.IsCompleted));
         var group = Assert.Single(view.itemListView.Groups.Cast<ListViewGroup>());
         Assert.Equal("GROUP_STORE_CH_POTION", group.Name);
         var row = Assert.Single(view.itemListView.Items.Cast<ListViewItem>());
         Assert.Equal("ITEM_ETC_HP_POTION_01", row.Name);
         Assert.Same(group, row.Group);
 
-        await view.LoadShopGoodsAsync(3, "sword", false);
+        load = view.LoadShopGoodsAsync(3, "sword", false);
+        Assert.True(Pump(() => load.IsCompleted));
         Assert.Empty(view.itemListView.Items);
     }
 
     [Fact]
     public void SavedOptionsAndListedItemsComeBackOnTheNextStart()
     {
-        var view = new Main();
+        var view = NewView(() => new Main());
         view.gradeBox.SelectedIndex = 1;
         WaitFor(view, "ITEM_CH_SWORD_01_A");
         view.ShowValueCheck.Checked = true;
@@ -90,7 +108,7 @@ public class ItemsViewsTests : IDisposable
         view.SaveSettings();
 
         PlayerConfig.Load("Items");
-        var next = new Main();
+        var next = NewView(() => new Main());
         Assert.True(next.ShowValueCheck.Checked);
         Assert.False(next.autoLootCheck.Checked);
         Assert.Equal("77", next.codeTextBox.Text);

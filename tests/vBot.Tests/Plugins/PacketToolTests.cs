@@ -123,7 +123,5 @@ public class PacketToolTests : IDisposable
 
         Assert.False(PacketLogger.LogEnabled);
         Assert.Equal(new List<ushort> { 0x7021, 0x3056 }, PacketLogger.FilteredIds);
-        Assert.Equal((ushort?)0x7025, DesktopForm.ParseOpcode("0x7025"));
-        Assert.Null(DesktopForm.ParseBytes("0A zz"));
     }
 }

@@ -1,5 +1,6 @@
 using vBot.Core;
 using vBot.Core.Client;
+using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Quests;
 using vBot.Core.Objects.Spawn;
@@ -48,7 +49,8 @@ public class QuestTests : IDisposable
         Game.Player.QuestLog.CompletedQuests = new uint[] { 1 };
         Game.Player.QuestLog.ActiveQuests[9] = new ActiveQuest { Id = 9 };
 
-        _view.RefreshList();
+        // As the core's quest update handler announces an added quest.
+        EventManager.FireEvent("AddQuest", 9u);
 
         var rows = _view.QuestList.Items.Cast<ListViewItem>().ToDictionary(r => r.Name, r => r.SubItems[3].Text);
         Assert.Equal("Completed", rows["1"]);

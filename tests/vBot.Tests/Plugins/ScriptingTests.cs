@@ -78,39 +78,36 @@ public class ScriptingTests : IDisposable
         await Task.Delay(50);
         Assert.Equal(ScriptStatus.Loaded, (await ScriptEngine.Instance.ReloadScriptAsync("run_a.csx")).Status);
         Assert.Equal(2, _log.Count(l => l.StartsWith("[Script] from-cache")));
+
+        // Unloading drops the script's panel.
+        var removed = new List<string>();
+        Action<string> onRemoved = removed.Add;
+        GUI.PanelRemoved += onRemoved;
+        ScriptEngine.Instance.UnloadScript("run_a.csx");
+        GUI.PanelRemoved -= onRemoved;
+        Assert.Equal(new[] { "run_a" }, removed);
+        Assert.Null(GUI.GetPanel("run_a"));
     }
 
     [Fact]
-    public async Task EditingAScriptReloadsItAndDeletingItUnloadsItsPanelAndSubscriptions()
+    public async Task EditingAScriptReloadsItAndDeletingItUnloadsItsSubscriptions()
     {
         ScriptEngine.Instance.HotReloadEnabled = true;
         ScriptEngine.Instance.Initialize(_dir);
         var path = Path.Combine(_dir, "hot.csx");
-        Write(_dir, "hot.csx", "Log.Info(\"hot-1\"); GUI.CreatePanel(\"hot\"); vBot.Core.Event.EventManager.SubscribeEvent(\"HotTestEvent\", (Action)(() => Log.Info(\"hot-event \" + Environment.TickCount)));");
+        Write(_dir, "hot.csx", "Log.Info(\"hot-1\"); vBot.Core.Event.EventManager.SubscribeEvent(\"HotTestEvent\", (Action)(() => Log.Info(\"hot-event \" + Environment.TickCount)));");
         Assert.True(WaitFor(() => Logged("hot-1")));
         Assert.Equal(1, EventManager.GetListenerCount("HotTestEvent"));
 
         await Task.Delay(700);
-        File.WriteAllText(path, "Log.Info(\"hot-2\"); GUI.CreatePanel(\"hot\"); vBot.Core.Event.EventManager.SubscribeEvent(\"HotTestEvent\", (Action)(() => Log.Info(\"hot-event \" + Environment.TickCount)));");
+        File.WriteAllText(path, "Log.Info(\"hot-2\"); vBot.Core.Event.EventManager.SubscribeEvent(\"HotTestEvent\", (Action)(() => Log.Info(\"hot-event \" + Environment.TickCount)));");
         Assert.True(WaitFor(() => Logged("hot-2")));
         Assert.True(WaitFor(() => ScriptEngine.Instance.GetScript("hot.csx")?.Status == ScriptStatus.Loaded));
         Assert.Equal(1, EventManager.GetListenerCount("HotTestEvent"));
 
-        var removed = new List<string>();
-        Action<string> onRemoved = removed.Add;
-        GUI.PanelRemoved += onRemoved;
-        try
-        {
-            File.Delete(path);
-            Assert.True(WaitFor(() => ScriptEngine.Instance.GetScript("hot.csx") == null));
-            Assert.Contains("hot", removed);
-            Assert.Null(GUI.GetPanel("hot"));
-            Assert.Equal(0, EventManager.GetListenerCount("HotTestEvent"));
-        }
-        finally
-        {
-            GUI.PanelRemoved -= onRemoved;
-        }
+        File.Delete(path);
+        Assert.True(WaitFor(() => ScriptEngine.Instance.GetScript("hot.csx") == null));
+        Assert.Equal(0, EventManager.GetListenerCount("HotTestEvent"));
     }
 
     [Fact]

@@ -1,6 +1,6 @@
 using System.Drawing;
-using renlaTra.NavMeshApi.Mathematics;
-using RectangleF = renlaTra.NavMeshApi.Mathematics.RectangleF;
+using vBot.NavMeshApi.Mathematics;
+using RectangleF = vBot.NavMeshApi.Mathematics.RectangleF;
 
 namespace Map.Renderer;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Numerics;
-using renlaTra.NavMeshApi;
+using vBot.NavMeshApi;
 
 namespace Map.Renderer;
 

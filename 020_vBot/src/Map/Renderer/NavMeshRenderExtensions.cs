@@ -1,6 +1,6 @@
 using System.Drawing;
-using renlaTra.NavMeshApi;
-using renlaTra.NavMeshApi.Edges;
+using vBot.NavMeshApi;
+using vBot.NavMeshApi.Edges;
 
 namespace Map.Renderer;
 

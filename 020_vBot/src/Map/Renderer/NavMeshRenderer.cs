@@ -6,15 +6,15 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Numerics;
 using System.Windows.Forms;
-using renlaTra.Core.Controls;
-using renlaTra.NavMeshApi;
-using renlaTra.NavMeshApi.Cells;
-using renlaTra.NavMeshApi.Dungeon;
-using renlaTra.NavMeshApi.Edges;
-using renlaTra.NavMeshApi.Mathematics;
-using renlaTra.NavMeshApi.Object;
-using renlaTra.NavMeshApi.Terrain;
-using RectangleF = renlaTra.NavMeshApi.Mathematics.RectangleF;
+using vBot.Core.Controls;
+using vBot.NavMeshApi;
+using vBot.NavMeshApi.Cells;
+using vBot.NavMeshApi.Dungeon;
+using vBot.NavMeshApi.Edges;
+using vBot.NavMeshApi.Mathematics;
+using vBot.NavMeshApi.Object;
+using vBot.NavMeshApi.Terrain;
+using RectangleF = vBot.NavMeshApi.Mathematics.RectangleF;
 
 namespace Map.Renderer
 {

@@ -90,7 +90,8 @@ namespace vBot.Default
 
     internal class PauseForWhispers : BotCommand { public PauseForWhispers() : base("PauseForWhispers", _ => Unavailable("PauseForWhispers")) { } }
     internal class LevelTraining : BotCommand { public LevelTraining() : base("LevelTraining", _ => Unavailable("LevelTraining")) { } }
-    internal class Resurrect : BotCommand { public Resurrect() : base("Resurrect", _ => { ResurrectionManager.Tick(); return true; }) { } }
+    /// <summary>One pass of the party resurrection (its name keeps clear of the "resurrect" script command).</summary>
+    internal class Resurrect : BotCommand { public Resurrect() : base("ResurrectParty", _ => { ResurrectionManager.Tick(); return true; }) { } }
 
     internal class LogoutCommand : BotCommand
     {

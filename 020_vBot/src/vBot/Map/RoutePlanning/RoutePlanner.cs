@@ -11,6 +11,7 @@ using vBot.Core.Objects;
 using vBot.NavMeshApi;
 using vBot.NavMeshApi.Mathematics;
 using vBot.NavMeshApi.NavGraph;
+using Region = vBot.Core.Objects.Region;
 
 namespace vBot.Map.RoutePlanning
 {

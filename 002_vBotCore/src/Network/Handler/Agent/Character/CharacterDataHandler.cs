@@ -53,7 +53,14 @@ internal class CharacterDataHandler : IPacketHandler
             player.Inventory.Add(InventoryItem.FromPacket(packet));
         for (int i = packet.ReadByte(); i > 0; i--)
             player.Skills.Masteries.Add(new MasteryInfo { Id = packet.ReadUInt(), Level = packet.ReadByte() });
+        // A SkillInfo reads its reference record when made, so without reference data the skills
+        // are passed over.
         for (int i = packet.ReadByte(); i > 0; i--)
-            player.Skills.KnownSkills.Add(SkillInfo.FromPacket(packet));
+        {
+            if (Game.ReferenceManager != null)
+                player.Skills.KnownSkills.Add(SkillInfo.FromPacket(packet));
+            else
+                packet.ReadBytes(5);
+        }
     }
 }

@@ -49,8 +49,8 @@ namespace vBot.Default.Bundle.PartyBuffing
 
         #region Helpers
         /// <summary>
-        /// ClearAttempts finds these keys by the prefix of the name followed by ":". The separator
-        /// used here and that prefix must stay in step, or a member's retry state is never cleared.
+        /// ClearAttempts finds these keys by the prefix of the name followed by the same separator,
+        /// so the two must stay in step, or a member's retry state is never cleared.
         /// </summary>
         private static string MakeKey(string name, uint skillId)
         {
@@ -460,7 +460,7 @@ namespace vBot.Default.Bundle.PartyBuffing
         {
             // ToList snapshots the keys first. Removing entries while enumerating the dictionary
             // itself would throw InvalidOperationException.
-            foreach (string key in lastAttemptTicks.Keys.Where(k => k.StartsWith(string.Concat(name, ":"), StringComparison.Ordinal)).ToList())
+            foreach (string key in lastAttemptTicks.Keys.Where(k => k.StartsWith(string.Concat(name, LocalizedStrings.cwo(24514)), StringComparison.Ordinal)).ToList())
             {
                 lastAttemptTicks.Remove(key);
                 attemptCounts.Remove(key);

@@ -1,0 +1,132 @@
+using vBot.Core;
+using vBot.Core.Components;
+using vBot.Core.Controls;
+using vBot.Core.Objects;
+using vBot.Core.Objects.Spawn;
+using vBot.Map.RoutePlanning;
+using Region = vBot.Core.Objects.Region;
+
+namespace vBot.Map.Views;
+
+/// <summary>
+/// The minimap: the region tiles around the player from the minimap cache, the player, the
+/// entities SpawnManager holds and the walk preview of the last planned route; redrawn on a timer,
+/// so it follows them as they move. Below it a destination (region x y) can be planned and walked.
+/// </summary>
+internal class Main : DoubleBufferedControl
+{
+    /// <summary>Screen pixels per world unit.</summary>
+    private const float Scale = 1f;
+
+    private readonly DoubleBufferedControl mapPanel = new DoubleBufferedControl { Dock = DockStyle.Fill, BackColor = Color.Black };
+    private readonly TextBox textDestination = new() { Width = 160 };
+    private readonly Button buttonPlan = new() { Text = "Plan route", AutoSize = true };
+    private readonly Button buttonWalk = new() { Text = "Walk", AutoSize = true, Enabled = false };
+    private readonly TextBox textReport = new() { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 80 };
+    private readonly System.Windows.Forms.Timer timer = new() { Interval = 250 };
+
+    public Main()
+    {
+        Name = "Map";
+        var bar = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
+        bar.Controls.AddRange(new Control[] { textDestination, buttonPlan, buttonWalk });
+        Controls.Add(mapPanel);
+        Controls.Add(bar);
+        Controls.Add(textReport);
+        mapPanel.Paint += (_, e) => DrawMap(e.Graphics, mapPanel.ClientSize);
+        buttonPlan.Click += (_, _) => PlanRoute(textDestination.Text);
+        buttonWalk.Click += (_, _) => WalkRoute();
+        timer.Tick += (_, _) => mapPanel.Invalidate();
+        timer.Start();
+        Disposed += (_, _) => timer.Dispose();
+    }
+
+    /// <summary>The last planned route, drawn as the walk preview.</summary>
+    public Route Route { get; private set; }
+
+    /// <summary>Plans from the player's position to "region x y" (offsets) and shows the report.</summary>
+    public RouteResult PlanRoute(string destination)
+    {
+        var parts = destination.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        if (Game.Player == null || parts.Length < 3 || !ushort.TryParse(parts[0], out var region) ||
+            !float.TryParse(parts[1], out var x) || !float.TryParse(parts[2], out var y))
+        {
+            textReport.Text = "Give the destination as: region x y";
+            return null;
+        }
+
+        var result = new RoutePlanner().FindRoute(Game.Player.Position, new Position(new Region(region), x, y, 0f), new RouteOptions(), CancellationToken.None);
+        Route = result.Succeeded ? result.Path : null;
+        buttonWalk.Enabled = Route != null;
+        textReport.Text = result.Succeeded ? result.Path.BuildReport().Replace("\n", Environment.NewLine) : result.Error;
+        mapPanel.Invalidate();
+        return result;
+    }
+
+    /// <summary>Walks the planned route: each step of its walk legs in turn, once the player has stopped.</summary>
+    public void WalkRoute()
+    {
+        var steps = Route?.WalkSegments.SelectMany(w => w.Positions.Skip(1)).ToList();
+        if (steps == null || Game.Player == null)
+            return;
+
+        Task.Run(() =>
+        {
+            foreach (var step in steps)
+            {
+                var player = Game.Player;
+                if (player == null || !player.MoveTo(step))
+                    return;
+                for (var i = 0; i < 600 && player.Position.DistanceTo(step) > 2; i++)
+                    Thread.Sleep(50);
+            }
+        });
+    }
+
+    private void DrawMap(Graphics g, Size size)
+    {
+        var player = Game.Player;
+        if (player == null)
+        {
+            TextRenderer.DrawText(g, "Not in game", Font, new Point(4, 4), Color.White);
+            return;
+        }
+
+        var center = player.Position;
+        PointF ToScreen(Position p) => new(size.Width / 2f + (p.X - center.X) * Scale, size.Height / 2f - (p.Y - center.Y) * Scale);
+
+        if (!center.Region.IsDungeon)
+        {
+            foreach (var region in center.Region.GetSurroundingRegions())
+            {
+                var tile = MinimapDiskCache.BorrowImage($"assets\\Tibia.pak\\{region.X}_{region.Y}_0_0.png");
+                if (tile == null)
+                    continue;
+                var corner = ToScreen(new Position(region, 0f, Position.RegionSize * 10f, 0f));
+                g.DrawImage(tile, corner.X, corner.Y, Position.RegionSize * Scale, Position.RegionSize * Scale);
+            }
+        }
+
+        if (Route != null)
+        {
+            var points = Route.WalkSegments.SelectMany(w => w.Positions).Select(ToScreen).ToArray();
+            if (points.Length > 1)
+            {
+                using var pen = new Pen(Color.Yellow, 2f);
+                g.DrawLines(pen, points);
+            }
+        }
+
+        if (SpawnManager.TryGetEntities<SpawnedEntity>(out var entities))
+            foreach (var entity in entities)
+                DrawDot(g, ToScreen(entity.Position), entity is SpawnedNpc ? Color.DeepSkyBlue : entity is SpawnedPlayer ? Color.Orange : Color.Red);
+
+        DrawDot(g, ToScreen(center), Color.White);
+    }
+
+    private static void DrawDot(Graphics g, PointF point, Color color)
+    {
+        using var brush = new SolidBrush(color);
+        g.FillEllipse(brush, point.X - 3, point.Y - 3, 6, 6);
+    }
+}
