@@ -7,6 +7,7 @@ namespace vBot.Core
         public static void Debug(object message) => vBot.Core.Log.Debug(message);
         public static void Debug(LogCategory category, object message) => vBot.Core.Log.Debug(category, message);
         public static void Trace(object message) => vBot.Core.Log.Debug(message);
+        public static void LogError(object message) => vBot.Core.Log.Error(message);
         public static void Info(object message) => vBot.Core.Log.Notify(message);
         public static void Info(LogCategory category, object message) => vBot.Core.Log.Notify(category, message);
         public static void Warn(object message) => vBot.Core.Log.Warn(message);

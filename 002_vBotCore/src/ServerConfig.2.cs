@@ -39,6 +39,8 @@ namespace vBot.Core
         /// <summary>The chosen server profile (Kernel.ServerConfig).</summary>
         public static ServerConfig Instance => Kernel.ServerConfig;
 
+        public static ServerConfig Current => Instance;
+
         public ServerType Service => ServerType;
 
         public string DisplayName => string.IsNullOrWhiteSpace(ServerName) ? Name : ServerName;

@@ -235,7 +235,7 @@ namespace vBot.Core
     internal static class InfringementSubmitter { public static void Send(string kind, string name, string path) => Log.Warn($"{kind}: {name} ({path})"); }
 
     // Also called by other folders of the core.
-    public static partial class ErrorLogger { public static void noh(string m) => Log.Error(m); }
+    public static partial class ErrorLogger { public static void noh(string m) => vBot.Core.Log.Error(m); public static void Log(string m) => vBot.Core.Log.Error(m); }
     public static partial class Logger2 { public static void npu(string m) => Log.Notify(m); }
     public static partial class Logger3 { public static void odt(string m) => Log.Warn(m); }
     public static partial class MessageFormatter { public static string nof(string a, string b) => string.Concat(a, b); }

@@ -171,6 +171,7 @@ namespace vBot.Core.Client
             public string ImageKey { get; init; }
             public IReadOnlyList<SkillEntry> Skills { get; init; }
             public IReadOnlyList<SkillLineEntry> Lines { get; init; }
+            public IReadOnlyList<SkillLineEntry> SkillLines => Lines;
         }
 
         public sealed class SkillEntry
@@ -188,6 +189,8 @@ namespace vBot.Core.Client
             public IReadOnlyList<SkillEntry> Skills { get; init; }
             public string SkillGroupIconPath { get; set; }
             public string SkillGroupName { get; set; }
+            public string Name => LineName;
+            public string Code => RepresentativeSkill?.Basic_Group ?? LineName;
         }
 
         /// <summary>

@@ -144,3 +144,9 @@ public enum ScrollState : byte
     ReturnScroll = 1,
     JobScroll = 2
 }
+
+/// <summary>The character's ancestor line (the skills plug-in's learn checks); None for most.</summary>
+public enum AncestorId : byte
+{
+    None
+}

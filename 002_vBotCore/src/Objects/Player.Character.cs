@@ -7,6 +7,11 @@ public partial class Player
 
     public uint SkillPoints { get; set; }
 
+    /// <summary>The skill points the character has (Current and Max are both SkillPoints).</summary>
+    public (uint Current, uint Max) Sp => (SkillPoints, SkillPoints);
+
+    public AncestorId Ancestor { get; set; }
+
     public uint SkillExperience { get; set; }
 
     public ushort StatPoints { get; set; }

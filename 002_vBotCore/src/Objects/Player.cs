@@ -97,6 +97,8 @@ public partial class Player
     public T GetComponent<T>() where T : class => QuestLog as T ?? Inventory as T ?? Skills as T ?? Abilities as T;
 
     public override string ToString() => Name;
+
+    public static Player GetPlayer() => Game.Player;
 }
 
 /// <summary>Whether the player is between a teleport's start and its arrival.</summary>

@@ -23,6 +23,8 @@ public sealed class VBotThemePalette
     public Color SelectionBackground { get; init; }
     public Color Danger { get; init; }
     public Color Success { get; init; }
+    public Color SuccessColor => Success;
+    public Color WarningColor => Accent;
     public bool IsDark { get; init; }
     public Color PanelBackground { get; init; }
     public Color CardSurface { get; init; }

@@ -276,7 +276,7 @@ public static class SkillAutomation
     public static void ApplyMasteryLevel(ushort level)
     {
         Tracker.SetMasteryLevel(level);
-        Logger.Log(LogCategory.Skill, StringResources.GetString(20897));
+        Logger.Log(LogCategory.Skills, StringResources.GetString(20897));
     }
 
     public static void ShowMasteryWindow()
@@ -397,7 +397,7 @@ public static class SkillAutomation
             {
                 if (Game.ReferenceManager.Masteries.TryGetValue(masteryId, out RefSkillMastery refMastery))
                 {
-                    Logger.Log(LogCategory.Skill, StringResources.GetString(22259) + refMastery.Name);
+                    Logger.Log(LogCategory.Skills, StringResources.GetString(22259) + refMastery.Name);
                     SkillActions.UpgradeMastery(masteryId);
                     return;
                 }
@@ -410,12 +410,12 @@ public static class SkillAutomation
             // player 30 nothing happens. At player 31 the mastery is raised to 31.
             if (mastery.Level >= Game.Player.Level)
             {
-                Logger.Log(LogCategory.Skill,
+                Logger.Log(LogCategory.Skills,
                     $"{StringResources.GetString(21828)}{mastery.RefMastery.Name}{StringResources.GetString(21950)}{mastery.Level}{StringResources.GetString(21587)}{Game.Player.Level}{StringResources.GetString(21616)}");
                 return;
             }
 
-            Logger.Log(LogCategory.Skill,
+            Logger.Log(LogCategory.Skills,
                 $"{StringResources.GetString(21722)}{mastery.RefMastery.Name}{StringResources.GetString(21711)}{mastery.Level}{StringResources.GetString(21744)}{mastery.Level + 1}");
             SkillActions.UpgradeMastery(masteryId);
         }

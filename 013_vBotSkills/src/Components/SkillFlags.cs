@@ -17,5 +17,13 @@ namespace vBot.Skills.Components
         Guarded = 1 << 2,
 
         Persistent = 1 << 3,
+
+        Enabled = 1 << 4,
+
+        Update = 1 << 5,
+
+        Refresh = 1 << 6,
+
+        Check = 1 << 7,
     }
 }

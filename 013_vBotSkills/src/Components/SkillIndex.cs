@@ -133,10 +133,10 @@ internal class SkillIndex
                     // A group id of 0 means no group, so such skills are indexed only by name.
                     if (skill.GroupID != 0)
                     {
-                        if (!byGroupId.TryGetValue(skill.GroupID, out var listById))
+                        if (!byGroupId.TryGetValue((int)skill.GroupID, out var listById))
                         {
                             listById = new List<RefSkill>();
-                            byGroupId[skill.GroupID] = listById;
+                            byGroupId[(int)skill.GroupID] = listById;
                         }
 
                         listById.Add(skill);

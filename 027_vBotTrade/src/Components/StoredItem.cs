@@ -28,6 +28,12 @@ internal sealed class StoredItem
         set => quantity = value;
     }
 
+    public bool IsValid => IsActive;
+
+    public string CodeName => Name;
+
+    public int Amount => Quantity;
+
     /// <summary>
     /// Empty or whitespace input gives an empty list, never null. Entries with fewer than
     /// Constants.Get(8) fields are skipped.

@@ -30,9 +30,11 @@ public class CustomPluginsTests
         ScriptEngine.Instance.HotReloadEnabled = false;
         ScriptEngine.Instance.Initialize(dir);
 
-        // The view's awaits resume on the UI thread, as in the program (not on the test runner's context).
+        // The view's awaits resume on the thread pool, not on the test runner's busy context; the
+        // view marshals its updates to the window's thread itself.
         var context = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        SynchronizationContext.SetSynchronizationContext(null);
         using var form = new Form { Width = 800, Height = 500 };
         var view = new vBot.CustomPlugins.Views.Main { Dock = DockStyle.Fill };
         form.Controls.Add(view);
@@ -52,6 +54,7 @@ public class CustomPluginsTests
         {
             form.Close();
             SynchronizationContext.SetSynchronizationContext(context);
+            WindowsFormsSynchronizationContext.AutoInstall = true;
             ScriptEngine.Instance.UnloadScript("view_ok.csx");
             ScriptEngine.Instance.UnloadScript("view_bad.csx");
         }

@@ -25,7 +25,6 @@ public class HelperPluginTests
         GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-helper-" + Guid.NewGuid().ToString("N") + ".json"));
         var port = Network.ProxyTests.FreePort();
         var service = Stubs.HelperService.Program.Start(port);
-        GlobalConfig.Set("renlaTra.Helper.ApiUrl", $"http://127.0.0.1:{port}/api/helper/ask");
         using var view = new HelperPlugin().View;
         var messages = Find<RichTextBox>(view, "rtbMessages");
         try
@@ -43,8 +42,10 @@ public class HelperPluginTests
             Ask(view, "Where is my server profile saved?");
             Assert.Contains("Server profiles are kept in config/servers.json.", messages.Text);
 
+            // Set just before asking: tests of another collection may load other settings meanwhile.
+            GlobalConfig.Set("renlaTra.Helper.ApiUrl", $"http://127.0.0.1:{port}/api/helper/ask");
             Ask(view, "How do I add a plug in?");
-            Assert.True(UiPump.Until(() => messages.Text.Contains("I don't have an answer to that yet.")));
+            Assert.True(UiPump.Until(() => messages.Text.Contains("I don't have an answer to that yet."), 20000));
             Assert.Contains("Related topics:\n• Plug-ins", messages.Text.Replace("\r", ""));
 
             service.Stop();

@@ -26,26 +26,44 @@ public class ItemsViewsTests : IDisposable
         Kernel.BasePath = AppContext.BaseDirectory;
     }
 
-    /// <summary>The view on this thread's Windows Forms context, whose messages Pump runs.</summary>
-    private static Main NewView(Func<Control> create)
+    /// <summary>
+    /// The thread's posted continuations: the view's loads resume on the context of the thread that
+    /// started them (in the program the window's), and Pump runs them here on the test's thread.
+    /// </summary>
+    private sealed class Posted : SynchronizationContext
     {
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        return Assert.IsType<Main>(create());
+        private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback Callback, object State)> _queue = new();
+
+        public override void Post(SendOrPostCallback callback, object state) => _queue.Enqueue((callback, state));
+
+        public void Run()
+        {
+            while (_queue.TryDequeue(out var item))
+                item.Callback(item.State);
+        }
     }
+
+    private readonly Posted _posted = new();
+
+    /// <summary>Creating a control installs Windows Forms' context, so ours goes in afterwards.</summary>
+    private Main NewView(Func<Control> create)
+    {
+        var view = Assert.IsType<Main>(create());
+        SynchronizationContext.SetSynchronizationContext(_posted);
+        return view;
+    }
+
+    private bool Pump(Func<bool> condition) => InventoryTests.Within(5000, () => { _posted.Run(); return condition(); });
 
     private static string[] Codes(Main view) => view.items.Select(i => i.CodeName).ToArray();
 
-    /// <summary>
-    /// Runs the window messages until the condition holds: the view's loads resume on the
-    /// Windows Forms context of the thread that made it, as in the program.
-    /// </summary>
-    private static bool Pump(Func<bool> condition)
+    /// <summary>Makes a choice and waits for the load it starts: a finished load puts in a new list.</summary>
+    private void Choose(Main view, Action choice, params string[] codes)
     {
-        return InventoryTests.Within(5000, () => { Application.DoEvents(); return condition(); });
+        var before = view.items;
+        choice();
+        Assert.True(Pump(() => view.items != before && Codes(view).SequenceEqual(codes)), string.Join(",", Codes(view)));
     }
-
-    private static void WaitFor(Main view, params string[] codes) =>
-        Assert.True(Pump(() => Codes(view).SequenceEqual(codes)), string.Join(",", Codes(view)));
 
     [Fact]
     public void ChoosingCategoryGradeOrNameListsTheMatchingItemsAndTheReloadKeyLoadsAgain()
@@ -53,29 +71,23 @@ public class ItemsViewsTests : IDisposable
         var view = NewView(() => new ItemsPlugin().View);
 
         // By required level: the level 1 potion before the level 5 sword; both fit either gender.
-        view.categoryCombo.SelectedIndex = 4;
-        WaitFor(view, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
+        Choose(view, () => view.categoryCombo.SelectedIndex = 4, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
         // Category 7 asks for TypeID 3/3/15, which no sample item has.
-        view.categoryBox.SelectedIndex = 7;
-        WaitFor(view);
+        Choose(view, () => view.categoryBox.SelectedIndex = 7);
         view.nameBox.Text = "herb";
-        view.categoryBox.SelectedIndex = 0;
-        WaitFor(view, "ITEM_ETC_HP_POTION_01");
+        Choose(view, () => view.categoryBox.SelectedIndex = 0, "ITEM_ETC_HP_POTION_01");
         view.nameBox.Text = "";
-        view.gradeBox.SelectedIndex = 1;
-        WaitFor(view, "ITEM_CH_SWORD_01_A");
+        Choose(view, () => view.gradeBox.SelectedIndex = 1, "ITEM_CH_SWORD_01_A");
 
         // Only the key of ConstantSource.aqh(17) (the stand-in's 17) reloads; others pass through.
-        view.gradeBox.SelectedIndex = 0;
-        WaitFor(view, "ITEM_ETC_HP_POTION_01", "ITEM_CH_SWORD_01_A");
         view.nameBox.Text = "sword";
+        Choose(view, () => view.gradeBox.SelectedIndex = 0, "ITEM_CH_SWORD_01_A");
         var other = new KeyEventArgs(Keys.A);
         view.OnNameKeyDown(view.nameBox, other);
         Assert.False(other.SuppressKeyPress);
         var reload = new KeyEventArgs((Keys)17);
-        view.OnNameKeyDown(view.nameBox, reload);
+        Choose(view, () => view.OnNameKeyDown(view.nameBox, reload), "ITEM_CH_SWORD_01_A");
         Assert.True(reload.SuppressKeyPress);
-        WaitFor(view, "ITEM_CH_SWORD_01_A");
     }
 
     [Fact]
@@ -100,8 +112,7 @@ public class ItemsViewsTests : IDisposable
     public void SavedOptionsAndListedItemsComeBackOnTheNextStart()
     {
         var view = NewView(() => new Main());
-        view.gradeBox.SelectedIndex = 1;
-        WaitFor(view, "ITEM_CH_SWORD_01_A");
+        Choose(view, () => view.gradeBox.SelectedIndex = 1, "ITEM_CH_SWORD_01_A");
         view.ShowValueCheck.Checked = true;
         view.autoLootCheck.Checked = false;
         view.codeTextBox.Text = "77";
@@ -113,7 +124,6 @@ public class ItemsViewsTests : IDisposable
         Assert.False(next.autoLootCheck.Checked);
         Assert.Equal("77", next.codeTextBox.Text);
         Assert.Empty(next.items);
-        next.ApplyFilterState();
-        WaitFor(next, "ITEM_CH_SWORD_01_A");
+        Choose(next, next.ApplyFilterState, "ITEM_CH_SWORD_01_A");
     }
 }

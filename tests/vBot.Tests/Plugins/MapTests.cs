@@ -4,6 +4,9 @@ using vBot.Core.Client;
 using vBot.Core.Navigation;
 using vBot.Core.Navigation.DynamicWorld;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Spawn;
+using vBot.Map;
+using vBot.Map.Views.Dialog;
 using vBot.Map.RoutePlanning;
 using vBot.NavMeshApi.NavGraph;
 using vBot.Tests.Navigation;
@@ -127,5 +130,50 @@ public class MapTests : IDisposable
 
         Assert.False(result.Succeeded);
         Assert.StartsWith("18434", result.Error);
+    }
+
+    private static Bitmap Draw(Control view)
+    {
+        var bitmap = new Bitmap(400, 400);
+        using (var g = Graphics.FromImage(bitmap))
+            ((vBot.Map.Views.Main)view).DrawMap(g, bitmap.Size);
+        return bitmap;
+    }
+
+    [Fact]
+    public void Minimap_ShowsTheRegionTile_ThePlayerAndEntities_AndFollowsThem()
+    {
+        Game.Player.Position = At(25000, 960, 960);
+        var monster = new SpawnedMonster { UniqueId = 77, Position = At(25000, 1260, 960) };
+        SpawnManager.Add(monster);
+        try
+        {
+            using var view = new MapPlugin().View;
+            const int cx = 200, cy = 200;
+            using (var shot = Draw(view))
+            {
+                Assert.Equal(Color.White.ToArgb(), shot.GetPixel(cx, cy).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(cx + 30, cy).ToArgb());
+                Assert.Equal(Color.FromArgb(0, 128, 0).ToArgb(), shot.GetPixel(cx - 50, cy + 50).ToArgb());
+            }
+
+            monster.Position = At(25000, 960, 1260);
+            using (var shot = Draw(view))
+                Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(cx, cy - 30).ToArgb());
+        }
+        finally
+        {
+            SpawnManager.Remove(77);
+        }
+    }
+
+    [Fact]
+    public void EntityDetails_ShowsTheEntity()
+    {
+        var monster = new SpawnedMonster { UniqueId = 77, Id = 1933 };
+        using var dialog = new EntityDetailsDialog(monster);
+        var grid = dialog.Controls.OfType<PropertyGrid>().Single();
+
+        Assert.Same(monster, grid.SelectedObject);
     }
 }

@@ -64,6 +64,16 @@ public class ScriptingTests : IDisposable
         var cached = Path.Combine(_dir, ".cache", hash + ".dll");
         Assert.True(File.Exists(cached));
 
+        // Unloading drops the script's panel.
+        var removed = new List<string>();
+        Action<string> onRemoved = removed.Add;
+        GUI.PanelRemoved += onRemoved;
+        ScriptEngine.Instance.UnloadScript("run_a.csx");
+        GUI.PanelRemoved -= onRemoved;
+        Assert.Equal(new[] { "run_a" }, removed);
+        Assert.Null(GUI.GetPanel("run_a"));
+        await ScriptEngine.Instance.LoadScriptAsync(ok);
+
         var bad = await ScriptEngine.Instance.LoadScriptAsync(broken);
         Assert.Equal(ScriptStatus.CompileError, bad.Status);
         Assert.False(string.IsNullOrEmpty(bad.ErrorMessage));
@@ -78,15 +88,6 @@ public class ScriptingTests : IDisposable
         await Task.Delay(50);
         Assert.Equal(ScriptStatus.Loaded, (await ScriptEngine.Instance.ReloadScriptAsync("run_a.csx")).Status);
         Assert.Equal(2, _log.Count(l => l.StartsWith("[Script] from-cache")));
-
-        // Unloading drops the script's panel.
-        var removed = new List<string>();
-        Action<string> onRemoved = removed.Add;
-        GUI.PanelRemoved += onRemoved;
-        ScriptEngine.Instance.UnloadScript("run_a.csx");
-        GUI.PanelRemoved -= onRemoved;
-        Assert.Equal(new[] { "run_a" }, removed);
-        Assert.Null(GUI.GetPanel("run_a"));
     }
 
     [Fact]

@@ -23,6 +23,10 @@ public class RefSkill : IKeyedLoadable<uint>
     public bool TargetGroup_Enemy_M, TargetGroup_Enemy_P;
     public int ReqCommon_Mastery1, ReqCommon_Mastery2;
     public byte ReqCommon_MasteryLevel1;
+    // Learn requirements (the skills plug-in's learn checks); 0 means none.
+    public byte ReqCommon_MasteryLevel2;
+    public int ReqLearn_SP, ReqLearn_Race, ReqLearn_Skill1, ReqLearn_Skill2, ReqLearn_Skill3;
+    public byte ReqLearn_SkillLevel1, ReqLearn_SkillLevel2, ReqLearn_SkillLevel3;
     public int Consume_MP;
     public byte UI_SkillTab, UI_SkillTabPos;
     public string UI_IconFile;
@@ -69,6 +73,8 @@ public class RefSkill : IKeyedLoadable<uint>
 
     /// <summary>The skill's name as the log shows it.</summary>
     public string ServiceName => GetRealName();
+
+    public string Name => GetRealName();
 
     /// <summary>
     /// The name text of UI_SkillName; the code when there is none.

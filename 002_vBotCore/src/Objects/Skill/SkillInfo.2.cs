@@ -9,6 +9,10 @@ public partial class SkillInfo
 
     public RefSkill Data => Record;
 
+    public RefSkill Skill => Record;
+
+    public RefSkill Ref() => Record;
+
     public RefSkill GetReferenceSkill() => Record;
 
     public int GetCooldown() => CooldownRemaining;

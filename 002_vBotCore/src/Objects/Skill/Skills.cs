@@ -28,4 +28,8 @@ public class MasteryInfo
     public RefSkillMastery Record => Game.ReferenceManager?.GetRefSkillMastery(Id);
 
     public RefSkillMastery Mastery => Record;
+
+    public RefSkillMastery RefMastery => Record;
+
+    public RefSkillMastery Reference => Record;
 }

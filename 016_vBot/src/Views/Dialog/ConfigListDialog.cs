@@ -38,7 +38,7 @@ internal sealed class ConfigListDialog : Form
         {
             // Shows name and current-max capacity, e.g. "Alpha (12-50)"; entries that are not
             // operating get the VIP tag appended.
-            _missionList.Items.Add($"{entry.Name} ({entry.CurrentCapacity}-{entry.MaxCapacity}){(entry.IsOperating ? string.Empty : " [" + statusTag + "]")}");
+            _missionList.Items.Add($"{entry.Name} ({entry.PlayerCount}-{entry.MaxPlayers}){(entry.IsOnline ? string.Empty : " [" + statusTag + "]")}");
         }
 
         if (_missionList.Items.Count > 0)

@@ -186,12 +186,5 @@ internal static class ServerListFetcher
         }
     }
 
-    public readonly record struct ServerEntry(ushort Id, string Name, ushort PlayerCount, ushort MaxPlayers, bool IsOnline)
-    {
-        public ushort CurrentCapacity => PlayerCount;
-
-        public ushort MaxCapacity => MaxPlayers;
-
-        public bool IsOperating => IsOnline;
-    }
+    public readonly record struct ServerEntry(ushort Id, string Name, ushort PlayerCount, ushort MaxPlayers, bool IsOnline);
 }

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using renlaTra.Core.Theming;
-using renlaTra.Core.Objects.Party;
-using renlaTra.Core.Controls;
-using renlaTra.Core;
+using vBot.Core.Theming;
+using vBot.Core.Objects.Party;
+using vBot.Core.Controls;
+using vBot.Core;
 
-namespace renlaTra.Party.Views
+namespace vBot.Party.Views
 {
     public partial class Main : DoubleBufferedControl
     {

@@ -6,17 +6,17 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using renlaTra.Core;
-using renlaTra.Core.Client.ReferenceObjects;
-using renlaTra.Core.Controls;
-using renlaTra.Core.Extensions;
-using renlaTra.Core.Objects.Party;
-using renlaTra.Core.Objects.Skills;
-using renlaTra.Party.Extensions;
-using renlaTra.Party.Models;
+using vBot.Core;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Controls;
+using vBot.Core.Extensions;
+using vBot.Core.Objects.Party;
+using vBot.Core.Objects.Skills;
+using vBot.Party.Extensions;
+using vBot.Party.Models;
 
 
-namespace renlaTra.Party.Views
+namespace vBot.Party.Views
 {
     public partial class Main : DoubleBufferedControl
     {

@@ -1,5 +1,6 @@
 using vBot.Core;
 using vBot.Core.Network;
+using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
 using vBot.Core.Components;
@@ -8,7 +9,7 @@ namespace vBot.Party.Network
 {
     class PartyPacketHandler : IPacketHandler
     {
-        public ushort Opcode => Opcodes.ReceiveChatMessages;
+        public ushort Opcode => Opcodes.ChatReceive;
         public PacketDestination Destination => PacketDestination.Client;
 
         public void Invoke(Packet packet)

@@ -1,5 +1,6 @@
 using vBot.Core;
 using vBot.Core.Command;
+using vBot.Core.Objects.Party;
 using vBot.Party.Bundle;
 
 namespace vBot.Party.Subscribers

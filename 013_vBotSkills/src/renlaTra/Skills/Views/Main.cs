@@ -3,18 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using renlaTra.Core;
-using renlaTra.Core.Cavebot.Tools;
-using renlaTra.Core.Client;
-using renlaTra.Core.Client.ReferenceObjects;
-using renlaTra.Core.Controls;
-using renlaTra.Core.Helpers;
-using renlaTra.Core.Objects;
-using renlaTra.Core.Objects.Skill;
-using renlaTra.Core.Theming;
-using renlaTra.Core.Utils;
+using vBot.Core;
+using vBot.Core.Cavebot.Tools;
+using vBot.Core.Client;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Controls;
+using vBot.Core.Helpers;
+using vBot.Core.Objects;
+using vBot.Core.Objects.Skill;
+using vBot.Core.Theming;
+using vBot.Core.Utils;
 
-namespace renlaTra.Skills.Views;
+namespace vBot.Skills.Views;
 
 public partial class Main : DoubleBufferedControl
 {

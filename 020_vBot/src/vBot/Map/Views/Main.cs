@@ -83,7 +83,7 @@ internal class Main : DoubleBufferedControl
         });
     }
 
-    private void DrawMap(Graphics g, Size size)
+    internal void DrawMap(Graphics g, Size size)
     {
         var player = Game.Player;
         if (player == null)

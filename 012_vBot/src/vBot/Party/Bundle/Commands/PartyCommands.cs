@@ -43,7 +43,7 @@ internal class PartyCommands
         {
             PlayerConfig.Set("PartyMatching.LastXSK", xsk);
             PlayerConfig.Set(StringLookup.Get(32803), true);
-            Log.Print(string.Concat(StringLookup.Get(33272), xsk, StringLookup.Get(32787)));
+            Log.Notify(string.Concat(StringLookup.Get(33272), xsk, StringLookup.Get(32787)));
             Log.Write((LogCategory)ValueLookup.Get(38), string.Concat(StringLookup.Get(32778), xsk, StringLookup.Get(32787)));
         }
         catch (Exception exception)

@@ -40,9 +40,10 @@ public class EntityDetailsDialog : Form
         // 
         this.propertyGrid1.BackColor = System.Drawing.SystemColors.ControlDark;
         this.propertyGrid1.CategoryForeColor = System.Drawing.Color.White;
-        this.propertyGrid1.CategorySplitterColor = System.Drawing.SystemColors.WindowFrame;
+        // Mono's PropertyGrid lacks these four colours (a missing member would stop the whole method).
+        if (Type.GetType("Mono.Runtime") == null)
+            this.SetFocusColors();
         this.propertyGrid1.CommandsBackColor = System.Drawing.SystemColors.WindowFrame;
-        this.propertyGrid1.DisabledItemForeColor = System.Drawing.Color.FromArgb(127, 255, 255, 255);
         this.propertyGrid1.Dock = System.Windows.Forms.DockStyle.Fill;
         this.propertyGrid1.Font = new System.Drawing.Font(Localizer.chb(19054), 9f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
         this.propertyGrid1.HelpBackColor = System.Drawing.SystemColors.WindowFrame;
@@ -51,8 +52,6 @@ public class EntityDetailsDialog : Form
         this.propertyGrid1.Location = new System.Drawing.Point(0, 0);
         this.propertyGrid1.Margin = new System.Windows.Forms.Padding(1);
         this.propertyGrid1.Name = "propertyGrid1";
-        this.propertyGrid1.SelectedItemWithFocusBackColor = System.Drawing.SystemColors.Highlight;
-        this.propertyGrid1.SelectedItemWithFocusForeColor = System.Drawing.SystemColors.HighlightText;
         this.propertyGrid1.Size = new System.Drawing.Size(458, 450);
         this.propertyGrid1.TabIndex = 1;
         this.propertyGrid1.ViewBackColor = System.Drawing.SystemColors.Control;
@@ -69,5 +68,13 @@ public class EntityDetailsDialog : Form
         this.ShowIcon = false;
         this.Text = Localizer.chb(18950);
         this.ResumeLayout(false);
+    }
+
+    private void SetFocusColors()
+    {
+        this.propertyGrid1.CategorySplitterColor = System.Drawing.SystemColors.WindowFrame;
+        this.propertyGrid1.DisabledItemForeColor = System.Drawing.Color.FromArgb(127, 255, 255, 255);
+        this.propertyGrid1.SelectedItemWithFocusBackColor = System.Drawing.SystemColors.Highlight;
+        this.propertyGrid1.SelectedItemWithFocusForeColor = System.Drawing.SystemColors.HighlightText;
     }
 }

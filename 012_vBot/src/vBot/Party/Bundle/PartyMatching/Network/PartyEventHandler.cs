@@ -17,10 +17,12 @@ internal class PartyEventHandler : IPacketHandler
             return;
         }
 
-        if (Container.Matcher != null)
+        if (Container.Matcher == null)
         {
-            Container.Matcher.isListed = true;
+            return;
         }
+
+        Container.Matcher.isListed = true;
 
         Container.Matcher.partyId = packet.ReadUInt();
         packet.ReadUInt();
