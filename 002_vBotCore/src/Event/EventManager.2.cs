@@ -13,9 +13,9 @@ public partial class EventManager
     public static void FireEvent(string name, params object[] args)
     {
         args ??= Array.Empty<object>();
-        Delegate[] handlers;
+        List<Delegate> handlers;
         lock (_lock)
-            handlers = _listeners.Where(l => string.Equals(l.Name, name, StringComparison.Ordinal)).Select(l => l.Handler).ToArray();
+            handlers = _listeners.Where(l => string.Equals(l.Name, name, StringComparison.Ordinal)).Select(l => l.Handler).ToList();
 
         long traceId = 0;
         if (string.Equals(name, Keys.OnLoad, StringComparison.Ordinal))
@@ -27,8 +27,9 @@ public partial class EventManager
 
         try
         {
-            foreach (var handler in handlers)
+            for (int i = 0; i < handlers.Count; i++)
             {
+                var handler = handlers[i];
                 var started = Environment.TickCount;
                 try
                 {
@@ -40,6 +41,12 @@ public partial class EventManager
                     Logger.Error($"[EventManager] {name} handler {handler.Method.Name} failed: {(ex.InnerException ?? ex).Message}");
                 }
                 TrackOnLoadTrace(name, $"{handler.Method.DeclaringType?.Name}.{handler.Method.Name}", Environment.TickCount - started);
+
+                // A view that an earlier handler created (the character sidebar on OnLoadCharacter)
+                // subscribes while the event runs, and gets it too.
+                if (i == handlers.Count - 1)
+                    lock (_lock)
+                        handlers.AddRange(_listeners.Where(l => string.Equals(l.Name, name, StringComparison.Ordinal) && !handlers.Contains(l.Handler)).Select(l => l.Handler).ToList());
             }
         }
         finally
