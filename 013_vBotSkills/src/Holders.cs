@@ -23,6 +23,7 @@ namespace vBot.Skills
 
             EventManager.SubscribeEvent("OnLoadCharacter", new Action(() => SkillAutomation.LoadSkillConfig(Game.Player?.Name)));
             EventManager.SubscribeEvent("OnLevelUp", new Action<byte>(_ => SkillAutomation.RunMasteryUpdateAsync()));
+            PacketManager.Register(new MasteryLevelUpHandler());
         }
     }
 
@@ -31,7 +32,26 @@ namespace vBot.Skills
     {
         private static Control view;
 
-        internal static Control GetView() => view ??= new MasteriesTab();
+        /// <summary>The masteries tree follows the character: built when it enters the game, emptied when it leaves.</summary>
+        internal static Control GetView()
+        {
+            if (view != null)
+                return view;
+
+            var masteries = new MasteriesTab();
+            EventManager.SubscribeEvent("OnEnterGame", new Action(() => OnUi(masteries, () => masteries.OnLoadCharacter())));
+            EventManager.SubscribeEvent("OnLeaveGame", new Action(() => OnUi(masteries, masteries.ResetForCharacterLifecycle)));
+            masteries.OnLoadCharacter();
+            return view = masteries;
+        }
+
+        private static void OnUi(Control control, Action action)
+        {
+            if (control.IsHandleCreated && control.InvokeRequired)
+                control.BeginInvoke(action);
+            else
+                action();
+        }
     }
 
     internal static class PluginOwnerResolver

@@ -28,6 +28,7 @@ namespace vBot
             Add(new vBot.Quest.QuestPlugin());
             Add(new vBot.Default.BotPlugin());
             Add(new vBot.Map.MapPlugin());
+            Add(new vBot.Party.PartyPlugin());
             Add(new vBot.Trade.TradePlugin());
             Add(new vBot.Stall.StallPlugin());
             Add(new vBot.Skills.SkillPlugin());

@@ -177,8 +177,14 @@ public static partial class Program
                 case var teleport when teleport == CustomOpcodes.Teleport && _uniqueId != 0:
                     Teleport(packet);
                     break;
+                case 0x70A2 when _uniqueId != 0:
+                    RaiseMastery(packet);
+                    break;
                 case Opcodes.ChatRequest when _uniqueId != 0:
                     Chat(packet);
+                    break;
+                case 0x70B1 or 0x70B2 or 0x70BA when _uniqueId != 0:
+                    Stall(packet);
                     break;
                 case Opcodes.Logout:
                     Reply(Opcodes.LogoutResponse, p => p.WriteByte(1));

@@ -6,7 +6,9 @@
 // It answers inventory moves (0x7034: moves, stacks up to 50 herbs, swaps) and item uses (0x704C:
 // an HP herb heals 120 HP), selecting the other player makes that player invite the character to a
 // party (accepting it sends the party's roster), and a skill cast on a monster (0x7074) kills it:
-// its death, despawn, and 60 experience (level up every level x 100).
+// its death, despawn, and 60 experience (level up every level x 100). A mastery level-up (0x70A2:
+// mastery id, levels) raises the mastery while it stays at or below the character's level and answers
+// 0xB0A2 [1, mastery id, new level], else [2].
 using vBot.Core.Network;
 using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
@@ -22,7 +24,7 @@ public static partial class Program
     {
         private readonly Dictionary<byte, (uint Id, ushort Amount)> _items = new();
         private readonly HashSet<uint> _monsters = new();
-        private byte _level;
+        private byte _level, _mastery;
         private long _experience;
         private int _health, _maxHealth;
         private uint _strangerId;
@@ -58,13 +60,24 @@ public static partial class Program
             }
             p.WriteByte(1);
             p.WriteUInt(257);
-            p.WriteByte(level);
+            p.WriteByte(_mastery = level);
             p.WriteByte(2);
             foreach (var skill in new uint[] { 1, 3 })
             {
                 p.WriteUInt(skill);
                 p.WriteBool(true);
             }
+        }
+
+        /// <summary>0x70A2: the character's one mastery (257) goes up by the levels asked, up to the character's level.</summary>
+        private void RaiseMastery(Packet packet)
+        {
+            uint mastery = packet.ReadUInt();
+            byte levels = packet.ReadByte();
+            bool ok = mastery == 257 && levels > 0 && _mastery + levels <= _level;
+            if (ok)
+                _mastery += levels;
+            Reply(0xB0A2, p => { p.WriteByte((byte)(ok ? 1 : 2)); if (ok) { p.WriteUInt(mastery); p.WriteByte(_mastery); } });
         }
 
         /// <summary>The character's HP after the details took some off (an HP herb has something to heal).</summary>

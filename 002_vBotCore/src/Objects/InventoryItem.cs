@@ -35,6 +35,10 @@ public class InventoryItem
 
     public RefObjItem ReferenceObject => Record;
 
+    public RefObjItem RefObj => Record;
+
+    public RefObjItem Definition => Record;
+
     public ObjectRarity Rarity => Record?.Rarity ?? default;
 
     /// <summary>Asks the server to use the item; the inventory changes when it answers.</summary>

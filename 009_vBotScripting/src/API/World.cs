@@ -1,4 +1,5 @@
 using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Client;
 using vBot.Core.Components;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;

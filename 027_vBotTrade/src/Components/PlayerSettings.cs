@@ -126,7 +126,7 @@ internal static class PlayerSettings
         // The list is parsed again on every read, so callers get a new list each time. Changes
         // only persist when the list is assigned back.
         get => StoredItem.ParseItems(PlayerConfig.Get(Strings.Get(836), ""));
-        set => PlayerConfig.Set(Strings.Get(814), StoredItem.Serialize(value));
+        set => PlayerConfig.Set(Strings.Get(836), StoredItem.Serialize(value));
     }
 
     public static int SlotIndex
@@ -177,13 +177,13 @@ internal static class PlayerSettings
     public static List<Waypoint> Waypoints
     {
         get => Waypoint.ParseWaypoints(PlayerConfig.Get(Strings.Get(1432), ""));
-        set => PlayerConfig.Set(Strings.Get(1391), Waypoint.SerializeWaypoints(value));
+        set => PlayerConfig.Set(Strings.Get(1432), Waypoint.SerializeWaypoints(value));
     }
 
     public static uint SerialNumber
     {
         get => PlayerConfig.Get(Strings.Get(1398), (uint)Constants.Get(0));
-        set => PlayerConfig.Set(Strings.Get(1321), value);
+        set => PlayerConfig.Set(Strings.Get(1398), value);
     }
 
     public static int Priority

@@ -35,25 +35,25 @@ internal sealed class StoredItem
     public int Amount => Quantity;
 
     /// <summary>
-    /// Empty or whitespace input gives an empty list, never null. Entries with fewer than
-    /// Constants.Get(8) fields are skipped.
+    /// Empty or whitespace input gives an empty list, never null. Reads what Serialize writes:
+    /// entries joined by its separator, fields name:flag:quantity; entries with fewer fields are skipped.
     /// </summary>
     public static List<StoredItem> ParseItems(string data)
     {
         if (string.IsNullOrWhiteSpace(data))
             return new List<StoredItem>();
         var list = new List<StoredItem>();
-        string[] entries = data.Split((char)Constants.Get(48), (StringSplitOptions)Constants.Get(2));
-        for (int index = Constants.Get(0); index < entries.Length; index += Constants.Get(2))
+        string[] entries = data.Split(new[] { Strings.Get(9436) }, StringSplitOptions.RemoveEmptyEntries);
+        for (int index = 0; index < entries.Length; index++)
         {
-            string[] parts = entries[index].Split((char)Constants.Get(20), (StringSplitOptions)Constants.Get(0));
-            if (parts.Length >= Constants.Get(8))
+            string[] parts = entries[index].Split(':');
+            if (parts.Length >= 3)
             {
                 var item = new StoredItem();
-                item.Name = parts[Constants.Get(0)];
-                item.IsActive = parts[Constants.Get(2)] == Strings.Get(10276);
-                // An unparsable quantity becomes Constants.Get(0) instead of throwing.
-                item.Quantity = int.TryParse(parts[Constants.Get(1)], out int result) ? result : Constants.Get(0);
+                item.Name = parts[0];
+                item.IsActive = parts[1] == "1";
+                // An unparsable quantity becomes 0 instead of throwing.
+                item.Quantity = int.TryParse(parts[2], out int result) ? result : 0;
                 list.Add(item);
             }
         }

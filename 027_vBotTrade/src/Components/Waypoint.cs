@@ -100,25 +100,26 @@ public sealed class Waypoint
     }
 
     /// <summary>
-    /// Empty input gives an empty list. An entry needs at least Constants.Get(1) fields.
+    /// Empty input gives an empty list. Reads what SerializeWaypoints writes: entries joined by its
+    /// separator, fields map|destination|label; an entry needs at least map and destination.
     /// </summary>
     public static List<Waypoint> ParseWaypoints(string data)
     {
         if (string.IsNullOrWhiteSpace(data))
             return new List<Waypoint>();
         var list = new List<Waypoint>();
-        string[] entries = data.Split((char)Constants.Get(76), (StringSplitOptions)Constants.Get(2));
-        for (int index = Constants.Get(0); index < entries.Length; index += Constants.Get(2))
+        string[] entries = data.Split(new[] { Strings.Get(10278) }, StringSplitOptions.RemoveEmptyEntries);
+        for (int index = 0; index < entries.Length; index++)
         {
-            string[] parts = entries[index].Split((char)Constants.Get(77), (StringSplitOptions)Constants.Get(0));
-            if (parts.Length >= Constants.Get(1))
+            string[] parts = entries[index].Split('|');
+            if (parts.Length >= 2)
             {
                 var waypoint = new Waypoint();
-                waypoint.Map = parts[Constants.Get(0)];
-                waypoint.Destination = parts[Constants.Get(2)];
+                waypoint.Map = parts[0];
+                waypoint.Destination = parts[1];
                 // A missing or empty label becomes null, matching what SerializeWaypoints writes
                 // for a null label.
-                waypoint.Label = (parts.Length > Constants.Get(1) && !string.IsNullOrEmpty(parts[Constants.Get(1)])) ? parts[Constants.Get(1)] : null;
+                waypoint.Label = (parts.Length > 2 && !string.IsNullOrEmpty(parts[2])) ? parts[2] : null;
                 list.Add(waypoint);
             }
         }

@@ -28,7 +28,7 @@ public class ResurrectionTests
         Game.Player = new Player { Name = "Healer", Mana = 100, UniqueId = 1 };
         Game.Player.Movement.Source = here;
         Game.Player.Skills.KnownSkills.Add(res);
-        Game.Party = new Party { Members = { new PartyMember { MemberId = 1, Name = "Healer", HealthMana = 0xFF }, new PartyMember { MemberId = 2, Name = "Bob", Position = here, HealthMana = 0xFF } } };
+        Game.Party = new vBot.Core.Objects.Party.Party { Members = { new PartyMember { MemberId = 1, Name = "Healer", HealthMana = 0xFF }, new PartyMember { MemberId = 2, Name = "Bob", Position = here, HealthMana = 0xFF } } };
         var bob = new SpawnedPlayer { Name = "Bob", UniqueId = 77 };
         bob.Movement.Source = new Position(103f, 100f, new Region(25000));
         bob.State.LifeState = LifeState.Alive;
@@ -46,7 +46,7 @@ public class ResurrectionTests
         finally
         {
             SpawnManager.Remove(77);
-            Game.Party = new Party();
+            Game.Party = new vBot.Core.Objects.Party.Party();
         }
     }
 }

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using renlaTra.Core;
-using renlaTra.Core.Client.ReferenceObjects;
-using renlaTra.Core.Objects;
+using vBot.Core;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Objects;
 
-namespace renlaTra.Alchemy.Components;
+namespace vBot.Alchemy.Components;
 
 /// <summary>
 /// Tracks inventory items for alchemy and drives the alchemy loop

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using renlaTra.Alchemy.Bot;
-using renlaTra.Core.Client.ReferenceObjects;
-using renlaTra.Core.Objects;
+using vBot.Alchemy.Bot;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Objects;
 
 #nullable enable
-namespace renlaTra.Alchemy.Queue
+namespace vBot.Alchemy.Queue
 {
   public partial class QueueItem
   {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 #nullable enable
-namespace renlaTra.Alchemy.Queue
+namespace vBot.Alchemy.Queue
 {
   /// <summary>
   /// Each bound pairs a nullable value with a nullable Is...Set flag. Every one starts null, so a

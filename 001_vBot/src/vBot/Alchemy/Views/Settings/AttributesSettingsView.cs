@@ -1,3 +1,4 @@
+using Timer = System.Windows.Forms.Timer;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,0 +1,93 @@
+using System.Net.Sockets;
+using vBot.Core;
+using vBot.Core.Client;
+using vBot.Core.Network;
+using vBot.Stall.Services;
+using vBot.Tests.Network;
+using vBot.Trade.Components;
+using Session = vBot.Stubs.GameClient.Program.Session;
+using Xunit;
+
+namespace vBot.Tests.Plugins;
+
+/// <summary>The trade settings (027) and the stall (024) against the stand-in game server.</summary>
+[Collection("Bot run loop")]
+public class TradeStallTests
+{
+    [Fact]
+    public void TradeRouteStoredItemsAndTransportAreSavedPerCharacterAndReadBack()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        Kernel.BasePath = dir;
+        try
+        {
+            PlayerConfig.Load("Trader");
+            PlayerSettings.Waypoints = new() { new Waypoint { Map = "town", Destination = "gate" }, new Waypoint { Map = "road", Destination = "market", Label = "sell" } };
+            PlayerSettings.StoredItems = new() { new StoredItem { Name = "ITEM_TRADE_A", IsActive = true, Quantity = 40 }, new StoredItem { Name = "ITEM_TRADE_B", Quantity = 5 } };
+            PlayerSettings.SerialNumber = 77;
+            PlayerConfig.FlushAndSuspendSave();
+
+            PlayerConfig.Load("Other");
+            Assert.Empty(PlayerSettings.Waypoints);
+            PlayerConfig.Load("Trader");
+            Assert.Equal(new[] { "town|gate|", "road|market|sell" }, PlayerSettings.Waypoints.Select(w => $"{w.Map}|{w.Destination}|{w.Label}"));
+            Assert.Equal(new[] { "ITEM_TRADE_A:True:40", "ITEM_TRADE_B:False:5" }, PlayerSettings.StoredItems.Select(i => $"{i.Name}:{i.IsActive}:{i.Quantity}"));
+            Assert.Equal(77u, PlayerSettings.SerialNumber);
+        }
+        finally
+        {
+            Kernel.BasePath = AppContext.BaseDirectory;
+        }
+    }
+
+    [Fact]
+    public void StallIsCreatedFilledOpenedSoldFromAndDestroyed()
+    {
+        ReferenceManager.Load(SampleData.ClientPath);
+        ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
+        TcpListener[] servers = Stubs.GameServer.Program.Start(gateway, agent);
+        var proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
+        proxy.Start();
+        try
+        {
+            StallService.Initialize();
+            var session = new Session("alice", "ecila", "alice_2");
+            session.Connect(proxy.Port);
+            Assert.True(session.InWorld.Wait(10000), session.Refusal);
+            Assert.True(UiPump.Until(() => Game.Player?.Inventory.GetItemBySlot(14) != null));
+
+            Assert.False(StallService.TryCreateStall(""));
+            Assert.True(StallService.TryCreateStall("Herbs"));
+            Assert.True(StallService.TryAddItem(13, StallService.GetFreeSlot(), 30, 100));
+            Assert.False(StallService.TryAddItem(14, 0, 20, 100));
+            Assert.True(StallService.TryAddItem(14, StallService.GetFreeSlot(), 20, 100));
+            Assert.True(StallService.TryUpdatePrice(0, 150, 0));
+            Assert.True(StallService.TryRemoveItem(1));
+
+            // A queued item goes up in the next free slot.
+            var queued = new vBot.Core.Objects.StallItem(Game.Player.Inventory.GetItemBySlot(14), 0, 90, 20);
+            StallService.AddSoldItem(queued);
+            StallService.RefreshItems();
+            Assert.Empty(StallService.SoldItems);
+            Assert.Equal(new byte[] { 0, 1 }, StallService.Items.Select(i => i.StallSlot).OrderBy(s => s));
+
+            Assert.True(StallService.TrySetStallOpen(true));
+            Assert.True(StallService.IsStallOpen());
+            Assert.True(UiPump.Until(() => StallService.SoldCount == 1));
+            Assert.Equal(4500UL, StallService.SoldTotal);
+            Assert.Equal(90UL, StallService.Items.Single().Price);
+
+            Assert.True(StallService.TrySetStallOpen(false));
+            Assert.True(StallService.TryDestroyStall());
+            Assert.False(StallService.IsStallCreated());
+            Assert.Empty(StallService.Items);
+        }
+        finally
+        {
+            proxy.Stop();
+            foreach (var server in servers)
+                server.Stop();
+        }
+    }
+}
