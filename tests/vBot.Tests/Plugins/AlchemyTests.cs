@@ -29,7 +29,7 @@ public class AlchemyTests
         var entry = new QueueItem { Mode = mode };
         entry.BuildPhases();
 
-        Assert.Equal(new[] { phase }, entry.Phases);
+        Assert.Equal(phase, Assert.Single(entry.Phases));
         Assert.Equal(phase, entry.CurrentPhase);
         Assert.False(entry.RegisterAttempt());
         Assert.Equal(AlchemyPhase.Potion_SelectPotion, entry.CurrentPhase);
@@ -48,9 +48,9 @@ public class AlchemyTests
         Assert.True(queue.MoveUp(second));
 
         queue.Halt();
-        Assert.Same(second, queue.Advance());
-        Assert.Equal(QueueStatus.Active, second.Status);
+        Assert.Same(second, queue.CurrentItem);
         Assert.Same(first, queue.Advance());
+        Assert.Equal(QueueStatus.Active, first.Status);
         Assert.Null(queue.FailCurrent("no elixir"));
         Assert.Equal((QueueStatus.Completed, QueueStatus.Failed, "no elixir"), (second.Status, first.Status, first.FailReason));
         queue.Stop();

@@ -5,8 +5,12 @@ using Xunit;
 
 namespace vBot.Tests.Plugins;
 
-/// <summary>The Helper plug-in's view (010): local help first, else the helper service (its stand-in here).</summary>
-[Collection("Bot run loop")]
+/// <summary>
+/// The Helper plug-in's view (010): local help first, else the helper service (its stand-in here).
+/// Run alone: the service's address is a setting, and other tests load other settings meanwhile.
+/// </summary>
+[CollectionDefinition(nameof(HelperPluginTests), DisableParallelization = true)]
+[Collection(nameof(HelperPluginTests))]
 public class HelperPluginTests
 {
     static T Find<T>(Control root, string name) where T : Control => (T)root.Controls.Find(name, true).Single();
@@ -42,10 +46,9 @@ public class HelperPluginTests
             Ask(view, "Where is my server profile saved?");
             Assert.Contains("Server profiles are kept in config/servers.json.", messages.Text);
 
-            // Set just before asking: tests of another collection may load other settings meanwhile.
             GlobalConfig.Set("renlaTra.Helper.ApiUrl", $"http://127.0.0.1:{port}/api/helper/ask");
             Ask(view, "How do I add a plug in?");
-            Assert.True(UiPump.Until(() => messages.Text.Contains("I don't have an answer to that yet."), 20000));
+            Assert.True(UiPump.Until(() => messages.Text.Contains("I don't have an answer to that yet."), 20000), messages.Text);
             Assert.Contains("Related topics:\n• Plug-ins", messages.Text.Replace("\r", ""));
 
             service.Stop();

@@ -41,7 +41,9 @@ public class InventoryTests : IDisposable
         _servers = Stubs.GameServer.Program.Start(gateway, agent);
         _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
         _proxy.Start();
-        new Session("alice", "ecila", "alice_2").Connect(_proxy.Port);
+        var session = new Session("alice", "ecila", "alice_2");
+        session.Connect(_proxy.Port);
+        Assert.True(session.InWorld.Wait(10000));
         Assert.True(Within(5000, () => Game.Ready && Game.Player?.Inventory.GetItemAt(14) != null));
         _onServerPacket = p => { if (p.Opcode == Opcodes.ItemMoveResponse) lock (_answers) _answers.Add(p.GetBytes()); };
         PacketEvents.Subscribe("ServerPacket", _onServerPacket);
@@ -134,15 +136,15 @@ public class InventoryTests : IDisposable
     [Fact]
     public void ResupplyAsksTheSelectedNpcForTheMissingStackWhenOnTheArea()
     {
+        SpawnedEntity merchant = null;
+        Assert.True(Within(3000, () => SpawnManager.TryGetEntity<SpawnedEntity>(e => e.Id == 2000, out merchant)));
+        Game.SelectedEntity = merchant;
         var here = Game.Player.Position;
         PlayerConfig.Set("vBot.Area.Region", here.Region.Id);
         PlayerConfig.Set("vBot.Area.X", here.XOffset);
         PlayerConfig.Set("vBot.Area.Y", here.YOffset);
         PlayerConfig.Set("vBot.Area.Z", here.ZOffset);
         PlayerConfig.SetArray("vBot.Inventory.ResupplyItems", new[] { "ITEM_ETC_HP_POTION_01" });
-        SpawnedEntity merchant = null;
-        Assert.True(Within(3000, () => SpawnManager.TryGetEntity<SpawnedEntity>(e => e.Id == 2000, out merchant)));
-        Game.SelectedEntity = merchant;
 
         EventManager.FireEvent("vBot.Inventory.ResupplyItems");
 

@@ -47,6 +47,7 @@ public class PartyTests : IDisposable
 
     public void Dispose()
     {
+        PlayerConfig.Set("Party.AcceptFromList", false);
         _proxy.Stop();
         foreach (var server in _servers)
             server.Stop();
@@ -83,7 +84,8 @@ public class PartyTests : IDisposable
     [Fact]
     public void InvitationIsRefusedOrAcceptedByTheAcceptList()
     {
-        SpawnManager.TryGetEntity<SpawnedPlayer>(p => p.Name == "Stranger", out var stranger);
+        SpawnedPlayer stranger = null;
+        Assert.True(Within(() => SpawnManager.TryGetEntity<SpawnedPlayer>(p => p.Name == "Stranger", out stranger)));
         PlayerConfig.Set("Party.AcceptFromList", true);
         PlayerConfig.Set("Party.AcceptList", "Someone");
         PlayerConfig.Set("PartyInvitationOption", true);
@@ -141,7 +143,7 @@ public class PartyTests : IDisposable
     {
         PlayerConfig.Set("PartyMatching.IsAutoAccepting", true);
         PlayerConfig.Set("PartyMatching.AlwaysReply", true);
-        PlayerConfig.Set("Defiance.PartyFarming.Party.Blacklist", "bob,Carl");
+        PlayerConfig.Set("Defiance.PartyFarming.Party.Blacklist", "bob!Carl");
         PlayerConfig.Set("PartyMatching.AllowedMasteries", masteries);
 
         FromServer(103, p =>

@@ -34,6 +34,9 @@ public class QuestTests : IDisposable
 
     public void Dispose()
     {
+        // The tracking window belongs to this test's thread; the next test makes its own.
+        (MainProvider.ActiveView as Form)?.Dispose();
+        MainProvider.ActiveView = null;
         PlayerConfig.FlushAndSuspendSave();
         Game.Player = null;
         Game.SelectedEntity = null;

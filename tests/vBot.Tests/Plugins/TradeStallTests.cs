@@ -41,6 +41,10 @@ public class TradeStallTests
         }
     }
 
+    static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+
+    static void Click(object owner, string handler) => owner.GetType().GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(owner, new object[] { null, EventArgs.Empty });
+
     [Fact]
     public void StallIsCreatedFilledOpenedSoldFromAndDestroyed()
     {
@@ -58,7 +62,13 @@ public class TradeStallTests
             Assert.True(UiPump.Until(() => Game.Player?.Inventory.GetItemBySlot(14) != null));
 
             Assert.False(StallService.TryCreateStall(""));
-            Assert.True(StallService.TryCreateStall("Herbs"));
+            // Through the panel: the title is kept in the character's settings, Create makes the stall.
+            var panel = (Stall.Views.Main)new Stall.StallPlugin().View;
+            panel.CreateControl();
+            Field<TextBox>(panel, "txtbox_title").Text = "Herbs";
+            Assert.Equal("Herbs", Field<TextBox>(new Stall.Views.Main(), "txtbox_title").Text);
+            Click(panel, "CreateStall_Click");
+            Assert.True(UiPump.Until(StallService.IsStallCreated));
             Assert.True(StallService.TryAddItem(13, StallService.GetFreeSlot(), 30, 100));
             Assert.False(StallService.TryAddItem(14, 0, 20, 100));
             Assert.True(StallService.TryAddItem(14, StallService.GetFreeSlot(), 20, 100));
@@ -76,11 +86,12 @@ public class TradeStallTests
             Assert.True(StallService.IsStallOpen());
             Assert.True(UiPump.Until(() => StallService.SoldCount == 1));
             Assert.Equal(4500UL, StallService.SoldTotal);
+            Assert.True(UiPump.Until(() => Field<Label>(panel, "lbl_count").Text == $"Stall Volume: {4500:N0}"));
             Assert.Equal(90UL, StallService.Items.Single().Price);
 
             Assert.True(StallService.TrySetStallOpen(false));
-            Assert.True(StallService.TryDestroyStall());
-            Assert.False(StallService.IsStallCreated());
+            Click(panel, "btn_destroyStall_Click");
+            Assert.True(UiPump.Until(() => !StallService.IsStallCreated()));
             Assert.Empty(StallService.Items);
         }
         finally
