@@ -25,7 +25,7 @@ public class HelperPluginTests
     public void PickALanguageClickATopicAndAskLocallyThenTheServiceThenNoService()
     {
         var context = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        SynchronizationContext.SetSynchronizationContext(new Context());
         GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-helper-" + Guid.NewGuid().ToString("N") + ".json"));
         var port = Network.ProxyTests.FreePort();
         var service = Stubs.HelperService.Program.Start(port);
