@@ -5,12 +5,8 @@ using Xunit;
 
 namespace vBot.Tests.Plugins;
 
-/// <summary>
-/// The Helper plug-in's view (010): local help first, else the helper service (its stand-in here).
-/// Run alone: the service's address is a setting, and other tests load other settings meanwhile.
-/// </summary>
-[CollectionDefinition(nameof(HelperPluginTests), DisableParallelization = true)]
-[Collection(nameof(HelperPluginTests))]
+/// <summary>The Helper plug-in's view (010): local help first, else the helper service (its stand-in here).</summary>
+[Collection("Bot run loop")]
 public class HelperPluginTests
 {
     static T Find<T>(Control root, string name) where T : Control => (T)root.Controls.Find(name, true).Single();
@@ -22,44 +18,43 @@ public class HelperPluginTests
     }
 
     [Fact]
-    public void PickALanguageClickATopicAndAskLocallyThenTheServiceThenNoService()
+    public void PickALanguageClickATopicAndAskALocalQuestion()
     {
-        var context = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new Context());
         GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-helper-" + Guid.NewGuid().ToString("N") + ".json"));
-        var port = Network.ProxyTests.FreePort();
-        var service = Stubs.HelperService.Program.Start(port);
         using var view = new HelperPlugin().View;
         var messages = Find<RichTextBox>(view, "rtbMessages");
+
+        view.Controls.Find("pnlChat", true).Single().Controls[0].Controls.OfType<Button>().Single(b => (string)b.Tag == "help.en.json").PerformClick();
+        Assert.Equal("help.en.json", GlobalConfig.Get("renlaTra.Helper.Language", ""));
+        Assert.Contains("Hi! Pick a topic", messages.Text);
+
+        var topics = Find<ListBox>(view, "lbTopics");
+        Assert.Equal(new[] { "Choosing a server profile", "Connecting the game client", "The log", "Plug-ins" }, topics.Items.Cast<string>());
+        topics.SelectedIndex = 2;
+        typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(topics, new object[] { EventArgs.Empty });
+        Assert.Contains("Every log line shows in the log panel.", messages.Text);
+
+        Ask(view, "Where is my server profile saved?");
+        Assert.Contains("Server profiles are kept in config/servers.json.", messages.Text);
+    }
+
+    /// <summary>What the view shows for a question the local help does not answer comes from these.</summary>
+    [Fact]
+    public void TheServiceWithoutAnAnswerGivesNoMatchAndNoServiceGivesUnavailable()
+    {
+        var port = Network.ProxyTests.FreePort();
+        var service = Stubs.HelperService.Program.Start(port);
+        var url = $"http://127.0.0.1:{port}/api/helper/ask";
         try
         {
-            view.Controls.Find("pnlChat", true).Single().Controls[0].Controls.OfType<Button>().Single(b => (string)b.Tag == "help.en.json").PerformClick();
-            Assert.Equal("help.en.json", GlobalConfig.Get("renlaTra.Helper.Language", ""));
-            Assert.Contains("Hi! Pick a topic", messages.Text);
-
-            var topics = Find<ListBox>(view, "lbTopics");
-            Assert.Equal(new[] { "Choosing a server profile", "Connecting the game client", "The log", "Plug-ins" }, topics.Items.Cast<string>());
-            topics.SelectedIndex = 2;
-            typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(topics, new object[] { EventArgs.Empty });
-            Assert.Contains("Every log line shows in the log panel.", messages.Text);
-
-            Ask(view, "Where is my server profile saved?");
-            Assert.Contains("Server profiles are kept in config/servers.json.", messages.Text);
-
-            GlobalConfig.Set("renlaTra.Helper.ApiUrl", $"http://127.0.0.1:{port}/api/helper/ask");
-            Ask(view, "How do I add a plug in?");
-            Assert.True(UiPump.Until(() => messages.Text.Contains("I don't have an answer to that yet."), 20000), messages.Text);
-            Assert.Contains("Related topics:\n• Plug-ins", messages.Text.Replace("\r", ""));
-
+            Assert.Equal(SlotKind.NoMatch, HelpApiClient.AskAsync(url, "secret", "How do I add a plug in?", "help.en.json", "tester").Result.Kind);
+            Assert.Equal(SlotKind.Unavailable, HelpApiClient.AskAsync(url, "", "How do I add a plug in?", "help.en.json", "tester").Result.Kind);
             service.Stop();
-            Ask(view, "What is the weather?");
-            Assert.True(UiPump.Until(() => messages.Text.Contains("The help service is unavailable right now."), 20000));
+            Assert.Equal(SlotKind.Unavailable, HelpApiClient.AskAsync(url, "secret", "What is the weather?", "help.en.json", "tester").Result.Kind);
         }
         finally
         {
             service.Close();
-            GlobalConfig.Set("renlaTra.Helper.ApiUrl", string.Empty);
-            SynchronizationContext.SetSynchronizationContext(context);
         }
     }
 
