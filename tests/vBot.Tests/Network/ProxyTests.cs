@@ -63,7 +63,7 @@ public class ProxyTests : IDisposable
         Assert.True(Game.Started);
         Assert.Equal("alice_2", Kernel.Player.Name);
         Assert.Equal(2, Game.Player.Level);
-        Assert.Equal(150, Game.Player.Health);
+        Assert.True(Within(2000, () => Game.Player.Health == 150));
         Assert.Equal(100, Game.Player.MaximumMana);
         Assert.Equal(168, Game.Player.Position.Region.X);
     }

@@ -8,25 +8,10 @@ internal static class UiPump
         var until = DateTime.UtcNow.AddMilliseconds(ms);
         while (!condition() && DateTime.UtcNow < until)
         {
-            (SynchronizationContext.Current as Context)?.Drain();
             Application.DoEvents();
             Thread.Sleep(10);
         }
         return condition();
-    }
-}
-
-/// <summary>Runs what awaits post back to the test's thread when the pump drains it.</summary>
-internal sealed class Context : SynchronizationContext
-{
-    private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback Callback, object State)> _posted = new();
-
-    public override void Post(SendOrPostCallback d, object state) => _posted.Enqueue((d, state));
-
-    public void Drain()
-    {
-        while (_posted.TryDequeue(out var work))
-            work.Callback(work.State);
     }
 }
 
