@@ -34,41 +34,4 @@ namespace vBot.Alchemy
         Completed,
         Failed
     }
-
-    public enum ManufactureStatus
-    {
-        Idle,
-        Pending,
-        Processing,
-        Completed,
-        Failed
-    }
-
-    /// <summary>A runner of one alchemy bundle (enhance, magic stones, attribute stones).</summary>
-    internal interface IBundleRunner
-    {
-    }
-
-    public class ManufactureQueueEntry
-    {
-    }
-
-    public class ManufactureRecipe
-    {
-    }
-
-    public class EnhanceOptions
-    {
-    }
-
-    public class AlchemyCandidate
-    {
-        public class AttributeEntry
-        {
-        }
-    }
-
-    public class ItemAttributesInfo
-    {
-    }
 }
