@@ -27,6 +27,12 @@ namespace vBot.Core
         {
         }
 
+        /// <summary>The character's talk with NPCs.</summary>
+        public static Components.NpcDialog Dialog { get; } = new Components.NpcDialog();
+
+        /// <summary>The current reference data.</summary>
+        public static Client.ReferenceManager ReferenceManager => Game.ReferenceManager;
+
         /// <summary>The characters in game (this session's one); null outside the game.</summary>
         public static IReadOnlyList<Player>? Characters => Game.Player == null ? null : new[] { Game.Player };
 
@@ -145,6 +151,10 @@ namespace vBot.Core
                     }
 
                     Botbase?.Update();
+                    // The inventory's tick handlers: the stack merges selling armed, and resupply
+                    // while the character stands on the botbase's area.
+                    Event.EventManager.FireEvent("vBot.Inventory.StartBuyback");
+                    Event.EventManager.FireEvent("vBot.Inventory.ResupplyItems");
                     await Task.Delay(100);
                 }
 

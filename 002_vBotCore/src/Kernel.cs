@@ -31,7 +31,11 @@ public static partial class Kernel
     public static string ServerPath => ServerConfig?.ClientPath;
 
     /// <summary>Writes the settings; runs when the application exits.</summary>
-    public static void Shutdown() => GlobalConfig.Save();
+    public static void Shutdown()
+    {
+        GlobalConfig.Save();
+        Dump.DiagnosticLog.Shutdown();
+    }
 
     /// <summary>Ends the process after a fault, keeping the settings.</summary>
     public static void Terminate()

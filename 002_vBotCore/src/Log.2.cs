@@ -5,7 +5,11 @@ namespace vBot.Core;
 /// </summary>
 public static partial class Log
 {
-    public static void Write(LogLevel level, string message) => AppendWithFallbacks(level, message);
+    public static void Write(LogLevel level, string message)
+    {
+        AppendWithFallbacks(level, message);
+        Dump.DiagnosticLog.Write(level, message);
+    }
 
     public static void Write(LogCategory category, string message) => AppendWithFallbacks(LogLevel.Information, message, category);
 

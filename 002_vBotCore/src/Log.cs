@@ -74,6 +74,7 @@ public enum LogCategory
     Botting,
     Quest,
     Resupply,
+    Scripting,
 }
 
 /// <summary>

@@ -290,6 +290,8 @@ public static class PlayerConfig
     }
 
     /// <summary>Remove a key from the config.</summary>
+    public static bool Delete(string key) => Remove(key);
+
     public static bool Remove(string key)
     {
         if (_config == null) return false;

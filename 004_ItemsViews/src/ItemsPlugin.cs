@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using vBot.Core.Event;
 using vBot.Core.Plugins;
 
 namespace Items.Views;
@@ -22,8 +23,15 @@ public class ItemsPlugin : IPlugin
 
     public Control View => _view == null || _view.IsDisposed ? _view = new Main() : _view;
 
+    private bool _subscribed;
+
+    /// <summary>Once a character enters the game (its settings are loaded by then), the view reads its options again.</summary>
     public void Initialize()
     {
+        if (_subscribed)
+            return;
+        _subscribed = true;
+        EventManager.SubscribeEvent("OnEnterGame", new Action(() => { if (_view != null && !_view.IsDisposed) _view.ReloadSettings(); }));
     }
 
     public void Translate()

@@ -269,6 +269,15 @@ namespace Items.Views
             LoadSettings();
         }
 
+        /// <summary>Reads the options again, on the window's thread once it has one.</summary>
+        internal void ReloadSettings()
+        {
+            if (IsHandleCreated)
+                BeginInvoke(new Action(LoadSettings));
+            else
+                LoadSettings();
+        }
+
         internal Task LoadItemsAsync()
         {
             var machine = new ObjectLoadStateMachine { Builder = AsyncTaskMethodBuilder.Create(), Owner = this, State = -1 };

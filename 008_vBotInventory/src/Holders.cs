@@ -4,8 +4,10 @@ using System.Linq;
 using vBot.Core;
 using vBot.Core.Event;
 using vBot.Core.Network;
+using vBot.Core.Network.Handler.Agent.Shop;
 using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Spawn;
 using vBot.Core.Plugins;
 
 // The inventory part's helpers under other names: each forwards to what it stands for, or has the
@@ -69,31 +71,20 @@ namespace vBot.Inventory.Subscriber
     {
         /// <summary>
         /// Buys the item up to a full stack, at most maxAmount, from the shop of the selected NPC:
-        /// the good's tab and slot come from the NPC's reference shop. False when no NPC with a
-        /// shop selling the item is selected or the stack is full.
+        /// opens its store, then buys the good (its tab and slot from the NPC's reference shop) and
+        /// waits for the answer. False when no NPC with a shop selling the item is selected, the stack
+        /// is full or the server refuses.
         /// </summary>
         public static bool ResupplyItem(InventoryItem item, int maxAmount)
         {
-            var references = Game.ReferenceManager;
-            var npc = Game.SelectedEntity;
+            var npc = Game.SelectedEntity as SpawnedNpc;
             var record = item.Record;
-            if (references == null || npc == null || record == null)
+            var good = NPCShop.GetGoods(npc).FirstOrDefault(g => NPCShop.GetItem(g)?.ID == record?.ID);
+            var amount = (ushort)Math.Min(maxAmount, (record?.MaxStack ?? 0) - item.Amount);
+            if (good == null || amount <= 0 || !NPCShop.Open(npc))
                 return false;
-
-            var group = references.GetShopGroup(references.GetCharObj(npc.Id)?.CodeName);
-            var good = references.GetShopGoods(group).FirstOrDefault(g => references.GetPackageItem(g.RefPackageItemCodeName)?.RefItem()?.ID == record.ID);
-            var amount = (ushort)Math.Min(maxAmount, record.MaxStack - item.Amount);
-            if (good == null || amount == 0)
-                return false;
-
-            var packet = new Packet(Opcodes.ItemMove);
-            packet.WriteByte(8);
-            packet.WriteByte(0);
-            packet.WriteByte(good.SlotIndex);
-            packet.WriteUShort(amount);
-            packet.WriteUInt(npc.UniqueId);
-            PacketManager.SendPacket(packet, PacketDestination.Server);
-            return true;
+            var tab = GameEditor.PK2.PK2Extension.GetNpcShopCode(npc.Record?.CodeName, good);
+            return tab != byte.MaxValue && NPCShop.Buy(tab, good.SlotIndex, amount, npc.UniqueId).Succeeded;
         }
     }
 }

@@ -27,22 +27,23 @@ namespace vBot.Skills
         }
     }
 
-    /// <summary>The plug-in's one view, made on first use.</summary>
+    /// <summary>The plug-in's one view (the Skills view with the masteries tree in it), made on first use.</summary>
     internal static class PluginViewProvider
     {
-        private static Control view;
+        private static Views.Main view;
 
-        /// <summary>The masteries tree follows the character: built when it enters the game, emptied when it leaves.</summary>
+        /// <summary>The view follows the character: filled when it enters the game, the masteries tree emptied when it leaves.</summary>
         internal static Control GetView()
         {
             if (view != null)
                 return view;
 
-            var masteries = new MasteriesTab();
-            EventManager.SubscribeEvent("OnEnterGame", new Action(() => OnUi(masteries, () => masteries.OnLoadCharacter())));
-            EventManager.SubscribeEvent("OnLeaveGame", new Action(() => OnUi(masteries, masteries.ResetForCharacterLifecycle)));
-            masteries.OnLoadCharacter();
-            return view = masteries;
+            var main = new Views.Main();
+            EventManager.SubscribeEvent("OnEnterGame", new Action(() => OnUi(main, main.OnEnterGame)));
+            EventManager.SubscribeEvent("OnLeaveGame", new Action(() => OnUi(main, main.Masteries.ResetForCharacterLifecycle)));
+            if (Game.Player != null)
+                main.OnEnterGame();
+            return view = main;
         }
 
         private static void OnUi(Control control, Action action)

@@ -34,6 +34,7 @@ namespace vBot
             }
 
             GlobalConfig.Load();
+            Kernel.StartDiagnostics();
             ServerConfigManager.Load();
             if (!SelectServerConfig())
                 return 1;

@@ -32,6 +32,7 @@ namespace vBot
             Add(new vBot.Trade.TradePlugin());
             Add(new vBot.Stall.StallPlugin());
             Add(new vBot.Skills.SkillPlugin());
+            Add(new vBot.Alchemy.AlchemyPlugin());
         }
 
         private static void Add(IPlugin plugin) => PluginManager.Instance.Plugins[plugin.InternalName] = plugin;

@@ -40,7 +40,9 @@ namespace vBot.Quest
             _runtime = new QuestDeliveryEngine();
             QuestPanel.View.AttachEngine(_runtime);
 
-            EventManager.SubscribeEvent("OnManualCommand",
+            // The Default botbase's CustomQuest script command hands its quest (id, NPC, place,
+            // reward, deliver) to the quest tab under this name.
+            EventManager.SubscribeEvent("CustomQuestTab.Track",
                 new Action<uint, string, float, float, int, uint, bool>(HandleManualCommand));
             EventManager.SubscribeEvent("OnQuestTrackingReset", new Action(SetAutomaticTrackingState));
 
@@ -53,6 +55,8 @@ namespace vBot.Quest
 
             EventManager.SubscribeEvent("OnQuestAutomationReset", new Action(ResetAutomation));
             EventManager.SubscribeEvent("OnQuestAutomationStop", new Action(StopAutomation));
+            // A quest taken at its NPC is handed in on the next talk.
+            EventManager.SubscribeEvent("AddQuest", new Action(() => System.Threading.Tasks.Task.Run(() => _runtime?.TryDeliver())));
         }
 
         private void HandleManualCommand(uint missionId, string command, float x, float y, int mapId, uint objectId, bool on)

@@ -68,6 +68,9 @@ public static partial class Program
 
         /// <summary>The agent sessions by their character's name, for private chat.</summary>
         public readonly ConcurrentDictionary<string, Session> Characters = new();
+
+        /// <summary>Each character's quest log (Quest.cs), kept between its sessions.</summary>
+        public readonly ConcurrentDictionary<string, Dictionary<uint, vBot.Core.Objects.Quests.QuestStatus>> Quests = new();
     }
 
     private sealed partial class Session
@@ -153,6 +156,18 @@ public static partial class Program
                 case Opcodes.GameReady when _uniqueId != 0:
                     Reply(Opcodes.CharacterSpawn, p => p.WriteUInt(_uniqueId));
                     SpawnWorld();
+                    SendQuestLog();
+                    break;
+                case Opcodes.ItemMove when _uniqueId != 0 && ShopMove(packet):
+                    break;
+                case Opcodes.NpcTalk when _uniqueId != 0 && packet.GetBytes() is { Length: 5 } talk && talk[4] == 2:
+                    QuestTalk(packet);
+                    break;
+                case Opcodes.NpcTalk when _uniqueId != 0 && packet.GetBytes() is { Length: 5 } shopTalk && shopTalk[4] is 4 or 5:
+                    ShopTalk(packet);
+                    break;
+                case Opcodes.NpcTalk or Opcodes.NpcTalkEnd or Opcodes.StorageOpen when _uniqueId != 0:
+                    Talk(packet);
                     break;
                 case Opcodes.ItemMove when _uniqueId != 0:
                     MoveItem(packet);
@@ -185,6 +200,16 @@ public static partial class Program
                     break;
                 case 0x70B1 or 0x70B2 or 0x70BA when _uniqueId != 0:
                     Stall(packet);
+                    break;
+                case 0x7069 or 0x706B or 0x706C or 0x706D when _uniqueId != 0:
+                case var answer when (answer == Hidden(112) || answer == Hidden(113)) && _uniqueId != 0:
+                    PartyMatching(packet);
+                    break;
+                case var alchemy when IsAlchemy(alchemy) && _uniqueId != 0:
+                    Alchemy(packet);
+                    break;
+                case 0x30D4 when _uniqueId != 0:
+                    QuestChoice(packet);
                     break;
                 case Opcodes.Logout:
                     Reply(Opcodes.LogoutResponse, p => p.WriteByte(1));

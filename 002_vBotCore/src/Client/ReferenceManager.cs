@@ -13,7 +13,7 @@ namespace vBot.Core.Client;
 /// regions, division and gateway info. A missing file or a line that does not load is reported in
 /// the log and the rest still loads.
 /// </summary>
-public class ReferenceManager
+public partial class ReferenceManager
 {
     internal const string TextData = "server_dep\\silkroad\\textdata\\";
 
@@ -139,6 +139,7 @@ public class ReferenceManager
         manager.LoadTable<RefTeleport>("teleportdata.txt", t => manager._teleports[t.ID] = t);
         manager.LoadTable<RefTeleportLink>("teleportlink.txt", manager._teleportLinks.Add);
         manager.LoadTable<RefTeleportBuilding>("teleportbuilding.txt", b => manager._teleportBuildings[b.ID] = b);
+        manager.LoadTable<RefOptionalTeleport>("refoptionalteleport.txt", t => manager.Optionals.Teleports[t.ID] = t);
 
         RefRegionManager.Clear();
         RefRegionManager.Load();

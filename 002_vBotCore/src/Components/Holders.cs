@@ -20,6 +20,15 @@ namespace vBot.Core
 
         /// <summary>The caller reports work in progress, which already holds the script back.</summary>
         public static void DeferScript() { }
+
+        /// <summary>The program's start: the exit-reason marker, the diagnostic log's clean-up (when it is on), the memory guard.</summary>
+        public static void StartDiagnostics()
+        {
+            Dump.ExitReasonSentinel.Start();
+            if (Dump.DiagnosticLog.Enabled)
+                Dump.DiagnosticLog.CleanupOldLogs();
+            Components.WorkingSetManager.Initialize();
+        }
     }
 }
 

@@ -12,6 +12,8 @@ public enum ShopOperationOutcome
     OkServer     = 1,
     OkFallback   = 2,
     ErrorServer  = 3,
+    /// <summary>The server refused for lack of gold.</summary>
+    LowCoins     = 4,
 }
 
 /// <summary>Result of a shop operation.</summary>
@@ -25,9 +27,15 @@ public readonly struct ShopOperationResult
     public bool Succeeded => Outcome == ShopOperationOutcome.OkServer
                           || Outcome == ShopOperationOutcome.OkFallback;
 
-    public ShopOperationResult(ShopOperationOutcome outcome, ushort errorCode = 0)
+    public bool Success => Succeeded;
+
+    /// <summary>The character's gold when a request was refused for lack of it (LowCoins); else 0.</summary>
+    public ulong Amount { get; }
+
+    public ShopOperationResult(ShopOperationOutcome outcome, ushort errorCode = 0, ulong amount = 0)
     {
         Outcome = outcome;
         ErrorCode = errorCode;
+        Amount = amount;
     }
 }

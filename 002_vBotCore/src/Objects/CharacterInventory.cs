@@ -25,7 +25,7 @@ public class CharacterInventory : IEnumerable<InventoryItem>
 
     public int FreeSlots => Capacity - BagStart - Count;
 
-    public int TrueFreeSlotCount => FreeSlots;
+    public int? TrueFreeSlotCount => FreeSlots;
 
     public bool Full => FreeSlots <= 0;
 
@@ -39,6 +39,8 @@ public class CharacterInventory : IEnumerable<InventoryItem>
     public InventoryItem GetItemAt(byte slot) => GetItemBySlot(slot);
 
     public InventoryItem GetItem(byte slot) => GetItemBySlot(slot);
+
+    public InventoryItem GetItem(ItemAddress address) => GetItemBySlot(address.Slot);
 
     public bool TryGetItem(byte slot, out InventoryItem item) => (item = GetItemBySlot(slot)) != null;
 

@@ -26,6 +26,9 @@ public class EntityState
     /// <summary>Buffs on the entity; each one's Token is the server's id for that cast.</summary>
     public List<SkillInfo> ActiveBuffs { get; } = new();
 
+    /// <summary>The NPC the player talks to (storage), or null.</summary>
+    public Objects.Spawn.SpawnedNpc TalkingNpc { get; set; }
+
     /// <summary>The NPC dialog the player has open, or null.</summary>
     public NpcDialog Dialog { get; set; }
 

@@ -96,6 +96,7 @@ public static partial class Game
         AcceptanceRequest = null;
         SelectedEntity = null;
         IsInteracting = false;
+        Network.Handler.Agent.Shop.NPCShop.Reset();
     }
 }
 

@@ -14,6 +14,12 @@ public class InventoryItem
 
     public uint Id => ItemId;
 
+    public uint ID => ItemId;
+
+    public uint ItemID => ItemId;
+
+    public byte SlotIndex => Slot;
+
     public ushort Amount { get; set; }
 
     public ushort Quantity { get => Amount; set => Amount = value; }
@@ -65,6 +71,23 @@ public class InventoryItem
         return true;
     }
 
+    /// <summary>
+    /// Uses a teleport rune: the option says where to (a saved place, or an optional teleport whose id
+    /// follows; -1 sends none).
+    /// </summary>
+    public bool Use(byte option, int index)
+    {
+        if (Amount == 0)
+            return false;
+        var packet = new Packet(Opcodes.ItemUse);
+        packet.WriteByte(Slot);
+        packet.WriteByte(option);
+        if (index >= 0)
+            packet.WriteUInt((uint)index);
+        PacketManager.SendPacket(packet, PacketDestination.Server);
+        return true;
+    }
+
     /// <summary>Moves the item to the first equipment slot free for it (slots below 13 are equipment).</summary>
     /// <summary>Equips the item; secondary puts it in the given slot instead of its own.</summary>
     public bool Equip(bool secondary, byte slot) => secondary ? Game.Player?.Inventory.MoveItem(Slot, slot, Amount) ?? false : Equip();
@@ -81,9 +104,14 @@ public class InventoryItem
         OptLevel = packet.ReadByte()
     };
 
+    /// <summary>The item in that slot of the inventory, or null.</summary>
+    public static InventoryItem FromSlotIndex(CharacterInventory inventory, byte slot) => inventory?.GetItemBySlot(slot);
+
     public byte ItemPlus => OptLevel;
 
     public ushort StackCount => Amount;
+
+    public ushort StackSize => Amount;
 
     /// <summary>True when the stack holds the item's maximum.</summary>
     public bool HasFullStack => Record != null && Amount >= Record.MaxStack;

@@ -63,7 +63,7 @@ public class BuffProperties : global::System.Windows.Forms.Form
         propertyGrid = new global::System.Windows.Forms.PropertyGrid();
         base.SuspendLayout();
         propertyGrid.BackColor = global::System.Drawing.SystemColors.Window;
-        propertyGrid.DisabledItemForeColor = global::System.Drawing.Color.FromArgb(127, 255, 255, 255);
+        typeof(PropertyGrid).GetProperty(nameof(PropertyGrid.DisabledItemForeColor))?.SetValue(propertyGrid, global::System.Drawing.Color.FromArgb(127, 255, 255, 255)); // Mono's PropertyGrid lacks it
         propertyGrid.Dock = global::System.Windows.Forms.DockStyle.Fill;
         propertyGrid.Font = new global::System.Drawing.Font(StringResources.GetString(19212), 9f, global::System.Drawing.FontStyle.Regular, global::System.Drawing.GraphicsUnit.Point);
         propertyGrid.ForeColor = global::System.Drawing.SystemColors.WindowText;
@@ -343,8 +343,8 @@ public class BuffProperties : global::System.Windows.Forms.Form
             reqLevel3 = refObjCommon.ReqLevel3;
             reqLevelType4 = refObjCommon.ReqLevelType4;
             reqLevel4 = refObjCommon.ReqLevel4;
-            speed1 = refObjCommon.Speed1;
-            speed2 = refObjCommon.Speed2;
+            speed1 = (short)refObjCommon.Speed1;
+            speed2 = (short)refObjCommon.Speed2;
             assocFileIcon = refObjCommon.AssocFileIcon;
             // This descriptor keeps the Image reference as given and never disposes it.
             icon = item.Icon;

@@ -1,5 +1,7 @@
 using System.Linq;
 using vBot.Core;
+using vBot.Core.Components;
+using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Skill;
 

@@ -19,7 +19,7 @@ internal class SkillData
     {
         Service = skill.Service;
         Id = skill.ID;
-        GroupId = skill.GroupID;
+        GroupId = (int)skill.GroupID;
         Code = skill.Basic_Code;
         Name = skill.Basic_Name;
         Group = skill.Basic_Group;
@@ -32,7 +32,7 @@ internal class SkillData
         ReuseDelay = skill.Action_ReuseDelay;
         ActionOverlap = skill.Action_Overlap;
         AutoAttackType = skill.Action_AutoAttackType;
-        Range = skill.Action_Range;
+        Range = (short)skill.Action_Range;
         TargetRequired = skill.Target_Required;
         TargetAnimal = skill.TargetType_Animal;
         TargetSelf = skill.TargetGroup_Self;
@@ -47,10 +47,10 @@ internal class SkillData
         MasteryLevel2 = skill.ReqCommon_MasteryLevel2;
         Weapon1 = skill.ReqCast_Weapon1;
         Weapon2 = skill.ReqCast_Weapon2;
-        ConsumeMp = skill.Consume_MP;
+        ConsumeMp = (short)skill.Consume_MP;
         IconFile = skill.UI_IconFile;
         SkillName = skill.UI_SkillName;
-        Parameters = skill.Params;
+        Parameters = skill.GetParams();
     }
 
     /// <summary>

@@ -23,7 +23,6 @@ public class SkillProperties : Form
         Text = $"{skill.Name} [Id：{skill.ID}, GroupID：{skill.GroupID}]";
 
         _skill = skill;
-        Size = new Size(196, 32);
         try
         {
             using var bitmap = new Bitmap(skill.PicturePath);
@@ -79,7 +78,7 @@ public class SkillProperties : Form
         propertyGrid.CommandsBackColor = System.Drawing.SystemColors.Control;
         propertyGrid.CommandsForeColor = System.Drawing.SystemColors.ControlText;
         propertyGrid.CommandsLinkColor = System.Drawing.SystemColors.ControlText;
-        propertyGrid.DisabledItemForeColor = System.Drawing.Color.FromArgb(127, 255, 255, 255);
+        typeof(PropertyGrid).GetProperty(nameof(PropertyGrid.DisabledItemForeColor))?.SetValue(propertyGrid, System.Drawing.Color.FromArgb(127, 255, 255, 255)); // Mono's PropertyGrid lacks it
         propertyGrid.Dock = System.Windows.Forms.DockStyle.Fill;
         propertyGrid.Font = new System.Drawing.Font("微軟正黑體", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
         propertyGrid.HelpForeColor = System.Drawing.SystemColors.ControlText;
@@ -88,8 +87,8 @@ public class SkillProperties : Form
         propertyGrid.Location = new System.Drawing.Point(0, 0);
         propertyGrid.Margin = new System.Windows.Forms.Padding(1);
         propertyGrid.Name = "propertyGrid";
-        propertyGrid.SelectedItemWithFocusBackColor = System.Drawing.SystemColors.Highlight;
-        propertyGrid.SelectedItemWithFocusForeColor = System.Drawing.SystemColors.HighlightText;
+        typeof(PropertyGrid).GetProperty(nameof(PropertyGrid.SelectedItemWithFocusBackColor))?.SetValue(propertyGrid, System.Drawing.SystemColors.Highlight); // Mono's PropertyGrid lacks it
+        typeof(PropertyGrid).GetProperty(nameof(PropertyGrid.SelectedItemWithFocusForeColor))?.SetValue(propertyGrid, System.Drawing.SystemColors.HighlightText); // Mono's PropertyGrid lacks it
         propertyGrid.Size = new System.Drawing.Size(772, 750);
         propertyGrid.TabIndex = 0;
         propertyGrid.ViewBackColor = System.Drawing.SystemColors.Window;

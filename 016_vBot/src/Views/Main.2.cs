@@ -41,6 +41,8 @@ public partial class Main : Form
 
         // Disabled plugins get menu entries instead of tabs. Names in simplePluginKeys are
         // skipped, and entries stay greyed out while RequiresIngame is set.
+        foreach (var old in OptionsMenuItemTwo.DropDownItems.OfType<ToolStripItem>().Where(i => i.Tag is IPlugin).ToList())
+            OptionsMenuItemTwo.DropDownItems.Remove(old);
         foreach (var plugin in pluginsByName.Where(DelegateCache.Instance2.IsPluginDisabled))
         {
             if (simplePluginKeys.Contains(plugin.Value.InternalName))

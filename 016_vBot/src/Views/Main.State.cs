@@ -157,6 +157,9 @@ namespace vBot.Views
             if ((sender as ToolStripItem)?.Tag is IPlugin plugin)
             {
                 plugin.Initialize();
+                // A plug-in that shows its view in its own window (Alchemy) gets no tab.
+                if (plugin.View?.FindForm() is Form own && own != this)
+                    return;
                 MainTabs2.SelectedTab = FindOrCreatePluginControl(plugin) as TabPage;
             }
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using vBot.Core;
+using vBot.Core.Objects.Quests;
 using vBot.Quest.Data;
 
 namespace vBot.Quest.Engine;
@@ -30,10 +31,20 @@ public class AutoQuestController
     /// <summary>The quests the character can take now; all of them when no character is in the game.</summary>
     public List<QuestDefinition> GetAvailableQuests()
     {
-        var log = Game.Player?.QuestLog;
-        var completed = new HashSet<uint>(log?.CompletedQuests ?? new uint[0]);
-        var active = new HashSet<uint>(log?.ActiveQuests.Keys ?? Enumerable.Empty<uint>());
+        var (active, completed) = QuestLogIds();
         return _store.GetAvailableQuests(Game.Player?.Level ?? int.MaxValue, completed, active);
+    }
+
+    /// <summary>
+    /// The quest log's ids: the quests running, and those done (CompletedQuests, and those the core's
+    /// quest update keeps in ActiveQuests with the status Completed).
+    /// </summary>
+    internal static (HashSet<uint> Active, HashSet<uint> Completed) QuestLogIds()
+    {
+        var log = Game.Player?.QuestLog;
+        var quests = log?.ActiveQuests.ToArray() ?? new KeyValuePair<uint, ActiveQuest>[0];
+        var completed = new HashSet<uint>((log?.CompletedQuests ?? new uint[0]).Concat(quests.Where(q => q.Value.Status == QuestStatus.Completed).Select(q => q.Key)));
+        return (new HashSet<uint>(quests.Select(q => q.Key).Where(id => !completed.Contains(id))), completed);
     }
 
     /// <summary>Takes the first available quest and starts its delivery; false when there is none.</summary>

@@ -25,7 +25,8 @@ namespace vBot.Quest.Views
             bar.Controls.Add(_findBox);
             bar.Controls.AddRange(new Control[] { Button("Find", (_, _) => Find(_findBox.Text)), Button("Refresh", (_, _) => RefreshList()),
                 Button("Track", (_, _) => Track(true)), Button("Untrack", (_, _) => Track(false)), Button("Details", (_, _) => ShowDetails()),
-                Button("Auto quest", (_, _) => StartAutoQuest()), _status });
+                Button("Auto quest", (_, _) => StartAutoQuest()), Button("Stop", (_, _) => EventManager.FireEvent("OnQuestAutomationStop")),
+                Button("Reset", (_, _) => { EventManager.FireEvent("OnQuestAutomationReset"); EventManager.FireEvent("OnQuestTrackingReset"); }), _status });
             QuestList.Columns.Add("Id", 60);
             QuestList.Columns.Add("Name", 240);
             QuestList.Columns.Add("Level", 50);
@@ -64,9 +65,7 @@ namespace vBot.Quest.Views
         /// <summary>Lists the catalogue, then the world's quests it lacks; the status comes from the quest log.</summary>
         public void RefreshList()
         {
-            var log = Game.Player?.QuestLog;
-            var active = log?.ActiveQuests.Keys.ToList() ?? new List<uint>();
-            var completed = log?.CompletedQuests ?? new uint[0];
+            var (active, completed) = AutoQuestController.QuestLogIds();
             var quests = QuestStore.Instance?.Quests.ToList() ?? new List<QuestDefinition>();
             foreach (var id in active.Concat(completed).Where(id => quests.All(q => q.Id != id)))
             {

@@ -41,8 +41,22 @@ public static class StallService
 
     public static void SetAlchemyEnabled(bool enabled) => AlchemyEnabled = enabled;
 
-    /// <summary>Registers the sale handler once (the plug-in's Initialize).</summary>
-    public static void Initialize() => PacketManager.Register(new StallActionHandler());
+    private static bool _initialized;
+
+    /// <summary>
+    /// Registers the sale handler once (the plug-in's Initialize), and hands the core's entering the
+    /// world (after the character's settings are loaded) and session end to the panel under its own
+    /// event names.
+    /// </summary>
+    public static void Initialize()
+    {
+        if (_initialized)
+            return;
+        _initialized = true;
+        PacketManager.Register(new StallActionHandler());
+        EventManager.SubscribeEvent("OnEnterGame", () => EventManager.FireEvent(ResourceStrings.Event_CharacterLoaded));
+        EventManager.SubscribeEvent("OnDisconnected", () => EventManager.FireEvent(ResourceStrings.Event_ConnectionLost));
+    }
 
     public static bool TryCreateStall(string title)
     {
@@ -119,6 +133,7 @@ public static class StallService
     public static void AddSoldItem(StallItem item)
     {
         lock (_queued) _queued.Add(item);
+        EventManager.FireEvent(ResourceStrings.Event_StallItemsChanged);
     }
 
     public static bool RemoveSoldItem(StallItem item)

@@ -9,7 +9,7 @@ namespace vBot.Trade.Views;
 
 /// <summary>
 /// The trade tab: the character's waypoint route (map|destination|label), the stored items
-/// (name:flag:quantity) and the transport, read from PlayerSettings on character load and saved back.
+/// (name:flag:quantity) and the transport, read from PlayerSettings on entering the world and saved back.
 /// </summary>
 internal class Main : UserControl
 {
@@ -32,7 +32,9 @@ internal class Main : UserControl
                 PlayerSettings.SerialNumber = item.ItemId;
             LoadSettings();
         };
-        EventManager.SubscribeEvent("OnLoadCharacter", () => BeginInvokeSafe(LoadSettings));
+        // On entering the world the character's settings are loaded; a tab first shown later reads them then.
+        EventManager.SubscribeEvent("OnEnterGame", () => BeginInvokeSafe(LoadSettings));
+        HandleCreated += (_, _) => LoadSettings();
     }
 
     private void BeginInvokeSafe(Action action)

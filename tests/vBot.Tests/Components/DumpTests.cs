@@ -22,6 +22,24 @@ public class DumpTests
     }
 
     [Fact]
+    public void Start_ReportsALeftoverSessionMarker_AndClearRemovesItsOwn()
+    {
+        var logs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
+        Directory.CreateDirectory(logs);
+        var stale = Path.Combine(logs, "session_999999.marker");
+        File.WriteAllText(stale, $"pid=999999\nstarted_at_utc={DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}\n");
+        var own = Path.Combine(logs, $"session_{System.Diagnostics.Process.GetCurrentProcess().Id}.marker");
+
+        vBot.Core.Kernel.StartDiagnostics();
+
+        Assert.False(File.Exists(stale));
+        Assert.True(File.Exists(own));
+        Assert.Contains("Detected pid: 999999", DumpCrypto.DecryptFile(Path.Combine(logs, $"debug-{DateTime.Now:yyyy-MM-dd}.dump")));
+        ExitReasonSentinel.Clear();
+        Assert.False(File.Exists(own));
+    }
+
+    [Fact]
     public void DecryptFile_StopsAtTruncatedBlock_AndRefusesOtherFiles()
     {
         var block = DumpCrypto.EncryptBlock(Encoding.UTF8.GetBytes("first"));

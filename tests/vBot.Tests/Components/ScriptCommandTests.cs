@@ -14,7 +14,7 @@ public class ScriptCommandTests
     public void Commands_RunOnGoodArguments_AndRefuseMissingOnes()
     {
         Game.Player = null;
-        var names = new[] { "DelayCommand", "ChatCommand", "InventoryItemCommand", "BionicTalkCommand", "LocationCommand", "WaitUntilStoppedCommand" };
+        var names = new[] { "DelayCommand", "ChatCommand", "InventoryItemCommand", "BionicTalkCommand", "LocationCommand", "WaitUntilStoppedCommand", "PlayerInfoCommand" };
         foreach (var name in names)
         {
             var command = Create(name);

@@ -189,6 +189,19 @@ public class DefaultTests : IDisposable
     }
 
     [Fact]
+    public void GoUsesTheWornRuneForTheOptionalTeleportOfTheRowAndWaitsUntilTheCharacterIsThere()
+    {
+        // The rune's equipment slot is the number table's id (10).
+        Game.Player = new Player { Name = "me", UniqueId = 7, Position = new Position(new vBot.Core.Objects.Region(0x6168), 10, 10, 0) };
+        Game.Player.Inventory.Add(new InventoryItem { Slot = 10, ItemId = 5, Amount = 1 });
+        var go = Task.Run(() => new BuffScriptCommand().Execute(new[] { "2" }));
+        Thread.Sleep(300);
+        FromServer(0xB021, p => { p.WriteUInt(7); p.WriteByte(0); p.WriteUShort(0x6169); p.WriteSingle(50); p.WriteSingle(50); p.WriteSingle(0); });
+        Assert.True(go.Wait(5000) && go.Result);
+        Assert.True(Logged("Arrived at SN_OPT_TELEPORT_DONWHANG"));
+    }
+
+    [Fact]
     public void RunTaskPlaysTheScriptWhichSetsAndLogsAVariableUntilForcestopAndStopBotStopsTheBot()
     {
         var botbase = new BotPlugin();
@@ -247,6 +260,26 @@ public class DefaultTests : IDisposable
         Assert.False(new CustomQuestCommand().Execute(new[] { "NPC_CH_POTION", "1" }));
         Assert.False(new RunTaskCommand().Execute(new[] { "missing.txt" }));
         Assert.False(new LogValueCommand().Execute(new[] { "unset" }));
+        Assert.False(new BuffScriptCommand().Execute());
+        Assert.False(new BuffScriptCommand().Execute(new[] { "9" }));
+    }
+
+    [Fact]
+    public void AMembersBuffRetryCountersAreClearedByItsNameAndNoOthers()
+    {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        var buffer = new vBot.Default.Bundle.PartyBuffing.PartyBuffer();
+        var type = buffer.GetType();
+        var counts = (Dictionary<string, int>)type.GetField("attemptCounts", Private)!.GetValue(buffer);
+        var ticks = (Dictionary<string, int>)type.GetField("lastAttemptTicks", Private)!.GetValue(buffer);
+        foreach (var name in new[] { "Al", "Alice" })
+        {
+            var key = (string)type.GetMethod("MakeKey", Private)!.Invoke(null, new object[] { name, 5u });
+            counts[key] = ticks[key] = 3;
+        }
+        type.GetMethod("ClearAttempts", Private)!.Invoke(buffer, new object[] { "Al" });
+        Assert.StartsWith("Alice", Assert.Single(counts).Key);
+        Assert.StartsWith("Alice", Assert.Single(ticks).Key);
     }
 
     [Fact]

@@ -134,10 +134,10 @@ public class InventoryTests : IDisposable
     }
 
     [Fact]
-    public void ResupplyAsksTheSelectedNpcForTheMissingStackWhenOnTheArea()
+    public void ResupplyBuysTheMissingStackFromTheSelectedNpcOnTheBotLoopsTickWhenOnTheArea()
     {
-        SpawnedEntity merchant = null;
-        Assert.True(Within(3000, () => SpawnManager.TryGetEntity<SpawnedEntity>(e => e.Id == 2000, out merchant)));
+        SpawnedNpc merchant = null;
+        Assert.True(Within(3000, () => SpawnManager.TryGetEntity<SpawnedNpc>(e => e.Id == 2000, out merchant)));
         Game.SelectedEntity = merchant;
         var here = Game.Player.Position;
         PlayerConfig.Set("vBot.Area.Region", here.Region.Id);
@@ -146,10 +146,34 @@ public class InventoryTests : IDisposable
         PlayerConfig.Set("vBot.Area.Z", here.ZOffset);
         PlayerConfig.SetArray("vBot.Inventory.ResupplyItems", new[] { "ITEM_ETC_HP_POTION_01" });
 
-        EventManager.FireEvent("vBot.Inventory.ResupplyItems");
+        Kernel.Bot.Running = false;
+        Kernel.Bot.SetBotbase(new LoopBotbase());
+        Kernel.Bot.Start();
+        try
+        {
+            // The store opens, then the first herb stack (30 of 50) gets 20 more: the stand-in sells them (type 8).
+            Assert.Equal(new byte[] { 1, 8 }, Answers(1)[0].Take(2));
+            Assert.True(Within(3000, () => Bag.GetItems(i => i.ItemId == Herb).Sum(i => i.Amount) >= 70));
+        }
+        finally
+        {
+            Kernel.Bot.Stop();
+        }
+    }
 
-        // The buy (type 8) reaches the stand-in, which sells nothing and refuses it.
-        Assert.Equal(new byte[] { 2, 1 }, Answers(1)[0]);
+    class LoopBotbase : vBot.Core.Plugins.IBotbase
+    {
+        public string Name => "loop";
+        public string DisplayName => Name;
+        public string TabText => Name;
+        public Control View => null;
+        public void Start() { }
+        public void Stop() { }
+        public void Register() { }
+        public void Translate() { }
+        public void Worker() { }
+        public void Update() { }
+        public void Dispose() { }
     }
 
     [Fact]

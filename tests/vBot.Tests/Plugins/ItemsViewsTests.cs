@@ -118,8 +118,13 @@ public class ItemsViewsTests : IDisposable
         view.codeTextBox.Text = "77";
         view.SaveSettings();
 
+        // The program makes the view before the character's settings load; they are read when it enters the game.
+        PlayerConfig.Load("Other");
+        var plugin = new ItemsPlugin();
+        plugin.Initialize();
+        var next = NewView(() => plugin.View);
         PlayerConfig.Load("Items");
-        var next = NewView(() => new Main());
+        vBot.Core.Event.EventManager.FireEvent("OnEnterGame");
         Assert.True(next.ShowValueCheck.Checked);
         Assert.False(next.autoLootCheck.Checked);
         Assert.Equal("77", next.codeTextBox.Text);

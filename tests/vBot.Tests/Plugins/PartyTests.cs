@@ -8,6 +8,7 @@ using vBot.Core.Objects.Spawn;
 using vBot.Party;
 using vBot.Party.Bundle;
 using vBot.Party.Bundle.PartyMatching;
+using vBot.Party.Views;
 using vBot.Tests.Network;
 using Session = vBot.Stubs.GameClient.Program.Session;
 using Xunit;
@@ -47,7 +48,8 @@ public class PartyTests : IDisposable
 
     public void Dispose()
     {
-        PlayerConfig.Set("Party.AcceptFromList", false);
+        PlayerConfig.Set("34283", false);
+        Game.Party?.Clear();
         _proxy.Stop();
         foreach (var server in _servers)
             server.Stop();
@@ -86,8 +88,8 @@ public class PartyTests : IDisposable
     {
         SpawnedPlayer stranger = null;
         Assert.True(Within(() => SpawnManager.TryGetEntity<SpawnedPlayer>(p => p.Name == "Stranger", out stranger)));
-        PlayerConfig.Set("Party.AcceptFromList", true);
-        PlayerConfig.Set("Party.AcceptList", "Someone");
+        PlayerConfig.Set("34283", true);
+        PlayerConfig.Set("33831", "Someone");
         PlayerConfig.Set("PartyInvitationOption", true);
 
         Game.SelectEntity(stranger);
@@ -95,43 +97,42 @@ public class PartyTests : IDisposable
         Assert.Equal(new byte[] { 1, 0 }, new[] { refusal.ReadByte(), refusal.ReadByte() });
         Assert.False(Game.Party?.IsInParty == true);
 
-        PlayerConfig.Set("Party.AcceptList", "someone, stranger");
+        PlayerConfig.Set("33831", "someone! stranger");
         Game.SelectEntity(stranger);
         Assert.True(Within(() => Game.Party?.Members.Count == 2));
         Assert.Equal("Stranger", Game.Party.Leader.Name);
     }
 
     [Fact]
-    public void MatchingEntryIsCreatedListedJoinedAndUnlisted()
+    public void MatchingEntryIsListedPagedJoinedAndUnlistedAndAJoinRequestIsAnsweredByTheRules()
     {
         PlayerConfig.Set("PartyMatching.Purpose", (byte)1);
-        PlayerConfig.Set("PartyMatching.MinLevel", (byte)10);
+        PlayerConfig.Set("PartyMatching.MinLevel", (byte)1);
         PlayerConfig.Set("PartyMatching.MaxLevel", (byte)20);
+        PlayerConfig.Set("PartyMatching.IsAutoAccepting", true);
+        PlayerConfig.Set("PartyMatching.AlwaysReply", false);
+        PlayerConfig.Set("PartyMatching.AllowedMasteries", "257");
         var matcher = PartyBootstrap.PartyMatching;
 
         matcher.CreateEntry();
-        var create = Sent(0x7069);
-        create.ReadUInt(); create.ReadUInt(); create.ReadByte();
-        Assert.Equal(new byte[] { 1, 10, 20 }, new[] { create.ReadByte(), create.ReadByte(), create.ReadByte() });
-        FromServer(101, p => { p.WriteByte(1); p.WriteUInt(55); p.WriteUInt(0); p.WriteByte(0); p.WriteByte(1); p.WriteByte(10); p.WriteByte(20); p.WriteString("Quest"); });
-        Assert.True(matcher.isListed);
-        Assert.Equal(55u, matcher.partyId);
+        Assert.True(Within(() => matcher.isListed));
+        // The stand-in's other player asks to join our entry; the rules (mastery 257 allowed) accept him.
+        Assert.True(Within(() => Game.Party?.Members.Count == 2));
 
-        matcher.RequestPage(2);
-        Assert.Equal(2, Sent(0x706C).ReadByte());
-        FromServer(0xB06C, p =>
-        {
-            p.WriteByte(1); p.WriteByte(0); p.WriteByte(0); p.WriteByte(1);
-            p.WriteUInt(7); p.WriteUInt(0); p.WriteUInt(0); p.WriteString("Bob"); p.WriteByte(0); p.WriteByte(0); p.WriteByte(0); p.WriteByte(0); p.WriteByte(15); p.WriteByte(0); p.WriteString("Hunt");
-        });
-        Assert.Equal("Bob", matcher.Page.Members.Single().Name);
-        Assert.False(matcher.Join(8));
-        Assert.True(matcher.Join(7));
-        Assert.Equal(7u, Sent(0x706D).ReadUInt());
+        matcher.RequestPage(0);
+        Assert.True(Within(() => matcher.Page?.Members.SingleOrDefault()?.Id == matcher.partyId));
+        Assert.Equal(20, matcher.Page.Members[0].Class);
+        var id = matcher.partyId;
+        Assert.False(matcher.Join(12345));
+        Assert.True(matcher.Join((int)id));
+        Assert.Equal(id, Sent(0x706D).ReadUInt());
+        matcher.RequestPage(1);
+        Assert.True(Within(() => matcher.PageIndex == 1 && matcher.Page.Members.Count == 0));
 
         matcher.Reset();
-        Assert.Equal(55u, Sent(0x706B).ReadUInt());
-        Assert.False(matcher.isListed);
+        Assert.Equal(id, Sent(0x706B).ReadUInt());
+        matcher.RequestPage(0);
+        Assert.True(Within(() => matcher.PageIndex == 0 && matcher.Page.Members.Count == 0));
     }
 
     [Theory]
@@ -156,5 +157,64 @@ public class PartyTests : IDisposable
         var reply = Sent(113);
         Assert.Equal(new[] { 9u, 42u }, new[] { reply.ReadUInt(), reply.ReadUInt() });
         Assert.Equal(answer, reply.ReadByte());
+    }
+
+    static T F<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.GetValue(o);
+
+    static object Call(object o, string name, params object[] args) => o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+        .First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+
+    static Main LoadedView()
+    {
+        var view = new Main();
+        Call(view, "LoadAll");
+        return view;
+    }
+
+    [Fact]
+    public void PartyOptionsAreSavedAndReadBack()
+    {
+        var view = LoadedView();
+        foreach (var box in new[] { "autoFollowCheckBox", "reviveCheckBox", "hideDeadCheckBox", "acceptInvitesCheck" })
+            F<CheckBox>(view, box).Checked = true;
+
+        var again = LoadedView();
+        Assert.All(new[] { "autoFollowCheckBox", "reviveCheckBox", "hideDeadCheckBox", "acceptInvitesCheck" }, box => Assert.True(F<CheckBox>(again, box).Checked, box));
+        Assert.False(F<CheckBox>(again, "cureCheckBox").Checked);
+    }
+
+    [Fact]
+    public void AutoFormDialogSetsPurposeLevelRangeAndTitle()
+    {
+        using var form = new AutoFormParty();
+        var hunting = F<RadioButton>(form, "radioButtonExpHunting");
+        hunting.Checked = true;
+        F<NumericUpDown>(form, "numericUpDownMinLevel").Value = 20;
+        F<NumericUpDown>(form, "numericUpDownMaxLevel").Value = 40;
+        F<TextBox>(form, "textBoxLootMembers").Text = "Bob, Eve";
+        Call(form, "OnOkClick", null, EventArgs.Empty);
+
+        var entry = new vBot.Party.Bundle.PartyMatching.Objects.PartyConfig();
+        Assert.Equal((vBot.Core.Objects.Party.PartyPurpose)(byte)Convert.ToInt32(hunting.Tag), entry.Purpose);
+        Assert.Equal((20, 40, "Bob, Eve"), (entry.MinLevel, entry.MaxLevel, entry.DefaultName));
+    }
+
+    [Fact]
+    public void BuffingMembersGroupsAndBuffsAreSavedAndReadBack()
+    {
+        var view = LoadedView();
+        F<ListView>(view, "assignedListView").Items.Add("Tanks", "Tanks", 0);
+        Call(view, "SaveGroupList");
+        Call(view, "AddMemberToGroup", new vBot.Core.Objects.Party.PartyMember { Name = "Bob" });
+        F<List<BuffingPartyMember>>(view, "buffingMembers").Single().Buffs.AddRange(new uint[] { 1, 3 });
+        Call(view, "SaveMembers");
+
+        var again = LoadedView();
+        var bob = F<List<BuffingPartyMember>>(again, "buffingMembers").Single();
+        var group = F<ListViewItem>(again, "selectedItem").Text;
+        Assert.Equal(("Bob", group, "1,3"), (bob.Name, bob.Group, string.Join(",", bob.Buffs)));
+        var groups = F<ListView>(again, "assignedListView").Items;
+        Assert.True(groups.ContainsKey("Tanks"));
+        Assert.Equal("1", groups[group].SubItems[1].Text);
     }
 }

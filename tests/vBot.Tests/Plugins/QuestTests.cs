@@ -1,5 +1,6 @@
 using vBot.Core;
 using vBot.Core.Client;
+using vBot.Core.Network;
 using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Quests;
@@ -8,12 +9,14 @@ using vBot.Quest;
 using vBot.Quest.Data;
 using vBot.Quest.Engine;
 using vBot.Quest.Views;
+using vBot.Tests.Network;
+using Session = vBot.Stubs.GameClient.Program.Session;
 using Xunit;
 
 namespace vBot.Tests.Plugins;
 
 /// <summary>The quest plug-in (022) over the bundled quests and the sample reference quests.</summary>
-[Collection("Core statics")]
+[Collection("Bot run loop")]
 public class QuestTests : IDisposable
 {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "vbot-quest-" + Guid.NewGuid().ToString("N"));
@@ -97,20 +100,44 @@ public class QuestTests : IDisposable
     private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     [Fact]
-    public void AutoQuestTakesTheFirstAvailableQuestAndHandsItInOnceItsNpcIsInSight()
+    public void AutoQuestTakesTheQuestAtItsNpcAndHandsItInThroughTheStandIn()
     {
-        var controller = new AutoQuestController(QuestStore.Instance);
-        var engine = new QuestDeliveryEngine();
+        ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
+        var servers = Stubs.GameServer.Program.Start(gateway, agent);
+        var proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
+        proxy.Start();
+        try
+        {
+            new Session("alice", "ecila", "alice_1").Connect(proxy.Port);
+            Assert.True(InventoryTests.Within(5000, () => Game.Ready && SpawnManager.Any<SpawnedNpcNpc>(_ => true)));
+            _view.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Auto quest").PerformClick();
 
-        Assert.True(controller.Start(engine));
-        Assert.Same(Tutorial, controller.State.Data);
-        Assert.Same(Tutorial, Assert.Single(engine.Pending));
+            // Taken (the stand-in's quest update adds it), then handed in (its update completes it).
+            Assert.True(InventoryTests.Within(8000, () => Game.Player.QuestLog.ActiveQuests.TryGetValue(1, out var quest) && quest.Status == QuestStatus.Completed));
+            _view.RefreshList();
+            Assert.Equal("Completed", _view.QuestList.Items["1"].SubItems[3].Text);
+        }
+        finally
+        {
+            proxy.Stop();
+            foreach (var server in servers)
+                server.Stop();
+        }
+    }
 
-        var npc = new SpawnedEntity { UniqueId = 55, Id = 2000 };
-        SpawnManager.Add(npc);
-        Assert.True(engine.TryDeliver());
-        Assert.Same(npc, Game.SelectedEntity);
-        Assert.Empty(engine.Pending);
+    [Fact]
+    public void CustomQuestsTrackReachesTheEngineAndTheTabsStopAndResetButtonsEndIt()
+    {
+        var engine = (QuestDeliveryEngine)typeof(vBot.Quest.Views.Main).GetField("_engine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_view);
+        Button Named(string text) => _view.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == text);
+
+        // As the Default botbase's CustomQuest command hands over its quest.
+        EventManager.FireEvent("CustomQuestTab.Track", 1u, "NPC_CH_POTION", 1f, 2f, -1, 0u, true);
+        Assert.Equal("QNO_CH_TUTORIAL_01", engine.Commands[1].Key);
+        Named("Stop").PerformClick();
+        Assert.False(engine.IsListening);
+        Named("Reset").PerformClick();
+        Assert.Empty(engine.Commands);
     }
 
     [Fact]

@@ -63,8 +63,117 @@ public class SkillsTests : IDisposable
         return mastery;
     }
 
-    private static void Click(MasteriesTab tab, string handler) =>
-        typeof(MasteriesTab).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(tab, new object[] { null, EventArgs.Empty });
+    private static T Get<T>(object view, string field) =>
+        (T)view.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(view);
+
+    private static void Call(object view, string handler, params object[] args) =>
+        view.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(view, args.Length > 0 ? args : new object[] { null, EventArgs.Empty });
+
+    private static uint[] Ids(ListView list) => list.Items.Cast<ListViewItem>().Select(i => ((SkillInfo)i.Tag).Id).ToArray();
+
+    private static void Select(ListView list, int row)
+    {
+        foreach (ListViewItem item in list.Items)
+            item.Selected = item.Index == row;
+    }
+
+    /// <summary>The plug-in's view for a character that knows skills 1 and 3, filled as entering the game fills it.</summary>
+    private static Main EnterView()
+    {
+        Game.Player = new Player { Name = "alice" };
+        Game.Player.Skills.KnownSkills.Add(new SkillInfo(1, true));
+        Game.Player.Skills.KnownSkills.Add(new SkillInfo(3, true));
+        var view = (Main)new SkillPlugin().View;
+        Get<ListView>(view, "MainList").Items.Clear();
+        view.OnEnterGame();
+        Assert.True(UiPump.Until(() => Get<ListView>(view, "MainList").Items.Count == 3), "the basic attack and both skills");
+        return view;
+    }
+
+    [Fact]
+    public void AttackSkillsPerMonsterTypeAreAddedMovedRemovedAndReadBack()
+    {
+        var view = EnterView();
+        ListView skills = Get<ListView>(view, "MainList"), attacks = Get<ListView>(view, "QueueList");
+        var type = Get<ComboBox>(view, "SearchCombo");
+        type.SelectedIndex = 3;
+        foreach (int row in new[] { 1, 2 })
+        {
+            Select(skills, row);
+            Call(view, "OnAvailableSkillsActivated");
+        }
+        Assert.Equal(new uint[] { 1, 3 }, Ids(attacks));
+        Select(attacks, 1);
+        Call(view, "MoveLeftListUp");
+        Assert.Equal(new uint[] { 3, 1 }, Ids(attacks));
+        Select(attacks, 0);
+        Call(view, "ResetLeftList");
+        Assert.Equal(new uint[] { 1 }, PlayerConfig.GetArray<uint>("282443", ';'));
+
+        type.SelectedIndex = 0;
+        Assert.Empty(attacks.Items);
+        type.SelectedIndex = 3;
+        Assert.Equal(new uint[] { 1 }, Ids(attacks));
+    }
+
+    [Fact]
+    public void BuffsAndSpecialSkillsAreSavedAndPickedAgain()
+    {
+        var shout = Game.ReferenceManager.GetRefSkill(3);
+        (shout.TargetEtc_SelectDeadBody, shout.TargetGroup_Enemy_M) = (true, false);
+        var view = EnterView();
+        ComboBox first = Get<ComboBox>(view, "ModeCombo"), deadBody = Get<ComboBox>(view, "SortCombo"), spell = Get<ComboBox>(view, "LimitCombo");
+        Get<ComboBox>(view, "HeightComboBox").SelectedIndex = 2;
+        Select(Get<ListView>(view, "MainList"), 2);
+        var ml = Get<ListView>(view, "MainList");
+        Console.WriteLine("DBG1 " + ml.Items.Count + " sel=" + ml.SelectedItems.Count + " " + string.Join(",", ml.Items.Cast<ListViewItem>().Select(i => i.Text + "/" + i.Selected)));
+        Call(view, "OnEquippedSkillsActivated");
+        Console.WriteLine("DBG " + string.Join(",", Ids(Get<ListView>(view, "HistoryList"))) + " sel=" + Get<ListView>(view, "MainList").SelectedItems.Count + " cfg=" + PlayerConfig.Get<string>("283552"));
+        first.SelectedIndex = 2;
+        deadBody.SelectedIndex = 1;
+        spell.SelectedIndex = 1;
+        Assert.Equal(new uint[] { 3 }, PlayerConfig.GetArray<uint>("283552", ';'));
+        Assert.Equal(3, PlayerConfig.Get<int>("27926"));
+        Assert.Equal(3u, PlayerConfig.Get<uint>("vBot.Skills.attack_spell"));
+
+        first.SelectedIndex = deadBody.SelectedIndex = spell.SelectedIndex = -1;
+        view.OnEnterGame();
+        Assert.Equal(3u, ((SkillInfo)first.SelectedItem).Id);
+        Assert.Equal(3u, ((SkillInfo)deadBody.SelectedItem).Id);
+        Assert.Equal(3u, ((PresetItem)spell.SelectedItem).Skill.ID);
+        Assert.Equal(new uint[] { 3 }, Ids(Get<ListView>(view, "HistoryList")));
+    }
+
+    [Fact]
+    public void PropertiesOpenForASkillAndABuff()
+    {
+        var view = EnterView();
+        var form = new Form { Size = new Size(1400, 900) };
+        form.Controls.Add(view);
+        form.Show();
+        try
+        {
+            var skills = Get<ListView>(view, "MainList");
+            Rectangle row = skills.Items[1].Bounds;
+            Call(view, "OnAvailableSkillsMouseDown", skills, new MouseEventArgs(MouseButtons.Left, 2, row.X + 5, row.Y + 2, 0));
+            Assert.Equal(1u, Assert.Single(Application.OpenForms.OfType<SkillProperties>()).Skill.ID);
+
+            Get<TabControl>(view, "DetailTabs").SelectedIndex = 1;
+            Call(view, "RemoveSkill", Game.Player.Skills.KnownSkills[1]);
+            var buffs = Get<ListView>(view, "LogList");
+            Assert.True(UiPump.Until(() => buffs.Items.Count == 1 && buffs.Items[0].Bounds.Height > 0));
+            row = buffs.Items[0].Bounds;
+            Call(view, "OnSkillMouseDown", buffs, new MouseEventArgs(MouseButtons.Left, 2, row.X + 5, row.Y + 2, 0));
+            Assert.Single(Application.OpenForms.OfType<BuffProperties>());
+        }
+        finally
+        {
+            foreach (var window in Application.OpenForms.OfType<Form>().Where(f => f is SkillProperties or BuffProperties).ToList())
+                window.Close();
+            form.Controls.Remove(view);
+            form.Dispose();
+        }
+    }
 
     [Fact]
     public void TheMasteriesTabShowsTheTreeSavesAChoiceAndUpgradesThroughTheStandIn()
@@ -72,7 +181,7 @@ public class SkillsTests : IDisposable
         var plugin = new SkillPlugin();
         plugin.Initialize();
         var mastery = EnterAndLevelUp();
-        var tab = Assert.IsType<MasteriesTab>(plugin.View);
+        var tab = Assert.IsType<Main>(plugin.View).Masteries;
         Assert.True(tab.OnLoadCharacter());
         var tree = (TreeView)typeof(MasteriesTab).GetField("_tree", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(tab);
         var node = Assert.Single(tree.Nodes.Cast<TreeNode>());
@@ -80,13 +189,13 @@ public class SkillsTests : IDisposable
         Assert.Contains(node.Nodes.Cast<TreeNode>(), n => n.Tag is RefSkill { ID: 1 } || n.Nodes.Cast<TreeNode>().Any(s => s.Tag is RefSkill { ID: 1 }));
 
         tree.SelectedNode = node;
-        Click(tab, "EnableMasteryOnly_Click");
+        Call(tab, "EnableMasteryOnly_Click");
         Assert.True(node.Checked);
         Assert.Contains("257", PlayerConfig.Get<string>("21679"));
-        Click(tab, "DisableMastery_Click");
+        Call(tab, "DisableMastery_Click");
         Assert.DoesNotContain("257", PlayerConfig.Get<string>("21679") ?? "");
 
-        Click(tab, "UpgradeMastery_Click");
+        Call(tab, "UpgradeMastery_Click");
         Assert.True(InventoryTests.Within(3000, () => mastery.Level == 2));
         typeof(MasteriesTab).GetMethod("RefreshMasteryTexts", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(tab, null);
         Assert.Contains("27741" + 2 + "27727", node.Text);

@@ -2,9 +2,12 @@ using System.Net.Sockets;
 using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Network;
+using vBot.Core.Objects.Cos;
+using vBot.Core.Objects.Spawn;
 using vBot.Stall.Services;
 using vBot.Tests.Network;
 using vBot.Trade.Components;
+using vBot.Trade.Components.Scripting;
 using Session = vBot.Stubs.GameClient.Program.Session;
 using Xunit;
 
@@ -45,21 +48,73 @@ public class TradeStallTests
 
     static void Click(object owner, string handler) => owner.GetType().GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(owner, new object[] { null, EventArgs.Empty });
 
-    [Fact]
-    public void StallIsCreatedFilledOpenedSoldFromAndDestroyed()
+    /// <summary>alice_2 (2000 gold, herbs in slots 13 and 14) in the stand-in's world through the proxy; stop it with Leave.</summary>
+    static (Proxy, TcpListener[]) EnterWorld()
     {
         ReferenceManager.Load(SampleData.ClientPath);
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         TcpListener[] servers = Stubs.GameServer.Program.Start(gateway, agent);
         var proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
         proxy.Start();
+        StallService.Initialize();
+        var session = new Session("alice", "ecila", "alice_2");
+        session.Connect(proxy.Port);
+        Assert.True(session.InWorld.Wait(10000), session.Refusal);
+        Assert.True(UiPump.Until(() => Game.Player?.Inventory.GetItemBySlot(14) != null && SpawnManager.Any<SpawnedNpc>(n => n.CodeName == Vendor)));
+        return (proxy, servers);
+    }
+
+    static void Leave((Proxy Proxy, TcpListener[] Servers) world)
+    {
+        world.Proxy.Stop();
+        foreach (var server in world.Servers)
+            server.Stop();
+    }
+
+    const string Vendor = "NPC_CH_POTION", Herbs = "PACKAGE_ITEM_ETC_HP_POTION_01";
+
+    [Fact]
+    public void TradeRunBuysFromTheVendorInStackSizedBatchesUntilGoldRunsOut()
+    {
+        var world = EnterWorld();
         try
         {
-            StallService.Initialize();
-            var session = new Session("alice", "ecila", "alice_2");
-            session.Connect(proxy.Port);
-            Assert.True(session.InWorld.Wait(10000), session.Refusal);
-            Assert.True(UiPump.Until(() => Game.Player?.Inventory.GetItemBySlot(14) != null));
+            Game.Player.JobTransport = new JobTransport();
+            Game.Player.JobTransport.Inventory.Capacity = 20;
+            Assert.False(ShopTradeScripts.BuyFromNpc("nobody"));
+            Assert.True(ShopTradeScripts.BuyFromNpc(Vendor));
+
+            // 120 herbs (MaxStack 50, 4 gold each): requests of 50, 50 and 20.
+            var bought = ShopTradeScripts.PurchaseItems(120, Herbs);
+            Assert.Equal(120, bought.Count);
+            Assert.True(UiPump.Until(() => Game.Player.Gold == 2000 - 480));
+            Assert.Equal("Successfully bought items.", ShopTradeScripts.BuildResultMessage(bought));
+
+            // No target amount: batches of 50 until the server refuses for lack of gold (1520 buys 7 more).
+            var broke = ShopTradeScripts.PurchaseItems(0, Herbs);
+            Assert.True(broke.IsFull);
+            Assert.Equal(350, broke.Count);
+            Assert.Equal(120UL, broke.ItemId);
+
+            // With the talk closed every request is refused: it gives up after 8 of them.
+            Game.EndTalk(Bot.Dialog.Npc.UniqueId);
+            Assert.True(UiPump.Until(() => !Bot.Dialog.GetState(Game.Player).IsActive));
+            var refused = ShopTradeScripts.PurchaseItems(10, Herbs);
+            Assert.Equal((true, 0, false), (refused.IsEquipped, refused.Count, refused.IsFull));
+        }
+        finally
+        {
+            Game.Player.JobTransport = null;
+            Leave(world);
+        }
+    }
+
+    [Fact]
+    public void StallIsCreatedFilledOpenedSoldFromAndDestroyed()
+    {
+        var world = EnterWorld();
+        try
+        {
 
             Assert.False(StallService.TryCreateStall(""));
             // Through the panel: the title is kept in the character's settings, Create makes the stall.
@@ -93,12 +148,16 @@ public class TradeStallTests
             Click(panel, "btn_destroyStall_Click");
             Assert.True(UiPump.Until(() => !StallService.IsStallCreated()));
             Assert.Empty(StallService.Items);
+
+            // Kept on: the stall is made and opened again when the character enters the world.
+            Field<CheckBox>(panel, "cb_addOneDecimal").Checked = true;
+            vBot.Core.Event.EventManager.FireEvent("OnEnterGame");
+            Assert.True(UiPump.Until(StallService.IsStallOpen));
+            Field<CheckBox>(panel, "cb_addOneDecimal").Checked = false;
         }
         finally
         {
-            proxy.Stop();
-            foreach (var server in servers)
-                server.Stop();
+            Leave(world);
         }
     }
 }

@@ -15,6 +15,9 @@ namespace vBot.Alchemy
     {
         internal static int Get(int id) => id;
 
+        /// <summary>The id as a value of the enum; an id that names none of its values gives the enum's default.</summary>
+        internal static T Get<T>(int id) where T : struct, System.Enum => System.Enum.IsDefined(typeof(T), id) ? (T)(object)id : default;
+
         internal static int dtb(int id) => id;
 
         internal static double dte(int id) => id;

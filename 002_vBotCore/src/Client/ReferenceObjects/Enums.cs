@@ -77,7 +77,10 @@ namespace vBot.Core.Client.ReferenceObjects
         ClassF = 5,
         ClassG = 6,
         ClassH = 7,
-        ClassI = 8
+        ClassI = 8,
+        // The pickup's names of a dropped item's grade: a blue (magic) item, then a rare one.
+        Blue = ClassB,
+        AccessoryRare = ClassC
     }
 
     /// <summary>

@@ -46,6 +46,13 @@ public class RefObjItem : RefObjCommon
 
 	public byte TwoHanded;
 
+	// Shown by the Skills plug-in's perk properties; not columns of the data file, so they keep their defaults.
+	public int Classification, ClassRequirement, JobRequirement;
+
+	public bool IsSellable, IsDroppable, IsStorable, IsUsable, IsUpgradable, IsRepairable, IsTradable;
+
+	public Image Icon;
+
 	public bool IsGold
 	{
 		get
@@ -108,6 +115,8 @@ public class RefObjItem : RefObjCommon
 	}
 
 	public bool IsStackable => TypeID2 == FieldKeyTable.ned(7);
+
+	public bool Stackable => IsStackable;
 
 	public bool IsTrading
 	{

@@ -38,6 +38,13 @@ public class RefSkill : IKeyedLoadable<uint>
     // Read by the skill rotation (SkillManager); not columns of the data file, so they keep their defaults.
     public Objects.WeaponType ReqCast_Weapon1;
     public int Action_Range;
+    // Read by the Skills view and its properties window; not columns of the data file either.
+    public bool Target_Required, TargetType_Animal, TargetGroup_Self, TargetGroup_Ally, TargetGroup_Party, TargetEtc_SelectDeadBody;
+    public byte Action_AutoAttackType;
+    public Objects.WeaponType ReqCast_Weapon2;
+    public string Basic_Name => Basic_Code;
+    public string PicturePath => UI_IconFile;
+    public override string ToString() => GetRealName();
     public string GetCodeName128() => Basic_Code;
 
     public uint PrimaryKey => ID;

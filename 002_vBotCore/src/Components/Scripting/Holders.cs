@@ -107,6 +107,20 @@ namespace vBot.Core.Components.Scripting
 
 namespace vBot.Core.Components.Scripting.Commands
 {
+    /// <summary>A script command's busy flag, and the arguments it needs: one per argument it describes.</summary>
+    internal static class CommandState
+    {
+        public static int GetRequiredArgumentsCount(IScriptCommand command) => command.Arguments?.Count ?? 0;
+
+        public static void SetIsBusy(IScriptCommand command, bool busy = true) => command.GetType().GetProperty(nameof(IScriptCommand.IsBusy)).SetValue(command, busy);
+    }
+
+    /// <summary>After a buy timed out: the buy by name registers no awaited answer (NPCShop.Buy only sends), so none is left to drop.</summary>
+    internal static class HookCleanup
+    {
+        public static void Run() { }
+    }
+
 
     internal static class ScriptLog
     {

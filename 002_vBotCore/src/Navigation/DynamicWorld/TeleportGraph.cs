@@ -605,12 +605,13 @@ public sealed class TeleportGraph
     // ------------------------------------------------------------------
     // Helpers
     // ------------------------------------------------------------------
+    /// <summary>The reference data's Y is the height, its Z the ground's north: Position takes (x, north, height).</summary>
     public static Objects.Position ToWorldPosition(ushort regionId, short localX, short localY, short localZ)
         => new(
             RegionLookup.spp(regionId),
             localX,
-            localY,
-            localZ);
+            localZ,
+            localY);
 
     public static Objects.Position GetBuildingPosition(Building building)
         => ToWorldPosition(building.RegionId, building.X, building.Y, building.Z);

@@ -69,6 +69,21 @@ public static class Opcodes
     /// <summary>Client to agent: uint npc unique id.</summary>
     public const ushort NpcTalkEnd = 0x704B;
 
+    /// <summary>Byte result (1: the talk is open); else u16 error.</summary>
+    public const ushort NpcTalkResponse = 0xB046;
+
+    /// <summary>Byte result (1: the talk is closed).</summary>
+    public const ushort NpcTalkEndResponse = 0xB04B;
+
+    /// <summary>Client to agent: uint npc unique id, byte 0 (open the storage).</summary>
+    public const ushort StorageOpen = 0x703C;
+
+    /// <summary>Agent to client: ulong gold in the storage.</summary>
+    public const ushort StorageGold = 0x3047;
+
+    /// <summary>Agent to client: byte capacity, byte item count, the items (see InventoryItem.FromPacket).</summary>
+    public const ushort StorageItems = 0x3049;
+
     /// <summary>Client to agent: byte 1, byte accept (1) or refuse (0) of the pending invitation.</summary>
     public const ushort AcceptanceResponse = 0x3080;
 

@@ -9,6 +9,8 @@ public class Cos
 {
     public uint UniqueId { get; set; }
 
+    public uint UniqueID => UniqueId;
+
     public uint Id { get; set; }
 
     public string Name { get; set; }

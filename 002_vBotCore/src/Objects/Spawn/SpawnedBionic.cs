@@ -28,6 +28,10 @@ public class SpawnedBionic : SpawnedEntity
 
     public RefObjChar RefObject => Record;
 
+    public RefObjChar RefObj => Record;
+
+    public RefObjChar RefObjCommon => Record;
+
     public string Name => Record?.GetRealName() ?? string.Empty;
 
     /// <summary>The server's status word for this entity (sent on a spawn update).</summary>
@@ -89,6 +93,8 @@ public class SpawnedPlayer : SpawnedBionic
 public class SpawnedItem : SpawnedEntity
 {
     public RefObjItem Record => Game.ReferenceManager?.GetRefItem(Id);
+
+    public RefObjItem RefObjItem => Record;
 
     public uint Amount { get; set; }
 

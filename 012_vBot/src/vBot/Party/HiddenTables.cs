@@ -18,6 +18,3 @@ namespace vBot.Party
         internal static int bus(int id) => id;
     }
 }
-
-// A namespace the part's files name; its classes (the view) are not in the build yet.
-namespace vBot.Party.Views { }

@@ -35,13 +35,10 @@ namespace vBot.Party
         }
     }
 
-    /// <summary>
-    /// The plug-in's view (PartyViewLocator.Instance, the Main control). Main is not in the build
-    /// yet (see README), so there is no view to show.
-    /// </summary>
+    /// <summary>The plug-in's view: the Main control.</summary>
     internal static class ee
     {
-        internal static Control ccs() => null;
+        internal static Control ccs() => Views.PartyViewLocator.Instance;
     }
 
     internal static class ei
@@ -81,7 +78,11 @@ namespace vBot.Party
 
     internal class Translation
     {
+        internal static Translation Instance => Language.Current;
+
         internal string Translate(string key) => key;
+
+        internal string GetText(string key) => Translate(key);
     }
 
     /// <summary>The matcher and the chat-command settings, as the matching handlers reach them.</summary>

@@ -77,6 +77,11 @@ namespace vBot.Default
         internal static Bot GetCurrent() => Kernel.Bot;
     }
 
+    internal static class ReferenceManagerAccessor
+    {
+        internal static vBot.Core.Client.ReferenceManager GetReferenceManager() => Game.ReferenceManager;
+    }
+
     internal static class BotController
     {
         internal static void Stop(Bot bot) => bot.Stop();

@@ -55,6 +55,26 @@ namespace vBot.Map
         internal static void SetStyle(this Control control) => vBot.Core.Theming.VBotThemeManager.ApplyTheme(control);
     }
 
+    /// <summary>The dialogs' colours: the system's.</summary>
+    internal static class ThemeColors
+    {
+        internal static Color GridBackground() => SystemColors.Window;
+    }
+
+    /// <summary>One-line helpers the shop and storage dialogs call.</summary>
+    internal static class DialogExtensions
+    {
+        internal static void ToggleControl(this Control control, bool enable) => control.Enabled = enable;
+
+        internal static void ApplyTheme(this Control control) => vBot.Core.Theming.VBotThemeManager.ApplyTheme(control);
+
+        /// <summary>The record's name, else its code name, else its id.</summary>
+        internal static string GetNameOrId(this Core.Client.ReferenceObjects.RefObjCommon record, bool displayRarity) =>
+            record == null ? string.Empty : record.GetRealName(displayRarity) is { Length: > 0 } name ? name : record.CodeName ?? record.ID.ToString();
+
+        internal static Image GetIcon(this Core.Client.ReferenceObjects.RefObjCommon record) => (record as Core.Client.ReferenceObjects.RefObjItem)?.GetIcon();
+    }
+
     /// <summary>The program loads no translation tables (Language hands keys back), so nothing is applied.</summary>
     internal static class Translator
     {

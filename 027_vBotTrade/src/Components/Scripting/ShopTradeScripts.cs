@@ -16,7 +16,7 @@ namespace vBot.Trade.Components.Scripting;
 /// Provides static script functions for trading with vendor bionics: opening the shop dialog,
 /// selling inventory items the vendor accepts and buying requested or restock items.
 /// </summary>
-internal static class ShopTradeScripts
+internal static partial class ShopTradeScripts
 {
     /// <summary>
     /// Selects the shop talk option of the given bionic and checks that the shop dialog is open.

@@ -7,7 +7,7 @@ namespace vBot.Alchemy.Queue
   /// Each bound pairs a nullable value with a nullable Is...Set flag. Every one starts null, so a
   /// new filter has no level, grade or rank bounds. Mask and Flag also start null.
   /// </summary>
-  public class RecipeFilter
+  public partial class RecipeFilter
   {
     private byte? minLevel = new byte?();
     private bool? isMinLevelSet = new bool?();

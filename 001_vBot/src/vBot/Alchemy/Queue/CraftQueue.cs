@@ -23,6 +23,7 @@ public class CraftQueue
     // --- Queries ---
 
     public IReadOnlyList<QueueItem> ReadOnlyItems => _items.AsReadOnly();
+    public IReadOnlyList<QueueItem> GetQueue() => ReadOnlyItems;
     public QueueItem? CurrentItem => _activeItem;
     public bool IsHalted => _isRunning;
     public int ItemCount => _items.Count;

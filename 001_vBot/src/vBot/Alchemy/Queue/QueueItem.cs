@@ -21,11 +21,13 @@ public partial class QueueItem
 
     public bool Processing => Status == QueueStatus.Processing;
 
-    public bool UsesElixir => Mode == BotState.Enhance;
+    // The view's mode, or (entries of the multi-add window) the filter's ticked target plus,
+    // magic options and attributes (see AddMultiWindow's setters in Views/ItemHolders.cs).
+    public bool UsesElixir => Mode == BotState.Enhance || Filter?.IsMaxLevelSet == true && Filter.MaxLevel > 0;
 
-    public bool UsesMagicStone => Mode == BotState.MagicOptions;
+    public bool UsesMagicStone => Mode == BotState.MagicOptions || Filter?.IsMaxRankSet == true;
 
-    public bool UsesAttributeStone => Mode == BotState.Attribute;
+    public bool UsesAttributeStone => Mode == BotState.Attribute || Filter?.IsMinGradeSet == true;
 
     public void BuildPhases() => Process();
 }

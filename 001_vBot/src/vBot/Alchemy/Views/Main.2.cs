@@ -163,13 +163,13 @@ public partial class Main : DoubleBufferedControl
     {
         using var form = new AddMultiWindow();
         if (form.ShowDialog(this) != DialogResult.OK) return;
-        if (form.SelectedItems is null) return;
+        if (form.QueueItems is null) return;
 
-        Program.Vm.Queue.AddItemsToQueue(form.SelectedItems);
+        Program.Vm.Queue.AddItemsToQueue(form.QueueItems);
 
         LoadQueue();
         SaveQueue();
-        gui.AddLog(LogCategory.Action, $"Added {form.SelectedItems.Count} items to queue.");
+        gui.AddLog(LogCategory.Action, $"Added {form.QueueItems.Count} items to queue.");
     }
 
     private void OnRemoveQueueItemClick(object? s, EventArgs e)

@@ -169,7 +169,7 @@ namespace vBot.Alchemy.Views
 			{
                 return;
 			}
-			Ex.AddDismantleItem(addDismantleItemDialog.Item);
+			Ex.AddDismantleItem(addDismantleItemDialog.SelectedIds);
 			this.RefreshItemList();
 		}
 
@@ -185,7 +185,7 @@ namespace vBot.Alchemy.Views
 				Ex.RemoveDismantleItem(slot);
 			}
 			this.RefreshItemList();
-			Logger.Write(StringTable.Get(15122));
+			Logger.Write(LogCategory.Alchemy, StringTable.Get(15122));
 		}
 
 		private void OnInfoClick(object sender, EventArgs e)
@@ -206,7 +206,7 @@ namespace vBot.Alchemy.Views
 			}
 			foreach (byte num in dismantleItems)
 			{
-				InventoryItem inventoryItem = characterInventory[num];
+				InventoryItem inventoryItem = characterInventory.GetItemAt(num);
 				if (inventoryItem?.Record != null)
 				{
 					listViewItem = new ListViewItem($"{inventoryItem.Reference.GetName(false)}{StringTable.Get(15020)}{num}{StringTable.Get(14960)}");

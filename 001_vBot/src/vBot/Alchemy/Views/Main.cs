@@ -65,7 +65,8 @@ public partial class Main : DoubleBufferedControl {
         var maximumValue = Math.Max(1, Math.Min(ConstantProvider.Get(54), MaximumValueSetting.Read()));
         maximumValueUpDown.Value = maximumValue;
 
-        var amount = Math.Max(ConstantProvider.Get(25), Math.Min(ConstantProvider.Get(55), AmountSetting.Read()));
+        // Clamped to the control's own range (the hidden bounds' stand-ins are their ids).
+        var amount = Math.Max((int)amountUpDown.Minimum, Math.Min((int)amountUpDown.Maximum, AmountSetting.Read()));
         amountUpDown.Value = amount;
 
         // Handlers are attached only after the initial values are set, so loading the settings
@@ -235,7 +236,7 @@ public partial class Main : DoubleBufferedControl {
             bonusLabelD.Text = BonusCountD.Read(stats).ToString();
             bonusLabelC.Text = BonusCountC.Read(stats).ToString();
             bonusLabelB.Text = BonusCountB.Read(stats).ToString();
-            bit.Text = BonusCountF.Read(stats).ToString();
+            bonusLabelF.Text = BonusCountF.Read(stats).ToString();
         }
         catch (Exception ex) {
             ChatLogger.Log(StringTable.Get(29546) + ExceptionText.Describe(ex));
@@ -253,18 +254,18 @@ public partial class Main : DoubleBufferedControl {
         enhance.Visible = true;
         // Only the enhancement page starts visible; all three pages share the same dock style in
         // the center panel.
-        enhance.Dock = (DockStyle)ConstantProvider.Get(28);
+        enhance.Dock = ConstantProvider.Get<DockStyle>(28);
         ViewFlagSetter.Set(enhance, false);
         enhanceSettings = enhance;
 
         magicOptionsSettings = new MagicOptionsSettingsView {
             Visible = false,
-            Dock = (DockStyle)ConstantProvider.Get(28)
+            Dock = ConstantProvider.Get<DockStyle>(28)
         };
 
         attributeSettings = new AttributesSettingsView {
             Visible = false,
-            Dock = (DockStyle)ConstantProvider.Get(28)
+            Dock = ConstantProvider.Get<DockStyle>(28)
         };
 
         centerPanel.Controls.Add(enhanceSettings);

@@ -348,7 +348,7 @@ public partial class PickupManager
         // Among eligible items, the one nearest the player wins, not the one nearest the search
         // center.
         return allItems
-            .Where(i => !i.RefObjItem.IsEquip() || !Game.Player.Inventory.TrueFreeSlotCount.HasValue)
+            .Where(i => !i.RefObjItem.IsEquip || !Game.Player.Inventory.TrueFreeSlotCount.HasValue)
             .OrderBy(i => VhMath.Distance2D(i.Movement.Source, Game.Movement.Position))
             .FirstOrDefault();
     }
@@ -357,7 +357,7 @@ public partial class PickupManager
     {
         return SpawnManager.TryGetEntities<SpawnedItem>(
             i => Condition(i, centerPosition, radius, filterCharOnly, filterCharOnly, pickAllFiltered)
-                && (!i.RefObjItem.IsEquip() || !Game.Player.Inventory.TrueFreeSlotCount.HasValue),
+                && (!i.RefObjItem.IsEquip || !Game.Player.Inventory.TrueFreeSlotCount.HasValue),
             out _);
     }
 
@@ -492,7 +492,7 @@ public partial class PickupManager
             return true;
         }
 
-        if (PickupAnyEquips && e.RefObjItem.IsEquip())
+        if (PickupAnyEquips && e.RefObjItem.IsEquip)
         {
             reason = "passed:equip";
             return true;

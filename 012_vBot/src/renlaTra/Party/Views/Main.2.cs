@@ -174,14 +174,14 @@ namespace vBot.Party.Views
 
         private void HandleAddGroupClick(object sender, EventArgs e)
         {
-            using (var input = InputDialog.Show("Add Group", "Please enter a name for the group that will use this buff list", "", InputDialog.InputType.String))
+            using (var input = new InputDialog("Please enter a name for the group that will use this buff list", "Add Group", "", InputDialog.InputType.Text))
             {
                 if (input.ShowDialog(this) != DialogResult.OK)
                 {
                     return;
                 }
 
-                string targetGroup = input.Result;
+                string targetGroup = input.Value;
                 // Names match case-insensitively, so "Tank" and "tank" are treated as the same
                 // group.
                 ListViewItem existingGroupItem = assignedListView.Items.Cast<ListViewItem>().FirstOrDefault(item => string.Equals(item.Text, targetGroup, StringComparison.OrdinalIgnoreCase));

@@ -169,9 +169,9 @@ namespace vBot.Party.Views
 
         private void SavePresetNames()
         {
-            string key = StringLookup.bum(39213);
+            string key = StringLookup.bum(39243);
             IEnumerable<ListViewItem> items = assignedListView.Items.Cast<ListViewItem>();
-            PlayerConfig.SetArray<string>(key, items.Select(new Func<ListViewItem, string>(DelegateCache.Instance.GetItemName)), StringLookup.bum(39223));
+            PlayerConfig.SetArray<string>(key, items.Select(new Func<ListViewItem, string>(DelegateCache.Instance.GetItemName)), ((char)ValueLookup.bus(33)).ToString());
         }
 
         private void LoadPresets()
@@ -308,7 +308,7 @@ namespace vBot.Party.Views
             foreach (BuffingPartyMember member in buffingMembers)
                 builder.AppendLine(member.ToString());
 
-            PlayerConfig.Set<string>(StringLookup.bum(39810), builder.ToString());
+            PlayerConfig.Set<string>(StringLookup.bum(39514), builder.ToString());
 
             PlayerConfig.Save();
             UpdateBuffCounts();

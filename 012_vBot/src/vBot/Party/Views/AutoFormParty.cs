@@ -201,7 +201,7 @@ public class AutoFormParty : Form
             DisposableReleaser.ceg(components);
         }
 
-        ge.cgs(this, disposing);
+        base.Dispose(disposing);
     }
 
     private void InitializeComponent()
@@ -332,7 +332,7 @@ public class AutoFormParty : Form
         gp.cho(numericUpDownMinLevel, StringLookup.bum(39484));
         gq.chq(numericUpDownMinLevel, new System.Drawing.Size(96, 25));
         gr.chs(numericUpDownMinLevel, 0);
-        fq.cfq(numericUpDownMinLevel, new decimal(new int[] { 140, 0, 0, 0 }));
+        fq.cfq(numericUpDownMinLevel, new decimal(new int[] { 1, 0, 0, 0 }));
         gv.cia(numericUpDownMaxLevel, he.cis(238, 238, 238));
         hh.ciy(numericUpDownMaxLevel,
             hg.ciw(StringLookup.bum(39489), 9.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point));
@@ -344,7 +344,7 @@ public class AutoFormParty : Form
         gp.cho(numericUpDownMaxLevel, StringLookup.bum(39909));
         gq.chq(numericUpDownMaxLevel, new System.Drawing.Size(96, 25));
         gr.chs(numericUpDownMaxLevel, 0);
-        fq.cfq(numericUpDownMaxLevel, new decimal(new int[] { 1, 0, 0, 0 }));
+        fq.cfq(numericUpDownMaxLevel, new decimal(new int[] { 140, 0, 0, 0 }));
         gv.cia(groupBoxLootMembers, gu.chy());
         gw.cic(ChildControlsProvider.cds(groupBoxLootMembers), label4);
         gw.cic(ChildControlsProvider.cds(groupBoxLootMembers), label3);

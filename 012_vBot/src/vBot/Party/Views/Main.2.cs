@@ -261,7 +261,6 @@ public partial class Main : DoubleBufferedControl
             RefreshBuffControls();
             primaryButton.Enabled = true;
             contextMenuItemTwo.Enabled = true;
-            contextMenuItemOne.Enabled = true;
             optionsGroup.Visible = true;
             hideDeadCheckBox.Enabled = true;
             autoJoinCheck.Enabled = true;
@@ -295,9 +294,9 @@ public partial class Main : DoubleBufferedControl
 
         // The checkboxes are filled with isReady false, the same way LoadPlayerConfig does it.
         isReady = false;
-        hideDeadCheckBox.Checked = partySettings.ExperienceShare;
-        sharedLootCheck.Checked = partySettings.ItemShare;
-        autoJoinCheck.Checked = partySettings.AnyoneCanInvite;
+        hideDeadCheckBox.Checked = partySettings.Value.HasFlag(PartySettings.ExpShared);
+        sharedLootCheck.Checked = partySettings.Value.HasFlag(PartySettings.ItemShared);
+        autoJoinCheck.Checked = partySettings.Value.HasFlag(PartySettings.AnyoneCanInvite);
         isReady = true;
     }
 

@@ -7,7 +7,7 @@ using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Controls;
-using vBot.Core.Globals;
+using static vBot.Core.Globals;
 using vBot.Core.Objects.Party;
 using vBot.Core.Objects.Skill;
 using vBot.Core.Theming;

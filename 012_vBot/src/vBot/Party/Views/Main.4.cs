@@ -33,6 +33,14 @@ namespace vBot.Party.Views
             public List<uint> Buffs { get { return buffs; } set { buffs = value; } }
             public string Note { get { return note; } set { note = value; } }
 
+            // The names the profile table and the buffing half use for the same fields.
+            public List<uint> Ids { get => Buffs; set => Buffs = value; }
+            public List<uint> BuffIds { get => Buffs; set => Buffs = value; }
+            public string Key { get => Group; set => Group = value; }
+            public string Source { get => Group; set => Group = value; }
+            public string Label { get => Note; set => Note = value; }
+            public string DisplayName { get => Note; set => Note = value; }
+
             public BuffEntry()
             {
                 // Starts with an empty list so Buffs is not null unless a caller assigns null.

@@ -84,8 +84,4 @@ public partial class Main
         private ColumnHeader skillColumn2;
         private ContextMenuStrip skillContextMenu;
         private Panel enabledPanel;
-        private System.Drawing.SizeF AutoScaleDimensions;
-        private System.Drawing.Font Font;
-        private Padding Margin;
-        private System.Drawing.Size Size;
 }

@@ -30,7 +30,7 @@ public partial class Main : DoubleBufferedControl
             // Index 0 is a placeholder, so real skills start at index 1.
             TimeoutCombo.Items.Add("LogicCombobox");
 
-            List<SkillInfo> skills = GameClient.LocalPlayer!.SkillManager.Skills.ToList();
+            List<SkillInfo> skills = GameClient.LocalPlayer!.Skills.KnownSkills.ToList();
             foreach (SkillInfo skill in skills.Where(IsEligibleSkill))
             {
                 itemIndex = TimeoutCombo.Items.Add(skill);
@@ -74,11 +74,12 @@ public partial class Main : DoubleBufferedControl
 
         // Params holds a SkillType marker followed by its values; entries 1, 2 and 4 after the
         // marker are read. For example, a marker at position 3 needs a Count of at least 8.
-        int index = reference.Params.IndexOf((int)SkillParameterName.SkillType);
+        List<int> parameters = reference.GetParams();
+        int index = parameters.IndexOf((int)SkillParameterName.SkillType);
 
         // Rejects a missing marker, and any list too short to reach index + 4, before the indexer
         // is used.
-        if (index < 0 || index + 4 >= reference.Params.Count)
+        if (index < 0 || index + 4 >= parameters.Count)
         {
             return false;
         }
@@ -95,9 +96,9 @@ public partial class Main : DoubleBufferedControl
             Target_Required: false, TargetEtc_SelectDeadBody: false
         } && targeting;
 
-        if (usableBySkillWheel && reference.Params[index + 1] == 1 && reference.Params[index + 2] == 1)
+        if (usableBySkillWheel && parameters[index + 1] == 1 && parameters[index + 2] == 1)
         {
-            return reference.Params[index + 4] >= 2;
+            return parameters[index + 4] >= 2;
         }
 
         return false;
@@ -132,8 +133,8 @@ public partial class Main : DoubleBufferedControl
             sender.IncludeUnavailable = ShowIconsCheck.Checked;
             // These lists are copied with ToList, so the background task works on snapshots and
             // not on the live collections.
-            sender.MasteryItems = player.SkillManager.Masteries.ToList();
-            sender.SkillItems = player.SkillManager.Skills
+            sender.MasteryItems = player.Skills.Masteries.ToList();
+            sender.SkillItems = player.Skills.KnownSkills
                                       .Where(sm => sm.Enabled && sm.Skill is not null).OrderBy(sm => sm.Skill!.Params.GetParam(7442))
                                       .ThenBy(sm => sm.Skill!.GetGroupTypeAsString()).ThenBy(sm => sm.Skill!.GetKey())
                                       .ThenBy(sm => sm.Skill!.GetClientId()).ThenBy(sm => sm.Skill!.Basic_Name).ToList();
@@ -349,7 +350,7 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                renlaTra.Skills.SkillWheel.StackablePotion = null;
+                SkillWheel.StackablePotion = null;
             }
             else
             {
@@ -364,7 +365,7 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                renlaTra.Skills.SkillWheel.AttackPotion = null;
+                SkillWheel.AttackPotion = null;
             }
             else
             {
@@ -380,7 +381,7 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                renlaTra.Skills.SkillWheel.PartyAliveSkill = null;
+                SkillWheel.PartyAliveSkill = null;
             }
             else
             {
@@ -396,7 +397,7 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                renlaTra.Skills.SkillWheel.CanLootSkill = null;
+                SkillWheel.CanLootSkill = null;
             }
             else
             {
@@ -412,7 +413,7 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                renlaTra.Skills.SkillWheel.PartyAllyBuffSkill = null;
+                SkillWheel.PartyAllyBuffSkill = null;
             }
             else
             {
@@ -452,7 +453,7 @@ public partial class Main : DoubleBufferedControl
 
         if (Log.DebugMode)
         {
-            Log.Write(LogCategory.Skill, "Skill status updated for {0}", skill?.Skill?.ToString());
+            Log.Write(LogCategory.Skills, "Skill status updated for {0}", skill?.Skill?.ToString());
         }
         else
         {

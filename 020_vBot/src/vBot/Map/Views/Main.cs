@@ -36,6 +36,7 @@ internal class Main : DoubleBufferedControl
         mapPanel.Paint += (_, e) => DrawMap(e.Graphics, mapPanel.ClientSize);
         buttonPlan.Click += (_, _) => PlanRoute(textDestination.Text);
         buttonWalk.Click += (_, _) => WalkRoute();
+        mapPanel.MouseUp += (_, e) => { if (e.Button == MouseButtons.Right) ShowEntityMenu(e.Location); };
         timer.Tick += (_, _) => mapPanel.Invalidate();
         timer.Start();
         Disposed += (_, _) => timer.Dispose();
@@ -122,6 +123,33 @@ internal class Main : DoubleBufferedControl
                 DrawDot(g, ToScreen(entity.Position), entity is SpawnedNpc ? Color.DeepSkyBlue : entity is SpawnedPlayer ? Color.Orange : Color.Red);
 
         DrawDot(g, ToScreen(center), Color.White);
+    }
+
+    /// <summary>The entity drawn within 8 pixels of the point, nearest first; null when none is.</summary>
+    internal SpawnedEntity EntityAt(Point point, Size size)
+    {
+        var center = Game.Player?.Position;
+        if (center == null || !SpawnManager.TryGetEntities<SpawnedEntity>(out var entities))
+            return null;
+        PointF ToScreen(Position p) => new(size.Width / 2f + (p.X - center.Value.X) * Scale, size.Height / 2f - (p.Y - center.Value.Y) * Scale);
+        double Pixels(SpawnedEntity e) { var s = ToScreen(e.Position); return Math.Sqrt(Math.Pow(s.X - point.X, 2) + Math.Pow(s.Y - point.Y, 2)); }
+        return entities.Where(e => Pixels(e) <= 8).OrderBy(Pixels).FirstOrDefault();
+    }
+
+    /// <summary>A right-click on an entity: its details, and at an NPC its shop and storage.</summary>
+    private void ShowEntityMenu(Point point)
+    {
+        var entity = EntityAt(point, mapPanel.ClientSize);
+        if (entity == null)
+            return;
+        var menu = new ContextMenuStrip();
+        menu.Items.Add("Details", null, (_, _) => new Dialog.EntityDetailsDialog(entity).Show(this));
+        if (entity is SpawnedNpc npc)
+            menu.Items.Add("Shop", null, (_, _) => new ShopDialog(npc).Show(this));
+        if (entity is SpawnedNpcNpc storage)
+            menu.Items.Add("Storage", null, (_, _) => new StorageDialog(storage).Show(this));
+        menu.Closed += (_, _) => BeginInvoke(new Action(menu.Dispose));
+        menu.Show(mapPanel, point);
     }
 
     private static void DrawDot(Graphics g, PointF point, Color color)

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using global::vBot.Core.Client.ReferenceDb;
 using global::vBot.Core.Client.ReferenceObjects;
-using global::vBot.Core.Game;
+using global::vBot.Core;
 using global::vBot.Core.Objects;
 using global::vBot.Core.Objects.Spawn;
 using GameEditor.PK2;

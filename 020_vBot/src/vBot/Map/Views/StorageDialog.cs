@@ -13,6 +13,7 @@ using vBot.Core.Objects.Inventory;
 using vBot.Core.Objects.Spawn;
 using static vBot.Core.Api.Core;
 using static vBot.Core.Api.Game;
+using TalkOption = vBot.Core.TalkOption;
 
 namespace vBot.Map.Views
 {

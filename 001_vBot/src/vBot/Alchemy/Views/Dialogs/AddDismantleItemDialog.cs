@@ -17,7 +17,7 @@ namespace vBot.Alchemy.Views.Dialogs
       this.lvItems.Items.Clear();
       this.SelectedIds.Clear();
       this.UpdateCount();
-      CharacterInventory backpack = Kernel.Game.Character.Inventory;
+      CharacterInventory backpack = Game.Player?.Inventory;
       if (backpack == null)
         return;
 

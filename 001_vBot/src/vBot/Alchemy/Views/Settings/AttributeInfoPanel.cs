@@ -7,12 +7,13 @@ using System.Windows.Forms;
 using vBot.Core.Controls;
 using vBot.Core.Enums;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Item;
 using vBot.Core.Theming;
 
 namespace vBot.Alchemy.Views.Settings;
 
 [ToolboxItem(false)]
-public class AttributeInfoPanel : DoubleBufferedControl
+public partial class AttributeInfoPanel : DoubleBufferedControl
 {
     #region Fields
 

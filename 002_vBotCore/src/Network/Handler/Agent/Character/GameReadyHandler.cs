@@ -13,6 +13,5 @@ internal class GameReadyHandler : IPacketHandler
         Game.Ready = true;
         Log.Notify(LogCategory.Login, $"{Game.Player?.Name} entered the game world.");
         Event.EventManager.FireEvent("OnEnterGame");
-        Event.EventManager.FireEvent("OnEnterGame");
     }
 }

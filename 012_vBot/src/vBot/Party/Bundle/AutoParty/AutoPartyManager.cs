@@ -2,7 +2,7 @@ using vBot.Core;
 
 namespace vBot.Party.Bundle.AutoParty
 {
-    /// <summary>Which party invitations are accepted, as the character's config holds them.</summary>
+    /// <summary>Which party invitations are accepted, as the view's options and accept list keep them in the character's config.</summary>
     internal class AutoPartyOptions
     {
         public bool AcceptAll { get; set; }
@@ -23,10 +23,10 @@ namespace vBot.Party.Bundle.AutoParty
         {
             Config = new AutoPartyOptions
             {
-                AcceptAll = PlayerConfig.Get<bool>("Party.AcceptAll", false),
-                AcceptFromList = PlayerConfig.Get<bool>("Party.AcceptFromList", false),
-                AcceptIfBotStopped = PlayerConfig.Get<bool>("Party.AcceptIfBotStopped", false),
-                AcceptList = PlayerConfig.GetArray<string>("Party.AcceptList", ',')
+                AcceptAll = PlayerConfig.Get<bool>(StringLookup.Get(34263), false),
+                AcceptFromList = PlayerConfig.Get<bool>(StringLookup.Get(34283), false),
+                AcceptIfBotStopped = PlayerConfig.Get<bool>(StringLookup.Get(34291), false),
+                AcceptList = PlayerConfig.GetArray<string>(StringLookup.Get(33831), (char)ValueLookup.Get(33))
             };
         }
     }

@@ -71,6 +71,12 @@ namespace vBot.Party.Bundle.PartyMatching
 
         public void Refresh() => RequestPage(PageIndex);
 
+        /// <summary>A new search starts at the first page.</summary>
+        public void Search() => RequestPage(0);
+
+        /// <summary>The criteria are read from the character's config on each access, so a fresh copy is all there is to load.</summary>
+        public void LoadSettings() => searchCriteria = new PartyConfig();
+
         /// <summary>Asks to join the entry with this number on the current page (uint party id); false when there is none.</summary>
         public bool Join(int number)
         {

@@ -131,6 +131,45 @@ internal struct PartyConfig
         }
     }
 
+    /// <summary>An entry has been set up (by the auto-form dialog or the server's answer).</summary>
+    public bool HasValue => PlayerConfig.Exists("PartyMatching.Purpose");
+
+    public bool AutoBuff
+    {
+        get => PlayerConfig.Get<bool>("partyAutoBuff", false);
+        set => PlayerConfig.Set("partyAutoBuff", value);
+    }
+
+    public bool AutoHeal
+    {
+        get => PlayerConfig.Get<bool>("partyAutoHeal", false);
+        set => PlayerConfig.Set("partyAutoHeal", value);
+    }
+
+    public bool AutoStart
+    {
+        get => PlayerConfig.Get<bool>("partyAutoStart", false);
+        set => PlayerConfig.Set("partyAutoStart", value);
+    }
+
+    public byte CellWidth
+    {
+        get => PlayerConfig.Get<byte>("partyCellWidth", 1);
+        set => PlayerConfig.Set("partyCellWidth", value);
+    }
+
+    public byte CellHeight
+    {
+        get => PlayerConfig.Get<byte>("partyCellHeight", 1);
+        set => PlayerConfig.Set("partyCellHeight", value);
+    }
+
+    public string Label
+    {
+        get => PlayerConfig.Get<string>("partyLabel", string.Empty);
+        set => PlayerConfig.Set("partyLabel", value);
+    }
+
     private static string GetPurposeName(PartyPurpose purpose)
     {
         if (!Language.IsLoaded)

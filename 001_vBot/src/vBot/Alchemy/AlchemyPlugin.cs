@@ -1,0 +1,32 @@
+using vBot.Alchemy.Views;
+using vBot.Core.Plugins;
+
+namespace vBot.Alchemy;
+
+/// <summary>
+/// The Alchemy plug-in: its view opens in its own window named "Alchemy" (from the main window's
+/// plug-in menu), beside which 022's quest panel docks.
+/// </summary>
+public class AlchemyPlugin : IPlugin
+{
+    private Main view;
+
+    public string InternalName => "Alchemy";
+
+    public string DisplayName => "Alchemy";
+
+    public bool DisplayAsTab => false;
+
+    public int Index => 0;
+
+    public bool RequireIngame => false;
+
+    /// <summary>Called when the user picks the plug-in: shows its window (the view opens it when first made).</summary>
+    public void Initialize() => WindowOpener.Open(View);
+
+    public Control View => view is { IsDisposed: false } ? view : view = new Main();
+
+    public void Translate()
+    {
+    }
+}

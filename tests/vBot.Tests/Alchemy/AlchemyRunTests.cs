@@ -1,0 +1,124 @@
+using vBot.Alchemy;
+using vBot.Alchemy.Bot;
+using vBot.Alchemy.Bundle.Attribute;
+using vBot.Alchemy.Bundle.Enhance;
+using vBot.Alchemy.Bundle.Magic;
+using vBot.Alchemy.Queue;
+using vBot.Core;
+using vBot.Core.Client;
+using vBot.Core.Client.ReferenceObjects;
+using vBot.Core.Components;
+using vBot.Core.Network;
+using vBot.Core.Objects;
+
+using vBot.Tests.Network;
+using vBot.Tests.Plugins;
+using Session = vBot.Stubs.GameClient.Program.Session;
+using Xunit;
+
+namespace vBot.Tests.Alchemy;
+
+/// <summary>
+/// The Alchemy runs (001) with a character in the world through the proxy and the game-server
+/// stand-in, whose alchemy answers ([1, action, type, result, slot, ...], on the request's opcode
+/// + 0x4000) show what each run asked of the server. The stand-in's alice_2 has a sword in slot 6
+/// and HP herbs in slots 13 and 14 (the elixir and the stones).
+/// </summary>
+[Collection("Bot run loop")]
+public class AlchemyRunTests : IDisposable
+{
+    private readonly System.Net.Sockets.TcpListener[] _servers;
+    private readonly Proxy _proxy;
+    private readonly List<string> _answers = new();
+    private readonly Action<Packet> _onServerPacket;
+    private static AlchemyViewModel AlchemyVm => global::vBot.Alchemy.Program.Vm;
+
+    public AlchemyRunTests()
+    {
+        ReferenceManager.Load(SampleData.ClientPath);
+        ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
+        _servers = Stubs.GameServer.Program.Start(gateway, agent);
+        _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
+        _proxy.Start();
+        var session = new Session("alice", "ecila", "alice_2");
+        session.Connect(_proxy.Port);
+        Assert.True(session.InWorld.Wait(10000));
+        Assert.True(SpinWait.SpinUntil(() => Game.Player?.Inventory.GetItemAt(14) != null, 5000));
+        _onServerPacket = p => { if (p.Opcode is > 0x4160 and < 0x4170) lock (_answers) _answers.Add(string.Join(",", p.GetBytes().Take(5))); };
+        PacketEvents.Subscribe("ServerPacket", _onServerPacket);
+    }
+
+    public void Dispose()
+    {
+        PacketEvents.Unsubscribe("ServerPacket", _onServerPacket);
+        AlchemyVm.StopProcessing();
+        Ex.Stop();
+        CraftQueue.Instance.Reset();
+        BotSession.Current.Reset(null);
+        AlchemyManager.Stop();
+        _proxy.Stop();
+        foreach (var server in _servers)
+            server.Stop();
+    }
+
+    private string Next()
+    {
+        Assert.True(SpinWait.SpinUntil(() => { lock (_answers) return _answers.Count > 0; }, 5000));
+        lock (_answers)
+        {
+            var answer = _answers[0];
+            _answers.RemoveAt(0);
+            return answer;
+        }
+    }
+
+    private static QueueItem Entry(BotState mode)
+    {
+        var entry = new QueueItem { Item = Game.Player.Inventory.GetItemAt(6), Mode = mode };
+        entry.BuildPhases();
+        return entry;
+    }
+
+    [Fact]
+    public void Queue_run_enhances_the_item_with_its_elixir_until_stopped()
+    {
+        BotSession.Current.Enhance = new EnhanceOptions { Elixirs = { Game.Player.Inventory.GetItemAt(13) }, TargetPlus = 3 };
+        AlchemyVm.Queue.AddItemToQueue(Entry(BotState.Enhance));
+
+        AlchemyVm.StartProcessing();
+
+        // Fuse (2) of an elixir (3) succeeded (1) on slot 6.
+        Assert.Equal("1,2,3,1,6", Next());
+        Assert.Equal(QueueStatus.Active, CraftQueue.Instance.CurrentItem.Status);
+        AlchemyVm.StopProcessing();
+        Assert.Equal(QueueStatus.Pending, CraftQueue.Instance.GetQueue().Single().Status);
+    }
+
+    [Fact]
+    public void Stone_steps_use_the_picked_magic_and_attribute_stones()
+    {
+        var stone = Game.Player.Inventory.GetItemAt(14);
+        BotSession.Current.MagicContext = new MagicContext { MagicStones = { [stone] = Game.ReferenceManager.GetMagicOption(1) } };
+        BotSession.Current.Candidate = new AlchemyCandidate { Required = { new() { AttributeGroup = ItemAttributeGroup.Durability, Item = stone } } };
+
+        Assert.True(QueueProcessor.Step(Entry(BotState.MagicOptions), Entry(BotState.MagicOptions).Item)());
+        Assert.Equal("1,2,4,1,6", Next());
+        Assert.True(QueueProcessor.Step(Entry(BotState.Attribute), Entry(BotState.Attribute).Item)());
+        Assert.Equal("1,2,5,1,6", Next());
+    }
+
+    [Fact]
+    public void Dismantle_run_sends_a_request_for_each_listed_item()
+    {
+        Ex.AddDismantleItem(new byte[] { 6 });
+        Assert.True(1 == Ex.CalculateDismantleBottles(), string.Join(",", Game.Player.Inventory.Items.Select(i => i.Slot)) + " | " + string.Join(",", Ex.GetDismantleItems()));
+
+        Ex.StartDismantle();
+
+        // Dismantle (type 1) destroyed (2) the sword in slot 6.
+        Assert.Equal("1,2,1,2,6", Next());
+        Assert.Equal(1, Ex.TotalBottles);
+        Ex.Stop();
+        Ex.RemoveDismantleItem(6);
+    }
+}

@@ -1,0 +1,145 @@
+using System.Net.Sockets;
+using vBot.Core;
+using vBot.Core.Client;
+using vBot.Core.Network;
+using System.Numerics;
+using vBot.Core.Navigation;
+using vBot.Core.Objects;
+using vBot.Core.Objects.Spawn;
+using vBot.Map;
+using vBot.NavMeshApi.NavGraph;
+using vBot.Map.Views;
+using vBot.Tests.Network;
+using Session = vBot.Stubs.GameClient.Program.Session;
+using Xunit;
+
+namespace vBot.Tests.Plugins;
+
+/// <summary>The Map plug-in's shop and storage dialogs at the stand-in's potion merchant, through the proxy.</summary>
+[Collection("Bot run loop")]
+public class MapShopTests : IDisposable
+{
+    readonly TcpListener[] _servers;
+    readonly Proxy _proxy;
+
+    public MapShopTests()
+    {
+        ReferenceManager.Load(SampleData.ClientPath);
+        ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
+        _servers = Stubs.GameServer.Program.Start(gateway, agent);
+        _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
+        _proxy.Start();
+    }
+
+    public void Dispose()
+    {
+        _proxy.Stop();
+        foreach (var server in _servers)
+            server.Stop();
+    }
+
+    /// <summary>alice_2 in the world (2000 gold, herbs 30 in slot 13 and 20 in 14); the merchant.</summary>
+    SpawnedNpcNpc Enter()
+    {
+        var session = new Session("alice", "ecila", "alice_2");
+        session.Connect(_proxy.Port);
+        Assert.True(session.InWorld.Wait(10000), session.Refusal);
+        SpawnedNpcNpc npc = null;
+        Assert.True(UiPump.Until(() => Game.Ready && SpawnManager.TryGetEntity(_ => true, out npc)));
+        return npc;
+    }
+
+    /// <summary>Once the dialog has finished its last request (its buttons are on again), selects the row of the slot (or the first) and clicks.</summary>
+    static void Click(Form dialog, DataGridView grid, byte? slot, string text)
+    {
+        var button = dialog.Controls.OfType<Button>().Single(b => b.Text == text);
+        Assert.True(UiPump.Until(() => button.Enabled));
+        grid.ClearSelection();
+        grid.Rows.Cast<DataGridViewRow>().First(r => slot == null || Convert.ToByte(r.Cells[1].Value) == slot).Selected = true;
+        button.PerformClick();
+    }
+
+    [Fact]
+    public void Shop_BuysAHerb_SellsAStack_AndSplitsAStackToSellPart()
+    {
+        var npc = Enter();
+        var inventory = Game.Player.Inventory;
+        using var dialog = new ShopDialog(npc);
+        dialog.Show();
+        var grids = dialog.Controls.OfType<DataGridView>().ToArray();
+        var sellAmount = dialog.Controls.OfType<NumericUpDown>().ElementAt(1);
+
+        Click(dialog, grids[0], null, "Buy");
+        Assert.True(UiPump.Until(() => inventory.GetItemBySlot(15)?.Amount == 1 && Game.Player.Gold == 1996));
+
+        sellAmount.Value = 30;
+        Click(dialog, grids[1], 13, "Sell");
+        Assert.True(UiPump.Until(() => inventory.GetItemBySlot(13) == null && Game.Player.Gold == 2056));
+
+        sellAmount.Value = 5;
+        Click(dialog, grids[1], 14, "Sell");
+        Assert.True(UiPump.Until(() => Game.Player.Gold == 2066));
+        Assert.Equal(15, inventory.GetItemBySlot(14).Amount);
+        Assert.Null(inventory.GetItemBySlot(13));
+    }
+
+    static void Press(Form dialog, string text)
+    {
+        var button = dialog.Controls.OfType<Button>().Single(b => b.Text == text);
+        Assert.True(UiPump.Until(() => button.Enabled));
+        button.PerformClick();
+    }
+
+    [Fact]
+    public void Storage_WalksToTheNpc_DepositsAndWithdrawsAnItemAndGold_AndCloses()
+    {
+        var npc = Enter();
+        var player = Game.Player;
+        var dialog = new StorageDialog(npc);
+        dialog.Show();
+        Assert.True(UiPump.Until(() => dialog.Controls.OfType<Label>().Any(l => l.Text == "Storage opened"), 20000), dialog.Controls.OfType<Label>().Last().Text);
+        Assert.InRange(player.Position.DistanceTo(npc.Position), 0, 5);
+        var grids = dialog.Controls.OfType<DataGridView>().ToArray();
+
+        Click(dialog, grids[0], 13, ">>");
+        Assert.True(UiPump.Until(() => player.Storage.GetItemBySlot(0)?.Amount == 30 && player.Inventory.GetItemBySlot(13) == null));
+        Click(dialog, grids[1], 0, "<<");
+        Assert.True(UiPump.Until(() => player.Inventory.GetItemBySlot(13)?.Amount == 30 && player.Storage.Count == 0));
+
+        var gold = dialog.Controls.OfType<NumericUpDown>().Single();
+        gold.Value = 500;
+        Press(dialog, "Deposit");
+        Assert.True(UiPump.Until(() => player.Gold == 1500 && player.Storage.Gold == 500));
+        gold.Value = 200;
+        Press(dialog, "Withdraw");
+        Assert.True(UiPump.Until(() => player.Gold == 1700 && player.Storage.Gold == 300));
+
+        dialog.Close();
+        Assert.Null(player.Storage);
+        Assert.False(Game.IsInteracting);
+    }
+
+    /// <summary>A direct route planned in the minimap (on a two-node graph 24 units long) is walked by the stand-in.</summary>
+    [Fact]
+    public void Minimap_PlansARoute_AndWalkingItMovesThePlayer()
+    {
+        Enter();
+        var from = Game.Player.Position;
+        var to = new Position(from.Region, from.XOffset, from.YOffset - 240, 0);
+        Vector3 At(Position p) => new(p.Region.X * 1920f + p.XOffset, 0f, p.Region.Y * 1920f + p.YOffset);
+        var previous = NavGraphAStarPathfinder.DefaultGraph;
+        NavGraphAStarPathfinder.DefaultGraph = new NavGraphCompact(1, new[] { At(from), At(to) }, new[] { from.Region.Id, to.Region.Id },
+            new int[2], new[] { 0, 1, 2 }, new[] { 1, 0 }, new[] { 240f, 240f }, new Dictionary<ushort, int[]> { [from.Region.Id] = new[] { 0, 1 } });
+        try
+        {
+            using var view = (Main)new MapPlugin().View;
+            Assert.True(view.PlanRoute($"{to.Region.Id} {to.XOffset} {to.YOffset}").Succeeded);
+            view.WalkRoute();
+            Assert.True(UiPump.Until(() => Game.Player.Position.DistanceTo(to) < 2, 10000));
+        }
+        finally
+        {
+            NavGraphAStarPathfinder.DefaultGraph = previous;
+        }
+    }
+}
