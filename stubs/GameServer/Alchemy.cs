@@ -9,7 +9,8 @@
 // the plus by one while the plus is below 4; at 4 and above it fails and the plus falls back to 0,
 // unless a powder was named (the plus stays). A magic or attribute stone takes on equipment.
 // Manufacture takes one piece of each of 2 or more materials and makes a sword (+0) in the first
-// free slot. Dismantle destroys the piece of equipment.
+// free slot. Dismantle destroys the piece of equipment. The plus is kept by slot (an item move does
+// not carry it).
 using vBot.Core;
 using vBot.Core.Network;
 

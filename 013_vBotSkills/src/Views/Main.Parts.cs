@@ -15,7 +15,7 @@ public partial class Main : DoubleBufferedControl
 {
     private readonly object SyncRoot = new();
 
-    /// <summary>True once the character's settings are loaded: changes after that are saved.</summary>
+    /// <summary>True once the character's settings are loaded: changes after that (the user's) are saved.</summary>
     private bool IsBusy;
 
     /// <summary>True while the first-skill combo is refilled.</summary>
@@ -64,9 +64,9 @@ public partial class Main : DoubleBufferedControl
         if (Game.Player == null)
             return;
 
-        CaptureSettings();
         ApplySearchIndex(SearchCombo.SelectedIndex < 0 ? 0 : SearchCombo.SelectedIndex);
         ApplyHeightIndex(HeightComboBox.SelectedIndex < 0 ? 0 : HeightComboBox.SelectedIndex);
+        CaptureSettings();
         RebuildSkillGroups();
         RefreshSkillSelection();
         RefreshComboBoxes();
@@ -241,7 +241,7 @@ public partial class Main : DoubleBufferedControl
 
     private void OnFirstSkillChanged(object sender, EventArgs e)
     {
-        if (IsLoaded || ModeCombo.SelectedIndex < 0)
+        if (!IsBusy || IsLoaded || ModeCombo.SelectedIndex < 0)
             return;
         PlayerConfig.Set(StringResources.GetString(27926), SelectedId(ModeCombo));
         UpdateAttackCombo(ModeCombo.SelectedItem as SkillInfo);
@@ -251,25 +251,25 @@ public partial class Main : DoubleBufferedControl
 
     private void OnQuickSlot1Changed(object sender, EventArgs e)
     {
-        if (SortCombo.SelectedIndex >= 0)
+        if (IsBusy && SortCombo.SelectedIndex >= 0)
             PlayerConfig.Set(StringResources.GetString(27954), SelectedId(SortCombo));
     }
 
     private void OnQuickSlot2Changed(object sender, EventArgs e)
     {
-        if (RepeatCombo.SelectedIndex >= 0)
+        if (IsBusy && RepeatCombo.SelectedIndex >= 0)
             PlayerConfig.Set(StringResources.GetString(27948), SelectedId(RepeatCombo));
     }
 
     private void OnQuickSlot3Changed(object sender, EventArgs e)
     {
-        if (TimeoutCombo.SelectedIndex >= 0)
+        if (IsBusy && TimeoutCombo.SelectedIndex >= 0)
             PlayerConfig.Set("skill-wheel-selected-skill", (uint)SelectedId(TimeoutCombo));
     }
 
     private void OnPresetSelected(object sender, EventArgs e)
     {
-        if (LimitCombo.SelectedItem is not PresetItem { Skill: { } skill })
+        if (!IsBusy || LimitCombo.SelectedItem is not PresetItem { Skill: { } skill })
             return;
         PlayerConfig.Set("vBot.Skills.attack_spell", skill.ID);
         SelectAttackSpell(Game.Player?.Skills.GetSkillById(skill.ID));

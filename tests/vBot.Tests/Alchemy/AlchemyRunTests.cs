@@ -36,6 +36,8 @@ public class AlchemyRunTests : IDisposable
     public AlchemyRunTests()
     {
         ReferenceManager.Load(SampleData.ClientPath);
+        new AlchemyPlugin(); // handles the alchemy answers
+        QueueProcessor.StepDelay = 100;
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         _servers = Stubs.GameServer.Program.Start(gateway, agent);
         _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
@@ -80,18 +82,20 @@ public class AlchemyRunTests : IDisposable
     }
 
     [Fact]
-    public void Queue_run_enhances_the_item_with_its_elixir_until_stopped()
+    public void Queue_run_enhances_the_item_with_its_elixir_up_to_the_target_plus()
     {
-        BotSession.Current.Enhance = new EnhanceOptions { Elixirs = { Game.Player.Inventory.GetItemAt(13) }, TargetPlus = 3 };
-        AlchemyVm.Queue.AddItemToQueue(Entry(BotState.Enhance));
+        BotSession.Current.Enhance = new EnhanceOptions { Elixirs = { Game.Player.Inventory.GetItemAt(13) }, TargetPlus = 2 };
+        var entry = Entry(BotState.Enhance);
+        AlchemyVm.Queue.AddItemToQueue(entry);
 
         AlchemyVm.StartProcessing();
 
-        // Fuse (2) of an elixir (3) succeeded (1) on slot 6.
+        // Fuse (2) of an elixir (3) succeeded (1) on slot 6, twice; then the entry is done.
         Assert.Equal("1,2,3,1,6", Next());
-        Assert.Equal(QueueStatus.Active, CraftQueue.Instance.CurrentItem.Status);
-        AlchemyVm.StopProcessing();
-        Assert.Equal(QueueStatus.Pending, CraftQueue.Instance.GetQueue().Single().Status);
+        Assert.Equal("1,2,3,1,6", Next());
+        Assert.True(SpinWait.SpinUntil(() => !AlchemyVm.IsRunning, 5000));
+        Assert.Equal((QueueStatus.Completed, (byte)2), (entry.Status, Game.Player.Inventory.GetItemAt(6).OptLevel));
+        lock (_answers) Assert.Empty(_answers);
     }
 
     [Fact]
@@ -111,14 +115,14 @@ public class AlchemyRunTests : IDisposable
     public void Dismantle_run_sends_a_request_for_each_listed_item()
     {
         Ex.AddDismantleItem(new byte[] { 6 });
-        Assert.True(1 == Ex.CalculateDismantleBottles(), string.Join(",", Game.Player.Inventory.Items.Select(i => i.Slot)) + " | " + string.Join(",", Ex.GetDismantleItems()));
+        Assert.Equal(1, Ex.CalculateDismantleBottles());
 
         Ex.StartDismantle();
 
-        // Dismantle (type 1) destroyed (2) the sword in slot 6.
+        // Dismantle (type 1) destroyed (2) the sword in slot 6; none is left, so the run ends.
         Assert.Equal("1,2,1,2,6", Next());
-        Assert.Equal(1, Ex.TotalBottles);
-        Ex.Stop();
-        Ex.RemoveDismantleItem(6);
+        Assert.True(SpinWait.SpinUntil(() => !Ex.IsRunning, 5000));
+        Assert.Null(Game.Player.Inventory.GetItemAt(6));
+        Assert.Empty(Ex.GetDismantleItems());
     }
 }

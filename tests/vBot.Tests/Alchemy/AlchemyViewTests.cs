@@ -40,6 +40,7 @@ public class AlchemyViewTests : IDisposable
 
     public void Dispose()
     {
+        _view.FindForm()?.Dispose();
         Vm.Queue.Clear();
         Game.Player = null;
     }

@@ -30,4 +30,33 @@ public class ScriptCommandTests
         // challenge needs the code name and an item position.
         Assert.False(Create("BionicTalkCommand").Execute(new[] { "NPC_CODE" }));
     }
+
+    [Fact]
+    public void BuyItem_BuysTheNamedGoodOfTheOpenShop_ThroughTheProxy()
+    {
+        vBot.Core.Client.ReferenceManager.Load(Plugins.SampleData.ClientPath);
+        ushort gateway = Network.ProxyTests.FreePort(), agent = Network.ProxyTests.FreePort();
+        var servers = Stubs.GameServer.Program.Start(gateway, agent);
+        var proxy = Kernel.Proxy = new vBot.Core.Network.Proxy("127.0.0.1", gateway, Network.ProxyTests.FreePort());
+        try
+        {
+            proxy.Start();
+            var session = new Stubs.GameClient.Program.Session("alice", "ecila", "alice_2");
+            session.Connect(proxy.Port);
+            Assert.True(session.InWorld.Wait(10000));
+            vBot.Core.Objects.Spawn.SpawnedNpc npc = null;
+            Assert.True(SpinWait.SpinUntil(() => Game.Ready && vBot.Core.Objects.Spawn.SpawnManager.TryGetEntity(_ => true, out npc), 5000));
+            Assert.True(vBot.Core.Network.Handler.Agent.Shop.NPCShop.Open(npc));
+
+            // The command's wait for the answer is a hidden number (65 ms with the stand-in table), so only the purchase is checked.
+            Create("PlayerInfoCommand").Execute(new[] { "ITEM_ETC_HP_POTION_01" });
+            Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemBySlot(15)?.Amount == 1, 2000));
+        }
+        finally
+        {
+            proxy.Stop();
+            foreach (var server in servers)
+                server.Stop();
+        }
+    }
 }

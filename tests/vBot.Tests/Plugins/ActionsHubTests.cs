@@ -7,6 +7,7 @@ using Xunit;
 namespace vBot.Tests.Plugins;
 
 /// <summary>The Actions hub (005): its two hooked actions reach DetectPotionHook, which reads the potions from the reference data.</summary>
+[Collection("Core statics")]
 public class ActionsHubTests
 {
     [Fact]

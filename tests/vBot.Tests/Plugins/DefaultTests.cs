@@ -154,14 +154,13 @@ public class DefaultTests : IDisposable
 
         Assert.True(new MoveToNpcCommand().Execute(new[] { "NPC_CH_POTION", X, Y }));
 
-        // Npc talk sends option 12 + n to the selected NPC and waits briefly for the echo [1, 12 + n]
-        // (opcodes and numbers are the number table's ids), which comes here while it waits.
+        // Npc talk sends option 12 + n to the selected NPC and waits 16 ms for the echo [1, 12 + n]
+        // (opcodes and numbers are the number table's ids), which comes here as the talk is sent.
         SpawnManager.TryGetEntity<SpawnedNpcNpc>(_ => true, out var npc);
         Game.SelectedEntity = npc;
-        var talk = Task.Run(() => new NpcTalkCommand().Execute(new[] { "1" }));
-        while (!talk.Wait(1))
-            FromServer(68, p => { p.WriteByte(1); p.WriteByte(13); });
-        Assert.True(talk.Result);
+        var send = _proxy.Server.OnPacketSend;
+        _proxy.Server.OnPacketSend = (net, sent) => { send?.Invoke(net, sent); if (sent.Opcode == 67) FromServer(68, p => { p.WriteByte(1); p.WriteByte(13); }); };
+        Assert.True(new NpcTalkCommand().Execute(new[] { "1" }));
         Assert.True(Logged($"OnTalkNpc {npc.UniqueId} 13"));
 
         // The radius is a decimal number.

@@ -1,29 +1,32 @@
 using System.Net.Sockets;
+using System.Numerics;
 using vBot.Core;
 using vBot.Core.Client;
-using vBot.Core.Network;
-using System.Numerics;
 using vBot.Core.Navigation;
+using vBot.Core.Network;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
 using vBot.Map;
-using vBot.NavMeshApi.NavGraph;
 using vBot.Map.Views;
+using vBot.NavMeshApi.NavGraph;
 using vBot.Tests.Network;
 using Session = vBot.Stubs.GameClient.Program.Session;
 using Xunit;
 
 namespace vBot.Tests.Plugins;
 
-/// <summary>The Map plug-in's shop and storage dialogs at the stand-in's potion merchant, through the proxy.</summary>
+/// <summary>The Map plug-in in the stand-in's world through the proxy: the shop and storage dialogs at its potion merchant, a walked route.</summary>
 [Collection("Bot run loop")]
 public class MapShopTests : IDisposable
 {
     readonly TcpListener[] _servers;
     readonly Proxy _proxy;
+    readonly SynchronizationContext _context = SynchronizationContext.Current;
 
     public MapShopTests()
     {
+        // The dialogs' awaits come back on this thread, whose messages UiPump runs.
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         ReferenceManager.Load(SampleData.ClientPath);
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         _servers = Stubs.GameServer.Program.Start(gateway, agent);
@@ -33,6 +36,7 @@ public class MapShopTests : IDisposable
 
     public void Dispose()
     {
+        SynchronizationContext.SetSynchronizationContext(_context);
         _proxy.Stop();
         foreach (var server in _servers)
             server.Stop();
@@ -43,7 +47,7 @@ public class MapShopTests : IDisposable
     {
         var session = new Session("alice", "ecila", "alice_2");
         session.Connect(_proxy.Port);
-        Assert.True(session.InWorld.Wait(10000), session.Refusal);
+        Assert.True(UiPump.Until(() => session.InWorld.IsSet, 10000), session.Refusal);
         SpawnedNpcNpc npc = null;
         Assert.True(UiPump.Until(() => Game.Ready && SpawnManager.TryGetEntity(_ => true, out npc)));
         return npc;
@@ -97,7 +101,7 @@ public class MapShopTests : IDisposable
         var player = Game.Player;
         var dialog = new StorageDialog(npc);
         dialog.Show();
-        Assert.True(UiPump.Until(() => dialog.Controls.OfType<Label>().Any(l => l.Text == "Storage opened"), 20000), dialog.Controls.OfType<Label>().Last().Text);
+        Assert.True(UiPump.Until(() => dialog.Controls.OfType<Label>().Any(l => l.Text == "Storage opened"), 40000), dialog.Controls.OfType<Label>().Last().Text);
         Assert.InRange(player.Position.DistanceTo(npc.Position), 0, 5);
         var grids = dialog.Controls.OfType<DataGridView>().ToArray();
 

@@ -99,7 +99,8 @@ public class PartyTests : IDisposable
 
         PlayerConfig.Set("33831", "someone! stranger");
         Game.SelectEntity(stranger);
-        Assert.True(Within(() => Game.Party?.Members.Count == 2));
+        // The roster is published before its leader is set.
+        Assert.True(Within(() => Game.Party?.Members.Count == 2 && Game.Party.Leader != null));
         Assert.Equal("Stranger", Game.Party.Leader.Name);
     }
 

@@ -85,6 +85,7 @@ public class SkillsTests : IDisposable
         Game.Player.Skills.KnownSkills.Add(new SkillInfo(3, true));
         var view = (Main)new SkillPlugin().View;
         Get<ListView>(view, "MainList").Items.Clear();
+        view.CreateControl(); // as shown: Mono's ListView keeps no selection without its window
         view.OnEnterGame();
         Assert.True(UiPump.Until(() => Get<ListView>(view, "MainList").Items.Count == 3), "the basic attack and both skills");
         return view;
@@ -125,10 +126,7 @@ public class SkillsTests : IDisposable
         ComboBox first = Get<ComboBox>(view, "ModeCombo"), deadBody = Get<ComboBox>(view, "SortCombo"), spell = Get<ComboBox>(view, "LimitCombo");
         Get<ComboBox>(view, "HeightComboBox").SelectedIndex = 2;
         Select(Get<ListView>(view, "MainList"), 2);
-        var ml = Get<ListView>(view, "MainList");
-        Console.WriteLine("DBG1 " + ml.Items.Count + " sel=" + ml.SelectedItems.Count + " " + string.Join(",", ml.Items.Cast<ListViewItem>().Select(i => i.Text + "/" + i.Selected)));
         Call(view, "OnEquippedSkillsActivated");
-        Console.WriteLine("DBG " + string.Join(",", Ids(Get<ListView>(view, "HistoryList"))) + " sel=" + Get<ListView>(view, "MainList").SelectedItems.Count + " cfg=" + PlayerConfig.Get<string>("283552"));
         first.SelectedIndex = 2;
         deadBody.SelectedIndex = 1;
         spell.SelectedIndex = 1;

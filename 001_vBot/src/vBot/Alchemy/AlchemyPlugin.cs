@@ -11,6 +11,9 @@ public class AlchemyPlugin : IPlugin
 {
     private Main view;
 
+    /// <summary>The alchemy answers are handled from the start, whether or not the window is open.</summary>
+    public AlchemyPlugin() => AlchemyAnswers.Register();
+
     public string InternalName => "Alchemy";
 
     public string DisplayName => "Alchemy";

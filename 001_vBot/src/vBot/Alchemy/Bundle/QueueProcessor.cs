@@ -3,6 +3,7 @@ using vBot.Alchemy.Bundle.Enhance;
 using vBot.Alchemy.Queue;
 using vBot.Alchemy.Statistics;
 using vBot.Core;
+using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Components;
 using vBot.Core.Objects;
 
@@ -21,6 +22,25 @@ internal sealed class QueueProcessor : IBundleRunner
     internal static int StepDelay = 1500;
 
     public bool IsConfigured => BotSession.Current.Enhance != null || BotSession.Current.MagicContext?.MagicStones.Count > 0 || BotSession.Current.Candidate?.Required.Count > 0;
+
+    public QueueProcessor()
+    {
+        EventManager.SubscribeEvent("OnAlchemySuccess", new Action<InventoryItem, InventoryItem, AlchemyType>((before, after, type) => OnAnswer(after, "succeeded", AlchemyStatistics.Instance.IncrementSuccessCount)));
+        EventManager.SubscribeEvent("OnAlchemyFailed", new Action<InventoryItem, InventoryItem, AlchemyType>((before, after, type) => OnAnswer(after, "failed", AlchemyStatistics.Instance.IncrementFailureCount)));
+        EventManager.SubscribeEvent("OnAlchemyDestroyed", new Action<InventoryItem, AlchemyType>((item, type) => OnAnswer(item, "destroyed the item", AlchemyStatistics.Instance.IncrementFailureCount)));
+        // An error answer (an empty elixir or stone slot, ...) ends the entry.
+        EventManager.SubscribeEvent("OnAlchemyError", new Action<ushort, AlchemyType>((error, type) => { if (running) CraftQueue.Instance.FailCurrent($"{type} error {error}"); }));
+    }
+
+    private void OnAnswer(InventoryItem item, string result, Action count)
+    {
+        if (!running || item == null)
+            return;
+        count();
+        AlchemyStatistics.Instance.RecordLevel(item.OptLevel);
+        ChatLogger.Log($"Alchemy {result}: {item.Record?.GetName(false) ?? item.ItemId.ToString()} (+{item.OptLevel}).");
+        Views.Main.Instance?.RefreshQueue();
+    }
 
     public void Start()
     {

@@ -69,20 +69,19 @@ internal static class Ex
     {
         while (IsRunning)
         {
-            var slot = GetDismantleItems().FirstOrDefault(s => Game.Player?.Inventory.GetItemBySlot(s) != null);
-            if (slot == 0 && Game.Player?.Inventory.GetItemBySlot(0) == null)
-                break;
-            if (!AlchemyManager.TryDismantle(slot))
+            // Listed slots whose item is gone are done.
+            foreach (var gone in GetDismantleItems().Where(s => Game.Player?.Inventory.GetItemBySlot(s) == null))
+                RemoveDismantleItem(gone);
+            var left = GetDismantleItems();
+            if (left.Count == 0 || !AlchemyManager.TryDismantle(left[0]))
                 break;
             TotalBottles++;
             AlchemyStatistics.Instance.IncrementAttemptCount();
-            // The session closes on the server's answer or on its timeout; the slot leaves the
-            // list once its item is gone.
-            while (IsRunning && AlchemyManager.IsFusing && Game.Player?.Inventory.GetItemBySlot(slot) != null)
-                await Task.Delay(100);
-            if (Game.Player?.Inventory.GetItemBySlot(slot) == null)
-                RemoveDismantleItem(slot);
-            else
+            // The session closes on the server's answer or on its timeout.
+            await Task.Delay(50);
+            while (IsRunning && AlchemyManager.IsFusing)
+                await Task.Delay(50);
+            if (Game.Player?.Inventory.GetItemBySlot(left[0]) != null)
                 await Task.Delay(QueueProcessor.StepDelay);
         }
 

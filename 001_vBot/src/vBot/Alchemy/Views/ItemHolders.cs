@@ -20,11 +20,11 @@ namespace vBot.Alchemy
         {
             if (item == null || !item.IsEquip)
                 return null;
-            if (item.TypeID3 == 6 || item.TypeID3 == 10)
+            if (item.IsWeapon)
                 return new[] { ItemAttributeGroup.Durability, ItemAttributeGroup.PhysicalSpecialize, ItemAttributeGroup.MagicalSpecialize, ItemAttributeGroup.HitRatio, ItemAttributeGroup.PhysicalDamage, ItemAttributeGroup.MagicalDamage, ItemAttributeGroup.Critical };
-            if (item.TypeID3 == 4)
+            if (item.IsShield)
                 return new[] { ItemAttributeGroup.Durability, ItemAttributeGroup.PhysicalSpecialize, ItemAttributeGroup.MagicalSpecialize, ItemAttributeGroup.BlockRatio, ItemAttributeGroup.PhysicalDefense, ItemAttributeGroup.MagicalDefense };
-            if (item.TypeID3 == 5 || item.TypeID3 == 12)
+            if (item.IsAccessory)
                 return new[] { ItemAttributeGroup.PhysicalAbsorbRatio, ItemAttributeGroup.MagicalAbsorbRatio };
             return new[] { ItemAttributeGroup.Durability, ItemAttributeGroup.PhysicalSpecialize, ItemAttributeGroup.MagicalSpecialize, ItemAttributeGroup.PhysicalDefense, ItemAttributeGroup.MagicalDefense, ItemAttributeGroup.EvasionRatio };
         }
@@ -56,13 +56,14 @@ namespace vBot.Alchemy
         /// <summary>Weapons and armour can be dismantled.</summary>
         internal static bool IsDismantleable(this RefObjItem item) => item.IsEquip;
 
-        internal static bool IsSword(this RefObjItem item) => item.IsEquip && item.TypeID3 == 6 && (item.TypeID4 == 2 || item.TypeID4 == 7);
+        // Weapon kinds by TypeID4: swords 2, 7, 8; axe 9; dagger 13; rod (club) 15.
+        internal static bool IsSword(this RefObjItem item) => item.IsWeapon && (item.TypeID4 == 2 || item.TypeID4 == 7 || item.TypeID4 == 8);
 
-        internal static bool IsAxe(this RefObjItem item) => item.IsEquip && item.TypeID3 == 6 && item.TypeID4 == 13;
+        internal static bool IsAxe(this RefObjItem item) => item.IsWeapon && item.TypeID4 == 9;
 
-        internal static bool IsClub(this RefObjItem item) => item.IsEquip && item.TypeID3 == 6 && item.TypeID4 == 11;
+        internal static bool IsClub(this RefObjItem item) => item.IsWeapon && item.TypeID4 == 15;
 
-        internal static bool IsDagger(this RefObjItem item) => item.IsEquip && item.TypeID3 == 6 && item.TypeID4 == 12;
+        internal static bool IsDagger(this RefObjItem item) => item.IsWeapon && item.TypeID4 == 13;
     }
 
     /// <summary>The attribute page's item queries.</summary>

@@ -50,7 +50,9 @@ public partial class Main : DoubleBufferedControl
             // character was loaded (it subscribes on "OnLoadCharacter").
             attributeSettings.RefreshAttributePanels();
         };
-        EventManager.SubscribeEvent("OnLoadCharacter", new Action(LoadInventoryItems));
+        var onLoadCharacter = new Action(LoadInventoryItems);
+        EventManager.SubscribeEvent("OnLoadCharacter", onLoadCharacter);
+        Disposed += (s, e) => EventManager.UnsubscribeEvent("OnLoadCharacter", onLoadCharacter);
         LoadInventoryItems();
         LoadQueue();
     }
@@ -78,6 +80,9 @@ public partial class Main : DoubleBufferedControl
     }
 
     private void ReloadBot() => LoadInventoryItems();
+
+    /// <summary>Redraws the queue's rows (statuses, plus) after a run's answer.</summary>
+    internal void RefreshQueue() => RefreshView();
 
     private void RefreshView()
     {

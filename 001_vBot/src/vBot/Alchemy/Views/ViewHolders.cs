@@ -450,12 +450,15 @@ namespace vBot.Alchemy
         internal static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => MessageBox.Show(text, caption, buttons, icon);
     }
 
-    /// <summary>The shipped botbases by name (the "1.Main" botbase is the Default one).</summary>
+    /// <summary>
+    /// A shipped botbase by name. No "1.Main" botbase ships (the Alchemy run is the view's queue
+    /// run), so the bot keeps the botbase it has.
+    /// </summary>
     internal static class ScriptLoader
     {
         internal static bool TryLoad(string directory, string name, ref IBotbase botbase)
         {
-            botbase = PluginManager.Instance.Botbases.Values.FirstOrDefault(b => b.Name == name) ?? PluginManager.Instance.Botbases.Values.FirstOrDefault();
+            botbase = PluginManager.Instance.Botbases.Values.FirstOrDefault(b => b.Name == name) ?? Kernel.Bot.Botbase ?? PluginManager.Instance.Botbases.Values.FirstOrDefault();
             return botbase != null;
         }
     }

@@ -257,6 +257,9 @@ public partial class Main
 
     private void ShowMatchingPage()
     {
+        // Without a window (not shown yet, or being moved to another tab) the page waits for the tab's next request.
+        if (!IsHandleCreated)
+            return;
         if (InvokeRequired)
         {
             BeginInvoke(new Action(ShowMatchingPage));

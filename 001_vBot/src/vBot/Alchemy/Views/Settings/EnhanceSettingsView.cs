@@ -37,16 +37,8 @@ public class EnhanceSettingsView : DoubleBufferedControl
         foreach (var control in new Control[] { elixirComboBox, targetUpDown, powderCheckBox, thresholdUpDown, powderComboBox })
             control.Validated += (s, e) => BotSession.Current.Enhance = Bundle;
         elixirComboBox.SelectedIndexChanged += (s, e) => BotSession.Current.Enhance = Bundle;
-        EventManager.SubscribeEvent("OnLoadCharacter", new Action(() => BeginInvokeIfCreated(SubscribeToMainView)));
+        // The view makes its pages after it is Main.Instance.
         SubscribeToMainView();
-    }
-
-    private void BeginInvokeIfCreated(Action action)
-    {
-        if (IsHandleCreated)
-            BeginInvoke(action);
-        else
-            action();
     }
 
     private void SubscribeToMainView()

@@ -131,8 +131,8 @@ internal struct PartyConfig
         }
     }
 
-    /// <summary>An entry has been set up (by the auto-form dialog or the server's answer).</summary>
-    public bool HasValue => PlayerConfig.Exists("PartyMatching.Purpose");
+    /// <summary>Our entry is wanted in the list: listing starts by itself (the automation's auto-start option).</summary>
+    public bool HasValue => AutoStart;
 
     public bool AutoBuff
     {
