@@ -21,12 +21,8 @@ public class MapShopTests : IDisposable
 {
     readonly TcpListener[] _servers;
     readonly Proxy _proxy;
-    readonly SynchronizationContext _context = SynchronizationContext.Current;
-
     public MapShopTests()
     {
-        // The dialogs' awaits come back on this thread, whose messages UiPump runs.
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         ReferenceManager.Load(SampleData.ClientPath);
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         _servers = Stubs.GameServer.Program.Start(gateway, agent);
@@ -36,7 +32,6 @@ public class MapShopTests : IDisposable
 
     public void Dispose()
     {
-        SynchronizationContext.SetSynchronizationContext(_context);
         _proxy.Stop();
         foreach (var server in _servers)
             server.Stop();
@@ -101,7 +96,7 @@ public class MapShopTests : IDisposable
         var player = Game.Player;
         var dialog = new StorageDialog(npc);
         dialog.Show();
-        Assert.True(UiPump.Until(() => dialog.Controls.OfType<Label>().Any(l => l.Text == "Storage opened"), 40000), dialog.Controls.OfType<Label>().Last().Text);
+        Assert.True(UiPump.Until(() => dialog.Controls.OfType<Label>().Any(l => l.Text == "Storage opened"), 20000), dialog.Controls.OfType<Label>().Last().Text);
         Assert.InRange(player.Position.DistanceTo(npc.Position), 0, 5);
         var grids = dialog.Controls.OfType<DataGridView>().ToArray();
 

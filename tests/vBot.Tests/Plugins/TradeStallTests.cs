@@ -113,6 +113,7 @@ public class TradeStallTests
     public void StallIsCreatedFilledOpenedSoldFromAndDestroyed()
     {
         var world = EnterWorld();
+        var views = vBot.Core.Event.EventManager.BeginOwnerScope("stall views");
         try
         {
 
@@ -121,7 +122,10 @@ public class TradeStallTests
             var panel = (Stall.Views.Main)new Stall.StallPlugin().View;
             panel.CreateControl();
             Field<TextBox>(panel, "txtbox_title").Text = "Herbs";
-            Assert.Equal("Herbs", Field<TextBox>(new Stall.Views.Main(), "txtbox_title").Text);
+            using (vBot.Core.Event.EventManager.BeginOwnerScope("second view"))
+                Assert.Equal("Herbs", Field<TextBox>(new Stall.Views.Main(), "txtbox_title").Text);
+            // Only the plug-in's view may answer the character's load below, as in the program.
+            vBot.Core.Event.EventManager.UnsubscribeByOwner("second view");
             Click(panel, "CreateStall_Click");
             Assert.True(UiPump.Until(StallService.IsStallCreated));
             Assert.True(StallService.TryAddItem(13, StallService.GetFreeSlot(), 30, 100));
@@ -157,6 +161,9 @@ public class TradeStallTests
         }
         finally
         {
+            // The views answer a character's load on this thread (Invoke): none may outlive the test.
+            views.Dispose();
+            vBot.Core.Event.EventManager.UnsubscribeByOwner("stall views");
             Leave(world);
         }
     }
