@@ -141,6 +141,7 @@ namespace vBot.Views
             TabOrderHandler order = new TabOrderHandler { Owner = this, TabOrder = GlobalConfig.Get<string>("vBot.TabOrder", string.Empty).Split('|').ToList() };
             TabPage selected = tabs.SelectedTab;
             TabPage[] pages = tabs.TabPages.Cast<TabPage>().OrderBy(order.IndexOfTab).ToArray();
+            tabs.SelectedIndex = -1;
             tabs.TabPages.Clear();
             tabs.TabPages.AddRange(pages);
             if (selected != null)
