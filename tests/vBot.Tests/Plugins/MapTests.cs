@@ -176,4 +176,18 @@ public class MapTests : IDisposable
 
         Assert.Same(monster, grid.SelectedObject);
     }
+
+    [Fact]
+    public void NavMeshRenderer_DrawsTheWallEdgeOfTheSampleRegion()
+    {
+        // At scale 7 the view shows world X from focus - 76.8 on: the wall edge at X 1780 is 5 units in.
+        using var view = new global::Map.Renderer.NavMeshRenderer();
+        view.SetFocusTransform(new vBot.NavMeshApi.NavMeshTransform(new vBot.NavMeshApi.RID(25000), new Vector3(1851.8f, 0f, 1051.8f)));
+        using var bitmap = new Bitmap(view.Width, view.Height);
+        view.DrawToBitmap(bitmap, new Rectangle(0, 0, view.Width, view.Height));
+
+        var wallX = (int)(5 * view.Width / 76.8f * 7);
+        Assert.Equal(Color.Magenta.ToArgb(), bitmap.GetPixel(wallX, 170).ToArgb());
+        Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(wallX / 8, 170).ToArgb());
+    }
 }

@@ -61,8 +61,8 @@ public class NavMeshPathFinder
         try
         {
             // Basic validation
-            ArgumentNullException.ThrowIfNull(start);
-            ArgumentNullException.ThrowIfNull(goal);
+            if (start == null) throw new ArgumentNullException(nameof(start));
+            if (goal == null) throw new ArgumentNullException(nameof(goal));
 
             // Direct line between start and goal
             if (
@@ -149,7 +149,7 @@ public class NavMeshPathFinder
                     // Normalize runs before Cell reads Position and Region, since both go into the
                     // cell key.
                     nodeLocation.Normalize();
-                    ArgumentNullException.ThrowIfNull(nodeLocation);
+                    if (nodeLocation == null) throw new ArgumentNullException(nameof(nodeLocation));
                     var cell = Cell(nodeLocation);
 
                     if (closedList.Contains(cell))
@@ -273,8 +273,8 @@ public class NavMeshPathFinder
         var sample2 = new NavMeshTransform(
             new Vector3(posEnd.X + normPerpX * width, posEnd.Y, posEnd.Z + normPerpZ * width)
         );
-        ArgumentNullException.ThrowIfNull(sample1);
-        ArgumentNullException.ThrowIfNull(sample2);
+        if (sample1 == null) throw new ArgumentNullException(nameof(sample1));
+        if (sample2 == null) throw new ArgumentNullException(nameof(sample2));
 
         if (!NavMeshPathfinder.Raycast(sample1, sample2, raycastType, out hit))
             return false;
@@ -285,8 +285,8 @@ public class NavMeshPathFinder
         var sample4 = new NavMeshTransform(
             new Vector3(posEnd.X - normPerpX * width, posEnd.Y, posEnd.Z - normPerpZ * width)
         );
-        ArgumentNullException.ThrowIfNull(sample3);
-        ArgumentNullException.ThrowIfNull(sample4);
+        if (sample3 == null) throw new ArgumentNullException(nameof(sample3));
+        if (sample4 == null) throw new ArgumentNullException(nameof(sample4));
 
         if (!NavMeshPathfinder.Raycast(sample3, sample4, raycastType, out hit))
             return false;
@@ -429,7 +429,7 @@ public class NavMeshPathFinder
         }
 
         var first = new NavMeshTransform(points[0]);
-        ArgumentNullException.ThrowIfNull(first);
+        if (first == null) throw new ArgumentNullException(nameof(first));
         resampled.Add(first);
 
         for (int i = 0; i < points.Count - 1; i++)
@@ -467,7 +467,7 @@ public class NavMeshPathFinder
                         from.Z + (to.Z - from.Z) * t
                     )
                 );
-                ArgumentNullException.ThrowIfNull(point);
+                if (point == null) throw new ArgumentNullException(nameof(point));
                 resampled.Add(point);
             }
         }

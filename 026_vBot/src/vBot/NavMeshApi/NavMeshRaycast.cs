@@ -30,4 +30,11 @@ public class NavMeshRaycastHit
     public Vector3 Position { get; set; }
 
     public NavMeshEdge? Edge { get; set; }
+
+    /// <summary>The overground region the hit lies in, and the hit's offset in it.</summary>
+    public RID Region => RID.FromWorld(Position);
+
+    public Vector3 Offset => Position - Region.Origin;
+
+    public override string ToString() => $"{Region} {Offset}";
 }

@@ -22,7 +22,7 @@ public readonly struct TransformKey
 /// </summary>
 public class NavMeshTransform
 {
-    private readonly RID _rid;
+    private RID _rid;
 
     public NavMeshTransform(RID region, Vector3 offset)
     {
@@ -43,22 +43,41 @@ public class NavMeshTransform
         Cell = other.Cell;
     }
 
-    public RID? Region { get; private set; }
+    public RID? Region;
 
     /// <summary>The region the point was given in, whether or not it resolved.</summary>
-    public ushort RegionId => _rid.Id;
+    public ushort RegionId => Frame.Id;
 
     public Vector3 Offset { get; set; }
 
     public NavMeshCell? Cell { get; internal set; }
 
-    public Vector3 WorldPosition => _rid.Origin + Offset;
+    public Vector3 WorldPosition => Frame.Origin + Offset;
+
+    /// <summary>The region Offset is in: Region when set (a caller may move the point into another region's frame), else the one given.</summary>
+    private RID Frame => Region ?? _rid;
+
+    public Vector3 Position => WorldPosition;
+
+    /// <summary>Moves an overground point whose offset ran past its region's border into the region that holds it.</summary>
+    public void Normalize()
+    {
+        _rid = Frame;
+        if (_rid.IsDungeon)
+            return;
+
+        var world = WorldPosition;
+        _rid = RID.FromWorld(world);
+        Region = _rid;
+        Offset = world - _rid.Origin;
+    }
 
     public static NavMeshTransform FromKey(TransformKey key, Vector3 offset) => new(new RID(key.RegionId), offset);
 
     /// <summary>Finds the loaded mesh and the cell under the point; false (and Region null) when there is none.</summary>
     public bool Resolve()
     {
+        _rid = Frame;
         Cell = null;
         Region = NavMeshManager.TryGet(_rid.Id, out var mesh) && mesh.ResolveCellAndHeight(this) ? _rid : null;
         return Region != null;
@@ -66,5 +85,5 @@ public class NavMeshTransform
 
     public NavMeshTransform Clone() => new(this);
 
-    public override string ToString() => $"{_rid} {Offset}";
+    public override string ToString() => $"{Frame} {Offset}";
 }

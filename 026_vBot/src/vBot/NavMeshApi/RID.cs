@@ -27,6 +27,8 @@ public sealed class RID
 
     public byte Y => (byte)(Id >> 8);
 
+    public byte Z => Y;
+
     public int GridX => X;
 
     public int GridZ => Y;
@@ -37,6 +39,8 @@ public sealed class RID
 
     /// <summary>The region that holds a world position (overground only).</summary>
     public static RID FromWorld(Vector3 world) => new((byte)Math.Floor(world.X / RegionSize), (byte)Math.Floor(world.Z / RegionSize));
+
+    public static explicit operator uint(RID rid) => rid.Id;
 
     public override bool Equals(object? obj) => obj is RID other && other.Id == Id;
 

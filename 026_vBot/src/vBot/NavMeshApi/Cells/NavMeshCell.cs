@@ -44,6 +44,8 @@ namespace vBot.NavMeshApi.Cells
 
         public abstract bool Contains(Vector3 position);
 
+        public NavMeshEventZone? EventZone { get; set; }
+
         public override string ToString() => $"NavMeshCell: {Index}";
     }
 }

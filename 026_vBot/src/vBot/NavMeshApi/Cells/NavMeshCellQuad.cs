@@ -64,6 +64,8 @@ namespace vBot.NavMeshApi.Cells
 
         public override bool Contains(Vector3 pos) => _rectangleF.Contains(pos);
 
+        public static explicit operator RectangleF(NavMeshCellQuad cell) => cell.RectangleF;
+
         public override string ToString() => $"NavMeshCellQuad: {Index}";
     }
 }

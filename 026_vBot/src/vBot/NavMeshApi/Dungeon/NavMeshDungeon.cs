@@ -1,5 +1,6 @@
 using System.Numerics;
 using vBot.NavMeshApi.Edges;
+using vBot.NavMeshApi.Object;
 
 namespace vBot.NavMeshApi.Dungeon;
 
@@ -21,12 +22,19 @@ public class NavMeshInstBlock
 {
     public int FloorIndex { get; set; }
 
+    public int InstanceID { get; set; }
+
+    /// <summary>Rotation about the height axis, in radians.</summary>
+    public float Yaw { get; set; }
+
+    public NavMeshObj Object { get; set; } = new();
+
     public Vector3 Position { get; set; }
 
     public NavMeshBlockExtension? Extension { get; set; }
 
     public (Vector3 Start, Vector3 End) GetLine(NavMeshEdge edge)
-        => (Position + new Vector3(edge.Line.Start.X, 0f, edge.Line.Start.Y), Position + new Vector3(edge.Line.End.X, 0f, edge.Line.End.Y));
+        => (Position + new Vector3(edge.Line.Start.X, 0f, edge.Line.Start.Z), Position + new Vector3(edge.Line.End.X, 0f, edge.Line.End.Z));
 }
 
 /// <summary>The mesh of a dungeon region: its placed blocks and their voxel grid.</summary>

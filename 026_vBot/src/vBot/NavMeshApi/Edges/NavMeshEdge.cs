@@ -22,4 +22,12 @@ public class NavMeshEdge
     public NavMeshCell? Source { get; set; }
 
     public NavMeshCell? Destination { get; set; }
+
+    public NavMeshEdgeFlag Flag { get; set; }
+
+    public NavMeshEventZone? EventZone { get; set; }
+
+    public static explicit operator LineF(NavMeshEdge edge) => edge.Line;
+
+    public override string ToString() => $"NavMeshEdge: {Index}";
 }

@@ -41,38 +41,84 @@ public struct RectangleF
         MoveTowardsCenter(ref position);
         return position;
     }
+
+    public Vector2 TopLeft => new(X, Y);
+
+    public Vector2 TopRight => new(Right, Y);
+
+    public Vector2 BottomRight => new(Right, Bottom);
+
+    public Vector2 BottomLeft => new(X, Bottom);
 }
 
-/// <summary>A segment on the ground plane.</summary>
+/// <summary>A segment with world ends (X and Z across, Y the height); a ground-plane segment has Y 0.</summary>
 public struct LineF
 {
-    public LineF(Vector2 start, Vector2 end)
+    public LineF(Vector3 start, Vector3 end)
     {
         Start = start;
         End = end;
     }
 
-    public Vector2 Start { get; set; }
+    public LineF(Vector2 start, Vector2 end)
+        : this(new Vector3(start.X, 0f, start.Y), new Vector3(end.X, 0f, end.Y))
+    {
+    }
 
-    public Vector2 End { get; set; }
+    public Vector3 Start { get; set; }
+
+    public Vector3 End { get; set; }
 
     /// <summary>Where this segment crosses another, if it does.</summary>
     public bool Intersects(LineF other, out Vector2 point)
     {
         point = default;
-        var r = End - Start;
-        var s = other.End - other.Start;
+        var start = new Vector2(Start.X, Start.Z);
+        var r = new Vector2(End.X, End.Z) - start;
+        var otherStart = new Vector2(other.Start.X, other.Start.Z);
+        var s = new Vector2(other.End.X, other.End.Z) - otherStart;
         var denom = r.X * s.Y - r.Y * s.X;
         if (Math.Abs(denom) < 1e-6f)
             return false;
 
-        var qp = other.Start - Start;
+        var qp = otherStart - start;
         var t = (qp.X * s.Y - qp.Y * s.X) / denom;
         var u = (qp.X * r.Y - qp.Y * r.X) / denom;
         if (t < 0f || t > 1f || u < 0f || u > 1f)
             return false;
 
-        point = Start + r * t;
+        point = start + r * t;
         return true;
     }
+}
+
+/// <summary>A circle on the screen plane: Center X and Y, and its radius.</summary>
+public struct CircleF
+{
+    public CircleF(Vector2 center, float radius)
+    {
+        Center = center;
+        Radius = radius;
+    }
+
+    public Vector2 Center { get; set; }
+
+    public float Radius { get; set; }
+}
+
+/// <summary>A triangle with world corners (X and Z across, Y the height).</summary>
+public struct TriangleF
+{
+    public TriangleF(Vector3 a, Vector3 b, Vector3 c)
+    {
+        A = a;
+        B = b;
+        C = c;
+    }
+
+    public Vector3 A { get; set; }
+
+    public Vector3 B { get; set; }
+
+    public Vector3 C { get; set; }
 }

@@ -1,4 +1,5 @@
 using vBot.NavMeshApi.Cells;
+using vBot.NavMeshApi.Edges;
 
 namespace vBot.NavMeshApi.Object;
 
@@ -6,6 +7,15 @@ namespace vBot.NavMeshApi.Object;
 public class NavMeshObj
 {
     public List<NavMeshCell> Nodes { get; } = [];
+
+    public List<NavMeshCell> Cells => Nodes;
+
+    public List<NavMeshEdge> Edges { get; } = [];
+
+    public List<NavMeshEdge> InternalEdges { get; } = [];
+
+    /// <summary>The names of the object's event zones, by a zone's NameIndex.</summary>
+    public List<string> EventZoneNames { get; } = [];
 }
 
 /// <summary>One square of an object's grid, listing the object cells that overlap it.</summary>

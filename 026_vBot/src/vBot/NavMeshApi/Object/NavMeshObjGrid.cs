@@ -110,9 +110,9 @@ public class NavMeshObjGrid
     public void Raytrace(LineF line, Action<NavMeshObjGridTile> callback)
     {
         // Both ends are converted to tile units so the walk below steps one cell per unit.
-        var src = (line.Start - Origin) / NavMeshObjGridTile.Size;
+        var src = (new Vector2(line.Start.X, line.Start.Z) - Origin) / NavMeshObjGridTile.Size;
 
-        var end = (line.End - Origin) / NavMeshObjGridTile.Size;
+        var end = (new Vector2(line.End.X, line.End.Z) - Origin) / NavMeshObjGridTile.Size;
 
         RaytraceCellsBetween(src, end, (x, y) =>
         {

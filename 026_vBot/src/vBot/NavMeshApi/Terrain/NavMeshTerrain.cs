@@ -2,12 +2,21 @@ using System.Numerics;
 using vBot.NavMeshApi.Cells;
 using vBot.NavMeshApi.Edges;
 using vBot.NavMeshApi.Mathematics;
+using vBot.NavMeshApi.Object;
 
 namespace vBot.NavMeshApi.Terrain;
 
 /// <summary>An object placed on the terrain.</summary>
 public class NavMeshInstObj
 {
+    public int InstanceID { get; set; }
+
+    public Vector3 Position { get; set; }
+
+    /// <summary>Rotation about the height axis, in radians.</summary>
+    public float Yaw { get; set; }
+
+    public NavMeshObj Object { get; set; } = new();
 }
 
 /// <summary>
@@ -35,6 +44,13 @@ public sealed class NavMeshTerrain : NavMesh
     public List<NavMeshCellQuad> Cells { get; } = [];
 
     public List<NavMeshEdge> Edges { get; } = [];
+
+    public IEnumerable<NavMeshCellQuad> Quads => Cells;
+
+    /// <summary>Edges inside an object-free cell; the NVM1 file holds none, all its edges are in Edges.</summary>
+    public List<NavMeshEdge> InternalEdges { get; } = [];
+
+    public List<NavMeshInstObj> Objects { get; } = [];
 
     public override NavMeshCell GetNavMeshCell(int index) => index >= 0 && index < Cells.Count ? Cells[index] : null;
 

@@ -1,0 +1,85 @@
+using System.Drawing;
+using System.Linq;
+using System.Numerics;
+using vBot.Core;
+using vBot.Core.Objects;
+using vBot.NavMeshApi;
+using vBot.NavMeshApi.Cells;
+using vBot.NavMeshApi.Dungeon;
+using vBot.NavMeshApi.Edges;
+using vBot.NavMeshApi.Mathematics;
+using vBot.NavMeshApi.Object;
+using vBot.NavMeshApi.Terrain;
+using RectangleF = vBot.NavMeshApi.Mathematics.RectangleF;
+
+namespace Map.Renderer;
+
+/// <summary>What the navmesh view draws with: pens and colours, cell outlines, positions between region frames.</summary>
+internal static class Helper
+{
+    public static Pen GetEdgeColor(NavMeshEdgeFlag flag) => flag.GetEdgePen();
+
+    public static Color GetObjectColor(int id) => id.ToColor();
+
+    /// <summary>The offset, given in region other, as an offset in region focus.</summary>
+    public static Vector3 PositionFromTransform(Vector3 offset, RID? focus, RID? other)
+        => focus == null || other == null ? offset : offset + other.Origin - focus.Origin;
+
+    /// <summary>The dungeon block nearest the transform's offset, or null outside a loaded dungeon.</summary>
+    public static object? BlockFromTransform(NavMeshTransform transform)
+        => transform.Region != null && NavMeshManager.TryGet(transform.Region.Id, out var mesh) && mesh is NavMeshDungeon dungeon
+            ? dungeon.Blocks.OrderBy(b => Vector3.DistanceSquared(b.Position, transform.Offset)).FirstOrDefault()
+            : null;
+
+    /// <summary>The corners of a rectangular cell (X and Z); no corners for other cells.</summary>
+    public static PointF[] GetBoundsFromCell(NavMeshCell cell)
+    {
+        if (cell is not NavMeshCellQuad quad)
+            return [];
+
+        var r = quad.RectangleF;
+        return [r.TopLeft.ToPoint(), r.TopRight.ToPoint(), r.BottomRight.ToPoint(), r.BottomLeft.ToPoint()];
+    }
+}
+
+/// <summary>Screen points and midpoints of the navmesh shapes (world X and Z become screen x and y).</summary>
+internal static class RenderPointExtensions
+{
+    public static PointF ToPoint(this Vector3 value) => new(value.X, value.Z);
+
+    public static PointF ToPoint(this Vector2 value) => new(value.X, value.Y);
+
+    public static PointF ToPoint(this PointF value) => value;
+
+    public static Vector3 BetweenPoints(this LineF line) => (line.Start + line.End) / 2f;
+
+    public static Vector2 BetweenPoints(this RectangleF rect) => (rect.TopLeft + rect.BottomRight) / 2f;
+
+    public static PointF BetweenPoints(this PointF[] points)
+        => points.Length == 0 ? PointF.Empty : new PointF(points.Average(p => p.X), points.Average(p => p.Y));
+}
+
+internal static class Holder407 { internal static Position fqc() => Game.Player?.Position ?? default; }
+internal static class Holder392 { internal static NavMeshTransform foy(Position p) => vBot.Map.RoutePlanning.Holder243.fdl(new RID(p.Region.Id), new Vector3(vBot.Map.RoutePlanning.ka.czt(ref p), vBot.Map.RoutePlanning.mi.dej(ref p), vBot.Map.RoutePlanning.kc.czx(ref p))); }
+internal static class Holder396 { internal static float fpg(Vector3 a, Vector3 b, bool squared) => squared ? Vector3.DistanceSquared(a, b) : Vector3.Distance(a, b); }
+internal static class Holder417 { internal static bool fqw(RID? region, out NavMeshDungeon dungeon) => (dungeon = region != null && NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshDungeon : null) != null; }
+internal static class Holder419 { internal static bool fra(RID region, out NavMeshTerrain terrain) => (terrain = NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshTerrain : null) != null; }
+internal static class Holder423 { internal static NavMeshEdgeFlag fri(NavMeshEdge edge) => edge.Flag; }
+internal static class Holder437 { internal static float fsk(NavMeshInstBlock block) => block.Yaw; internal static float fsk(NavMeshInstObj inst) => inst.Yaw; }
+internal static class Holder441 { internal static int fss(NavMeshInstBlock block) => block.InstanceID; }
+internal static class Holder442 { internal static NavMeshObj fsu(NavMeshInstBlock block) => block.Object; internal static NavMeshObj fsu(NavMeshInstObj inst) => inst.Object; }
+internal static class Holder444 { internal static IEnumerable<(Vector3 Start, Vector3 End)> fsy(NavMeshInstBlock block) => block.Extension == null ? [] : block.Extension.BinaryEdges.Concat(block.Extension.UnaryEdges).Where(e => e.Collide).Select(block.GetLine); }
+internal static class Holder447 { internal static LineF fte((Vector3 Start, Vector3 End) line) => new(line.Start, line.End); }
+internal static class Holder448 { internal static void ftg(Graphics graphics, Pen pen, LineF line) => graphics.DrawLine(pen, line); }
+internal static class Holder482 { internal static NavMeshEventZone? fvw(NavMeshCell cell) => cell.EventZone; }
+internal static class Holder493 { internal static NavMeshEventZone? fws(NavMeshEdge edge) => edge.EventZone; }
+internal static class Holder486 { internal static List<string> fwe(NavMeshObj obj) => obj.EventZoneNames; }
+internal static class Holder487 { internal static int fwg(ref NavMeshEventZone zone) => zone.NameIndex; }
+internal static class Holder378 { internal static void fnv(NavMeshTransform transform) => transform.Normalize(); }
+internal static class Holder350 { internal static bool flr(NavMeshTransform transform) => transform.Resolve(); }
+internal static class Holder354 { internal static NavMeshTransform flz(NavMeshTransform transform) => transform.Clone(); }
+internal static class Holder393 { internal static bool fpa(NavMeshTransform src, NavMeshTransform dst, NavMeshRaycastType type, out NavMeshRaycastHit? hit) => NavMeshManager.Raycast(src, dst, type, out hit); }
+internal static class Holder227 { internal static Vector3 fcf(NavMeshTransform transform) => vBot.Map.RoutePlanning.Holder227.fcf(transform); }
+internal static class Holder229 { internal static bool fcj(ref RID? region) => region!.IsDungeon; }
+internal static class Holder230 { internal static ushort fcl(RID? region) => region?.Id ?? 0; }
+internal static class Log { internal static void Error(string message) => vBot.Core.Log.Error(message); }
