@@ -61,6 +61,7 @@ public class TradeStallTests
         session.Connect(proxy.Port);
         Assert.True(session.InWorld.Wait(10000), session.Refusal);
         Assert.True(UiPump.Until(() => Game.Player?.Inventory.GetItemBySlot(14) != null && SpawnManager.Any<SpawnedNpc>(n => n.CodeName == Vendor)));
+        PlayerConfig.Load("alice_2"); // as the main window does on the character's load
         return (proxy, servers);
     }
 
