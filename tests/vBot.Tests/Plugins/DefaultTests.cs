@@ -233,7 +233,7 @@ public class DefaultTests : IDisposable
         }
     }
 
-    class BotLoopBotbase : IBotbase
+    internal class BotLoopBotbase : IBotbase
     {
         public string Name => "loop";
         public string DisplayName => Name;

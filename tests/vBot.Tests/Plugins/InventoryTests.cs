@@ -147,7 +147,7 @@ public class InventoryTests : IDisposable
         PlayerConfig.SetArray("vBot.Inventory.ResupplyItems", new[] { "ITEM_ETC_HP_POTION_01" });
 
         Kernel.Bot.Running = false;
-        Kernel.Bot.SetBotbase(new LoopBotbase());
+        Kernel.Bot.SetBotbase(new DefaultTests.BotLoopBotbase());
         Kernel.Bot.Start();
         try
         {
@@ -159,21 +159,6 @@ public class InventoryTests : IDisposable
         {
             Kernel.Bot.Stop();
         }
-    }
-
-    class LoopBotbase : vBot.Core.Plugins.IBotbase
-    {
-        public string Name => "loop";
-        public string DisplayName => Name;
-        public string TabText => Name;
-        public Control View => null;
-        public void Start() { }
-        public void Stop() { }
-        public void Register() { }
-        public void Translate() { }
-        public void Worker() { }
-        public void Update() { }
-        public void Dispose() { }
     }
 
     [Fact]

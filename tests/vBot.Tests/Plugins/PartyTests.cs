@@ -55,13 +55,7 @@ public class PartyTests : IDisposable
             server.Stop();
     }
 
-    static bool Within(Func<bool> condition, int ms = 3000)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(ms);
-        while (!condition() && DateTime.UtcNow < until)
-            Thread.Sleep(20);
-        return condition();
-    }
+    static bool Within(Func<bool> condition, int ms = 3000) => InventoryTests.Within(ms, condition);
 
     Packet Sent(ushort opcode)
     {

@@ -46,13 +46,7 @@ public class WorldTests : IDisposable
             server.Stop();
     }
 
-    static bool Within(Func<bool> condition, int ms = 3000)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(ms);
-        while (!condition() && DateTime.UtcNow < until)
-            Thread.Sleep(20);
-        return condition();
-    }
+    static bool Within(Func<bool> condition, int ms = 3000) => vBot.Tests.Plugins.InventoryTests.Within(ms, condition);
 
     bool Fired(string name)
     {
