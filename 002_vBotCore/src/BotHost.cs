@@ -35,7 +35,7 @@ namespace vBot.Core
         public static void Flush(object target) { }
     }
 
-    public static class GameData
+    public static partial class GameData
     {
         public static Player GetCurrentPlayer() => Game.Player;
 

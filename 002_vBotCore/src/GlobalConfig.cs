@@ -299,6 +299,9 @@ namespace vBot.Core
             Set(key, encryptedValue);
         }
 
+        /// <summary>The folder the program writes its own files under (its base folder).</summary>
+        public static string GetFilesDirectory() => Kernel.BasePath;
+
         public static string GetSecure(string key, string defaultValue = "")
         {
             string encryptedValue = Get<string>(key, defaultValue);

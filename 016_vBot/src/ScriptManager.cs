@@ -93,13 +93,13 @@ namespace vBot
         }
     }
 
-    /// <summary>The script commands of the core and of the shipped botbases, one instance of each.</summary>
+    /// <summary>The script commands of the core and of the shipped botbases and plug-ins, one instance of each.</summary>
     internal static class ScriptCommandRegistry
     {
         private static List<IScriptCommand> commands;
 
         public static IEnumerable<IScriptCommand> GetCommands() => commands ??= typeof(IScriptCommand).Assembly.GetTypes()
-            .Concat(vBot.Core.Plugins.PluginManager.Instance.Botbases.Values.Select(b => b.GetType().Assembly).Distinct().SelectMany(a => a.GetTypes()))
+            .Concat(vBot.Core.Plugins.PluginManager.Instance.Botbases.Values.Select(b => b.GetType().Assembly).Concat(vBot.Core.Plugins.PluginManager.Instance.Plugins.Values.Select(p => p.GetType().Assembly)).Distinct().SelectMany(a => a.GetTypes()))
             .Where(t => !t.IsAbstract && !t.IsInterface && typeof(IScriptCommand).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
             .Select(t => (IScriptCommand)Activator.CreateInstance(t, true))
             .ToList();

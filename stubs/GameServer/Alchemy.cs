@@ -10,7 +10,8 @@
 // unless a powder was named (the plus stays). A magic or attribute stone takes on equipment.
 // Manufacture takes one piece of each of 2 or more materials and makes a sword (+0) in the first
 // free slot. Dismantle destroys the piece of equipment. The plus is kept by slot (an item move does
-// not carry it).
+// not carry it). A level-1 character comes with five tablets (the sample's recipe: a herb makes a
+// sword) in its last bag slot.
 using vBot.Core;
 using vBot.Core.Network;
 
@@ -20,6 +21,7 @@ public static partial class Program
 {
     private static readonly ushort Dismantle = (ushort)ConstantProvider.ned(355), ElixirFuse = (ushort)ConstantProvider.ned(357),
         Manufacture = (ushort)ConstantProvider.ned(361), StoneFuse = (ushort)ConstantProvider.ned(364);
+    private const uint Tablet = 6000;
 
     private static bool IsAlchemy(ushort opcode) => opcode == Dismantle || opcode == ElixirFuse || opcode == Manufacture || opcode == StoneFuse;
 

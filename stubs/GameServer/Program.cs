@@ -158,6 +158,8 @@ public static partial class Program
                     SpawnWorld();
                     SendQuestLog();
                     break;
+                case Opcodes.ItemUse or Opcodes.ItemMove when _uniqueId != 0 && Transport(packet):
+                    break;
                 case Opcodes.ItemMove when _uniqueId != 0 && ShopMove(packet):
                     break;
                 case Opcodes.NpcTalk when _uniqueId != 0 && packet.GetBytes() is { Length: 5 } talk && talk[4] == 2:

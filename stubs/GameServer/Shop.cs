@@ -5,9 +5,10 @@
 // Talk 0x7046 [npc, option 1 store | 3 storage] -> 0xB046 [1, option] (a storage talk also sends the
 // storage); 0x703C [npc, 0] opens the storage: 0x3047 [u64 gold], 0x3049 [capacity, count, items];
 // 0x704B [npc] ends the talk -> 0xB04B [1]. Moves 0x7034 other than type 0 -> 0xB034:
-// buy [8, tab, slot, u16 amount, npc] -> [1, 8, count, the new items] in free bag slots, MaxStack a slot,
-// for the price times the amount; sell [9, slot, u16 amount, npc] -> [1, 9, slot, u16 left] for half
-// the price a piece; storage: move/stack [1, from, to, u16 amount, npc] -> [1, 1, from, to, u16 amount],
+// buy [8, tab, slot, u16 amount, npc] -> [1, 8, count, the changed bag slots with their new amounts]
+// (the bag's stacks of the item topped up to MaxStack first, then free slots) for the price times the
+// amount; sell [9, slot, u16 amount, npc] -> [1, 9, slot, u16 left] for half the price a piece;
+// storage: move/stack [1, from, to, u16 amount, npc] -> [1, 1, from, to, u16 amount],
 // deposit [2, inventory slot, storage slot, npc] and withdraw [3, storage slot, inventory slot, npc] ->
 // [1, type, from, to]; gold withdraw [11, u64] and deposit [12, u64] -> [1, type, u64]. Gold changes
 // also go out as Opcodes.Gold. A refused request gets [2, u16 error]: 1 no such talk, good or item,
@@ -171,17 +172,19 @@ public static partial class Program
             if (Gold < price * amount)
                 return 2;
             var perSlot = Math.Max((ushort)1, item.MaxStack);
-            var free = Enumerable.Range(13, BagEnd - 13).Select(s => (byte)s).Where(s => !_items.ContainsKey(s)).ToList();
-            var stacks = (amount + perSlot - 1) / perSlot;
-            if (free.Count < stacks)
+            var slots = Enumerable.Range(13, BagEnd - 13).Select(s => (byte)s).Where(s => _items.TryGetValue(s, out var had) && had.Id == item.ID && had.Amount < perSlot)
+                .Concat(Enumerable.Range(13, BagEnd - 13).Select(s => (byte)s).Where(s => !_items.ContainsKey(s))).ToList();
+            if (slots.Sum(s => perSlot - (_items.TryGetValue(s, out var had) ? had.Amount : 0)) < amount)
                 return 3;
 
             var bought = new List<(byte Slot, (uint, ushort) Item)>();
-            for (int i = 0, left = amount; i < stacks; i++, left -= perSlot)
+            for (int i = 0, left = amount; left > 0; i++)
             {
-                var entry = (item.ID, (ushort)Math.Min(left, perSlot));
-                _items[free[i]] = entry;
-                bought.Add((free[i], entry));
+                var had = _items.TryGetValue(slots[i], out var stack) ? stack.Amount : 0;
+                var entry = (item.ID, (ushort)Math.Min(perSlot, had + left));
+                left -= entry.Item2 - had;
+                _items[slots[i]] = entry;
+                bought.Add((slots[i], entry));
             }
             Reply(Opcodes.ItemMoveResponse, p =>
             {

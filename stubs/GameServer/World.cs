@@ -1,5 +1,6 @@
 // Stand-in world, part of the game server stand-in (Program.cs): the selected character comes with
-// gold, skill points, experience, an inventory (HP herbs in two stacks, a sword), a mastery and two
+// gold, skill points, experience, an inventory (HP herbs in two stacks, a sword; at level 1 also
+// alchemy tablets, see Alchemy.cs), a mastery and two
 // skills of the sample client (data/SampleClient). Once the client has loaded the world the agent
 // spawns around the character three monsters (the first walks toward it), an NPC, another player and
 // an HP herb on the ground.
@@ -40,6 +41,10 @@ public static partial class Program
             _items[6] = (Sword, 1);
             _items[13] = (HpHerb, 30);
             _items[14] = (HpHerb, 20);
+            if (level == 1)
+                _items[43] = (TransportTicket, 1); // see Transport.cs
+            if (level == 1)
+                _items[44] = (Tablet, 5);
             _health -= 50;
 
             p.WriteULong(1000UL * level);

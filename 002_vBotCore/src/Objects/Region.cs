@@ -27,6 +27,9 @@ public struct Region
     /// <summary>The dungeon's number (the id without the dungeon bit); 0 outside dungeons.</summary>
     public int CaveId => IsDungeon ? Id & 0x7FFF : 0;
 
+    /// <summary>Whether the region's navmesh is loaded.</summary>
+    public bool IsNavMeshRegion => vBot.NavMeshApi.NavMeshManager.TryGet(Id, out _);
+
     public Region(ushort id)
     {
         Id = id;

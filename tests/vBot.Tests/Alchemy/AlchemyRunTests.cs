@@ -37,7 +37,7 @@ public class AlchemyRunTests : IDisposable
     {
         ReferenceManager.Load(SampleData.ClientPath);
         new AlchemyPlugin(); // handles the alchemy answers
-        QueueProcessor.StepDelay = 100;
+        QueueProcessor.StepDelay = 0; // each step waits for the server's answer
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         _servers = Stubs.GameServer.Program.Start(gateway, agent);
         _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
@@ -55,6 +55,8 @@ public class AlchemyRunTests : IDisposable
         PacketEvents.Unsubscribe("ServerPacket", _onServerPacket);
         AlchemyVm.StopProcessing();
         Ex.Stop();
+        Ex.AutoSell = Ex.AutoMode = false;
+        global::vBot.Alchemy.Components.AlchemyAutomation.ClearCache();
         CraftQueue.Instance.Reset();
         BotSession.Current.Reset(null);
         AlchemyManager.Stop();
@@ -112,17 +114,21 @@ public class AlchemyRunTests : IDisposable
     }
 
     [Fact]
-    public void Dismantle_run_sends_a_request_for_each_listed_item()
+    public void Dismantle_run_sends_a_request_for_a_listed_item()
     {
-        Ex.AddDismantleItem(new byte[] { 6 });
+        // Worn items are not dismantled: the sword goes to the bag first.
+        Assert.True(Game.Player.Inventory.MoveItem(6, 20, 1));
+        Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemAt(20) != null, 5000));
+        PlayerConfig.Load("alice_2"); // the run's settings are the character's
+        Ex.AutoSell = Ex.AutoMode = true; // the run is on, for the listed slots only
+        Ex.AddDismantleItem(new byte[] { 20 });
         Assert.Equal(1, Ex.CalculateDismantleBottles());
 
         Ex.StartDismantle();
 
-        // Dismantle (type 1) destroyed (2) the sword in slot 6; none is left, so the run ends.
-        Assert.Equal("1,2,1,2,6", Next());
-        Assert.True(SpinWait.SpinUntil(() => !Ex.IsRunning, 5000));
-        Assert.Null(Game.Player.Inventory.GetItemAt(6));
+        // Dismantle (type 1) destroyed (2) the sword in slot 20, and the list lets the slot go.
+        Assert.Equal("1,2,1,2,20", Next());
+        Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemAt(20) == null, 5000));
         Assert.Empty(Ex.GetDismantleItems());
     }
 }

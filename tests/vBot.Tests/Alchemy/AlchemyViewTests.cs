@@ -140,6 +140,20 @@ public class AlchemyViewTests : IDisposable
         Assert.Equal(byte.MaxValue, QueueProcessor.PowderSlot(options, new InventoryItem { OptLevel = 4 }));
     }
 
+    /// <summary>With the dismantle page's level limit on, an item that needs a higher level is kept.</summary>
+    [Fact]
+    public void Dismantle_level_limit_keeps_items_needing_a_higher_level()
+    {
+        PlayerConfig.Load("alice_2");
+        var sword = new InventoryItem { Slot = 20, ItemId = 3633, Amount = 1 }; // needs level 5
+        Ex.AutoRepeat = true;
+        Ex.MaximumValue = 4;
+        Assert.False(global::vBot.Alchemy.Components.AlchemyAutomation.MeetsLevelRequirement(sword));
+        Ex.MaximumValue = 5;
+        Assert.True(global::vBot.Alchemy.Components.AlchemyAutomation.MeetsLevelRequirement(sword));
+        Ex.AutoRepeat = false;
+    }
+
     /// <summary>The multi-add window's limits: text that is not a byte gives no bound (0).</summary>
     [Theory]
     [InlineData("255", 255)]

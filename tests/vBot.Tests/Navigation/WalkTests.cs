@@ -58,6 +58,25 @@ public class WalkTests : IDisposable
         Assert.InRange(Game.Player.Position.DistanceTo(here), 0, 1);
     }
 
+    /// <summary>A gate run goes on to the destination only once the walk crossed into another region (25000 into 25001); a gate tile that crosses nothing fails.</summary>
+    [Fact]
+    public async Task RunToSingleGate_WalksOnOnlyAfterCrossingIntoTheNextRegion()
+    {
+        var session = new Session("gina", "anig", "gina_1");
+        session.Connect(_proxy.Port);
+        Assert.True(session.InWorld.Wait(10000), session.Refusal);
+        using var cts = new CancellationTokenSource(60000);
+        var walker = new NavMeshAutowalker();
+        var destination = new Position(6528f + 20f, 1070f);
+
+        Assert.False((await walker.RunToSingleGateAsync(Game.Player.Position, cts.Token, destination)).IsSuccess);
+
+        var result = await walker.RunToSingleGateAsync(new Position(6528f + 4f, 1070f), cts.Token, destination);
+        Assert.True(result.IsSuccess, result.FailureReason);
+        Assert.Equal(25001, Game.Player.Position.Region.Id);
+        Assert.InRange(Game.Player.Position.DistanceTo(destination), 0, 2);
+    }
+
     /// <summary>The gate NPC (teleport 1's object) stands west of the character; teleport 1 leads to 2 in region 25001.</summary>
     [Fact]
     public async Task TeleportHop_WalksToTheNpc_SelectsIt_AndEndsInTheTargetRegion()

@@ -1,14 +1,11 @@
 using System.Net.Sockets;
-using System.Numerics;
 using vBot.Core;
 using vBot.Core.Client;
-using vBot.Core.Navigation;
 using vBot.Core.Network;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
 using vBot.Map;
 using vBot.Map.Views;
-using vBot.NavMeshApi.NavGraph;
 using vBot.Tests.Network;
 using Session = vBot.Stubs.GameClient.Program.Session;
 using Xunit;
@@ -35,6 +32,18 @@ public class MapShopTests : IDisposable
         _proxy.Stop();
         foreach (var server in _servers)
             server.Stop();
+    }
+
+    /// <summary>
+    /// Mono's Windows Forms context posts every continuation to one control, made on the first thread that
+    /// made a control; in a full run that is another test's thread, so the dialogs' awaits never resumed here.
+    /// This one posts to a control of the test's thread, which UiPump runs.
+    /// </summary>
+    sealed class ThisThread : SynchronizationContext
+    {
+        readonly Control _control = new();
+        public ThisThread() => _control.CreateControl();
+        public override void Post(SendOrPostCallback d, object state) => _control.BeginInvoke(d, state);
     }
 
     /// <summary>alice_2 in the world (2000 gold, herbs 30 in slot 13 and 20 in 14); the merchant.</summary>
@@ -64,21 +73,25 @@ public class MapShopTests : IDisposable
         var npc = Enter();
         var inventory = Game.Player.Inventory;
         using var dialog = new ShopDialog(npc);
+        SynchronizationContext.SetSynchronizationContext(new ThisThread());
         dialog.Show();
         var grids = dialog.Controls.OfType<DataGridView>().ToArray();
         var sellAmount = dialog.Controls.OfType<NumericUpDown>().ElementAt(1);
 
+        // 51 herbs (MaxStack 50): 20 and 30 top up the stacks of 30 and 20, 1 goes onto a free slot.
+        dialog.Controls.OfType<NumericUpDown>().First().Value = 51;
         Click(dialog, grids[0], null, "Buy");
-        Assert.True(UiPump.Until(() => inventory.GetItemBySlot(15)?.Amount == 1 && Game.Player.Gold == 1996));
+        Assert.True(UiPump.Until(() => inventory.GetItemBySlot(14)?.Amount == 50 && inventory.GetItemBySlot(15)?.Amount == 1 && Game.Player.Gold == 1796));
+        Assert.Equal(50, inventory.GetItemBySlot(13).Amount);
 
-        sellAmount.Value = 30;
+        sellAmount.Value = 50;
         Click(dialog, grids[1], 13, "Sell");
-        Assert.True(UiPump.Until(() => inventory.GetItemBySlot(13) == null && Game.Player.Gold == 2056));
+        Assert.True(UiPump.Until(() => inventory.GetItemBySlot(13) == null && Game.Player.Gold == 1896));
 
         sellAmount.Value = 5;
         Click(dialog, grids[1], 14, "Sell");
-        Assert.True(UiPump.Until(() => Game.Player.Gold == 2066));
-        Assert.Equal(15, inventory.GetItemBySlot(14).Amount);
+        Assert.True(UiPump.Until(() => Game.Player.Gold == 1906));
+        Assert.Equal(45, inventory.GetItemBySlot(14).Amount);
         Assert.Null(inventory.GetItemBySlot(13));
     }
 
@@ -95,6 +108,7 @@ public class MapShopTests : IDisposable
         var npc = Enter();
         var player = Game.Player;
         var dialog = new StorageDialog(npc);
+        SynchronizationContext.SetSynchronizationContext(new ThisThread());
         dialog.Show();
         Assert.True(UiPump.Until(() => dialog.Controls.OfType<Label>().Any(l => l.Text == "Storage opened"), 20000), dialog.Controls.OfType<Label>().Last().Text);
         Assert.InRange(player.Position.DistanceTo(npc.Position), 0, 5);
@@ -118,27 +132,15 @@ public class MapShopTests : IDisposable
         Assert.False(Game.IsInteracting);
     }
 
-    /// <summary>A direct route planned in the minimap (on a two-node graph 24 units long) is walked by the stand-in.</summary>
+    /// <summary>A direct route planned in the minimap on the sample graph (to its road in 25001) is walked by the stand-in.</summary>
     [Fact]
     public void Minimap_PlansARoute_AndWalkingItMovesThePlayer()
     {
         Enter();
-        var from = Game.Player.Position;
-        var to = new Position(from.Region, from.XOffset, from.YOffset - 240, 0);
-        Vector3 At(Position p) => new(p.Region.X * 1920f + p.XOffset, 0f, p.Region.Y * 1920f + p.YOffset);
-        var previous = NavGraphAStarPathfinder.DefaultGraph;
-        NavGraphAStarPathfinder.DefaultGraph = new NavGraphCompact(1, new[] { At(from), At(to) }, new[] { from.Region.Id, to.Region.Id },
-            new int[2], new[] { 0, 1, 2 }, new[] { 1, 0 }, new[] { 240f, 240f }, new Dictionary<ushort, int[]> { [from.Region.Id] = new[] { 0, 1 } });
-        try
-        {
-            using var view = (Main)new MapPlugin().View;
-            Assert.True(view.PlanRoute($"{to.Region.Id} {to.XOffset} {to.YOffset}").Succeeded);
-            view.WalkRoute();
-            Assert.True(UiPump.Until(() => Game.Player.Position.DistanceTo(to) < 2, 10000));
-        }
-        finally
-        {
-            NavGraphAStarPathfinder.DefaultGraph = previous;
-        }
+        var to = new Position(new vBot.Core.Objects.Region(25001), 900, 1100, 0);
+        using var view = (Main)new MapPlugin().View;
+        Assert.True(view.PlanRoute("25001 900 1100").Succeeded);
+        view.WalkRoute();
+        Assert.True(UiPump.Until(() => Game.Player.Position.DistanceTo(to) < 2, 10000));
     }
 }

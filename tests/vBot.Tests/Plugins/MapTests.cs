@@ -178,10 +178,13 @@ public class MapTests : IDisposable
     }
 
     [Fact]
-    public void NavMeshRenderer_DrawsTheWallEdgeOfTheSampleRegion()
+    public void NavMeshView_OpensFromTheMap_AndDrawsTheWallEdgeOfTheSampleRegion()
     {
+        using var map = new MapPlugin().View;
+        map.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Navmesh").PerformClick();
+        using var form = Application.OpenForms.OfType<Form>().Single(f => f.Text == "Navmesh");
+        var view = form.Controls.OfType<global::Map.Renderer.NavMeshRenderer>().Single();
         // At scale 7 the view shows world X from focus - 76.8 on: the wall edge at X 1780 is 5 units in.
-        using var view = new global::Map.Renderer.NavMeshRenderer();
         view.SetFocusTransform(new vBot.NavMeshApi.NavMeshTransform(new vBot.NavMeshApi.RID(25000), new Vector3(1851.8f, 0f, 1051.8f)));
         using var bitmap = new Bitmap(view.Width, view.Height);
         view.DrawToBitmap(bitmap, new Rectangle(0, 0, view.Width, view.Height));

@@ -2,7 +2,6 @@ using System.Net.Sockets;
 using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Network;
-using vBot.Core.Objects.Cos;
 using vBot.Core.Objects.Spawn;
 using vBot.Stall.Services;
 using vBot.Tests.Network;
@@ -48,8 +47,8 @@ public class TradeStallTests
 
     static void Click(object owner, string handler) => owner.GetType().GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(owner, new object[] { null, EventArgs.Empty });
 
-    /// <summary>alice_2 (2000 gold, herbs in slots 13 and 14) in the stand-in's world through the proxy; stop it with Leave.</summary>
-    static (Proxy, TcpListener[]) EnterWorld()
+    /// <summary>alice_2 (2000 gold, herbs in slots 13 and 14) or another character in the stand-in's world through the proxy; stop it with Leave.</summary>
+    static (Proxy, TcpListener[]) EnterWorld(string character = "alice_2")
     {
         ReferenceManager.Load(SampleData.ClientPath);
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
@@ -57,11 +56,11 @@ public class TradeStallTests
         var proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
         proxy.Start();
         StallService.Initialize();
-        var session = new Session("alice", "ecila", "alice_2");
+        var session = new Session("alice", "ecila", character);
         session.Connect(proxy.Port);
         Assert.True(session.InWorld.Wait(10000), session.Refusal);
         Assert.True(UiPump.Until(() => Game.Player?.Inventory.GetItemBySlot(14) != null && SpawnManager.Any<SpawnedNpc>(n => n.CodeName == Vendor)));
-        PlayerConfig.Load("alice_2"); // as the main window does on the character's load
+        PlayerConfig.Load(character); // as the main window does on the character's load
         return (proxy, servers);
     }
 
@@ -75,37 +74,37 @@ public class TradeStallTests
     const string Vendor = "NPC_CH_POTION", Herbs = "PACKAGE_ITEM_ETC_HP_POTION_01";
 
     [Fact]
-    public void TradeRunBuysFromTheVendorInStackSizedBatchesUntilGoldRunsOut()
+    public void TradeRunSummonsTheTransportBuysInStackSizedBatchesUntilGoldRunsOutWalksTheRouteAndSells()
     {
-        var world = EnterWorld();
+        var world = EnterWorld("alice_1"); // 1000 gold and the transport ticket
         try
         {
-            Game.Player.JobTransport = new JobTransport();
-            Game.Player.JobTransport.Inventory.Capacity = 20;
-            Assert.False(ShopTradeScripts.BuyFromNpc("nobody"));
-            Assert.True(ShopTradeScripts.BuyFromNpc(Vendor));
+            var start = Game.Player.Position;
+            PlayerSettings.Waypoints = new() { new Waypoint { Map = "town", Destination = $"{start.X + 20} {start.Y}" }, new Waypoint { Map = "town", Destination = $"{start.X} {start.Y}" } };
+            Assert.False(new TradeRunCommand().Execute(new[] { "nobody", Vendor }));
+            Assert.NotNull(Game.Player.JobTransport);
 
-            // 120 herbs (MaxStack 50, 4 gold each): requests of 50, 50 and 20.
+            // Herbs (MaxStack 50, 4 gold each) until the gold is gone, there and back, sold at half the price.
+            Assert.True(new TradeRunCommand().Execute(new[] { Vendor, Vendor }));
+            Assert.True(UiPump.Until(() => Game.Player.Gold == 500 && !Game.Player.JobTransport.Inventory.Any()));
+            Assert.True(Game.Player.Position.DistanceTo(start) < 2);
+
+            // 120 herbs: requests of 50, 50 and 20.
+            Assert.True(ShopTradeScripts.BuyFromNpc(Vendor));
             var bought = ShopTradeScripts.PurchaseItems(120, Herbs);
             Assert.Equal(120, bought.Count);
-            Assert.True(UiPump.Until(() => Game.Player.Gold == 2000 - 480));
+            Assert.True(UiPump.Until(() => Game.Player.Gold == 20 && Game.Player.JobTransport.Inventory.Count == 3));
             Assert.Equal("Successfully bought items.", ShopTradeScripts.BuildResultMessage(bought));
-
-            // No target amount: batches of 50 until the server refuses for lack of gold (1520 buys 7 more).
-            var broke = ShopTradeScripts.PurchaseItems(0, Herbs);
-            Assert.True(broke.IsFull);
-            Assert.Equal(350, broke.Count);
-            Assert.Equal(120UL, broke.ItemId);
 
             // With the talk closed every request is refused: it gives up after 8 of them.
             Game.EndTalk(Bot.Dialog.Npc.UniqueId);
             Assert.True(UiPump.Until(() => !Bot.Dialog.GetState(Game.Player).IsActive));
-            var refused = ShopTradeScripts.PurchaseItems(10, Herbs);
+            var refused = ShopTradeScripts.PurchaseItems(200, Herbs);
             Assert.Equal((true, 0, false), (refused.IsEquipped, refused.Count, refused.IsFull));
         }
         finally
         {
-            Game.Player.JobTransport = null;
+            PlayerSettings.Waypoints = new();
             Leave(world);
         }
     }
@@ -156,7 +155,10 @@ public class TradeStallTests
 
             // Kept on: the stall is made and opened again when the character enters the world.
             Field<CheckBox>(panel, "cb_addOneDecimal").Checked = true;
+            System.IO.File.AppendAllText("/tmp/trade23/dbg.txt", $"before {SynchronizationContext.Current?.GetType().Name} {Thread.CurrentThread.ManagedThreadId}\n");//DBG
             vBot.Core.Event.EventManager.FireEvent("OnEnterGame");
+            var okk = UiPump.Until(StallService.IsStallOpen);//DBG
+            System.IO.File.AppendAllText("/tmp/trade23/dbg.txt", $"{okk} {Field<CheckBox>(panel, "cb_addOneDecimal").Checked} '{Field<TextBox>(panel, "txtbox_title").Text}' {StallService.IsStallCreated()} {StallService.IsStallOpen()} {SynchronizationContext.Current?.GetType().Name} {PlayerConfig.CurrentFilePath}\n");//DBG
             Assert.True(UiPump.Until(StallService.IsStallOpen));
             Field<CheckBox>(panel, "cb_addOneDecimal").Checked = false;
         }

@@ -60,7 +60,7 @@ public class RefDataTests
     {
         var (refs, log) = LoadProfile(Sample);
 
-        Assert.Contains("2 items, 3 characters, 3 skills, 2 masteries, 1 shops, 1 quests, 2 teleports, 3 regions", log);
+        Assert.Contains("4 items, 4 characters, 3 skills, 2 masteries, 1 shops, 1 quests, 2 teleports, 3 regions", log);
         Assert.Same(refs, Game.ReferenceManager);
         var sword = refs.GetRefItem("item_ch_sword_01_a");
         Assert.Same(sword, refs.GetRefObjCommon(3633));
@@ -173,9 +173,9 @@ public class RefDataTests
             var (refs, log) = LoadProfile(copy);
 
             Assert.Contains("characterdata.txt is missing", log);
-            Assert.Contains("itemdata.txt: 1 line(s) not loaded, the first at line 5", log);
+            Assert.Contains("itemdata.txt: 1 line(s) not loaded, the first at line 7", log);
             Assert.Contains("DIVISIONINFO.TXT could not be read", log);
-            Assert.Contains("2 items, 0 characters, 3 skills", log);
+            Assert.Contains("4 items, 0 characters, 3 skills", log);
             Assert.Null(refs.GetRefItem("ITEM_BROKEN"));
             Assert.Equal(15779, refs.GatewayInfo.Port);
         }

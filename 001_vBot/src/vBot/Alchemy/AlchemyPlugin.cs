@@ -11,8 +11,15 @@ public class AlchemyPlugin : IPlugin
 {
     private Main view;
 
-    /// <summary>The alchemy answers are handled from the start, whether or not the window is open.</summary>
-    public AlchemyPlugin() => AlchemyAnswers.Register();
+    /// <summary>The alchemy answers (and the manufacture run's events) are handled from the start, whether or not the window is open.</summary>
+    public AlchemyPlugin()
+    {
+        AlchemyAnswers.Register();
+        Components.AlchemyManufacturer.ResetState();
+    }
+
+    /// <summary>The run's notices (AlchemySubscriber) are subscribed once, when the plug-in is first made.</summary>
+    static AlchemyPlugin() => Subscriber.AlchemySubscriber.Subscribe();
 
     public string InternalName => "Alchemy";
 

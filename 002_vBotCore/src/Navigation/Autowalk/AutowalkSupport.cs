@@ -11,8 +11,15 @@ namespace vBot.Core.Navigation.Autowalk
         Failed
     }
 
-    /// <summary>The outcome of waiting for an arrival: arrived, or why not.</summary>
-    public sealed record WaitResult(bool Success, string Reason);
+    /// <summary>The outcome of waiting for an arrival: arrived, or why not (the client's link or the character is gone).</summary>
+    public record WaitResult(bool Success, string Reason)
+    {
+        public static readonly WaitResult Arrived = new(true, "arrived");
+
+        public sealed record ClientDisconnected() : WaitResult(false, "client disconnected");
+
+        public sealed record Shutdown() : WaitResult(false, "logged out");
+    }
 
     /// <summary>The player's job, as the gate rules read it.</summary>
     public sealed record PlayerJob(JobType Type);

@@ -1,7 +1,5 @@
-using vBot.Core.Movements;
+using vBot.Core.Components;
 using vBot.Core.Objects;
-using vBot.Logging;
-using vBot.Memory;
 
 namespace vBot.Core.Navigation.Autowalk;
 
@@ -68,10 +66,10 @@ public sealed partial class NavMeshAutowalker
 
         Diag.Debug("[GateWalk] Re-engaging movement toward the gate tile.");
         GameData.GetClientState().MoveTo(gatePosition, true, false);
-        long startTick = Environment.TickCount64;
+        long startTick = (System.Diagnostics.Stopwatch.GetTimestamp() / (System.Diagnostics.Stopwatch.Frequency / 1000));
         // This loop can only end early on a region shift. Reaching the tile without crossing still
         // ends in failure after 3000 ms.
-        while (Environment.TickCount64 - startTick < reengageTimeoutMs)
+        while ((System.Diagnostics.Stopwatch.GetTimestamp() / (System.Diagnostics.Stopwatch.Frequency / 1000)) - startTick < reengageTimeoutMs)
         {
             ct.ThrowIfCancellationRequested();
             await Task.Delay(50, ct);

@@ -3,15 +3,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using vBot.Core.Bot;
 using vBot.Core.Events;
-using vBot.Core.Global;
-using vBot.Core.Handler.Game;
-using vBot.Core.Inject;
 using vBot.Core.Navigation;
-using vBot.Core.Navigation.GameClient;
 using vBot.Core.Objects;
-using vBot.Core.Structs;
 using vBot.NavMeshApi;
 using Position = vBot.Core.Objects.Position;
 
@@ -51,7 +45,7 @@ namespace vBot.Core.Navigation.Autowalk
                     // than reissued.
                     if (Formulas.PositionsEqualXY(cur, target, 7))
                     {
-                        Log($"[{_instanceId}] Already walking to [{cur.X}, {cur.Z}] for target [{target.X}, {target.Z}]");
+                        DebugLog($"[{_instanceId}] Already walking to [{cur.X}, {cur.Z}] for target [{target.X}, {target.Z}]");
                         var w = await WaitOrLogoutAsync(target, 2000, ct, arrivalTolerance);
                         if (w == WaitResult.Arrived) return MoveResult.Succeeded;
                         if (w is WaitResult.ClientDisconnected or WaitResult.Shutdown) return MoveResult.Cancelled;
@@ -64,7 +58,7 @@ namespace vBot.Core.Navigation.Autowalk
                 }
 
                 var pos = _bot.Movement.Source;
-                Log($"[{_instanceId}] AutowalkWithStep [{pos.X}, {pos.Z}] -> [{target.X}, {target.Z}] dist {pos.DistanceTo(target)}");
+                DebugLog($"[{_instanceId}] AutowalkWithStep [{pos.X}, {pos.Z}] -> [{target.X}, {target.Z}] dist {pos.DistanceTo(target)}");
 
                 var moveOk = _bot.MoveTo(target, false, true);
                 if (!moveOk)
@@ -91,11 +85,11 @@ namespace vBot.Core.Navigation.Autowalk
             int expectedRoom, Position destination, CancellationToken ct)
         {
             _bot.Workspace.Update();
-            Log("Workspace updated, waiting for stabilization");
+            DebugLog("Workspace updated, waiting for stabilization");
             await Task.Delay(1000, ct);
 
             var source = _bot.Movement.Source;
-            var roomIndex = FindJgB2RoomIndex(source);
+            var roomIndex = FindCurrentJgB2RoomId(source);
             // When the position matches no room, the caller's expected room is used.
             if (roomIndex < 0)
                 roomIndex = expectedRoom;
@@ -109,7 +103,7 @@ namespace vBot.Core.Navigation.Autowalk
                 && !Formulas.PositionsEqualXY(source, roomCenter, 40f)
                 && CalculatePath(source, roomCenter, out _, out _))
             {
-                Log($"Room JG_{roomIndex} has no path from [{source.ToShortString()}], moving to room center [{roomCenter.ToShortString()}]");
+                DebugLog($"Room JG_{roomIndex} has no path from [{source.ToShortString()}], moving to room center [{roomCenter.ToShortString()}]");
                 await AutowalkOnceAsync(roomCenter, new AutowalkOptions { ArrivalTolerance = 40f }, ct);
                 _bot.Workspace.Update();
             }
@@ -121,7 +115,7 @@ namespace vBot.Core.Navigation.Autowalk
         {
             // Values below 100 (including zero or negative) are raised to 100 ms.
             var delay = Math.Max(100, GlobalConfig.Get<int>("NavMeshStepDelayMs", 500));
-            Log($"Waiting {delay} ms before continuing");
+            DebugLog($"Waiting {delay} ms before continuing");
             await Task.Delay(delay, ct);
         }
     }

@@ -3,21 +3,8 @@ using System.Linq;
 using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
-using vBot.Core.Common;
-using vBot.Core.Debugging;
-using vBot.Core.Game.Object.Player;
-using vBot.Core.Interfaces.Debugging;
-using vBot.Core.Navigation.Autowalk.Interfaces;
-using vBot.Core.Navigation.Autowalk.Models;
-using vBot.Core.Navigation.Constants;
-using vBot.Core.Navigation.Extensions;
-using vBot.Core.Navigation.Metrics;
-using vBot.Core.Network.Trafficker.Commands;
 using vBot.Core.Objects;
-using vBot.Core.Services;
 using vBot.NavMeshApi.NavGraph;
-using vBotData.Enumerations;
-using vBotData.Enumerations.XML;
 
 namespace vBot.Core.Navigation.Autowalk
 {
@@ -195,8 +182,8 @@ namespace vBot.Core.Navigation.Autowalk
 				{
 					// The position is read again here rather than reusing sourceId, because the
 					// distance needs the full position.
-					double distanceToHunter = PositionExtensions.DistanceTo(ref Core.Instance.Movement.Source, NavMeshAutowalker.TempleMerchantHunterExit);
-					double distanceToThief = PositionExtensions.DistanceTo(ref Core.Instance.Movement.Source, NavMeshAutowalker.TempleThiefExit);
+					double distanceToHunter = Core.Instance.Movement.Source.DistanceTo(NavMeshAutowalker.TempleMerchantHunterExit);
+					double distanceToThief = Core.Instance.Movement.Source.DistanceTo(NavMeshAutowalker.TempleThiefExit);
 					// On equal distances the merchant/hunter exit is chosen.
 					Position targetGate = ((!(distanceToHunter <= distanceToThief)) ? NavMeshAutowalker.TempleThiefExit : NavMeshAutowalker.TempleMerchantHunterExit);
 					RuntimeDebug.Log($"[Autowalk] Attempting Temple entry using known transition ({targetGate}).");

@@ -6,8 +6,8 @@ using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
 using vBot.Core.Navigation;
-using vBot.Core.Navigation.NavMesh;
 using vBot.Core.Objects;
+using vBot.NavMeshApi;
 using vBot.NavMeshApi.Mathematics;
 using vBot.NavMeshApi.NavGraph;
 
@@ -220,9 +220,9 @@ namespace vBot.Core.Navigation.Autowalk
                 report($"DW cave exit recovery attempt={attempt + 1} target={FormatPosition(caveEntryPosition)}");
 
                 DestinationWalker.TryWalkTo(Bot, caveEntryPosition, false, true);
-                var startedAt = Environment.TickCount64;
+                var startedAt = (Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000));
 
-                while (Environment.TickCount64 - startedAt < timeoutMs)
+                while ((Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000)) - startedAt < timeoutMs)
                 {
                     ct.ThrowIfCancellationRequested();
                     await Task.Delay(PollIntervalMs, ct);

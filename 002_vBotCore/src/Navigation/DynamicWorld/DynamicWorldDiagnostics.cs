@@ -22,9 +22,9 @@ public static class DynamicWorldDiagnostics
 
     public static void ValidateAndLog()
     {
-        TownIndex townIndex = DynamicWorldLoaderState.TownIndexInstance;
-        TeleportGraph teleportGraph = DynamicWorldLoaderState.TeleportGraphInstance;
-        TownGraph townGraph = DynamicWorldLoaderState.TownGraphInstance;
+        TownIndex townIndex = TownIndexManager.Current;
+        TeleportGraph teleportGraph = TeleportGraphManager.Current;
+        TownGraph townGraph = TownGraphManager.Current;
         // Each missing instance logs its own skip message and stops, so only the first missing one
         // is reported.
         if (townIndex is null)
@@ -45,36 +45,36 @@ public static class DynamicWorldDiagnostics
             return;
         }
 
-        TeleportGraph.ValidationResult tv = teleportGraph.ValidateTeleportGraph();
+        TeleportGraph.ValidationResult tv = teleportGraph.Validate();
         if (tv != null && (tv.Issues.Count > 0 || tv.Missing.Count > 0))
             agent_log_handler.pre_pool(
                 $"{DynamicWorldSupportText.DynamicWorldValidateTelePrefix}{tv.Issues.Count}{DynamicWorldSupportText.DynamicWorldValidateTeleInfix}{tv.Missing.Count}");
 
-        TownGraphBuilder.BuildStats b = DynamicWorldLoader.LoadReport;
+        TownGraphBuilder.BuildStats b = TownGraphManager.LastStats;
         if (b != null && (b.EntranceIssues > 0 || b.RampIssues > 0 || b.TeleportIssues > 0))
             agent_log_handler.pre_pool(
                 $"{DynamicWorldSupportText.DynamicWorldValidateTownPrefix}{b.EntranceIssues}{DynamicWorldSupportText.DynamicWorldValidateTownInfix1}{b.RampIssues}{DynamicWorldSupportText.DynamicWorldValidateTownInfix2}{b.TeleportIssues}");
 
         // Materialized once because the towns are walked twice, here and for the component check.
-        var areas = townIndex.GetTowns().ToList();
+        var areas = townIndex.TownAreas.ToList();
         var townWithoutComp = new List<int>();
         foreach (TownIndex.TownArea t in areas)
         {
             // A component id of 0 counts the same as having no component at all.
-            if (!townGraph.HasComponentOf(t.GetGraph(), out int c1) || c1 == 0)
-                townWithoutComp.Add(t.GetGraph());
+            if (!townGraph.HasComponentOf(t.Id, out int c1) || c1 == 0)
+                townWithoutComp.Add(t.Id);
         }
 
         if (townWithoutComp.Count > 0)
         {
             agent_log_handler.pre_pool(
-                $"{DynamicWorldSupportText.DynamicWorldValidateTownCompSumPrefix}{townWithoutComp.Count}{DynamicWorldSupportText.DynamicWorldValidateTownCompSumSuffix}{townIndex.GetTownsCount()}");
+                $"{DynamicWorldSupportText.DynamicWorldValidateTownCompSumPrefix}{townWithoutComp.Count}{DynamicWorldSupportText.DynamicWorldValidateTownCompSumSuffix}{townIndex.TownCount}");
         }
 
         // The full component search runs only when verbose diagnostics are enabled.
         if (GlobalConfig.Get(DumpVerboseKey, false))
         {
-            List<List<int>> c = ComputeComponents(areas.Select(t => t.GetGraph()).ToArray(), townGraph);
+            List<List<int>> c = ComputeComponents(areas.Select(t => t.Id).ToArray(), townGraph);
             if (c.Count > 1)
             {
                 agent_log_handler.pre_pool(
@@ -93,9 +93,9 @@ public static class DynamicWorldDiagnostics
         if (!GlobalConfig.Get(DumpOnLoadKey, false))
             return;
 
-        TownIndex townIndex = DynamicWorldLoaderState.TownIndexInstance;
-        TeleportGraph teleportGraph = DynamicWorldLoaderState.TeleportGraphInstance;
-        TownGraph townGraph = DynamicWorldLoaderState.TownGraphInstance;
+        TownIndex townIndex = TownIndexManager.Current;
+        TeleportGraph teleportGraph = TeleportGraphManager.Current;
+        TownGraph townGraph = TownGraphManager.Current;
 
         if (townIndex is null || teleportGraph is null || townGraph is null)
         {
@@ -105,7 +105,7 @@ public static class DynamicWorldDiagnostics
 
         try
         {
-            ServerConfig sc = AgentManager.GetServerConfig();
+            ServerConfig sc = Kernel.ServerConfig;
             // Falls back to the unknown-world name when there is no server config or it yields no
             // world.
             string world = sc is null ? null : ServerConfigExtensions.GetWorlds(sc);
@@ -123,45 +123,44 @@ public static class DynamicWorldDiagnostics
             var bundle = new
             {
                 CapturedUtc = DateTime.UtcNow,
-                TownCount = townIndex.GetTownsCount(),
-                NodeCount = teleportGraph.GetNodes().Count(),
-                EdgeCount = teleportGraph.GetEdges().Count,
-                Validation = teleportGraph.ValidateTeleportGraph(),
-                BuildStats = DynamicWorldLoader.LoadReport
+                TownCount = townIndex.TownCount,
+                NodeCount = teleportGraph.Nodes.Values.Count(),
+                EdgeCount = teleportGraph.Edges.Count,
+                Validation = teleportGraph.Validate(),
+                BuildStats = TownGraphManager.LastStats
             };
 
             File.WriteAllText(Path.Combine(dir,
                 DynamicWorldSupportText.DynamicWorldDiagSnapshotFile), JsonConvert.SerializeObject(bundle, Formatting.Indented));
 
             File.WriteAllText(Path.Combine(dir,
-                    DynamicWorldSupportText.DynamicWorldDiagTownAreasFile), JsonConvert.SerializeObject(townIndex.GetTowns().Select(t => new
+                    DynamicWorldSupportText.DynamicWorldDiagTownAreasFile), JsonConvert.SerializeObject(townIndex.TownAreas.Select(t => new
             {
-                Graph = t.GetGraph(),
-                Ground = t.GetGround(),
-                Subway = t.GetSubway(),
-                Hub = t.GetHub(),
-                AssociatedGraphs = t.GetAssociatedGraphs().ToArray()
+                Graph = t.Id,
+                t.ContinentName,
+                t.AreaName,
+                Regions = t.Regions.ToArray()
             }).ToArray(), Formatting.Indented));
 
             File.WriteAllText(Path.Combine(dir,
-                DynamicWorldSupportText.DynamicWorldDiagTeleNodesFile), JsonConvert.SerializeObject(teleportGraph.GetNodes().Select(n => new
+                DynamicWorldSupportText.DynamicWorldDiagTeleNodesFile), JsonConvert.SerializeObject(teleportGraph.Nodes.Values.Select(n => new
                 {
-                    n.Id, n.Type, n.Region, n.X, n.Y, n.Z
+                    n.Id, n.CodeName, Region = n.LandingRegionId, X = n.LandingX, Y = n.LandingY, Z = n.LandingZ
                 }).ToArray(), Formatting.Indented));
 
             File.WriteAllText(Path.Combine(dir,
-                DynamicWorldSupportText.DynamicWorldDiagTeleEdgesFile), JsonConvert.SerializeObject(teleportGraph.GetEdges().Select(e => new
+                DynamicWorldSupportText.DynamicWorldDiagTeleEdgesFile), JsonConvert.SerializeObject(teleportGraph.Edges.Select(e => new
                 {
-                    e.From, To = e.To()
+                    From = e.OwnerTeleportId, To = e.TargetTeleportId
                 }).ToArray(), Formatting.Indented));
 
             File.WriteAllText(Path.Combine(dir,
                 DynamicWorldSupportText.DynamicWorldDiagTownEdgesFile), JsonConvert.SerializeObject(townGraph.Edges.Select(e => new
                 {
-                    e.From, e.To, DynId = e.getDynId(), Type = e.getType()
+                    From = e.FromTownAreaId, To = e.ToTownAreaId, DynId = e.OwnerTeleportId, e.IsFerryOrFlyship
                 }).ToArray(), Formatting.Indented));
 
-            Log.ToModule(LogCategory.Info, DynamicWorldSupportText.DynamicWorldDiagTownEdgesSuffix + dir);
+            Log.Notify(LogCategory.Information, DynamicWorldSupportText.DynamicWorldDiagTownEdgesSuffix + dir);
         }
         catch (Exception ex)
         {
@@ -192,7 +191,7 @@ public static class DynamicWorldDiagnostics
                 comp.Add(v);
                 // The enumerator is disposed in finally, so it is released even if MoveNext
                 // throws.
-                var s = graph.GetEdgeStream(v).GetEnumerator();
+                var s = graph.GetAdjacentTownIds(v).GetEnumerator();
                 try
                 {
                     while (s.MoveNext())

@@ -301,6 +301,8 @@ public sealed class TeleportGraph
                 orphanTarget++;
         }
 
+        var issues = _edges.Where(e => !_nodes.ContainsKey((uint)e.OwnerTeleportId) || !_nodes.ContainsKey((uint)e.TargetTeleportId)).ToList();
+
         // Each pair of counters holds the same value. An edge missing both endpoints is counted in
         // both the owner and the target figures.
         return new ValidationResult(
@@ -309,7 +311,11 @@ public sealed class TeleportGraph
             OrphanOwnerLinks: orphanOwner,
             OrphanTargetLinks: orphanTarget,
             LinksWithMissingOwnerNode: orphanOwner,
-            LinksWithMissingTargetNode: orphanTarget);
+            LinksWithMissingTargetNode: orphanTarget)
+        {
+            Issues = issues,
+            Missing = issues.SelectMany(e => new[] { (uint)e.OwnerTeleportId, (uint)e.TargetTeleportId }).Where(id => !_nodes.ContainsKey(id)).Distinct().ToList(),
+        };
     }
 
     public static TeleportGraph BuildFromReference(Client.ReferenceManager reference)
@@ -763,5 +769,12 @@ public sealed class TeleportGraph
         int OrphanOwnerLinks,
         int OrphanTargetLinks,
         int LinksWithMissingOwnerNode,
-        int LinksWithMissingTargetNode);
+        int LinksWithMissingTargetNode)
+    {
+        /// <summary>The links with an end that no node holds.</summary>
+        public IReadOnlyList<Edge> Issues { get; init; } = Array.Empty<Edge>();
+
+        /// <summary>The teleport ids those links name and no node holds.</summary>
+        public IReadOnlyList<uint> Missing { get; init; } = Array.Empty<uint>();
+    }
 }

@@ -177,6 +177,37 @@ public sealed class TownGraph
         return null;
     }
 
+    /// <summary>
+    /// The group of towns joined to this one by edges either way, numbered from 1 in town order;
+    /// 0 for a town with no edge. False for a town not in the graph.
+    /// </summary>
+    public bool HasComponentOf(int townAreaId, out int componentId)
+    {
+        componentId = 0;
+        if (!_adj.ContainsKey(townAreaId))
+            return false;
+        var links = Edges.Concat(Edges.Select(e => e with { FromTownAreaId = e.ToTownAreaId, ToTownAreaId = e.FromTownAreaId }))
+            .ToLookup(e => e.FromTownAreaId, e => e.ToTownAreaId);
+        var seen = new HashSet<int>();
+        foreach (var start in TownAreaIds.Where(links.Contains))
+        {
+            if (!seen.Add(start))
+                continue;
+            componentId++;
+            var stack = new Stack<int>(new[] { start });
+            while (stack.Count > 0)
+            {
+                var town = stack.Pop();
+                if (town == townAreaId)
+                    return true;
+                foreach (var next in links[town].Where(seen.Add))
+                    stack.Push(next);
+            }
+        }
+        componentId = 0;
+        return true;
+    }
+
     private static List<int> Reconstruct(int from, int to, Dictionary<int, int> prev)
     {
         var path = new List<int> { to };

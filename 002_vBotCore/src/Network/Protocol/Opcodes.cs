@@ -63,6 +63,12 @@ public static class Opcodes
     /// <summary>Byte result; 1: byte type, byte from slot, byte to slot, ushort amount.</summary>
     public const ushort ItemMoveResponse = 0xB034;
 
+    /// <summary>
+    /// Agent to client, a pet summoned: uint unique id, uint reference id, uint owner, byte inventory
+    /// size, byte item count and the items (see InventoryItem.FromPacket).
+    /// </summary>
+    public const ushort CosData = 0x30C8;
+
     /// <summary>Client to agent: uint npc unique id, byte talk option.</summary>
     public const ushort NpcTalk = 0x7046;
 

@@ -32,46 +32,46 @@ public static class AlchemyAutomation
 	public static bool AutoAlchemy
 	{
 		get => PlayerConfig.Get<bool>(StringTable.dsv(26419), ConstantProvider.dtb(0) != 0);
-		set => PlayerConfig.Set(StringTable.dsv(26338), value);
+		set => PlayerConfig.Set(StringTable.dsv(26419), value);
 	}
 
 	public static bool AutoDismantle
 	{
 		get => PlayerConfig.Get<bool>(StringTable.dsv(26262), ConstantProvider.dtb(0) != 0);
-		set => PlayerConfig.Set(StringTable.dsv(26220), value);
+		set => PlayerConfig.Set(StringTable.dsv(26262), value);
 	}
 
 	public static bool StopOnLevel
 	{
 		get => PlayerConfig.Get<bool>(StringTable.dsv(25190), ConstantProvider.dtb(0) != 0);
-		set => PlayerConfig.Set(StringTable.dsv(25102), value);
+		set => PlayerConfig.Set(StringTable.dsv(25190), value);
 	}
 
 	public static bool ConfirmUse
 	{
 		get => PlayerConfig.Get<bool>(StringTable.dsv(25142), ConstantProvider.dtb(0) != 0);
-		set => PlayerConfig.Set(StringTable.dsv(24034), value);
+		set => PlayerConfig.Set(StringTable.dsv(25142), value);
 	}
 
 	public static int MinLevel
 	{
 		get => PlayerConfig.Get<int>(StringTable.dsv(23944), ConstantProvider.dtb(25));
-		set => PlayerConfig.Set(StringTable.dsv(23988), value);
+		set => PlayerConfig.Set(StringTable.dsv(23944), value);
 	}
 
 	public static int Threshold
 	{
 		get => PlayerConfig.Get<int>(StringTable.dsv(23811), ConstantProvider.dtb(38));
-		set => PlayerConfig.Set(StringTable.dsv(23852), value);
+		set => PlayerConfig.Set(StringTable.dsv(23811), value);
 	}
 
 	public static int DelayMs
 	{
 		get => PlayerConfig.Get<int>(StringTable.dsv(23753), ConstantProvider.dtb(109));
-		set => PlayerConfig.Set(StringTable.dsv(23711), value);
+		set => PlayerConfig.Set(StringTable.dsv(23753), value);
 	}
 
-	public static bool IsActive { get; private set; }
+	public static bool IsActive { get; internal set; }
 
 	public static int SelectedSlot { get; private set; }
 
@@ -241,7 +241,7 @@ public static class AlchemyAutomation
 	/// <summary>
 	/// Re-locates tracked items that moved or changed in the inventory
 	/// </summary>
-	private static void SyncCachedItems()
+	internal static void SyncCachedItems()
 	{
 		var seen = new HashSet<byte>();
 		if (SingletonHolder395.hir(_items) == 0)
@@ -480,7 +480,7 @@ public static class AlchemyAutomation
 	/// <summary>
 	/// Finds the first candidate item in the inventory
 	/// </summary>
-	private static InventoryItem? FindNextCandidate()
+	internal static InventoryItem? FindNextCandidate()
 	{
 		try
 		{
@@ -522,7 +522,7 @@ public static class AlchemyAutomation
 	/// <summary>
 	/// Checks whether the item meets the level requirement
 	/// </summary>
-	private static bool MeetsLevelRequirement(InventoryItem? item)
+	internal static bool MeetsLevelRequirement(InventoryItem? item)
 	{
 		if (item == null || ObjectCaster.fob(item) == null)
 		{

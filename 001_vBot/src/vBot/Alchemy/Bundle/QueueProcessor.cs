@@ -18,8 +18,11 @@ internal sealed class QueueProcessor : IBundleRunner
 {
     private volatile bool running;
 
-    /// <summary>Time given to the server's answer before the next request.</summary>
+    /// <summary>Time between the server's answer and the next request.</summary>
     internal static int StepDelay = 1500;
+
+    /// <summary>Completed by the server's answer to the last request (or by Stop).</summary>
+    private TaskCompletionSource<bool> answer = new();
 
     public bool IsConfigured => BotSession.Current.Enhance != null || BotSession.Current.MagicContext?.MagicStones.Count > 0 || BotSession.Current.Candidate?.Required.Count > 0;
 
@@ -29,11 +32,12 @@ internal sealed class QueueProcessor : IBundleRunner
         EventManager.SubscribeEvent("OnAlchemyFailed", new Action<InventoryItem, InventoryItem, AlchemyType>((before, after, type) => OnAnswer(after, "failed", AlchemyStatistics.Instance.IncrementFailureCount)));
         EventManager.SubscribeEvent("OnAlchemyDestroyed", new Action<InventoryItem, AlchemyType>((item, type) => OnAnswer(item, "destroyed the item", AlchemyStatistics.Instance.IncrementFailureCount)));
         // An error answer (an empty elixir or stone slot, ...) ends the entry.
-        EventManager.SubscribeEvent("OnAlchemyError", new Action<ushort, AlchemyType>((error, type) => { if (running) CraftQueue.Instance.FailCurrent($"{type} error {error}"); }));
+        EventManager.SubscribeEvent("OnAlchemyError", new Action<ushort, AlchemyType>((error, type) => { answer.TrySetResult(true); if (running) CraftQueue.Instance.FailCurrent($"{type} error {error}"); }));
     }
 
     private void OnAnswer(InventoryItem item, string result, Action count)
     {
+        answer.TrySetResult(true);
         if (!running || item == null)
             return;
         count();
@@ -56,6 +60,7 @@ internal sealed class QueueProcessor : IBundleRunner
     public void Stop()
     {
         running = false;
+        answer.TrySetResult(false);
         CraftQueue.Instance.Stop();
         AlchemyStatistics.Instance.Stop();
     }
@@ -82,6 +87,7 @@ internal sealed class QueueProcessor : IBundleRunner
                 continue;
             }
 
+            answer = new TaskCompletionSource<bool>();
             if (!step())
             {
                 queue.FailCurrent("Out of " + entry.CurrentPhase);
@@ -90,6 +96,8 @@ internal sealed class QueueProcessor : IBundleRunner
 
             AlchemyStatistics.Instance.IncrementAttemptCount();
             Views.Main.Instance?.OnItemState(item, entry.Mode);
+            // The next step reads the item as the answer left it (at most the core's 25 s session).
+            await Task.WhenAny(answer.Task, Task.Delay(25000));
             await Task.Delay(StepDelay);
         }
 

@@ -12,7 +12,8 @@ namespace vBot.Alchemy;
 /// 2 destroyed; [1, 1] a cancel; [2, ushort error]). Each one closes AlchemyManager's session,
 /// sets the target item as the answer has it, and is fired as an event:
 /// "OnAlchemySuccess"/"OnAlchemyFailed" (item before, item after, type), "OnAlchemyDestroyed"
-/// (item, type), "OnAlchemyCanceled" (action, type), "OnAlchemyError" (error, type).
+/// (item, type), "OnAlchemyCanceled" (action, type), "OnAlchemyError" (error, type); then
+/// "OnAlchemyFinished" (type), on which the manufacture run goes on.
 /// </summary>
 internal sealed class AlchemyAnswers(ushort request, AlchemyType kind) : IPacketHandler
 {
@@ -35,6 +36,12 @@ internal sealed class AlchemyAnswers(ushort request, AlchemyType kind) : IPacket
     }
 
     public void Invoke(Packet packet)
+    {
+        Answer(packet);
+        EventManager.FireEvent("OnAlchemyFinished", kind);
+    }
+
+    private void Answer(Packet packet)
     {
         if (packet.ReadByte() == 2)
         {

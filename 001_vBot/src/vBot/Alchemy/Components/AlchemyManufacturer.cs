@@ -267,6 +267,7 @@ public static class AlchemyManufacturer
         _isRunning = false;
         IsBusy = false;
         CurrentEntry = null;
+        StateChanged?.Invoke();
 
         Log.WriteLine(LogCategory.Generic, "[Manufacture] Manufacturing stopped.");
     }

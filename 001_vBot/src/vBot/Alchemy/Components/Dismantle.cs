@@ -1,91 +1,46 @@
-using vBot.Alchemy.Statistics;
+using vBot.Alchemy.Components;
 using vBot.Core;
-using vBot.Core.Components;
-using vBot.Core.Objects;
 
 namespace vBot.Alchemy;
 
 /// <summary>
-/// The dismantle page (Main.Designer.cs): its settings, the list of slots to dismantle and the
-/// run, which sends a dismantle request for each listed slot that still holds an item, one at a
-/// time, until none are left. (AlchemyAutomation, an older copy of this page's run, is kept out
-/// of the build.)
+/// The dismantle page's name (Main.Designer.cs) for the dismantle run, AlchemyAutomation: each
+/// member forwards to it. Its checkboxes and boxes in the page's order: on, refresh on inventory
+/// changes, only the listed slots, the level limit and its level, the delay between steps.
 /// </summary>
 internal static class Ex
 {
-    private static readonly List<byte> slots = new();
     private static DateTime startedUtc;
 
-    public static bool AutoSell { get => PlayerConfig.Get("Alchemy.Dismantle.Enabled", false); set => PlayerConfig.Set("Alchemy.Dismantle.Enabled", value); }
-    public static bool UseAgility { get => PlayerConfig.Get("Alchemy.Dismantle.UseAgility", false); set => PlayerConfig.Set("Alchemy.Dismantle.UseAgility", value); }
-    public static bool AutoMode { get => PlayerConfig.Get("Alchemy.Dismantle.Auto", false); set => PlayerConfig.Set("Alchemy.Dismantle.Auto", value); }
-    public static bool AutoRepeat { get => PlayerConfig.Get("Alchemy.Dismantle.Repeat", false); set => PlayerConfig.Set("Alchemy.Dismantle.Repeat", value); }
-    public static int MaximumValue { get => PlayerConfig.Get("Alchemy.Dismantle.MaximumValue", 1); set => PlayerConfig.Set("Alchemy.Dismantle.MaximumValue", value); }
-    public static int Amount { get => PlayerConfig.Get("Alchemy.Dismantle.Amount", 1); set => PlayerConfig.Set("Alchemy.Dismantle.Amount", value); }
+    public static bool AutoSell { get => AlchemyAutomation.AutoAlchemy; set => AlchemyAutomation.AutoAlchemy = value; }
+    public static bool UseAgility { get => AlchemyAutomation.AutoDismantle; set => AlchemyAutomation.AutoDismantle = value; }
+    public static bool AutoMode { get => AlchemyAutomation.StopOnLevel; set => AlchemyAutomation.StopOnLevel = value; }
+    public static bool AutoRepeat { get => AlchemyAutomation.ConfirmUse; set => AlchemyAutomation.ConfirmUse = value; }
+    public static int MaximumValue { get => AlchemyAutomation.MinLevel; set => AlchemyAutomation.MinLevel = value; }
+    public static int Amount { get => AlchemyAutomation.DelayMs; set => AlchemyAutomation.DelayMs = value; }
 
-    public static bool IsRunning { get; private set; }
+    public static bool IsRunning => AlchemyAutomation.IsActive;
 
-    /// <summary>Requests sent in this run.</summary>
-    public static int TotalBottles { get; private set; }
+    /// <summary>Items the run dismantled (the run counts its answers).</summary>
+    public static int TotalBottles => zk.fnd();
 
     public static int BottlesPerHour => IsRunning && DateTime.UtcNow > startedUtc ? (int)(TotalBottles / Math.Max((DateTime.UtcNow - startedUtc).TotalHours, 1.0 / 60)) : 0;
 
     public static void SaveSettings() => PlayerConfig.Save();
 
-    public static void AddDismantleItem(IEnumerable<byte> items)
-    {
-        lock (slots)
-            slots.AddRange(items.Where(s => !slots.Contains(s)));
-    }
+    public static void AddDismantleItem(IEnumerable<byte> items) => AlchemyAutomation.CacheItemsByCodes(items);
 
-    public static void RemoveDismantleItem(byte slot)
-    {
-        lock (slots)
-            slots.Remove(slot);
-    }
+    public static void RemoveDismantleItem(byte slot) => AlchemyAutomation.RemoveItemsByCode(slot);
 
-    public static List<byte> GetDismantleItems()
-    {
-        lock (slots)
-            return slots.ToList();
-    }
+    public static List<byte> GetDismantleItems() => AlchemyAutomation.GetCachedCodes();
 
-    /// <summary>The listed slots that still hold an item.</summary>
-    public static int CalculateDismantleBottles() => GetDismantleItems().Count(s => Game.Player?.Inventory.GetItemBySlot(s) != null);
+    public static int CalculateDismantleBottles() => AlchemyAutomation.CountAlchemyItems();
 
     public static void StartDismantle()
     {
-        if (IsRunning)
-            return;
-        IsRunning = true;
-        TotalBottles = 0;
         startedUtc = DateTime.UtcNow;
-        Task.Run(RunAsync);
+        AlchemyAutomation.RunAlchemyCheck();
     }
 
-    public static void Stop() => IsRunning = false;
-
-    private static async Task RunAsync()
-    {
-        while (IsRunning)
-        {
-            // Listed slots whose item is gone are done.
-            foreach (var gone in GetDismantleItems().Where(s => Game.Player?.Inventory.GetItemBySlot(s) == null))
-                RemoveDismantleItem(gone);
-            var left = GetDismantleItems();
-            if (left.Count == 0 || !AlchemyManager.TryDismantle(left[0]))
-                break;
-            TotalBottles++;
-            AlchemyStatistics.Instance.IncrementAttemptCount();
-            // The session closes on the server's answer or on its timeout.
-            await Task.Delay(50);
-            while (IsRunning && AlchemyManager.IsFusing)
-                await Task.Delay(50);
-            if (Game.Player?.Inventory.GetItemBySlot(left[0]) != null)
-                await Task.Delay(QueueProcessor.StepDelay);
-        }
-
-        IsRunning = false;
-        ChatLogger.Log("Dismantle finished.");
-    }
+    public static void Stop() => AlchemyAutomation.StopAutomation();
 }

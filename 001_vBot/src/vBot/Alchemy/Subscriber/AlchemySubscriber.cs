@@ -1,4 +1,5 @@
 using System;
+using vBot.Alchemy.Bot;
 using vBot.Alchemy.Views;
 using vBot.Core;
 using vBot.Core.Client.ReferenceObjects;
@@ -16,12 +17,12 @@ internal class AlchemySubscriber : IDisposable
     {
         EventManager.SubscribeEvent("OnAlchemyAbort", new Action<ushort, AlchemyType>(OnAlchemyResult));
 
-        EventManager.SubscribeEvent("OnAlchemySuccess", new Action<InventoryItem, AlchemyType>(OnAlchemySuccess));
+        EventManager.SubscribeEvent("OnAlchemySuccess", new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemySuccess));
 
         EventManager.SubscribeEvent("OnReloadTool", new Action<AlchemyAction, AlchemyType>(OnReloadTool));
     }
 
-    private static void OnAlchemySuccess(InventoryItem item, AlchemyType type)
+    private static void OnAlchemySuccess(InventoryItem before, InventoryItem item, AlchemyType type)
     {
         // Events that arrive while the bundle is not running are ignored.
         if (!AlchemyBundle.IsRunning)
@@ -37,7 +38,7 @@ internal class AlchemySubscriber : IDisposable
         {
             advancedAlchemyPanel.SetActiveItem(null);
             advancedAlchemyPanel.AddResult(item.Record.GetName(false),
-                Game.Language.Translate("Alchemy Success"));
+                Language.GetString("Alchemy Success"));
         }
 
         Notifications.Show("Tablet Alchemy Succeeded");
@@ -72,7 +73,7 @@ internal class AlchemySubscriber : IDisposable
     public void Dispose()
     {
         EventManager.UnsubscribeEvent("OnAlchemyAbort", new Action<ushort, AlchemyType>(OnAlchemyResult));
-        EventManager.UnsubscribeEvent("OnAlchemySuccess", new Action<InventoryItem, AlchemyType>(OnAlchemySuccess));
+        EventManager.UnsubscribeEvent("OnAlchemySuccess", new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemySuccess));
         EventManager.UnsubscribeEvent("OnReloadTool", new Action<AlchemyAction, AlchemyType>(OnReloadTool));
     }
 }

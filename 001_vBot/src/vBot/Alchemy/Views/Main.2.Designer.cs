@@ -45,7 +45,7 @@ namespace vBot.Alchemy.Views
             this.attributesList = new ListBox();
             this.statsTab = new TabPage();
             this.manufactureTab = new TabPage();
-            this.manufactureView = new DoubleBufferedControl();
+            this.manufactureView = new ManufactureView();
             this.attributesTab = new TabPage();
             this.attributeGroup = new GroupBox();
             this.autoSellCheckBox = new CheckBox();

@@ -44,7 +44,7 @@ namespace vBot.Alchemy.Views
         private ListBox attributesList;
         private TabPage statsTab;
         private TabPage manufactureTab;
-        private DoubleBufferedControl manufactureView;
+        private ManufactureView manufactureView;
         private TabPage attributesTab;
         private GroupBox attributeGroup;
         private CheckBox autoSellCheckBox;

@@ -62,6 +62,14 @@ public partial class Main : DoubleBufferedControl
 
     internal void Select(InventoryItem item) => SelectedItem = item;
 
+    /// <summary>The item a run works on (AlchemySubscriber clears it when the run succeeded).</summary>
+    internal void SetActiveItem(InventoryItem item) => Select(item);
+
+    /// <summary>A run's result as a row of the view's log list.</summary>
+    internal void AddResult(string item, string result) => LogBotStatus(item, result);
+
+    internal void ReloadItems() => LoadInventoryItems();
+
     /// <summary>Tells the settings pages that a run changed the item.</summary>
     internal void OnItemState(InventoryItem item, BotState state) => ItemStateChanged?.Invoke(item, state);
 

@@ -77,7 +77,7 @@ public partial class ManufactureView : DoubleBufferedControl
         {
             var entry = new ManufactureQueueEntry
             {
-                ItemId = dialog.SelectedItemId,
+                ItemId = dialog.SelectedItemCode,
                 ItemName = dialog.SelectedItemName,
                 Quantity = dialog.SelectedQuantity,
                 Completed = 0,
@@ -190,8 +190,8 @@ public partial class ManufactureView : DoubleBufferedControl
         var isActive = AlchemyManager.IsManufacturing;
         lblRunningStatus.Text = isActive ? "Status: Running" : "Status: Stopped";
         lblRunningStatus.ForeColor = isActive
-            ? (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Success() : Color.FromArgb(0, 128, 0))
-            : (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.TextPrimary() : SystemColors.ControlText);
+            ? (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Success : Color.FromArgb(0, 128, 0))
+            : (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.PrimaryText : SystemColors.ControlText);
 
         // Update buttons
         btnStartStop.Enabled = !isActive;
@@ -238,8 +238,8 @@ public partial class ManufactureView : DoubleBufferedControl
             // Color based on theme to ensure visibility
             if (VBotThemeManager.IsDarkMode)
             {
-                item.BackColor = VBotThemeManager.Dark.Surface();
-                item.ForeColor = VBotThemeManager.Dark.TextPrimary();
+                item.BackColor = VBotThemeManager.Dark.Surface;
+                item.ForeColor = VBotThemeManager.Dark.PrimaryText;
             }
 
             lvwQueue.Items.Add(item);
@@ -321,12 +321,12 @@ public partial class ManufactureView : DoubleBufferedControl
             ]);
 
             // Color based on theme
-            item.BackColor = VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Surface() : item.BackColor;
+            item.BackColor = VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Surface : item.BackColor;
             // A material is OK when available equals or exceeds required, so 23 on hand against 23
             // needed is OK.
             item.ForeColor = available >= required
-                ? (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Success() : Color.Green)
-                : (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Error() : Color.Red);
+                ? (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Success : Color.Green)
+                : (VBotThemeManager.IsDarkMode ? VBotThemeManager.Dark.Danger : Color.Red);
 
             lvwMaterials.Items.Add(item);
         }
@@ -344,6 +344,9 @@ public partial class ManufactureView : DoubleBufferedControl
         {
             components.Dispose();
         }
+
+        AlchemyManager.StatusChanged -= RefreshUI;
+        AlchemyManager.QueueChanged -= RefreshQueue;
 
         base.Dispose(disposing);
     }

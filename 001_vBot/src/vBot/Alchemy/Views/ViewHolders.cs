@@ -66,6 +66,7 @@ namespace vBot.Alchemy
     {
         internal static void Subscribe(string name, Action action) => EventManager.SubscribeEvent(name, action);
         internal static void evz(string name, Action action) => EventManager.SubscribeEvent(name, action);
+        internal static void Unsubscribe(string name, Action action) => EventManager.UnsubscribeEvent(name, action);
     }
 
     internal static class ControlEventBinder

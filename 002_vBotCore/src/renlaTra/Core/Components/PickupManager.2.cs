@@ -66,6 +66,8 @@ namespace vBot.Core.Components
     internal static class Diag
     {
         public static bool Enabled => Log.IsDebugEnabled();
+
+        public static void Debug(string message) => Log.Debug(message);
     }
 
     /// <summary>How long one pickup session may run; the value is not in the checkout (30 s here).</summary>

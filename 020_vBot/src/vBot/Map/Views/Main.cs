@@ -22,6 +22,7 @@ internal class Main : DoubleBufferedControl
     private readonly TextBox textDestination = new() { Width = 160 };
     private readonly Button buttonPlan = new() { Text = "Plan route", AutoSize = true };
     private readonly Button buttonWalk = new() { Text = "Walk", AutoSize = true, Enabled = false };
+    private readonly Button buttonNavMesh = new() { Text = "Navmesh", AutoSize = true };
     private readonly TextBox textReport = new() { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 80 };
     private readonly System.Windows.Forms.Timer timer = new() { Interval = 250 };
 
@@ -29,13 +30,15 @@ internal class Main : DoubleBufferedControl
     {
         Name = "Map";
         var bar = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-        bar.Controls.AddRange(new Control[] { textDestination, buttonPlan, buttonWalk });
+        bar.Controls.AddRange(new Control[] { textDestination, buttonPlan, buttonWalk, buttonNavMesh });
         Controls.Add(mapPanel);
         Controls.Add(bar);
         Controls.Add(textReport);
         mapPanel.Paint += (_, e) => DrawMap(e.Graphics, mapPanel.ClientSize);
         buttonPlan.Click += (_, _) => PlanRoute(textDestination.Text);
         buttonWalk.Click += (_, _) => WalkRoute();
+        // The navmesh debug view, at the player's position.
+        buttonNavMesh.Click += (_, _) => new Form { Text = "Navmesh", ClientSize = new Size(600, 600), Controls = { new global::Map.Renderer.NavMeshRenderer { Dock = DockStyle.Fill } } }.Show(this);
         mapPanel.MouseUp += (_, e) => { if (e.Button == MouseButtons.Right) ShowEntityMenu(e.Location); };
         timer.Tick += (_, _) => mapPanel.Invalidate();
         timer.Start();

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using vBot.Core;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Item;
 using vBot.Alchemy.Bot;
 using vBot.Alchemy.Extension;
 using vBot.Alchemy.Views;

@@ -169,8 +169,8 @@ namespace vBot.Alchemy.Views.Dialogs
                     var row = new ListViewItem(new[]
                     {
                         recipe.Name,
-                        item.Amount.ToString(),
-                        recipe.Tier.ToString()
+                        recipe.Tier.ToString(),
+                        item.Amount.ToString()
                     });
                     // The row keeps its InventoryItem so the selection and Execute handlers can
                     // read it back.

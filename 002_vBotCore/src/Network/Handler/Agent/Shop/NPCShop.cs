@@ -3,6 +3,7 @@ using vBot.Core.Components;
 using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
+using JobTransportShop = vBot.Core.Objects.Cos.JobTransportShop;
 
 namespace vBot.Core.Network.Handler.Agent.Shop;
 
@@ -123,7 +124,7 @@ public static class NPCShop
 
     private static uint NpcId => Npc?.UniqueId ?? Game.SelectedEntity?.UniqueId ?? 0;
 
-    private static ShopOperationResult Send(Packet packet, byte type)
+    internal static ShopOperationResult Send(Packet packet, byte type)
     {
         ushort error = 0;
         var answer = new AwaitCallback(p =>
@@ -204,14 +205,18 @@ internal class ShopItemMoveHandler : IPacketHandler
         var inventory = Game.Player?.Inventory;
         if (packet.ReadByte() != 1 || inventory == null)
             return;
-        switch (packet.ReadByte())
+        var type = packet.ReadByte();
+        // A job transport's buy or sale names the transport: its own inventory changes.
+        if (type is JobTransportShop.BuyType or JobTransportShop.SellType)
+            inventory = Game.Player.JobTransport is { } transport && transport.UniqueId == packet.ReadUInt() ? transport.Inventory : null;
+        switch (inventory == null ? 0 : type)
         {
-            case NPCShop.BuyType:
+            case NPCShop.BuyType or JobTransportShop.BuyType:
                 for (int count = packet.ReadByte(); count > 0; count--)
                     inventory.Add(InventoryItem.FromPacket(packet));
                 NPCShop.IsPurchaseConfirmed = true;
                 break;
-            case NPCShop.SellType:
+            case NPCShop.SellType or JobTransportShop.SellType:
                 inventory.UpdateAmount(packet.ReadByte(), packet.ReadUShort());
                 break;
         }
