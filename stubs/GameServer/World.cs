@@ -1,6 +1,6 @@
 // Stand-in world, part of the game server stand-in (Program.cs): the selected character comes with
 // gold, skill points, experience, an inventory (HP herbs in two stacks, a sword; at level 1 also
-// alchemy tablets, see Alchemy.cs), a mastery and two
+// alchemy tablets, magic and attribute stones, see Alchemy.cs), a mastery and two
 // skills of the sample client (data/SampleClient). Once the client has loaded the world the agent
 // spawns around the character three monsters (the first walks toward it), an NPC, another player and
 // an HP herb on the ground.
@@ -45,6 +45,8 @@ public static partial class Program
                 _items[43] = (TransportTicket, 1); // see Transport.cs
             if (level == 1)
                 _items[44] = (Tablet, 5);
+            if (level == 1)
+                (_items[41], _items[42]) = ((MagicStone, 10), (AttributeStone, 10));
             _health -= 50;
 
             p.WriteULong(1000UL * level);
@@ -102,6 +104,7 @@ public static partial class Program
             _strangerId = _uniqueId + 300;
             Spawn(3, _strangerId, 0, Near(at, 0f, 12f), p => { p.WriteString("Stranger"); p.WriteByte((byte)JobType.None); p.WriteString("Wanderers"); });
             Spawn(4, _uniqueId + 400, HpHerb, Near(at, 3f, -3f), p => { p.WriteUShort(3); p.WriteUInt(0); });
+            SpawnGates();
             // The first monster sets off toward the character.
             Reply(MoveAnswer, p => { p.WriteUInt(_uniqueId + 101); p.WriteByte(1); Write(p, Near(at, 5f, 2f)); Write(p, Near(at, 10f, 5f)); });
             SendHealth();

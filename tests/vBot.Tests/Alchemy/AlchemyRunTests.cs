@@ -21,8 +21,9 @@ namespace vBot.Tests.Alchemy;
 /// <summary>
 /// The Alchemy runs (001) with a character in the world through the proxy and the game-server
 /// stand-in, whose alchemy answers ([1, action, type, result, slot, ...], on the request's opcode
-/// + 0x4000) show what each run asked of the server. The stand-in's alice_2 has a sword in slot 6
-/// and HP herbs in slots 13 and 14 (the elixir and the stones).
+/// + 0x4000) show what each run asked of the server. The stand-in's alice_1 has a sword in slot 6,
+/// HP herbs in slots 13 and 14 (the elixir), magic stones (Damage +1) in 41, attribute stones
+/// (Durability +8) in 42.
 /// </summary>
 [Collection("Bot run loop")]
 public class AlchemyRunTests : IDisposable
@@ -42,10 +43,10 @@ public class AlchemyRunTests : IDisposable
         _servers = Stubs.GameServer.Program.Start(gateway, agent);
         _proxy = Kernel.Proxy = new Proxy("127.0.0.1", gateway, ProxyTests.FreePort());
         _proxy.Start();
-        var session = new Session("alice", "ecila", "alice_2");
+        var session = new Session("alice", "ecila", "alice_1");
         session.Connect(_proxy.Port);
         Assert.True(session.InWorld.Wait(10000));
-        Assert.True(SpinWait.SpinUntil(() => Game.Player?.Inventory.GetItemAt(14) != null, 5000));
+        Assert.True(SpinWait.SpinUntil(() => Game.Player?.Inventory.GetItemAt(42) != null, 5000));
         _onServerPacket = p => { if (p.Opcode is > 0x4160 and < 0x4170) lock (_answers) _answers.Add(string.Join(",", p.GetBytes().Take(5))); };
         PacketEvents.Subscribe("ServerPacket", _onServerPacket);
     }
@@ -101,16 +102,25 @@ public class AlchemyRunTests : IDisposable
     }
 
     [Fact]
-    public void Stone_steps_use_the_picked_magic_and_attribute_stones()
+    public void Stone_steps_use_the_picked_magic_and_attribute_stones_until_the_targets_are_met()
     {
-        var stone = Game.Player.Inventory.GetItemAt(14);
-        BotSession.Current.MagicContext = new MagicContext { MagicStones = { [stone] = Game.ReferenceManager.GetMagicOption(1) } };
-        BotSession.Current.Candidate = new AlchemyCandidate { Required = { new() { AttributeGroup = ItemAttributeGroup.Durability, Item = stone } } };
+        var inventory = Game.Player.Inventory;
+        BotSession.Current.MagicContext = new MagicContext { MagicStones = { [inventory.GetItemAt(41)] = Game.ReferenceManager.GetMagicOption(1) } };
+        BotSession.Current.Candidate = new AlchemyCandidate { Required = { new() { AttributeGroup = ItemAttributeGroup.Durability, Item = inventory.GetItemAt(42) } } };
+        // An entry of the multi-add window with magic options and attributes ticked: both phases.
+        var entry = new QueueItem { Item = inventory.GetItemAt(6), Filter = new RecipeFilter { IsMaxRankSet = true, IsMinGradeSet = true } };
+        entry.BuildPhases();
+        AlchemyVm.Queue.AddItemToQueue(entry);
 
-        Assert.True(QueueProcessor.Step(Entry(BotState.MagicOptions), Entry(BotState.MagicOptions).Item)());
-        Assert.Equal("1,2,4,1,6", Next());
-        Assert.True(QueueProcessor.Step(Entry(BotState.Attribute), Entry(BotState.Attribute).Item)());
-        Assert.Equal("1,2,5,1,6", Next());
+        AlchemyVm.StartProcessing();
+
+        // Magic stones (4) raise Damage (option 1) to its maximum 5, then attribute stones (5) Durability to 31.
+        foreach (var type in "444445555")
+            Assert.Equal($"1,2,{type},1,6", Next());
+        Assert.True(SpinWait.SpinUntil(() => !AlchemyVm.IsRunning, 5000));
+        var sword = inventory.GetItemAt(6);
+        Assert.Equal((QueueStatus.Completed, 1u, 5u, 31UL), (entry.Status, sword.MagicOptions.Single().Id, sword.MagicOptions.Single().Value, sword.AttributeMagicOption.Value));
+        lock (_answers) Assert.Empty(_answers);
     }
 
     [Fact]
@@ -119,10 +129,10 @@ public class AlchemyRunTests : IDisposable
         // Worn items are not dismantled: the sword goes to the bag first.
         Assert.True(Game.Player.Inventory.MoveItem(6, 20, 1));
         Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemAt(20) != null, 5000));
-        PlayerConfig.Load("alice_2"); // the run's settings are the character's
+        PlayerConfig.Load("alice_1"); // the run's settings are the character's
         Ex.AutoSell = Ex.AutoMode = true; // the run is on, for the listed slots only
         Ex.AddDismantleItem(new byte[] { 20 });
-        Assert.Equal(1, Ex.CalculateDismantleBottles());
+        Assert.Equal(2, Ex.CalculateDismantleBottles()); // and the transport ticket (slot 43), equipment by its type ids
 
         Ex.StartDismantle();
 

@@ -46,17 +46,18 @@ public class AlchemyTests
             Assert.True(session.InWorld.Wait(10000));
             Assert.True(SpinWait.SpinUntil(() => Game.Player?.Inventory.GetItemBySlot(6) != null, 5000));
 
-            // The sword (slot 6, ref id 3633 = 49,14,0,0) goes +1 with an HP herb as the elixir.
+            // The sword (slot 6, ref id 3633 = 49,14,0,0) goes +1 with an HP herb as the elixir; no attributes, no magic options follow.
+            const string none = ",0,0,0,0,0,0,0,0,0";
             Assert.True(AlchemyManager.TryFuseElixir(6, 13));
-            Assert.Equal("1,2,3,1,6,49,14,0,0,1", Next());
+            Assert.Equal("1,2,3,1,6,49,14,0,0,1" + none, Next());
             Assert.True(AlchemyManager.TryFuseAttributeStone(13, 14));
             Assert.Equal("2,2,0", Next());
             AlchemyManager.CancelPending();
             Assert.Equal("1,1", Next());
             Assert.True(AlchemyManager.TryManufacture(new byte[] { 13, 14 }));
-            Assert.Equal("1,2,2,1,15,49,14,0,0,0", Next());
+            Assert.Equal("1,2,2,1,15,49,14,0,0,0" + none, Next());
             Assert.True(AlchemyManager.TryDismantle(6));
-            Assert.Equal("1,2,1,2,6,49,14,0,0,0", Next());
+            Assert.Equal("1,2,1,2,6,49,14,0,0,0" + none, Next());
         }
         finally
         {

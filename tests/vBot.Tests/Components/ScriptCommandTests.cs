@@ -48,9 +48,9 @@ public class ScriptCommandTests
             Assert.True(SpinWait.SpinUntil(() => Game.Ready && vBot.Core.Objects.Spawn.SpawnManager.TryGetEntity(_ => true, out npc), 5000));
             Assert.True(vBot.Core.Network.Handler.Agent.Shop.NPCShop.Open(npc));
 
-            // The command's wait for the answer is a hidden number (65 ms with the stand-in table), so only the purchase is checked.
+            // The command's wait for the answer is a hidden number (65 ms with the stand-in table), so only the purchase is checked: it tops up the bag's first stack of 30.
             Create("PlayerInfoCommand").Execute(new[] { "ITEM_ETC_HP_POTION_01" });
-            Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemBySlot(15)?.Amount == 1, 2000));
+            Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemBySlot(13)?.Amount == 31, 2000));
         }
         finally
         {

@@ -20,7 +20,6 @@ public class WorldDiagnosticsTests
         {
             ReferenceManager.Load(NavGraphTests.Sample);
             GlobalConfig.Load(Path.Combine(Kernel.BasePath, "settings.json"));
-            GlobalConfig.Set("NavGraphTown.ContinentRegex", "^Jangan");
             TownIndexManager.RebuildFromRefRegion();
             TeleportGraphManager.RebuildFromReference(Game.ReferenceManager);
             TownGraphManager.Rebuild();
@@ -33,12 +32,11 @@ public class WorldDiagnosticsTests
             DynamicWorldDiagnostics.MaybeDumpOnLoad();
             var dump = Assert.Single(Directory.GetDirectories(root));
             Assert.Contains("\"TownCount\": 2", File.ReadAllText(Path.Combine(dump, "DynamicWorldDiagSnapshotFile")));
-            Assert.Contains("\"AreaName\": \"Jangan outskirts\"", File.ReadAllText(Path.Combine(dump, "DynamicWorldDiagTownAreasFile")));
+            Assert.Contains("\"AreaName\": \"Town_Jangan outskirts\"", File.ReadAllText(Path.Combine(dump, "DynamicWorldDiagTownAreasFile")));
         }
         finally
         {
             GlobalConfig.Set("vBot.DynamicWorld.Diagnostics.DumpOnLoad", false);
-            GlobalConfig.Set("NavGraphTown.ContinentRegex", string.Empty);
             (Kernel.BasePath, Kernel.ServerConfig) = (basePath, server);
         }
     }

@@ -39,7 +39,7 @@ public class NavGraphTests
     public void SampleGraph_SavesAndLoadsPlainCompactAndMemoryMapped_AndFindsNearestNode()
     {
         var graph = NavGraphSerializer.LoadFromDirectory(GraphDir);
-        Assert.Equal(86, graph.Nodes.Count);
+        Assert.Equal(90, graph.Nodes.Count);
         var nearest = graph.FindNearestNode(new Vector3(168 * 1920 + 1665, 0, 97 * 1920 + 858), 25000);
         Assert.Equal(0, nearest!.Id);
         Assert.Null(graph.FindNearestNode(new Vector3(0, 0, 0), 25000));
@@ -52,7 +52,7 @@ public class NavGraphTests
 
         NavGraphSerializer.SaveToDirectory(single, Path.Combine(dir, "split"));
         var compact = NavGraphSerializer.LoadFromDirectoryCompact(Path.Combine(dir, "split"));
-        Assert.Equal(86, compact.NodeCount);
+        Assert.Equal(90, compact.NodeCount);
         Assert.Equal(graph.Nodes[5].Position, compact.GetNodePosition(5));
         Assert.Equal(graph.Nodes[5].Neighbors, Enumerable.Range(compact.GetNodeFirstEdge(5), compact.GetNodeEdgeCount(5)).Select(compact.GetEdge));
         Assert.Equal(new[] { 79, 80, 81 }, compact.RegionNodes[32769]);
@@ -65,7 +65,7 @@ public class NavGraphTests
             Assert.Equal(compact.EdgeCount, mm.EdgeCount);
             Assert.Equal(compact.GetNodePosition(40), mm.GetNodePosition(40));
             Assert.Equal(compact.GetEdgeCost(7), mm.GetEdgeCost(7));
-            Assert.True(mm.TryGetRegionNodeIds(25001, out var ids) && ids.Length == 39);
+            Assert.True(mm.TryGetRegionNodeIds(25001, out var ids) && ids.Length == 41);
         }
         Directory.Delete(dir, true);
     }
@@ -88,7 +88,7 @@ public class NavGraphTests
         var raw = File.ReadAllBytes(Path.Combine(dir, "region_61A8.nvgr"));
         Assert.True(NavGraphCrypto.IsEncrypted(raw));
         Assert.False(NavGraphCrypto.IsEncrypted(File.ReadAllBytes(Path.Combine(GraphDir, "region_61A8.nvgr"))));
-        Assert.Equal(86, NavGraphSerializer.LoadFromDirectoryCompact(dir).NodeCount);
+        Assert.Equal(90, NavGraphSerializer.LoadFromDirectoryCompact(dir).NodeCount);
 
         var plain = new byte[] { 1, 2, 3 };
         File.WriteAllBytes(Path.Combine(dir, "a.dat"), plain);
@@ -106,7 +106,7 @@ public class NavGraphTests
 
         var report = NavGraphValidator.ValidateAll(graph);
         Assert.False(report.IsValid);
-        Assert.Equal(2, report.ConnectedComponents);
+        Assert.Equal(3, report.ConnectedComponents);
         Assert.Equal(new[] { 79, 80, 81 }, report.OffMeshNodes);
         Assert.Equal(0, report.MissingSurfaceArcs);
         Assert.True(report.ArcsChecked > 100);

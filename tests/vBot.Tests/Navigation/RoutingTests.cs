@@ -46,8 +46,8 @@ public class RoutingTests
         var refs = ReferenceManager.Load(NavGraphTests.Sample);
         var teleports = TeleportGraph.BuildFromReference(refs);
         Assert.Equal(new uint[] { 2 }, teleports.GetOutgoing(1));
-        Assert.Equal((20, 140), teleports.GetLevelRestriction(1, 2));
-        Assert.False(teleports.CanUseTeleportAtLevel(1, 2, 10));
+        Assert.Equal((2, 140), teleports.GetLevelRestriction(1, 2));
+        Assert.False(teleports.CanUseTeleportAtLevel(1, 2, 1));
         Assert.Contains(teleports.GetBuildingsForTeleport(1), b => b.RegionId == 25000 && b.CodeName == "STORE_CH_GATE");
         Assert.True(teleports.TryGetBestBuildingForTeleport(1, teleports.GetLandingPosition(1), out var gate));
         Assert.Equal(2001u, gate!.RefObjId);
@@ -59,7 +59,7 @@ public class RoutingTests
         var (graph, stats) = TownGraphBuilder.Build(towns, teleports);
         Assert.Equal(1, stats.EdgeCount);
         Assert.Equal(1u, Assert.Single(graph.FindRouteEdges(jangan, outskirts, 30)!).OwnerTeleportId);
-        Assert.Null(graph.FindRouteEdges(jangan, outskirts, 10));
+        Assert.Null(graph.FindRouteEdges(jangan, outskirts, 1));
         Assert.Equal(new[] { jangan, outskirts }, graph.FindRouteTownAreas(jangan, outskirts));
         Assert.Null(graph.FindRouteTownAreas(outskirts, jangan));
     }

@@ -70,10 +70,10 @@ public class ItemsViewsTests : IDisposable
     {
         var view = NewView(() => new ItemsPlugin().View);
 
-        // By required level: the level 1 potion, ticket and tablet (by name) before the level 5 sword; all fit either gender.
-        Choose(view, () => view.categoryCombo.SelectedIndex = 4, "ITEM_ETC_HP_POTION_01", "ITEM_COS_T_DHORSE1", "ITEM_ETC_ARCHEMY_TABLET_01", "ITEM_CH_SWORD_01_A");
-        // Category 7 asks for TypeID 3/3/15: the alchemy tablet.
-        Choose(view, () => view.categoryBox.SelectedIndex = 7, "ITEM_ETC_ARCHEMY_TABLET_01");
+        // By required level: the level 1 attribute stone, potion, ticket, magic stone and tablet (by name) before the level 5 sword; all fit either gender.
+        Choose(view, () => view.categoryCombo.SelectedIndex = 4, "ITEM_ETC_ARCHEMY_ATTRSTONE_DURABILITY_01", "ITEM_ETC_HP_POTION_01", "ITEM_COS_T_DHORSE1", "ITEM_ETC_ARCHEMY_MAGICSTONE_DAMAGE_01", "ITEM_ETC_ARCHEMY_TABLET_01", "ITEM_CH_SWORD_01_A");
+        // Category 7 asks for TypeID 3/3/15: the alchemy stones and tablet.
+        Choose(view, () => view.categoryBox.SelectedIndex = 7, "ITEM_ETC_ARCHEMY_ATTRSTONE_DURABILITY_01", "ITEM_ETC_ARCHEMY_MAGICSTONE_DAMAGE_01", "ITEM_ETC_ARCHEMY_TABLET_01");
         view.nameBox.Text = "herb";
         Choose(view, () => view.categoryBox.SelectedIndex = 0, "ITEM_ETC_HP_POTION_01");
         view.nameBox.Text = "";

@@ -132,14 +132,14 @@ public class MapShopTests : IDisposable
         Assert.False(Game.IsInteracting);
     }
 
-    /// <summary>A direct route planned in the minimap on the sample graph (to its road in 25001) is walked by the stand-in.</summary>
+    /// <summary>A route planned in the minimap on the sample graph (to its island in 25001, past the gate) is walked through the gate.</summary>
     [Fact]
     public void Minimap_PlansARoute_AndWalkingItMovesThePlayer()
     {
         Enter();
-        var to = new Position(new vBot.Core.Objects.Region(25001), 900, 1100, 0);
+        var to = new Position(new vBot.Core.Objects.Region(25001), 340, 100, 0);
         using var view = (Main)new MapPlugin().View;
-        Assert.True(view.PlanRoute("25001 900 1100").Succeeded);
+        Assert.Equal(1, view.PlanRoute("25001 340 100").Path.TravelCount);
         view.WalkRoute();
         Assert.True(UiPump.Until(() => Game.Player.Position.DistanceTo(to) < 2, 10000));
     }

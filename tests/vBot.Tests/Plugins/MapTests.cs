@@ -17,7 +17,7 @@ namespace vBot.Tests.Plugins;
 
 /// <summary>
 /// The Map plug-in (020) on the sample reference data (its gate in 25000 leads to 25001 from
-/// level 20). The route tests walk on a small graph whose nodes stand 40 world units apart.
+/// level 2). The route tests walk on a small graph whose nodes stand 40 world units apart.
 /// </summary>
 [Collection("Core statics")]
 public class MapTests : IDisposable
@@ -26,7 +26,6 @@ public class MapTests : IDisposable
     {
         ReferenceManager.Load(NavGraphTests.Sample);
         GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "map-" + Guid.NewGuid().ToString("N"), "settings.json"));
-        GlobalConfig.Set("NavGraphTown.ContinentRegex", "^Jangan");
         TownIndexManager.RebuildFromRefRegion();
         TeleportGraphManager.RebuildFromReference(Game.ReferenceManager);
         TownGraphManager.Rebuild();
@@ -35,7 +34,6 @@ public class MapTests : IDisposable
 
     public void Dispose()
     {
-        GlobalConfig.Set("NavGraphTown.ContinentRegex", string.Empty);
         Game.Player = null;
         ReferenceManager.Load(NavGraphTests.Sample);
     }
@@ -125,7 +123,7 @@ public class MapTests : IDisposable
     [Fact]
     public void FindRoute_BelowTheTeleportsLevel_Fails()
     {
-        Game.Player.Level = 10;
+        Game.Player.Level = 1;
         var result = Plan(Graph(gate: true), At(25001, 900, 100));
 
         Assert.False(result.Succeeded);

@@ -155,10 +155,10 @@ public class TradeStallTests
 
             // Kept on: the stall is made and opened again when the character enters the world.
             Field<CheckBox>(panel, "cb_addOneDecimal").Checked = true;
-            System.IO.File.AppendAllText("/tmp/trade23/dbg.txt", $"before {SynchronizationContext.Current?.GetType().Name} {Thread.CurrentThread.ManagedThreadId}\n");//DBG
+            // Mono's WinForms context posts through one control of the thread that made the first one (in a
+            // full run an earlier test's, which does not pump here): the panel's awaits go on without it.
+            SynchronizationContext.SetSynchronizationContext(null);
             vBot.Core.Event.EventManager.FireEvent("OnEnterGame");
-            var okk = UiPump.Until(StallService.IsStallOpen);//DBG
-            System.IO.File.AppendAllText("/tmp/trade23/dbg.txt", $"{okk} {Field<CheckBox>(panel, "cb_addOneDecimal").Checked} '{Field<TextBox>(panel, "txtbox_title").Text}' {StallService.IsStallCreated()} {StallService.IsStallOpen()} {SynchronizationContext.Current?.GetType().Name} {PlayerConfig.CurrentFilePath}\n");//DBG
             Assert.True(UiPump.Until(StallService.IsStallOpen));
             Field<CheckBox>(panel, "cb_addOneDecimal").Checked = false;
         }

@@ -60,7 +60,7 @@ public class RefDataTests
     {
         var (refs, log) = LoadProfile(Sample);
 
-        Assert.Contains("4 items, 4 characters, 3 skills, 2 masteries, 1 shops, 1 quests, 2 teleports, 3 regions", log);
+        Assert.Contains("6 items, 4 characters, 3 skills, 2 masteries, 1 shops, 1 quests, 2 teleports, 3 regions", log);
         Assert.Same(refs, Game.ReferenceManager);
         var sword = refs.GetRefItem("item_ch_sword_01_a");
         Assert.Same(sword, refs.GetRefObjCommon(3633));
@@ -80,7 +80,7 @@ public class RefDataTests
 
         Assert.Equal(2, refs.GetTeleports().Count());
         var link = Assert.Single(refs.GetTeleportLinks());
-        Assert.Equal((1u, 2u, (byte)1, 20, 140), (link.OwnerTeleport, link.TargetTeleport, link.Restrict1, link.Data1_1, link.Data1_2));
+        Assert.Equal((1u, 2u, (byte)1, 2, 140), (link.OwnerTeleport, link.TargetTeleport, link.Restrict1, link.Data1_1, link.Data1_2));
         var building = refs.GetTeleportBuildings()[2001];
         Assert.Equal(("NPC_CH_FERRY", (short)960, (short)1120, (ushort)25000, (short)30), (building.NPCRef, building.GenPos_X, building.GenPos_Z, building.GenRegionID, building.BCRadius));
         Assert.Equal(25000, building.GetPosition().Region.Id);
@@ -173,9 +173,9 @@ public class RefDataTests
             var (refs, log) = LoadProfile(copy);
 
             Assert.Contains("characterdata.txt is missing", log);
-            Assert.Contains("itemdata.txt: 1 line(s) not loaded, the first at line 7", log);
+            Assert.Contains("itemdata.txt: 1 line(s) not loaded, the first at line 9", log);
             Assert.Contains("DIVISIONINFO.TXT could not be read", log);
-            Assert.Contains("4 items, 0 characters, 3 skills", log);
+            Assert.Contains("6 items, 0 characters, 3 skills", log);
             Assert.Null(refs.GetRefItem("ITEM_BROKEN"));
             Assert.Equal(15779, refs.GatewayInfo.Port);
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using vBot.Core;
 using vBot.Core.Components;
 using vBot.Core.Components.Scripting;
@@ -33,11 +32,18 @@ internal class TradeRunCommand : IScriptCommand
                 return false;
             Log.Notify(LogCategory.Scripting, ShopTradeScripts.BuildResultMessage(ShopTradeScripts.PurchaseItems(0)));
             foreach (var waypoint in PlayerSettings.Waypoints)
-                if (stopped || !TryGetPosition(waypoint.Destination, out var position) || ScriptWalkEngine.WalkTo(position, () => stopped, false).Outcome != ScriptWalkEngine.WalkOutcome.Arrived)
+            {
+                var walk = TryGetPosition(waypoint.Destination, out var position) ? ScriptWalkEngine.WalkTo(position, () => stopped, false) : (ScriptWalkEngine.WalkResult?)null;
+                if (walk?.Outcome != ScriptWalkEngine.WalkOutcome.Arrived)
+                {
+                    Log.Notify(LogCategory.Scripting, $"[trade] {waypoint.Destination}: {walk?.Outcome.ToString() ?? "no such place"} {walk?.FailureReason}");
                     return false;
+                }
+            }
             if (!Bot.Dialog.TrySelectTalkOption(arguments[1], TalkOption.BionicSellingNormalItems, true))
                 return false;
             ShopTradeScripts.ResetTradeState();
+            Log.Notify(LogCategory.Scripting, $"[trade] Sold at {arguments[1]}: {SelfPlayer.Get().JobTransport?.Inventory.Count} stacks left, gold {SelfPlayer.Get().Gold}");
             return true;
         }
         finally

@@ -33,12 +33,14 @@ namespace vBot.Alchemy
         {
             IsRunning = true;
             ActiveBundle.Start();
+            Views.Main.Instance?.RefreshQueue();
         }
 
         public void StopProcessing()
         {
             IsRunning = false;
             ActiveBundle.Stop();
+            Views.Main.Instance?.RefreshQueue();
         }
     }
 

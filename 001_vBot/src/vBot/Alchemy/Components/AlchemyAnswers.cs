@@ -3,13 +3,15 @@ using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Components;
 using vBot.Core.Network;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Item;
 
 namespace vBot.Alchemy;
 
 /// <summary>
 /// The server's alchemy answers (on each request's opcode + 0x4000, as the game-server stand-in
-/// sends them: [1, action, type, result, slot, uint item id, plus], result 1 succeeded, 0 failed,
-/// 2 destroyed; [1, 1] a cancel; [2, ushort error]). Each one closes AlchemyManager's session,
+/// sends them: [1, action, type, result, slot, uint item id, plus, ulong attributes, byte count,
+/// count x (uint magic option id, uint value)], result 1 succeeded, 0 failed, 2 destroyed; [1, 1] a
+/// cancel; [2, ushort error]). Each one closes AlchemyManager's session,
 /// sets the target item as the answer has it, and is fired as an event:
 /// "OnAlchemySuccess"/"OnAlchemyFailed" (item before, item after, type), "OnAlchemyDestroyed"
 /// (item, type), "OnAlchemyCanceled" (action, type), "OnAlchemyError" (error, type); then
@@ -83,6 +85,8 @@ internal sealed class AlchemyAnswers(ushort request, AlchemyType kind) : IPacket
             inventory.Add(item = new InventoryItem { Slot = slot, Amount = 1 });
         item.ItemId = id;
         item.OptLevel = plus;
+        item.AttributeMagicOption = new ItemAttributesInfo { Value = packet.ReadULong() };
+        item.MagicOptions = Enumerable.Range(0, packet.ReadByte()).Select(_ => new MagicOptionInfo { Id = packet.ReadUInt(), Value = packet.ReadUInt() }).ToList();
         AlchemyManager.Stop();
         EventManager.FireEvent(result == 1 ? "OnAlchemySuccess" : "OnAlchemyFailed", before, item, type);
     }

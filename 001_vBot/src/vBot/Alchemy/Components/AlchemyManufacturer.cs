@@ -75,6 +75,8 @@ public static class AlchemyManufacturer
         EventManager.SubscribeEvent("OnAlchemyFinished",
             new Action<AlchemyType>(OnAlchemyFinished));
         ClientEventHub.Subscribe("OnAlchemyReset", OnReset);
+        // The queue is the character's: it is read when the character enters the game.
+        ClientEventHub.Subscribe("OnEnterGame", LoadQueue);
 
         _eventsRegistered = true;
     }
@@ -97,6 +99,7 @@ public static class AlchemyManufacturer
         EventManager.UnsubscribeEvent("OnAlchemyFinished",
             new Action<AlchemyType>(OnAlchemyFinished));
         ClientEventHub.Unsubscribe("OnAlchemyReset", OnReset);
+        ClientEventHub.Unsubscribe("OnEnterGame", LoadQueue);
 
         _eventsRegistered = false;
     }

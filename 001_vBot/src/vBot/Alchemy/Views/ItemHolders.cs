@@ -43,7 +43,7 @@ namespace vBot.Alchemy
         /// <summary>Magic stones of the option group in the player's inventory (the stone's code name names its group).</summary>
         internal static IEnumerable<InventoryItem> GetMagicStones(this InventoryItem item, string group) =>
             Game.Player?.Inventory.GetItems(i => i.Record?.CodeName != null && i.Record.CodeName.IndexOf("MAGICSTONE", StringComparison.OrdinalIgnoreCase) >= 0
-                && group != null && i.Record.CodeName.IndexOf(group.Replace("MATTR_", ""), StringComparison.OrdinalIgnoreCase) >= 0) ?? new List<InventoryItem>();
+                && group != null && i.Record.CodeName.IndexOf(group.Replace("MAGIC_GROUP_", ""), StringComparison.OrdinalIgnoreCase) >= 0) ?? new List<InventoryItem>();
 
         internal static string GetDisplayName(this RefMagicOpt option) => option.Group;
 

@@ -1,6 +1,7 @@
 using vBot.Core;
 using vBot.Core.Components;
 using vBot.Core.Controls;
+using vBot.Core.Navigation.DynamicWorld;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
 using vBot.Map.RoutePlanning;
@@ -11,7 +12,8 @@ namespace vBot.Map.Views;
 /// <summary>
 /// The minimap: the region tiles around the player from the minimap cache, the player, the
 /// entities SpawnManager holds and the walk preview of the last planned route; redrawn on a timer,
-/// so it follows them as they move. Below it a destination (region x y) can be planned and walked.
+/// so it follows them as they move. Below it a destination (region x y) can be planned and walked,
+/// and the navmesh debug view opened.
 /// </summary>
 internal class Main : DoubleBufferedControl
 {
@@ -67,24 +69,40 @@ internal class Main : DoubleBufferedControl
         return result;
     }
 
-    /// <summary>Walks the planned route: each step of its walk legs in turn, once the player has stopped.</summary>
+    /// <summary>
+    /// Walks the planned route: each step of its walk legs in turn, once the player has stopped; a
+    /// teleport leg is taken at its gate by the core's DynamicTeleportService.
+    /// </summary>
     public void WalkRoute()
     {
-        var steps = Route?.WalkSegments.SelectMany(w => w.Positions.Skip(1)).ToList();
-        if (steps == null || Game.Player == null)
+        var segments = Route?.Segments;
+        if (segments == null || Game.Player == null)
             return;
 
-        Task.Run(() =>
+        Task.Run(async () =>
         {
-            foreach (var step in steps)
+            foreach (var segment in segments)
             {
-                var player = Game.Player;
-                if (player == null || !player.MoveTo(step))
+                if (segment is TravelSegment travel)
+                {
+                    var teleports = new DynamicTeleportService((x, y, _, _) => Task.FromResult(WalkTo(new Position(x, y, Game.Player.Position.Region))));
+                    if ((await teleports.ExecuteTeleportHopAsync(travel.Cost, travel.Steps, CancellationToken.None)).Status != TeleportHopStatus.Success)
+                        return;
+                }
+                else if (segment is WalkSegment walk && !walk.Positions.Skip(1).All(WalkTo))
                     return;
-                for (var i = 0; i < 600 && player.Position.DistanceTo(step) > 2; i++)
-                    Thread.Sleep(50);
             }
         });
+    }
+
+    private static bool WalkTo(Position step)
+    {
+        var player = Game.Player;
+        if (player == null || !player.MoveTo(step))
+            return false;
+        for (var i = 0; i < 600 && player.Position.DistanceTo(step) > 2; i++)
+            Thread.Sleep(50);
+        return true;
     }
 
     internal void DrawMap(Graphics g, Size size)
@@ -111,9 +129,10 @@ internal class Main : DoubleBufferedControl
             }
         }
 
-        if (Route != null)
+        // Each walk leg on its own: a teleport leg between two is not walked.
+        foreach (var walk in Route?.WalkSegments ?? Enumerable.Empty<WalkSegment>())
         {
-            var points = Route.WalkSegments.SelectMany(w => w.Positions).Select(ToScreen).ToArray();
+            var points = walk.Positions.Select(ToScreen).ToArray();
             if (points.Length > 1)
             {
                 using var pen = new Pen(Color.Yellow, 2f);

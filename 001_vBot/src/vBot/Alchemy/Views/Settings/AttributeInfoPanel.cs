@@ -294,7 +294,6 @@ public partial class AttributeInfoPanel : DoubleBufferedControl
         this.Controls.Add((Control) this.depotAddCheckBox);
         this.Name = "CustomAttributePanel";
         this.Size = new Size(338, 40);
-        this.Visible = false;
         this.ResumeLayout();
     }
 
