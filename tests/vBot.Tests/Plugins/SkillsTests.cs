@@ -53,7 +53,7 @@ public class SkillsTests : IDisposable
         _proxy.Start();
         var session = new Session("alice", "ecila", "alice_1");
         session.Connect(_proxy.Port);
-        Assert.True(session.InWorld.Wait(10000), session.Refusal);
+        Assert.True(UiPump.Until(() => session.InWorld.IsSet, 10000), session.Refusal);
         Assert.True(InventoryTests.Within(5000, () => Game.Ready && SpawnManager.TryGetEntities<SpawnedMonster>(out _)));
         SpawnManager.TryGetEntities<SpawnedMonster>(out var monsters);
         Game.Player.Skills.GetSkillById(1).Cast(monsters[0].UniqueId);
