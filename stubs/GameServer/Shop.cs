@@ -149,8 +149,8 @@ public static partial class Program
             var storage = _talkNpc != 0 && _talkOption == StorageTalk;
             ushort error = type switch
             {
-                8 when store => Buy(packet.ReadByte(), packet.ReadByte(), packet.ReadUShort()),
-                9 when store => Sell(packet.ReadByte(), packet.ReadUShort()),
+                8 when store => Buy(packet.ReadByte(), packet.ReadByte(), packet.ReadUShort(), _items, 13, BagEnd, 8),
+                9 when store => Sell(packet.ReadByte(), packet.ReadUShort(), _items, 9),
                 1 when storage => StorageMove(packet.ReadByte(), packet.ReadByte(), packet.ReadUShort()),
                 2 when storage => Transfer(_items, _storage, packet.ReadByte(), packet.ReadByte(), 0, StorageCapacity, type),
                 3 when storage => Transfer(_storage, _items, packet.ReadByte(), packet.ReadByte(), 13, BagEnd, type),
@@ -162,7 +162,11 @@ public static partial class Program
             return true;
         }
 
-        private ushort Buy(byte tab, byte slot, ushort amount)
+        /// <summary>
+        /// Buys into the slots first..end-1 of the container (the bag, or a transport whose id the answer
+        /// names): the partial stacks of the item first, then free slots.
+        /// </summary>
+        private ushort Buy(byte tab, byte slot, ushort amount, Dictionary<byte, (uint Id, ushort Amount)> into, int first, int end, byte type, uint? transport = null)
         {
             var shops = Shops.Value;
             var good = shops.Tab(PotionMerchant, tab).FirstOrDefault(g => g.SlotIndex == slot);
@@ -172,24 +176,26 @@ public static partial class Program
             if (Gold < price * amount)
                 return 2;
             var perSlot = Math.Max((ushort)1, item.MaxStack);
-            var slots = Enumerable.Range(13, BagEnd - 13).Select(s => (byte)s).Where(s => _items.TryGetValue(s, out var had) && had.Id == item.ID && had.Amount < perSlot)
-                .Concat(Enumerable.Range(13, BagEnd - 13).Select(s => (byte)s).Where(s => !_items.ContainsKey(s))).ToList();
-            if (slots.Sum(s => perSlot - (_items.TryGetValue(s, out var had) ? had.Amount : 0)) < amount)
+            var slots = Enumerable.Range(first, end - first).Select(s => (byte)s).Where(s => into.TryGetValue(s, out var had) && had.Id == item.ID && had.Amount < perSlot)
+                .Concat(Enumerable.Range(first, end - first).Select(s => (byte)s).Where(s => !into.ContainsKey(s))).ToList();
+            if (slots.Sum(s => perSlot - (into.TryGetValue(s, out var had) ? had.Amount : 0)) < amount)
                 return 3;
 
             var bought = new List<(byte Slot, (uint, ushort) Item)>();
             for (int i = 0, left = amount; left > 0; i++)
             {
-                var had = _items.TryGetValue(slots[i], out var stack) ? stack.Amount : 0;
+                var had = into.TryGetValue(slots[i], out var stack) ? stack.Amount : 0;
                 var entry = (item.ID, (ushort)Math.Min(perSlot, had + left));
                 left -= entry.Item2 - had;
-                _items[slots[i]] = entry;
+                into[slots[i]] = entry;
                 bought.Add((slots[i], entry));
             }
             Reply(Opcodes.ItemMoveResponse, p =>
             {
                 p.WriteByte(1);
-                p.WriteByte(8);
+                p.WriteByte(type);
+                if (transport is { } id)
+                    p.WriteUInt(id);
                 p.WriteByte((byte)bought.Count);
                 foreach (var b in bought)
                     WriteItem(p, b.Slot, b.Item);
@@ -198,18 +204,27 @@ public static partial class Program
             return 0;
         }
 
-        private ushort Sell(byte slot, ushort amount)
+        /// <summary>Sells from the container's slot (the bag, or a transport whose id the answer names) for half the price a piece.</summary>
+        private ushort Sell(byte slot, ushort amount, Dictionary<byte, (uint Id, ushort Amount)> from, byte type, uint? transport = null)
         {
             var shops = Shops.Value;
-            if (!_items.TryGetValue(slot, out var item) || amount == 0 || amount > item.Amount)
+            if (!from.TryGetValue(slot, out var item) || amount == 0 || amount > item.Amount)
                 return 1;
             var package = shops.Prices.Keys.FirstOrDefault(code => shops.ItemOf(code)?.ID == item.Id);
             if (package == null)
                 return 1;
             var left = (ushort)(item.Amount - amount);
-            if (left == 0) _items.Remove(slot);
-            else _items[slot] = (item.Id, left);
-            Reply(Opcodes.ItemMoveResponse, p => { p.WriteByte(1); p.WriteByte(9); p.WriteByte(slot); p.WriteUShort(left); });
+            if (left == 0) from.Remove(slot);
+            else from[slot] = (item.Id, left);
+            Reply(Opcodes.ItemMoveResponse, p =>
+            {
+                p.WriteByte(1);
+                p.WriteByte(type);
+                if (transport is { } id)
+                    p.WriteUInt(id);
+                p.WriteByte(slot);
+                p.WriteUShort(left);
+            });
             Gold += shops.Prices[package] / 2 * amount;
             return 0;
         }

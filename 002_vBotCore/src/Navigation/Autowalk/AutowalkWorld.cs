@@ -6,12 +6,10 @@ using vBot.NavMeshApi;
 
 namespace vBot.Core.Navigation.Autowalk
 {
-    /// <summary>When a walk last ran.</summary>
+    /// <summary>A walk's mark that it runs; nothing in the build reads it.</summary>
     public static class NavigationState
     {
-        public static DateTime LastActive { get; private set; }
-
-        public static void MarkActive() => LastActive = DateTime.UtcNow;
+        public static void MarkActive() { }
     }
 
     public static class Formulas
