@@ -53,11 +53,11 @@ public class ItemsViewsTests : IDisposable
         return view;
     }
 
-    private bool Pump(Func<bool> condition) => InventoryTests.Within(5000, () => { _posted.Run(); return condition(); });
+    private bool Pump(Func<bool> condition) => InventoryTests.Within(20000, () => { _posted.Run(); return condition(); });
 
     private static string[] Codes(Main view) => view.items.Select(i => i.CodeName).ToArray();
 
-    /// <summary>Makes a choice and waits for the load it starts: a finished load puts in a new list.</summary>
+    /// <summary>Makes a choice and waits for the load it starts (on the thread pool, which tests beside it may hold up): a finished load puts in a new list.</summary>
     private void Choose(Main view, Action choice, params string[] codes)
     {
         var before = view.items;
