@@ -7,9 +7,9 @@
 // It answers inventory moves (0x7034: moves, stacks up to 50 herbs, swaps) and item uses (0x704C:
 // an HP herb heals 120 HP), selecting the other player makes that player invite the character to a
 // party (accepting it sends the party's roster), and a skill cast on a monster (0x7074) kills it:
-// its death, despawn, and 60 experience (level up every level x 100). A mastery level-up (0x70A2:
-// mastery id, levels) raises the mastery while it stays at or below the character's level and answers
-// 0xB0A2 [1, mastery id, new level], else [2].
+// its death, despawn, and 60 experience (level up every level x 100, the Exp_C of the sample's
+// leveldata.txt). A mastery level-up (0x70A2: mastery id, levels) raises the mastery while it stays
+// at or below the character's level and answers 0xB0A2 [1, mastery id, new level], else [2].
 using vBot.Core.Network;
 using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;

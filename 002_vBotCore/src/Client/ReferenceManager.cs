@@ -9,7 +9,7 @@ namespace vBot.Core.Client;
 
 /// <summary>
 /// The game's reference data: items, characters, skills and masteries, magic options, shops,
-/// quests, teleports and the name texts, read from the textdata folder of the client's files, plus
+/// quests, teleports, the level table and the name texts, read from the textdata folder of the client's files, plus
 /// regions, division and gateway info. A missing file or a line that does not load is reported in
 /// the log and the rest still loads.
 /// </summary>
@@ -37,6 +37,7 @@ public partial class ReferenceManager
     public Dictionary<uint, RefSkill> Skills { get; } = new();
     public Dictionary<uint, RefSkillMastery> Masteries { get; } = new();
     public Dictionary<uint, RefQuest> QuestData { get; } = new();
+    internal Dictionary<byte, Objects.LevelRecord> Levels { get; } = new();
 
     /// <summary>
     /// Name texts by their key (NameStrID, skill name code, region id ...).
@@ -140,6 +141,7 @@ public partial class ReferenceManager
         manager.LoadTable<RefTeleportLink>("teleportlink.txt", manager._teleportLinks.Add);
         manager.LoadTable<RefTeleportBuilding>("teleportbuilding.txt", b => manager._teleportBuildings[b.ID] = b);
         manager.LoadTable<RefOptionalTeleport>("refoptionalteleport.txt", t => manager.Optionals.Teleports[t.ID] = t);
+        manager.LoadTable<Objects.LevelRecord>("leveldata.txt", l => manager.Levels[l.Lvl] = l);
 
         RefRegionManager.Clear();
         RefRegionManager.Load();

@@ -60,5 +60,7 @@ namespace vBot.Core.Client
         public static class RegionInfo { public const int X = 0, Y = 1, WorldX = 2, WorldZ = 3, WorldR = 4, WorldB = 5, RegionType = 6; }
 
         public static class Text { public const int Key = 1, Value = 2; }
+
+        public static class Level { public const int Lvl = 0, Exp_C = 1; }
     }
 }

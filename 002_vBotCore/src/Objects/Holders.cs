@@ -29,12 +29,16 @@ namespace vBot.Core.Objects
 
     internal static class CloverExtensions
     {
-        /// <summary>The reference reader has no level table (leveldata) yet, so no level is known.</summary>
-        public static LevelRecord GetRefLevel(this ReferenceManager references, byte level) => null;
+        /// <summary>The level's row of the level table (leveldata.txt); null for a level it lacks.</summary>
+        public static LevelRecord GetRefLevel(this ReferenceManager references, byte level) => references.Levels.TryGetValue(level, out var record) ? record : null;
     }
 
-    internal sealed class LevelRecord
+    /// <summary>A row of the level table: Lvl|Exp_C, the experience that passes the level.</summary>
+    internal sealed class LevelRecord : ILoadable
     {
+        public byte Lvl;
         public long Exp_C;
+
+        public bool Load(ReferenceParser parser) => parser.Read(ReferenceObjectFields.Level.Lvl, out Lvl) && parser.Read(ReferenceObjectFields.Level.Exp_C, out Exp_C);
     }
 }

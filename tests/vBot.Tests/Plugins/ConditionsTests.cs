@@ -2,6 +2,7 @@ using System.Reflection;
 using vBot.Conditions;
 using vBot.Conditions.Components;
 using vBot.Core;
+using vBot.Core.Client;
 using vBot.Core.Event;
 using vBot.Core.Objects;
 using Xunit;
@@ -126,6 +127,18 @@ public class ConditionsTests : IDisposable
     public void OperatorsCompareNumbersByValueAndTextIgnoringCase(string value, ConditionOperator op, string expected, string value2, bool result)
     {
         Assert.Equal(result, Call<bool>("CompareValues", value, op, expected, value2));
+    }
+
+    [Fact]
+    public void AnExperiencePercentConditionIsMetByTheLevelTablesPercent()
+    {
+        ReferenceManager.Load(vBot.Tests.RefData.RefDataTests.Sample);
+        var above = new Condition { Type = ConditionType.PlayerExperiencePercentage, Operator = ConditionOperator.GreaterThan, Value = "40" };
+        Game.Player.Level = 2;
+        Game.Player.Experience = 40;
+        Assert.False(Call<bool>("IsConditionMet", above));
+        Game.Player.Experience = 100;
+        Assert.True(Call<bool>("IsConditionMet", above));
     }
 
     [Fact]

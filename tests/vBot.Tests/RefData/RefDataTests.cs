@@ -19,7 +19,7 @@ namespace vBot.Tests.RefData;
 [Collection("Core statics")]
 public class RefDataTests
 {
-    private static readonly string Sample = FindSample();
+    internal static readonly string Sample = FindSample();
 
     private static string FindSample()
     {
@@ -72,6 +72,7 @@ public class RefDataTests
         Assert.Equal("actCooldown.value:30000", refs.GetRefSkill(3).Params);
         Assert.Equal("icon\\mastery\\eu_warrior.png", refs.GetRefSkillMastery(513).Icon);
         Assert.Equal("First Steps", refs.GetRefQuest(1).NameString);
+        Assert.Equal(50d, PlayerExperience.GetPercent(new Player { Level = 2, Experience = 100 }));
 
         var goods = refs.GetShopGoods(refs.GetShopGroup("NPC_CH_POTION"));
         Assert.Same(refs.GetRefItem("ITEM_ETC_HP_POTION_01"), refs.GetPackageItem(Assert.Single(goods).RefPackageItemCodeName).RefItem());
