@@ -1,5 +1,6 @@
 using System.Reflection;
 using vBot.Core;
+using vBot.Core.Client;
 using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Statistics;
@@ -71,6 +72,13 @@ public class StatisticsTests
             Assert.Equal(500L, total.GetValue());
             Game.Player.Experience = 900;
             Assert.Equal(0L, total.GetValue());
+
+            ReferenceManager.Load(vBot.Tests.RefData.RefDataTests.Sample);
+            Game.Player = new Player { Level = 2, Experience = 160 };
+            total.Reset();
+            Game.Player.Level = 3;
+            Game.Player.Experience = 20;
+            Assert.Equal(60L, total.GetValue());
 
             var kills = new RunningTickCounter();
             kills.Initialize();

@@ -104,6 +104,42 @@ public class WorldTests : IDisposable
         Assert.Equal(200, Game.Player.Health);
     }
 
+    /// <summary>The Statistics tab's values as its view shows them, from entering the world to its Reset.</summary>
+    [Fact]
+    public void StatisticsCountNoGainOnEnteringAndThreeKillsAcrossALevelUpUntilReset()
+    {
+        vBot.Statistics.Stats.CalculatorRegistry.Calculators.Clear();
+        var plugin = new vBot.Statistics.StatisticsPlugin();
+        plugin.Initialize();
+        var view = (vBot.Statistics.Views.Main)plugin.View;
+        string Shown(string name) => vBot.Statistics.Stats.CalculatorRegistry.LastFormattedValues[name];
+
+        Enter("alice_2");
+        view.RefreshValues();
+        Assert.Equal(("0", "SP gained/h = 0"), (Shown("live_xp_per_hour"), Shown("SPGAINED")));
+
+        Kernel.Bot.Running = true;
+        try
+        {
+            SpawnManager.TryGetEntities<SpawnedMonster>(out var monsters);
+            foreach (var monster in monsters.ToList())
+            {
+                Game.Player.Skills.GetSkillById(1).Cast(monster.UniqueId);
+                Assert.True(Within(() => !SpawnManager.TryGetEntity<SpawnedMonster>(monster.UniqueId, out _)));
+            }
+            Assert.True(Within(() => Game.Player.Level == 3));
+            view.RefreshValues();
+            Assert.Equal(("3", "180", (180d * 60).ToString("N0"), "87"), (Shown("total_kill_count"), Shown("total_xp_gained"), Shown("live_xp_per_hour"), Shown("total_mp_gained")));
+
+            view.ResetAll();
+            Assert.Equal(("0", "0", "0"), (Shown("total_kill_count"), Shown("total_xp_gained"), Shown("live_xp_per_hour")));
+        }
+        finally
+        {
+            Kernel.Bot.Running = false;
+        }
+    }
+
     [Fact]
     public void InventoryMovesAndUsesChangeWhenTheServerAnswers()
     {

@@ -1,6 +1,7 @@
 // What the renlaTra half's calculators read: the online state, the player (its level stands for
-// the "magic level", its experience percent for the level percent), the bot's run state, the
-// events (through StatisticsEvents) and label translation (a key is its own text).
+// the "magic level", its experience percent for the level percent, its experience as a running
+// total over the levels), the bot's run state, the events (through StatisticsEvents) and label
+// translation (a key is its own text).
 using vBot.Core.Event;
 using vBot.Core.Objects;
 
@@ -37,7 +38,9 @@ namespace vBot.Core.Services
 
         public double MagicLevelPercent(bool clamp) => Game.Player == null ? 0 : PlayerExperience.GetPercent(Game.Player, clamp);
 
-        public ulong Experience() => (ulong)(Game.Player?.Experience ?? 0);
+        /// <summary>A running total: the experience of the levels passed (the level table's) plus the current level's.</summary>
+        public ulong Experience() => Game.Player is not { } p ? 0
+            : (ulong)(Enumerable.Range(1, Math.Max(0, p.Level - 1)).Sum(l => PlayerExperience.GetRequiredExperience(p, (byte)l)) + p.Experience);
 
         /// <summary>The health lost over the readings so far (each drop since the last reading).</summary>
         public long DamageTaken()

@@ -60,8 +60,10 @@ internal class RollingAverageCalculator : IStatistic
         _list = new double[60];
     }
 
+    /// <summary>Entering the game takes the baseline, so the level percent already had is no gain.</summary>
     public void Initialize()
     {
         _list = new double[60];
+        EventBus.AddEventHandler("SessionStarted", Reset);
     }
 }

@@ -47,8 +47,10 @@ internal class RollingSumCalculator : IStatistic
         _list = new long[60];
     }
 
+    /// <summary>Entering the game takes the baseline, so what the character had before is no gain.</summary>
     public void Initialize()
     {
         _list = new long[60];
+        EventBus.AddEventHandler("SessionStarted", Reset);
     }
 }

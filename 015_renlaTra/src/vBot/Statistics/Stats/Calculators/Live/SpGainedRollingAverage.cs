@@ -38,9 +38,11 @@ internal class SpGainedRollingAverage : IStatistic
         _spValues = new long[60];
     }
 
+    /// <summary>Entering the game takes the baseline, so the skill points already had are no gain.</summary>
     public void Initialize()
     {
         _spValues = new long[60];
+        StatisticsEvents.Subscribe("SessionStarted", new Action(Reset));
     }
 
     private static long GetCurrentSP()
