@@ -10,16 +10,13 @@ namespace vBot.Core
         public static bool IsConnected => Game.Ready;
 
         /// <summary>
-        /// Drops the game session: the proxy closes its link to the server and, with it, the
-        /// client's. The proxy keeps listening, so the client can log in again.
+        /// The teardown Stop runs on every stop: it closes no link of the game session (the
+        /// proxy's server and client links stay, the character stays in the world). Nothing of
+        /// the bot's own connects in this build, so there is nothing to close.
         /// </summary>
-        public static void Disconnect(bool reconnect)
-        {
-            Kernel.Proxy?.Server?.Disconnect();
-            Kernel.Proxy?.Client?.Disconnect();
-        }
+        public static void Disconnect(bool reconnect) { }
 
-        /// <summary>Nothing of the bot's own stays open in this build: Disconnect closed the links.</summary>
+        /// <summary>Nothing of the bot's own stays open in this build.</summary>
         public static void CloseBot() { }
     }
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace vBot.Tests.Core;
 
-// Stop disconnects Kernel.Proxy, so this runs alone.
+// The run-loop tests start and stop the shared Kernel.Bot, so they run alone.
 [CollectionDefinition("Bot run loop", DisableParallelization = true)]
 public class BotRunLoop { }
 
