@@ -91,6 +91,8 @@ namespace vBot.Views
 		{
 			ToolStripMenuItem evd = (ToolStripMenuItem)sender;
 			WindowTitleSetter.Set(this, evd.Name);
+			IBotbase botbase = PluginRegistry.Get(BotContext.Get()).Values.FirstOrDefault(DelegateCache.Instance2.MatchesBotName);
+			if (botbase != null) BotProvider.Get().SetBotbase(botbase);
 		}
 
 		private void ClearTabVisibility()
@@ -278,6 +280,8 @@ namespace vBot.Views
 						?? PluginRegistry.Get(BotContext.Get()).Values.FirstOrDefault(DelegateCache.Instance2.MatchesBotName);
 					if (botbase != null)
 					{
+						// Every caller's Start (the Start button, the leader's and the chat's "start") runs it.
+						bot?.SetBotbase(botbase);
 						Control pluginView = PluginControlProvider.Get(botbase);
 						if (pluginView != null)
 						{

@@ -103,8 +103,9 @@ namespace vBot.Views
             AboutMenuItem.Click += (_, _) => { using var about = new AboutDialog(); about.ShowDialog(this); };
             ScriptRecorderMenuItem.Click += (_, _) => ScriptRecorder.Open();
             ActionButton.Click += async (_, _) => await LoginAsync();
-            // Start runs the botbase chosen in the Botbases menu ("vBot.BotName"); Stop ends it.
-            PrimaryButton.Click += (_, _) => { var botbase = PluginRegistry.Get(BotContext.Get()).Values.FirstOrDefault(DelegateCache.Instance2.MatchesBotName); if (botbase == null) return; vBot.Core.Kernel.Bot.SetBotbase(botbase); vBot.Core.Kernel.Bot.Start(); SecondaryButton.Enabled = true; };
+            // Start runs the bot's botbase, set when the character loads or the Botbases menu's choice
+            // ("vBot.BotName") changes; Stop ends it.
+            PrimaryButton.Click += (_, _) => { vBot.Core.Kernel.Bot.Start(); SecondaryButton.Enabled = true; };
             SecondaryButton.Click += (_, _) => vBot.Core.Kernel.Bot.Stop();
             SecondBox.KeyDown += async (_, e) => { if (e.KeyCode == Keys.Enter) await LoginAsync(); };
             ResumeLayout(false);

@@ -31,8 +31,9 @@ public class StartStopControlTests
         var botbase = new Botbase();
         PluginManager.Instance.Botbases[botbase.Name] = botbase;
         GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-startstop-settings.json"));
-        GlobalConfig.Set("vBot.BotName", botbase.Name);
         using var main = new vBot.Views.Main();
+        // The Bot menu's botbase choice sets it on the bot; Start only starts.
+        typeof(vBot.Views.Main).GetMethod("OnPluginMenuClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(main, new object[] { new ToolStripMenuItem { Name = botbase.Name }, EventArgs.Empty });
         Button Control(string name) => (Button)typeof(vBot.Views.Main).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(main);
         // The window is not shown: its buttons are enabled only after the licence login, which the
         // stand-in always refuses, so the clicks are raised directly.
@@ -45,6 +46,10 @@ public class StartStopControlTests
 
             Click("SecondaryButton");
             Assert.True(SpinWait.SpinUntil(() => !Kernel.Bot.Running, 1000));
+
+            botbase.Worked.Reset();
+            Click("PrimaryButton");
+            Assert.True(botbase.Worked.Wait(2000));
         }
         finally
         {

@@ -95,6 +95,8 @@ public class DefaultTests : IDisposable
         var start = (Button)typeof(vBot.Views.Main).GetField("PrimaryButton", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(main);
         try
         {
+            // The Bot menu's choice sets the botbase on the bot ("vBot.BotName" is unset: "vBot.Default").
+            typeof(vBot.Views.Main).GetMethod("OnPluginMenuClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(main, new object[] { new ToolStripMenuItem { Name = botbase.Name }, EventArgs.Empty });
             // The window is not shown, so the click is raised on the button itself.
             typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(start, new object[] { EventArgs.Empty });
             Assert.True(Logged("vBot.Script.Run " + Path.Combine(_dir, "Scripts", "townhelper.py")));

@@ -1,7 +1,9 @@
+using System.Reflection;
 using vBot.Core;
 using vBot.Core.Network;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
+using vBot.Core.Plugins;
 using vBot.LeaderCommands;
 using vBot.LeaderCommands.Components;
 using vBot.Players;
@@ -39,8 +41,14 @@ public class LeaderCommandsTests : IDisposable
     }
 
     [Fact]
-    public void APrivateMessageFromTheLeaderRunsItsCommandAndOneFromAnyoneElseDoesNot()
+    public void PrivateMessagesFromTheLeaderRunTheirCommandsAndOnesFromAnyoneElseDoNot()
     {
+        // As at the program's start: "vBot.BotName" unset (the Default botbase), no botbase on the bot yet.
+        GlobalConfig.Load(Kernel.BasePath + ".json");
+        var botbase = new vBot.Default.BotPlugin();
+        PluginManager.Instance.Botbases[botbase.Name] = botbase;
+        Kernel.Bot.SetBotbase(null!);
+        using var main = new vBot.Views.Main();
         vBot.Core.Client.ReferenceManager.Load(SampleData.ClientPath);
         ushort gateway = ProxyTests.FreePort(), agent = ProxyTests.FreePort();
         var servers = Stubs.GameServer.Program.Start(gateway, agent);
@@ -52,6 +60,8 @@ public class LeaderCommandsTests : IDisposable
             var follower = new Session("follower", "rewollof", "follower_1");
             follower.Connect(proxy.Port);
             Assert.True(follower.InWorld.Wait(10000));
+            // The window's handler of the character load, which picks the chosen botbase.
+            typeof(vBot.Views.Main).GetMethod("OnLoadCharacter", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(main, null);
             PlayerConfig.Set("leader_commands.leader.name", "lead_1");
             SpawnManager.Add(new SpawnedPlayer { UniqueId = 5151, Name = "lead_1" });
 
@@ -59,8 +69,10 @@ public class LeaderCommandsTests : IDisposable
             other.Connect(gateway);
             Assert.True(other.InWorld.Wait(10000));
             other.Whisper("follower_1", "trace");
+            other.Whisper("follower_1", "start");
             Thread.Sleep(1000);
             Assert.False(BotController.IsRunning);
+            Assert.False(Kernel.Bot.Running);
 
             var leader = new Session("lead", "dael", "lead_1");
             leader.Connect(gateway);
@@ -68,9 +80,19 @@ public class LeaderCommandsTests : IDisposable
             leader.Whisper("follower_1", "trace");
             Assert.True(UiPump.Until(() => BotController.IsRunning));
             Assert.Equal("lead_1", PlayerConfig.Get("vBot.Party.TracePlayerName", string.Empty));
+
+            // Without the Start button: "start" runs the Default botbase, "stop" ends it and the game session stays.
+            leader.Whisper("follower_1", "start");
+            Assert.True(UiPump.Until(() => Kernel.Bot.Running));
+            Assert.Same(botbase, Kernel.Bot.Botbase);
+            leader.Whisper("follower_1", "stop");
+            Assert.True(UiPump.Until(() => !Kernel.Bot.Running));
+            Assert.False(follower.Ended.Wait(1000));
         }
         finally
         {
+            Kernel.Bot.Stop();
+            PluginManager.Instance.Botbases.Remove(botbase.Name);
             PlayerTraceBridge.StopTrace();
             SpawnManager.Remove(5151);
             proxy.Stop();
