@@ -88,6 +88,9 @@ public static class Program
         /// <summary>A private message (chat type 2) to the character of that name.</summary>
         public void Whisper(string receiver, string message) => Send(Opcodes.ChatRequest, p => { p.WriteByte(2); p.WriteByte(1); p.WriteString(receiver); p.WriteString(message); });
 
+        /// <summary>A local chat line (chat type 1), which the characters around hear.</summary>
+        public void Say(string message) => Send(Opcodes.ChatRequest, p => { p.WriteByte(1); p.WriteByte(1); p.WriteString(message); });
+
         private void Send(ushort opcode, Action<Packet> body, bool encrypted = false)
         {
             var packet = new Packet(opcode, encrypted);
