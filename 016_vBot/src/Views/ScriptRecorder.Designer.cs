@@ -5,6 +5,7 @@ using vBot.Core;
 using vBot.Core.Components.Scripting;
 using vBot.Core.Event;
 using vBot.Core.Objects;
+using vBot.Core.Objects.Spawn;
 using Timer = System.Windows.Forms.Timer;
 
 namespace vBot.Views;
@@ -203,7 +204,8 @@ public partial class ScriptRecorder
     {
         Subscribe("OnPlayerMove", new Action(() => OnUi(ShowDestination)));
         Subscribe("OnTalkNpc", new Action<uint, TalkOption>((id, option) => OnUi(() => ShowTalkOption(id, option))));
-        Subscribe("OnEntitySpawn", new Action<uint>(id => OnUi(() => ShowSpawnName(id))));
+        foreach (string spawn in new[] { "OnSpawnMonster", "OnSpawnNpc", "OnSpawnPlayer", "OnSpawnItem", "OnSpawnPortal" })
+            Subscribe(spawn, new Action<SpawnedEntity>(entity => OnUi(() => ShowSpawnName(entity.UniqueId))));
         Subscribe("OnTeleported", new Action(() => OnUi(RestartTimer)));
         ScriptManager.CommandStarted += OnCommandStarted;
     }

@@ -78,7 +78,7 @@ public class DefaultTests : IDisposable
     private bool Answered(ushort opcode) => InventoryTests.Within(3000, () => { lock (_answers) return _answers.Contains(opcode); });
 
     /// <summary>A packet from the game server, as the proxy hands it on.</summary>
-    private static void FromServer(ushort opcode, Action<Packet> body)
+    internal static void FromServer(ushort opcode, Action<Packet> body)
     {
         var packet = new Packet(opcode);
         body(packet);

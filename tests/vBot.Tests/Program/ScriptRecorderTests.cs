@@ -2,8 +2,10 @@ using System.Reflection;
 using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Event;
+using vBot.Core.Network;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Spawn;
+using vBot.Tests.Plugins;
 using vBot.Views;
 using Xunit;
 
@@ -50,7 +52,7 @@ public class ScriptRecorderTests
     static Player InGame()
     {
         ReferenceManager.Load(Sample());
-        var player = new Player { Name = "Me" };
+        var player = new Player { Name = "Me", UniqueId = 9 };
         player.Movement.Source = new Position(6400f, 800f);
         Game.Player = player;
         SpawnManager.Add(new SpawnedNpcNpc { UniqueId = 77, Id = 2000 });
@@ -66,19 +68,17 @@ public class ScriptRecorderTests
         Call(recorder, "OnRefreshTick", recorder, EventArgs.Empty);
         Assert.True(recorder.IsRecording);
 
-        player.Movement.HasDestination = true;
-        player.Movement.Destination = new Position(6410.5f, 812.25f) { ZOffset = 3 };
-        EventManager.FireEvent("OnPlayerMove");
-        player.Movement.Destination = new Position(1, 128, 100f, 200f, 5f);
-        EventManager.FireEvent("OnPlayerMove");
+        // The server's movement answers (the destination, then the start) and a spawn, through the core's handlers.
+        Walk(new Position(6410.5f, 812.25f) { ZOffset = 3 });
+        Walk(new Position(1, 128, 100f, 200f, 5f));
         EventManager.FireEvent("OnTalkNpc", 77u, TalkOption.Store);
-        EventManager.FireEvent("OnEntitySpawn", 77u);
+        DefaultTests.FromServer(0x3015, p => { p.WriteByte(2); p.WriteUInt(78); p.WriteUInt(2000); Write(p, player.Position); });
         Application.DoEvents();
 
         Assert.Equal(new[] { "move 6410.5 812.25 3", "move 100 200 5 1 128", "// Talk to store: NPC_CH_POTION", "// Spawned bionic: NPC_CH_POTION", "" }, Box(recorder).Lines);
 
         Call(recorder, "OnRefreshTick", recorder, EventArgs.Empty);
-        EventManager.FireEvent("OnPlayerMove");
+        Walk(new Position(6420f, 800f));
         Application.DoEvents();
         Assert.Equal(5, Box(recorder).Lines.Length);
 
@@ -137,6 +137,16 @@ public class ScriptRecorderTests
         Assert.False(recorder.IsPaused);
         Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return !IsRunning() && !Box(recorder).ReadOnly; }, 3000));
         Game.Player = null!;
+    }
+
+    static void Walk(Position to) => DefaultTests.FromServer(0xB021, p => { p.WriteUInt(9); p.WriteByte(1); Write(p, to); Write(p, Game.Player.Position); });
+
+    static void Write(Packet p, Position at)
+    {
+        p.WriteUShort(at.Region.Id);
+        p.WriteSingle(at.X);
+        p.WriteSingle(at.Y);
+        p.WriteSingle(at.Z);
     }
 
     static bool IsRunning() => (bool)typeof(ScriptRecorder).Assembly.GetType("vBot.ScriptManager")!.GetProperty("Running")!.GetValue(null)!;

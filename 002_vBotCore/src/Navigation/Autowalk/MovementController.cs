@@ -1,3 +1,4 @@
+using vBot.Core.Event;
 using vBot.Core.Network;
 using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
@@ -76,7 +77,8 @@ public sealed class MovementController
 
 /// <summary>
 /// The server's movement answer (0xB021): the entity id, then 1 with the destination and the
-/// position the walk starts from, or 0 with the position where it stopped.
+/// position the walk starts from, or 0 with the position where it stopped. A destination fires
+/// OnPlayerMove (the script recorder writes it down).
 /// </summary>
 internal sealed class MovementHandler : IPacketHandler
 {
@@ -98,6 +100,7 @@ internal sealed class MovementHandler : IPacketHandler
         {
             player.Movement.Destination = position;
             player.Movement.Source = packet.ReadPosition();
+            EventManager.FireEvent("OnPlayerMove");
         }
         else
         {

@@ -83,6 +83,7 @@ internal class EntityDespawnHandler : IPacketHandler
 /// <summary>
 /// The server's movement answer for an entity other than the player (the player's is the
 /// navigation's MovementHandler): 1 with the destination and the start, or 0 with where it stopped.
+/// A destination of the player's vehicle fires OnPlayerMove.
 /// </summary>
 internal class EntityMovementHandler : IPacketHandler
 {
@@ -102,6 +103,8 @@ internal class EntityMovementHandler : IPacketHandler
             movement.Source = packet.ReadPosition();
             movement.HasDestination = true;
             movement.Moving = true;
+            if (uniqueId == Game.Player?.Vehicle?.UniqueId)
+                EventManager.FireEvent("OnPlayerMove");
         }
         else
         {
