@@ -25,7 +25,7 @@ namespace vBot.Core
         /// <summary>The bot's own trace lines (skill rotation) go to the debug log.</summary>
         public static void AddChatMessage(string message) => Log.Debug(message);
 
-        /// <summary>Hands a received chat line to every subscriber.</summary>
+        /// <summary>Hands a received chat line to every subscriber and fires OnChatMessageReceived (sender, message, type as its byte).</summary>
         public static void Receive(string sender, string message, ChatType type)
         {
             (string Name, Action<string, string, ChatType> Handler)[] current;
@@ -33,6 +33,7 @@ namespace vBot.Core
                 current = subscribers.ToArray();
             foreach (var subscriber in current)
                 subscriber.Handler(sender, message, type);
+            Event.EventManager.FireEvent("OnChatMessageReceived", sender, message, (byte)type);
         }
     }
 }
