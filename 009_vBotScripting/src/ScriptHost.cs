@@ -175,7 +175,7 @@ namespace vBot.Scripting
                     ScriptEngine.Instance.FireEvent(
                         "OnItemPickup",
                         itemName,
-                        inventoryItem.Amount,
+                        (int)inventoryItem.Amount,
                         IsRareOrBlueItem(inventoryItem));
                 }
                 else if (args != null && args.Length >= 2)

@@ -7,9 +7,14 @@
 // It answers inventory moves (0x7034: moves, stacks up to 50 herbs, swaps) and item uses (0x704C:
 // an HP herb heals 120 HP), selecting the other player makes that player invite the character to a
 // party (accepting it sends the party's roster), and a skill cast on a monster (0x7074) kills it:
-// its death, despawn, and 60 experience (level up every level x 100). A mastery level-up (0x70A2:
-// mastery id, levels) raises the mastery while it stays at or below the character's level and answers
-// 0xB0A2 [1, mastery id, new level], else [2].
+// its death, despawn, and 60 experience (level up every level x 100). A pickup (0x7074 [1, 2, 1, item])
+// of an item on the ground within PickupReach takes it off the ground (despawn) and into the bag: onto
+// the first stack of it with room for all, else the first free slot, as 0xB034 [1, 6, slot, the item
+// as picked up: id, u16 amount, durability 0, plus 0]; gold (a sample item whose code name starts with
+// ITEM_ETC_GOLD) adds to the gold instead (slot 0xFE in that answer, and the new gold); out of reach
+// or with no room nothing changes. A mastery level-up (0x70A2: mastery id, levels) raises the mastery
+// while it stays at or below the character's level and answers 0xB0A2 [1, mastery id, new level],
+// else [2].
 using vBot.Core.Network;
 using vBot.Core.Network.Protocol;
 using vBot.Core.Objects;
@@ -20,11 +25,13 @@ public static partial class Program
 {
     private const uint HpHerb = 5, Sword = 3633, Mangnyang = 1933, PotionMerchant = 2000;
     private const ushort HerbStack = 50;
+    private const float PickupReach = 50f;
 
     private sealed partial class Session
     {
         private readonly Dictionary<byte, (uint Id, ushort Amount)> _items = new();
         private readonly HashSet<uint> _monsters = new();
+        private readonly Dictionary<uint, (uint Id, ushort Amount, Position At)> _ground = new();
         private byte _level, _mastery;
         private long _experience;
         private int _health, _maxHealth;
@@ -103,7 +110,8 @@ public static partial class Program
             Spawn(2, _uniqueId + 200, PotionMerchant, Near(at, -15f, 0f), _ => { });
             _strangerId = _uniqueId + 300;
             Spawn(3, _strangerId, 0, Near(at, 0f, 12f), p => { p.WriteString("Stranger"); p.WriteByte((byte)JobType.None); p.WriteString("Wanderers"); });
-            Spawn(4, _uniqueId + 400, HpHerb, Near(at, 3f, -3f), p => { p.WriteUShort(3); p.WriteUInt(0); });
+            var herb = _ground[_uniqueId + 400] = (HpHerb, 3, Near(at, 3f, -3f));
+            Spawn(4, _uniqueId + 400, herb.Id, herb.At, p => { p.WriteUShort(herb.Amount); p.WriteUInt(0); });
             SpawnGates();
             // The first monster sets off toward the character.
             Reply(MoveAnswer, p => { p.WriteUInt(_uniqueId + 101); p.WriteByte(1); Write(p, Near(at, 5f, 2f)); Write(p, Near(at, 10f, 5f)); });
@@ -211,11 +219,17 @@ public static partial class Program
         }
 
         /// <summary>byte 1, byte action, uint skill, byte target kind, uint target: a cast on a monster kills it.
-        /// A cancel ([2]) and a trace ([1, 3, 1, uint target]) change nothing here.</summary>
+        /// A pickup is [1, 2, 1, uint item]. A cancel ([2]) and a trace ([1, 3, 1, uint target]) change nothing here.</summary>
         private void Act(Packet packet)
         {
-            if (packet.ReadByte() != 1 || packet.ReadByte() == 3)
+            if (packet.ReadByte() != 1 || packet.ReadByte() is var action && action == 3)
                 return;
+            if (action == 2)
+            {
+                if (packet.ReadByte() == 1)
+                    PickUp(packet.ReadUInt());
+                return;
+            }
             packet.ReadUInt();
             if (packet.ReadByte() != 1)
                 return;
@@ -233,6 +247,28 @@ public static partial class Program
             }
             Reply(Opcodes.Experience, p => { p.WriteByte(_level); p.WriteLong(_experience); p.WriteLong(ExperienceOfLevel); });
             SendHealth();
+        }
+
+        /// <summary>The item on the ground within reach goes into the bag (or, gold, to the gold); see the top of the file.</summary>
+        private void PickUp(uint id)
+        {
+            if (!_ground.TryGetValue(id, out var item) || Current().DistanceTo(item.At) > PickupReach)
+                return;
+            var record = Shops.Value.Items.FirstOrDefault(i => i.ID == item.Id);
+            var gold = record?.CodeName.StartsWith("ITEM_ETC_GOLD", StringComparison.Ordinal) == true;
+            var perSlot = Math.Max((ushort)1, record?.MaxStack ?? (ushort)1);
+            var slots = Enumerable.Range(13, BagEnd - 13).Select(s => (byte)s).ToList();
+            var slot = gold ? (byte)0xFE : slots.Where(s => _items.TryGetValue(s, out var had) && had.Id == item.Id && had.Amount + item.Amount <= perSlot)
+                .Concat(slots.Where(s => !_items.ContainsKey(s))).DefaultIfEmpty((byte)0).First();
+            if (slot == 0)
+                return;
+            _ground.Remove(id);
+            Reply(Opcodes.EntityDespawn, p => p.WriteUInt(id));
+            Reply(Opcodes.ItemMoveResponse, p => { p.WriteByte(1); p.WriteByte(6); WriteItem(p, slot, (item.Id, item.Amount)); });
+            if (gold)
+                Gold += item.Amount;
+            else
+                _items[slot] = (item.Id, (ushort)(item.Amount + (_items.TryGetValue(slot, out var stack) ? stack.Amount : 0)));
         }
     }
 }

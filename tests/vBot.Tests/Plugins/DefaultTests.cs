@@ -116,9 +116,11 @@ public class DefaultTests : IDisposable
     }
 
     [Fact]
-    public void TheRunningBotbaseReadsTheLootOptionsAndAsksForTheItemOnTheGround()
+    public void TheRunningBotbaseReadsTheLootOptionsAndPicksUpTheItemOnTheGroundIntoTheBag()
     {
         EnterWorld();
+        var looted = new vBot.Statistics.Stats.Calculators.Static.InventoryItemCounter();
+        looted.Initialize();
         // Auto loot, gold and items (the keys are the hidden table's ids).
         PlayerConfig.Set("26919", true);
         PlayerConfig.Set("26794", true);
@@ -129,6 +131,11 @@ public class DefaultTests : IDisposable
         Assert.True(InventoryTests.Within(3000, () => LootController.Pending.Count > 0));
         Assert.True(SpawnManager.TryGetEntity<SpawnedItem>(LootController.Pending.Single(), out var herb));
         Assert.Equal(5u, herb.Id);
+
+        // The stand-in takes the three herbs off the ground onto the bag's stack of 30.
+        Assert.True(InventoryTests.Within(3000, () => !SpawnManager.Any<SpawnedItem>(_ => true) && looted.GetValue() is 1));
+        Assert.Equal(33, Game.Player.Inventory.GetItemBySlot(13).Amount);
+        Assert.True(Logged("OnPickupItem"));
     }
 
     [Fact]

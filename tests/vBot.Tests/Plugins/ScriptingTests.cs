@@ -119,12 +119,15 @@ public class ScriptingTests : IDisposable
         ScriptEngine.Instance.Initialize(_dir);
         await ScriptEngine.Instance.LoadScriptAsync(Write(_dir, "ev_chat.csx", "OnChatMessage += (t, n, m) => Log.Info($\"chat {t} {n} {m}\");"));
         await ScriptEngine.Instance.LoadScriptAsync(Write(_dir, "ev_spawn.csx", "OnEntitySpawn += (id, n, kind, job, suit) => Log.Info($\"spawn {id} {kind}\");"));
+        await ScriptEngine.Instance.LoadScriptAsync(Write(_dir, "ev_pick.csx", "OnItemPickup += (n, amount, rare) => Log.Info($\"pick {amount}\");"));
 
-        EventManager.FireEvent("OnChatMessage", 4, "bob", "hi there");
+        ChatManager.Receive("bob", "hi there", vBot.Core.Objects.ChatType.Private);
         EventManager.FireEvent("OnSpawnMonster", new vBot.Core.Objects.Spawn.SpawnedMonster { UniqueId = 77 });
+        EventManager.FireEvent("OnPickupItem", new vBot.Core.Objects.InventoryItem { ItemId = 5, Amount = 3 });
 
-        Assert.True(Logged("chat 4 bob hi there"));
+        Assert.True(Logged("chat 2 bob hi there"));
         Assert.True(Logged("spawn 77 2"));
+        Assert.True(Logged("pick 3"));
         Assert.Single(_log, l => l.StartsWith("[Script] chat"));
         Assert.Single(_log, l => l.StartsWith("[Script] spawn"));
     }

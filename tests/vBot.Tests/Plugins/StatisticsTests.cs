@@ -48,7 +48,8 @@ public class StatisticsTests
             var gold = new RollingIntAverage();
             gold.Initialize();
             gold.Reset();
-            EventManager.FireEvent("OnPickupGold", 600L);
+            // A gold pickup (the inventory answer's slot 0xFE) through the core's handler.
+            DefaultTests.FromServer(0xB034, p => { p.WriteByte(1); p.WriteByte(6); p.WriteByte(0xFE); p.WriteUInt(1); p.WriteUShort(600); p.WriteUInt(0); p.WriteByte(0); });
             Assert.Equal(36000d, gold.GetValue());
         }
         finally

@@ -60,7 +60,7 @@ public static class Opcodes
     /// <summary>Client to agent: byte type (0 inventory), byte from slot, byte to slot, ushort amount.</summary>
     public const ushort ItemMove = 0x7034;
 
-    /// <summary>Byte result; 1: byte type, byte from slot, byte to slot, ushort amount.</summary>
+    /// <summary>Byte result; 1: byte type, byte from slot, byte to slot, ushort amount; a pickup: byte 6, the item (InventoryItem.FromPacket; slot 0xFE: gold).</summary>
     public const ushort ItemMoveResponse = 0xB034;
 
     /// <summary>

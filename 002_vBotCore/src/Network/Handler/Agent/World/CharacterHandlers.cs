@@ -66,17 +66,40 @@ internal class GoldHandler : IPacketHandler
     }
 }
 
-/// <summary>The server's answer to an inventory move: the move is applied to the inventory.</summary>
+/// <summary>
+/// The server's answer to an inventory move: the move is applied to the inventory. A pickup (type 6,
+/// then the item picked up as InventoryItem.FromPacket reads it) goes onto the slot's stack of the
+/// same item, else into the slot, and OnPickupItem fires with it; at slot 0xFE it is gold, and
+/// OnPickupGold fires with the amount (long).
+/// </summary>
 internal class ItemMoveResponseHandler : IPacketHandler
 {
+    public const byte PickupType = 6, GoldSlot = 0xFE;
+
     public ushort Opcode => Opcodes.ItemMoveResponse;
     public PacketDestination Destination => PacketDestination.Client;
 
     public void Invoke(Packet packet)
     {
-        if (packet.ReadByte() != 1 || packet.ReadByte() != 0 || Game.Player == null)
+        if (packet.ReadByte() != 1 || Game.Player == null)
             return;
-        Game.Player.Inventory.ApplyMove(packet.ReadByte(), packet.ReadByte(), packet.ReadUShort());
+        var type = packet.ReadByte();
+        if (type == 0)
+            Game.Player.Inventory.ApplyMove(packet.ReadByte(), packet.ReadByte(), packet.ReadUShort());
+        if (type != PickupType)
+            return;
+        var item = InventoryItem.FromPacket(packet);
+        if (item.Slot == GoldSlot)
+        {
+            EventManager.FireEvent("OnPickupGold", (long)item.Amount);
+            return;
+        }
+        var stack = Game.Player.Inventory.GetItemBySlot(item.Slot);
+        if (stack?.ItemId == item.ItemId)
+            stack.Amount += item.Amount;
+        else
+            Game.Player.Inventory.Add(item);
+        EventManager.FireEvent("OnPickupItem", item);
     }
 }
 
