@@ -106,8 +106,12 @@ public class DefaultTests : IDisposable
             PlayerConfig.Set("bot_marker_gmp", "camp.gmp");
             botbase.Start();
             Assert.Equal("camp.gmp", PlayerConfig.Get<string>("defaultWalkerPath"));
-            // The tab is a split view, where the main window puts the character sidebar.
+            // The tab is a split view, where the main window puts the character sidebar; its left
+            // panel holds the whole sidebar (level, gauges and position bars).
             Assert.NotEmpty(botbase.View.Controls.Find("splitContainer", true));
+            typeof(vBot.Views.Main).GetMethod("AttachCharacterSidebar", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(main, new object[] { botbase.View });
+            var sidebar = botbase.View.Controls.Find("CharacterSidebarControl", true).Single();
+            Assert.All(sidebar.Controls.Cast<Control>(), c => Assert.InRange(c.Right, 0, sidebar.Width));
         }
         finally
         {

@@ -16,7 +16,7 @@ namespace vBot.Default.Views
                 Dock = DockStyle.Fill,
                 Size = new Size(800, 500),
                 FixedPanel = FixedPanel.Panel1,
-                SplitterDistance = 230
+                SplitterDistance = 570 // the character sidebar (560) and the panel's padding
             };
             Controls.Add(splitContainer);
         }
