@@ -106,6 +106,7 @@ namespace vBot.Views
             // Start runs the botbase chosen in the Botbases menu ("vBot.BotName"); Stop ends it.
             PrimaryButton.Click += (_, _) => { var botbase = PluginRegistry.Get(BotContext.Get()).Values.FirstOrDefault(DelegateCache.Instance2.MatchesBotName); if (botbase == null) return; vBot.Core.Kernel.Bot.SetBotbase(botbase); vBot.Core.Kernel.Bot.Start(); SecondaryButton.Enabled = true; };
             SecondaryButton.Click += (_, _) => vBot.Core.Kernel.Bot.Stop();
+            ClockLabel.Click += OnTrayMenuOpening;
             SecondBox.KeyDown += async (_, e) => { if (e.KeyCode == Keys.Enter) await LoginAsync(); };
             ResumeLayout(false);
             PerformLayout();

@@ -75,6 +75,21 @@ public class PanelTests
     }
 
     [Fact]
+    public void AClickOnTheStatusStripsLabelOpensItsMenu()
+    {
+        using var main = new vBot.Views.Main();
+        Field<ToolStripStatusLabel>(main, "ClockLabel").PerformClick();
+        // Under mono the menu holds only its disabled item (the hidden table's id as text).
+        var strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        lock (strips)
+        {
+            var menu = strips.Select(s => s.Target).OfType<ContextMenuStrip>().Single(m => m.Visible);
+            Assert.False(Assert.Single(menu.Items.Cast<ToolStripItem>(), i => i.Text == "58126").Enabled);
+            menu.Close();
+        }
+    }
+
+    [Fact]
     public void CharacterHudShowsNameLevelGaugesAndStatsAndFollowsTheCharacterEvents()
     {
         var player = new Player { Name = "Me", Level = 12, Health = 300, MaximumHealth = 500, Mana = 100, MaximumMana = 200, Gold = 1234, SkillPoints = 55, StatPoints = 3, Experience = 10, ExperienceToLevel = 40 };
