@@ -78,6 +78,23 @@ public class AlchemyViewTests : IDisposable
         Assert.Contains("7", Field<ListBox>("attributesList").Items.Cast<string>().First());
     }
 
+    /// <summary>The sword's seven attribute groups run below the page: it scrolls down to the last one (Durability).</summary>
+    [Fact]
+    public void Attribute_page_scrolls_to_every_group()
+    {
+        PickSword();
+        Field<RadioButton>("armorRadio").Checked = true;
+        var page = Field<global::vBot.Alchemy.Views.Settings.AttributesSettingsView>("attributeSettings");
+        page.RefreshAttributePanels();
+        var groups = page.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<global::vBot.Alchemy.Views.Settings.AttributeInfoPanel>()).ToList();
+        Assert.Equal(7, groups.Count);
+
+        var center = Field<Panel>("centerPanel");
+        var lowest = groups.OrderBy(g => g.Top).Last();
+        center.AutoScrollPosition = new Point(0, center.DisplayRectangle.Height); // the scroll bar at its end
+        Assert.InRange(center.RectangleToClient(lowest.RectangleToScreen(lowest.ClientRectangle)).Bottom, 1, center.ClientSize.Height);
+    }
+
     [Fact]
     public void Queue_adds_the_picked_item_with_the_mode_and_removes_it()
     {

@@ -258,6 +258,7 @@ namespace vBot.Alchemy.Views
             // centerPanel
             // 
             this.centerPanel.BackColor = Color.Transparent;
+            this.centerPanel.AutoScroll = true;
             this.centerPanel.Dock = DockStyle.Fill;
             this.centerPanel.Location = new Point( 0, 28 );
             this.centerPanel.Margin = new Padding( 0 );
