@@ -23,6 +23,6 @@ internal static class StallItemExtensions
 
     public static InventoryItem TryGetItem(this CharacterInventory inventory, byte slot) => inventory.GetItemBySlot(slot);
 
-    /// <summary>The client's icon textures are not here: no image (the panel draws a blank one).</summary>
-    public static Image GetTexturedImage(this RefObjItem item) => null;
+    /// <summary>The item's icon from the client's files (RefObjItem.GetIcon).</summary>
+    public static Image GetTexturedImage(this RefObjItem item) => item?.GetIcon();
 }

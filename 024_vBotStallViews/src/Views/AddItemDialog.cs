@@ -22,7 +22,7 @@ public class AddItemDialog : Form
         AcceptButton = btn_ok;
         foreach (var item in PlayerUtils.LocalPlayer?.Inventory.GetItems(i => i.Slot >= PlayerUtils.LocalPlayer.Inventory.BagStart && !usedSlots.Contains(i.Slot)) ?? new List<InventoryItem>())
             list_items.Items.Add(new Entry(item));
-        list_items.SelectedIndexChanged += (_, _) => num_quantity.Value = SelectedItem?.Amount ?? 1;
+        list_items.SelectedIndexChanged += (_, _) => num_quantity.Value = (list_items.SelectedItem as Entry)?.Item.Amount ?? 1;
         FormClosing += (_, e) =>
         {
             if (DialogResult == DialogResult.OK)

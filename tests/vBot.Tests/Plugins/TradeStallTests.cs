@@ -128,7 +128,17 @@ public class TradeStallTests
             vBot.Core.Event.EventManager.UnsubscribeByOwner("second view");
             Click(panel, "CreateStall_Click");
             Assert.True(UiPump.Until(StallService.IsStallCreated));
+            // The add dialog takes the picked stack's amount; the panel lists the item with its icon.
+            using (var dialog = new Stall.Views.AddItemDialog(new List<byte>()))
+            {
+                var list = Field<ListBox>(dialog, "list_items");
+                list.SelectedItem = list.Items.Cast<object>().Single(e => e.ToString().StartsWith("[13]"));
+                Assert.Equal(30m, Field<NumericUpDown>(dialog, "num_quantity").Value);
+            }
             Assert.True(StallService.TryAddItem(13, StallService.GetFreeSlot(), 30, 100));
+            var rows = Field<ListView>(panel, "listView_items");
+            Assert.True(UiPump.Until(() => rows.Items.Count == 1));
+            Assert.NotEqual(0, ((Bitmap)Field<ImageList>(panel, "_imgList").Images[rows.Items[0].ImageKey]).GetPixel(8, 8).A);
             Assert.False(StallService.TryAddItem(14, 0, 20, 100));
             Assert.True(StallService.TryAddItem(14, StallService.GetFreeSlot(), 20, 100));
             Assert.True(StallService.TryUpdatePrice(0, 150, 0));
