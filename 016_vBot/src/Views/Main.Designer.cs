@@ -107,6 +107,7 @@ namespace vBot.Views
             // ("vBot.BotName") changes; Stop ends it.
             PrimaryButton.Click += (_, _) => { vBot.Core.Kernel.Bot.Start(); SecondaryButton.Enabled = true; };
             SecondaryButton.Click += (_, _) => vBot.Core.Kernel.Bot.Stop();
+            ClockLabel.Click += OnTrayMenuOpening;
             SecondBox.KeyDown += async (_, e) => { if (e.KeyCode == Keys.Enter) await LoginAsync(); };
             ResumeLayout(false);
             PerformLayout();
