@@ -91,6 +91,36 @@ public class PacketToolTests : IDisposable
         Assert.True(Within(() => Lines().Contains("Server→Client Opcode=0xB050, Payload=01 0A FF")));
     }
 
+    static T Field<T>(Control view, string name) => (T)view.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(view);
+
+    [Fact]
+    public void TheBoxesAndListComeBackWhenTheCharacterLoadsAfterARestartAndASentPacketsAnswerShows()
+    {
+        PlayerConfig.Load("toolv_2");
+        var view = new vBot.xPacketTool.PacketToolPlugin().View;
+        Field<CheckBox>(view, "checkServer").Checked = true;
+        Field<CheckBox>(view, "checkExclude").Checked = true;
+        Field<TextBox>(view, "textFilterOpcode").Text = "3020";
+        Field<Button>(view, "buttonAddFilter").PerformClick();
+
+        // A restart: the view is built while the character loads, before its config does.
+        view.Dispose();
+        PacketLogger.LogEnabled = false;
+        PacketLogger.FilteredIds = new List<ushort>();
+        PlayerConfig.Load("nobody");
+        view = new vBot.xPacketTool.PacketToolPlugin().View;
+        PlayerConfig.Load("toolv_2");
+        Assert.True(Enter("toolv", "toolv_2").InWorld.IsSet);
+        Assert.True(Within(() => Field<CheckBox>(view, "checkServer").Checked && Field<CheckBox>(view, "checkExclude").Checked));
+        Assert.Equal(new[] { "0x3020" }, Field<ListBox>(view, "listFilters").Items.Cast<string>());
+
+        Field<TextBox>(view, "textOpcode").Text = "7151";
+        Field<Button>(view, "buttonSend").PerformClick();
+        var log = Field<ListBox>(view, "listLog");
+        Assert.True(Within(() => log.Items.Cast<string>().Any(l => l.StartsWith("Server→Client Opcode=0xB151"))));
+        view.Dispose();
+    }
+
     [Theory]
     [InlineData(true, false, true)]   // exclude list: other opcodes show
     [InlineData(true, true, false)]   // exclude list: a listed opcode is hidden

@@ -1,5 +1,6 @@
 using System.Globalization;
 using vBot.Core;
+using vBot.Core.Event;
 using vBot.Core.Network;
 using vBot.xPacketTool.Components;
 
@@ -54,12 +55,7 @@ namespace vBot.xPacketTool.Views
             Controls.Add(send);
             Controls.Add(filters);
 
-            EditModeForm.LoadFiltersFromConfig();
-            checkClient.Checked = PacketFilterSettings.LogClientPackets;
-            checkServer.Checked = PacketFilterSettings.LogServerPackets;
-            checkBytes.Checked = PacketLogger.ShowBytes;
-            checkExclude.Checked = PacketLogger.LogEnabled;
-            RefreshFilterList();
+            LoadSettings();
 
             checkClient.CheckedChanged += (_, _) => PacketFilterSettings.LogClientPackets = checkClient.Checked;
             checkServer.CheckedChanged += (_, _) => PacketFilterSettings.LogServerPackets = checkServer.Checked;
@@ -73,6 +69,28 @@ namespace vBot.xPacketTool.Views
             PacketLogger.LineLogged += OnLineLogged;
             Disposed += (_, _) => PacketLogger.LineLogged -= OnLineLogged;
             PacketLogger.Start();
+            // The view is built while the character loads, before its config does: it reads it again then.
+            EventManager.SubscribeEvent("OnLoadCharacter", new Action(OnLoadCharacter));
+            Disposed += (_, _) => EventManager.UnsubscribeEvent("OnLoadCharacter", new Action(OnLoadCharacter));
+        }
+
+        private void OnLoadCharacter()
+        {
+            if (InvokeRequired)
+                BeginInvoke(new Action(LoadSettings));
+            else
+                LoadSettings();
+        }
+
+        /// <summary>The boxes, the list's mode and the list from the character's config, into the logger too.</summary>
+        private void LoadSettings()
+        {
+            EditModeForm.LoadFiltersFromConfig();
+            checkClient.Checked = PacketFilterSettings.LogClientPackets;
+            checkServer.Checked = PacketFilterSettings.LogServerPackets;
+            checkBytes.Checked = PacketLogger.ShowBytes;
+            checkExclude.Checked = PacketLogger.LogEnabled;
+            RefreshFilterList();
         }
 
         /// <summary>Hex opcode, with or without "0x"; null when it is not one.</summary>
