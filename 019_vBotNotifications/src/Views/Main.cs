@@ -1,5 +1,6 @@
 using vBot.Core;
 using vBot.Core.Controls;
+using vBot.Core.Event;
 using vBot.Notifications.Components;
 
 namespace vBot.Notifications.Views;
@@ -50,6 +51,21 @@ public class Main : DoubleBufferedControl
         NotificationManager.AlarmRaised += OnAlarmRaised;
         Disposed += (_, _) => NotificationManager.AlarmRaised -= OnAlarmRaised;
         LoadSettings();
+        EventManager.SubscribeEvent("OnEnterGame", new Action(OnEnterGame));
+        Disposed += (_, _) => EventManager.UnsubscribeEvent("OnEnterGame", new Action(OnEnterGame));
+    }
+
+    /// <summary>
+    /// The view is built at start, before the character's config loads, and its OnLoadCharacter
+    /// handler would run before the main window's, which loads it: it reads it again when the
+    /// character enters the game.
+    /// </summary>
+    private void OnEnterGame()
+    {
+        if (InvokeRequired)
+            BeginInvoke(new Action(LoadSettings));
+        else
+            LoadSettings();
     }
 
     /// <summary>Reads the boxes, the repeat count and the watch list from the character's config.</summary>

@@ -107,5 +107,25 @@ public class NotificationsTests : IDisposable
         Assert.Equal(catalog.Items.Count, catalog.CheckedItems.Count);
     }
 
+    [Fact]
+    public void TheTabTickedBeforeARestartShowsItsAlarmsRepeatsAndWatchedMonstersWhenTheCharacterEntersTheGame()
+    {
+        var view = new Main();
+        foreach (var box in All(view).OfType<CheckBox>().Where(b => b.Text is "Enable alarms" or "PrivateMessage"))
+            box.Checked = true;
+        All(view).OfType<ComboBox>().Single().SelectedItem = SoundRepeatCount.Three;
+        PlayerConfig.SetArray(NotificationManager.KeyPrefix + "UniqueMonsters", new[] { 1933u, 1934u });
+
+        PlayerConfig.FlushAndSuspendSave();
+        PlayerConfig.Load("Nobody"); // after a restart the view is built before the character's config loads
+        var again = new Main();
+        PlayerConfig.Load("Nina");
+        EventManager.FireEvent("OnEnterGame");
+
+        Assert.Equal(new[] { "Enable alarms", "PrivateMessage" }, All(again).OfType<CheckBox>().Where(b => b.Checked).Select(b => b.Text).OrderBy(t => t));
+        Assert.Equal(SoundRepeatCount.Three, All(again).OfType<ComboBox>().Single().SelectedItem);
+        Assert.Contains(All(again).OfType<Label>(), l => l.Text == "2 watched");
+    }
+
     private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 }
