@@ -69,12 +69,8 @@ public partial class MasteriesTab
         return new TreeNode(skill.DisplayName ?? string.Empty) { Tag = skill.Skill, Checked = enabled };
     }
 
-    /// <summary>An id list as SaveSkillSelections writes it (its own separator).</summary>
-    private static HashSet<string> ReadSavedIds(int keyId)
-    {
-        string text = PlayerConfig.Get<string>(StringResources.GetString(keyId), string.Empty) ?? string.Empty;
-        return new HashSet<string>(text.Split(new[] { StringResources.GetString(27471) }, StringSplitOptions.RemoveEmptyEntries));
-    }
+    /// <summary>An id list as SaveSkillSelections writes it (an array).</summary>
+    private static HashSet<string> ReadSavedIds(int keyId) => new(PlayerConfig.GetArray<string>(StringResources.GetString(keyId)));
 
     /// <summary>Text, tooltip, colour and weight of a node from its state.</summary>
     private void UpdateNodeAppearance(TreeNode node)

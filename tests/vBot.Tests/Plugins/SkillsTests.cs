@@ -190,6 +190,12 @@ public class SkillsTests : IDisposable
         Call(tab, "EnableMasteryOnly_Click");
         Assert.True(node.Checked);
         Assert.Contains("257", PlayerConfig.Get<string>("21679"));
+        PlayerConfig.Load("Skills"); // as after a restart: the saved choice shows on
+        using (var again = new MasteriesTab())
+        {
+            Assert.True(again.OnLoadCharacter());
+            Assert.True(Get<TreeView>(again, "_tree").Nodes[0].Checked);
+        }
         Call(tab, "DisableMastery_Click");
         Assert.DoesNotContain("257", PlayerConfig.Get<string>("21679") ?? "");
 
