@@ -170,11 +170,11 @@ public class PartyTests : IDisposable
     public void PartyOptionsAreSavedAndReadBack()
     {
         var view = LoadedView();
-        foreach (var box in new[] { "autoFollowCheckBox", "reviveCheckBox", "hideDeadCheckBox", "acceptInvitesCheck" })
+        foreach (var box in new[] { "autoFollowCheckBox", "reviveCheckBox", "hideDeadCheckBox", "acceptInvitesCheck", "autoSaveCheckBox" })
             F<CheckBox>(view, box).Checked = true;
 
         var again = LoadedView();
-        Assert.All(new[] { "autoFollowCheckBox", "reviveCheckBox", "hideDeadCheckBox", "acceptInvitesCheck" }, box => Assert.True(F<CheckBox>(again, box).Checked, box));
+        Assert.All(new[] { "autoFollowCheckBox", "reviveCheckBox", "hideDeadCheckBox", "acceptInvitesCheck", "autoSaveCheckBox" }, box => Assert.True(F<CheckBox>(again, box).Checked, box));
         Assert.False(F<CheckBox>(again, "cureCheckBox").Checked);
     }
 

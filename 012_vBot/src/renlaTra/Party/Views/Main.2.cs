@@ -332,7 +332,7 @@ namespace vBot.Party.Views
         {
             // There is no isReady check here, so this also writes when the checkbox changes during
             // setup.
-            PlayerConfig.Set(StringLookup.bum(35346), autoSaveCheckBox.Checked);
+            PlayerConfig.Set(StringLookup.bum(33800), autoSaveCheckBox.Checked);
             SaveSettings();
         }
 
