@@ -35,17 +35,30 @@ namespace vBot.Quest.Views
             Controls.Add(QuestList);
             Controls.Add(bar);
             VisibleChanged += (_, _) => { if (Visible) RefreshList(); };
-            // The core's quest update handler fires these when the server adds or drops a quest.
-            EventManager.SubscribeEvent("AddQuest", new Action(OnQuestLogChanged));
-            EventManager.SubscribeEvent("RemoveQuest", new Action(OnQuestLogChanged));
+            // The core's quest update handler fires these when the server adds, completes or drops a quest.
+            EventManager.SubscribeEvent("AddQuest", new Action(() => OnUi(RefreshList)));
+            EventManager.SubscribeEvent("CompleteQuest", new Action(() => OnUi(RefreshList)));
+            EventManager.SubscribeEvent("RemoveQuest", new Action(() => OnUi(RefreshList)));
+            EventManager.SubscribeEvent("OnEnterGame", new Action(() => OnUi(ShowSavedTracker)));
         }
 
-        private void OnQuestLogChanged()
+        /// <summary>The character's saved tracked quests come back in the tracking window when it enters the game.</summary>
+        private void ShowSavedTracker()
         {
-            if (IsHandleCreated)
-                BeginInvoke(new Action(RefreshList));
+            if (PlayerConfig.GetArray<uint>("vBot.QuestLog.TrackedQuests", ',').Length == 0)
+                return;
+            var tracker = (QuestPanel)Tracker;
+            tracker.RefreshQuests();
+            tracker.Show();
+        }
+
+        /// <summary>Runs on the window's thread once the tab sits in a window (its page's handle comes later, when it is shown).</summary>
+        private void OnUi(Action action)
+        {
+            if (FindForm() is { IsHandleCreated: true })
+                BeginInvoke(action);
             else if (!IsDisposed)
-                RefreshList();
+                action();
         }
 
         private static Button Button(string text, EventHandler click)

@@ -72,7 +72,15 @@ public class QuestTests : IDisposable
     public void ATrackedQuestIsSavedComesBackBesideTheAlchemyWindowAndAtMostFourAreShown()
     {
         _view.Tracker.AddQuest(1);
-        Assert.Equal(new uint[] { 1 }, PlayerConfig.GetArray<uint>("vBot.QuestLog.TrackedQuests"));
+        _view.Tracker.AddQuest(100000);
+        Assert.Equal(new uint[] { 1, 100000 }, PlayerConfig.GetArray<uint>("vBot.QuestLog.TrackedQuests"));
+
+        // As after a restart: no tracking window until the character enters the game with the saved list.
+        ((Form)MainProvider.ActiveView).Dispose();
+        MainProvider.ActiveView = null;
+        EventManager.FireEvent("OnEnterGame");
+        var tracker = Assert.IsType<QuestPanel>(MainProvider.ActiveView);
+        Assert.True(tracker.Visible && tracker.HasQuest(1) && tracker.HasQuest(100000));
 
         PlayerConfig.SetArray("vBot.QuestLog.TrackedQuests", new uint[] { 1, 2, 3, 4, 5 });
         using var alchemy = new Form { Name = "Alchemy", StartPosition = FormStartPosition.Manual, Location = new Point(100, 60) };
@@ -112,10 +120,9 @@ public class QuestTests : IDisposable
             Assert.True(InventoryTests.Within(5000, () => Game.Ready && SpawnManager.Any<SpawnedNpcNpc>(_ => true)));
             _view.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Auto quest").PerformClick();
 
-            // Taken (the stand-in's quest update adds it), then handed in (its update completes it).
+            // Taken (the stand-in's quest update adds it), then handed in (its update completes it): the tab shows it without Refresh.
             Assert.True(InventoryTests.Within(8000, () => Game.Player.QuestLog.ActiveQuests.TryGetValue(1, out var quest) && quest.Status == QuestStatus.Completed));
-            _view.RefreshList();
-            Assert.Equal("Completed", _view.QuestList.Items["1"].SubItems[3].Text);
+            Assert.True(InventoryTests.Within(2000, () => _view.QuestList.Items["1"]?.SubItems[3].Text == "Completed"));
         }
         finally
         {

@@ -40,6 +40,7 @@ internal class QuestUpdateHandler : IPacketHandler
             }
             activeQuest.Status = QuestStatus.Completed;
             SharedSlot158.vip(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, activeQuest);
+            EventManager.FireEvent("CompleteQuest", num);
         }
         if ((byte)updateType == ConstantProvider.ned(7))
         {
