@@ -4,6 +4,7 @@ using vBot.Alchemy.Bundle.Attribute;
 using vBot.Alchemy.Bundle.Enhance;
 using vBot.Alchemy.Bundle.Magic;
 using vBot.Alchemy.Queue;
+using vBot.Alchemy.Statistics;
 using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Client.ReferenceObjects;
@@ -87,6 +88,11 @@ public class AlchemyRunTests : IDisposable
     [Fact]
     public void Queue_run_enhances_the_item_with_its_elixir_up_to_the_target_plus()
     {
+        AlchemyStatistics.Instance.Reset();
+        // A step waits as in the program: with none the run can end inside the last answer's handler, before it is counted.
+        QueueProcessor.StepDelay = 1;
+        var view = (global::vBot.Alchemy.Views.Main)new AlchemyPlugin().View;
+        using var window = view.FindForm();
         BotSession.Current.Enhance = new EnhanceOptions { Elixirs = { Game.Player.Inventory.GetItemAt(13) }, TargetPlus = 2 };
         var entry = Entry(BotState.Enhance);
         AlchemyVm.Queue.AddItemToQueue(entry);
@@ -99,6 +105,9 @@ public class AlchemyRunTests : IDisposable
         Assert.True(SpinWait.SpinUntil(() => !AlchemyVm.IsRunning, 5000));
         Assert.Equal((QueueStatus.Completed, (byte)2), (entry.Status, Game.Player.Inventory.GetItemAt(6).OptLevel));
         lock (_answers) Assert.Empty(_answers);
+        // The statistics tab shows the run's attempts and successes.
+        T Field<T>(string name) => (T)typeof(global::vBot.Alchemy.Views.Main).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+        Assert.True(UiPump.Until(() => (Field<Label>("bonusLabelA").Text, Field<Label>("bonusLabelB").Text) == ("2", "2")));
     }
 
     [Fact]

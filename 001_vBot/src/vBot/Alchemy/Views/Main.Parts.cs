@@ -89,13 +89,13 @@ public partial class Main : DoubleBufferedControl
 
     private void ReloadBot() => LoadInventoryItems();
 
-    /// <summary>Redraws the queue's rows (statuses, plus) and the Start/Stop buttons after a run's answer, start or end.</summary>
+    /// <summary>Redraws the queue's rows (statuses, plus), the Start/Stop buttons and the statistics after a run's answer, start or end.</summary>
     internal void RefreshQueue() => RefreshView();
 
     private void RefreshView()
     {
         if (IsHandleCreated)
-            BeginInvoke(new Action(() => { RefreshQueueList(); UpdateButtonStates(); }));
+            BeginInvoke(new Action(() => { RefreshQueueList(); UpdateButtonStates(); UpdateStatistics(); }));
     }
 
     private void ApplyAutoRetryMode() => Program.Vm.AutoRetry = enableCheckBox.Checked;
