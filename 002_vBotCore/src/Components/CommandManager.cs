@@ -28,23 +28,29 @@ namespace vBot.Core.Components
             
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 
+            // The filter runs inside the per-assembly guard: under mono it can throw on types of an
+            // assembly that loads (Roslyn's scripting host), and only that assembly is skipped.
             var commandTypes = assemblies
                 .SelectMany(s => 
                 {
                     try
                     {
-                        return s.GetTypes();
-                    }
-                    catch (ReflectionTypeLoadException e)
-                    {
-                        return e.Types.Where(t => t != null)!;
+                        IEnumerable<Type> types;
+                        try
+                        {
+                            types = s.GetTypes();
+                        }
+                        catch (ReflectionTypeLoadException e)
+                        {
+                            types = e.Types.Where(t => t != null)!;
+                        }
+                        return types.Where(p => type.IsAssignableFrom(p) && !p.IsInterface).ToArray();
                     }
                     catch
                     {
                         return Array.Empty<Type>();
                     }
                 })
-                .Where(p => type.IsAssignableFrom(p) && !p.IsInterface)
                 .ToArray();
 
             for (int i = 0; i < commandTypes.Length; i++)
