@@ -20,6 +20,7 @@ public static partial class Program
 {
     private const uint HpHerb = 5, Sword = 3633, Mangnyang = 1933, PotionMerchant = 2000;
     private const ushort HerbStack = 50;
+    private const uint Adventurer = 1907; // the sample's player character, which "Stranger" is
 
     private sealed partial class Session
     {
@@ -102,7 +103,7 @@ public static partial class Program
             }
             Spawn(2, _uniqueId + 200, PotionMerchant, Near(at, -15f, 0f), _ => { });
             _strangerId = _uniqueId + 300;
-            Spawn(3, _strangerId, 0, Near(at, 0f, 12f), p => { p.WriteString("Stranger"); p.WriteByte((byte)JobType.None); p.WriteString("Wanderers"); });
+            Spawn(3, _strangerId, Adventurer, Near(at, 0f, 12f), p => { p.WriteString("Stranger"); p.WriteByte((byte)JobType.None); p.WriteString("Wanderers"); });
             Spawn(4, _uniqueId + 400, HpHerb, Near(at, 3f, -3f), p => { p.WriteUShort(3); p.WriteUInt(0); });
             SpawnGates();
             // The first monster sets off toward the character.

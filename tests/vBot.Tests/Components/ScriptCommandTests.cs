@@ -32,12 +32,13 @@ public class ScriptCommandTests
     }
 
     [Fact]
-    public void BuyItem_BuysTheNamedGoodOfTheOpenShop_ThroughTheProxy()
+    public void BuyItem_BuysTheNamedGoodOfTheOpenShop_AndAScriptGoesOnAfterAChallenge_ThroughTheProxy()
     {
         vBot.Core.Client.ReferenceManager.Load(Plugins.SampleData.ClientPath);
         ushort gateway = Network.ProxyTests.FreePort(), agent = Network.ProxyTests.FreePort();
         var servers = Stubs.GameServer.Program.Start(gateway, agent);
         var proxy = Kernel.Proxy = new vBot.Core.Network.Proxy("127.0.0.1", gateway, Network.ProxyTests.FreePort());
+        Action<string, object[]> onFired = null;
         try
         {
             proxy.Start();
@@ -51,9 +52,17 @@ public class ScriptCommandTests
             // The command's wait for the answer is a hidden number (65 ms with the stand-in table), so only the purchase is checked: it tops up the bag's first stack of 30.
             Create("PlayerInfoCommand").Execute(new[] { "ITEM_ETC_HP_POTION_01" });
             Assert.True(SpinWait.SpinUntil(() => Game.Player.Inventory.GetItemBySlot(13)?.Amount == 31, 2000));
+
+            // The script player looks the NPC up among all bionics in sight, the player "Stranger" too.
+            var said = false;
+            onFired = (_, args) => said |= args?.Length > 0 && args[0] is string line && line.EndsWith("after");
+            vBot.Core.Event.EventManager.EventFired += onFired;
+            typeof(vBot.Views.Main).Assembly.GetType("vBot.ScriptManager")!.GetMethod("Run")!.Invoke(null, new object[] { new[] { "challenge NPC_CH_POTION 3", "Say after" } });
+            Assert.True(said);
         }
         finally
         {
+            vBot.Core.Event.EventManager.EventFired -= onFired;
             proxy.Stop();
             foreach (var server in servers)
                 server.Stop();

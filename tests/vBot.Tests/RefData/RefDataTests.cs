@@ -60,7 +60,7 @@ public class RefDataTests
     {
         var (refs, log) = LoadProfile(Sample);
 
-        Assert.Contains("6 items, 4 characters, 3 skills, 2 masteries, 1 shops, 1 quests, 2 teleports, 3 regions", log);
+        Assert.Contains("6 items, 5 characters, 3 skills, 2 masteries, 1 shops, 1 quests, 2 teleports, 3 regions", log);
         Assert.Same(refs, Game.ReferenceManager);
         var sword = refs.GetRefItem("item_ch_sword_01_a");
         Assert.Same(sword, refs.GetRefObjCommon(3633));
