@@ -168,6 +168,9 @@ public static partial class Program
                 case Opcodes.NpcTalk when _uniqueId != 0 && packet.GetBytes() is { Length: 5 } shopTalk && shopTalk[4] is 4 or 5:
                     ShopTalk(packet);
                     break;
+                case var optionTalk when optionTalk == Hidden(67) && _uniqueId != 0:
+                    OptionTalk(packet, Hidden(68));
+                    break;
                 case Opcodes.NpcTalk or Opcodes.NpcTalkEnd or Opcodes.StorageOpen when _uniqueId != 0:
                     Talk(packet);
                     break;

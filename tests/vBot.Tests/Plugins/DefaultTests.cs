@@ -154,12 +154,10 @@ public class DefaultTests : IDisposable
 
         Assert.True(new MoveToNpcCommand().Execute(new[] { "NPC_CH_POTION", X, Y }));
 
-        // Npc talk sends option 12 + n to the selected NPC and waits 16 ms for the echo [1, 12 + n]
-        // (opcodes and numbers are the number table's ids), which comes here as the talk is sent.
+        // Npc talk sends option 12 + n to the selected NPC on 67 and waits 16 ms for the server's echo
+        // [1, 12 + n] on 68 (opcodes and numbers are the number table's ids).
         SpawnManager.TryGetEntity<SpawnedNpcNpc>(_ => true, out var npc);
         Game.SelectedEntity = npc;
-        var send = _proxy.Server.OnPacketSend;
-        _proxy.Server.OnPacketSend = (net, sent) => { send?.Invoke(net, sent); if (sent.Opcode == 67) FromServer(68, p => { p.WriteByte(1); p.WriteByte(13); }); };
         Assert.True(new NpcTalkCommand().Execute(new[] { "1" }));
         Assert.True(Logged($"OnTalkNpc {npc.UniqueId} 13"));
 
