@@ -38,22 +38,35 @@ public class HelperPluginTests
         Assert.Contains("Server profiles are kept in config/servers.json.", messages.Text);
     }
 
-    /// <summary>What the view shows for a question the local help does not answer comes from these.</summary>
+    /// <summary>A question the local help does not answer goes to the service (its stand-in here, with the sample answers).</summary>
     [Fact]
-    public void TheServiceWithoutAnAnswerGivesNoMatchAndNoServiceGivesUnavailable()
+    public void TheServiceAnswersFromItsDataElseTheNoAnswerTextAndNoServiceGivesUnavailable()
     {
         var port = Network.ProxyTests.FreePort();
-        var service = Stubs.HelperService.Program.Start(port);
+        var service = Stubs.HelperService.Program.Start(port, Path.Combine(SampleData.ClientPath, "..", "..", "stubs", "HelperService", "answers.txt"));
         var url = $"http://127.0.0.1:{port}/api/helper/ask";
+        GlobalConfig.Load(Path.Combine(Path.GetTempPath(), "vbot-helper-" + Guid.NewGuid().ToString("N") + ".json"));
+        GlobalConfig.Set("renlaTra.Helper.ApiUrl", url);
+        var context = SynchronizationContext.Current;
         try
         {
-            Assert.Equal(SlotKind.NoMatch, HelpApiClient.AskAsync(url, "secret", "How do I add a plug in?", "help.en.json", "tester").Result.Kind);
+            using var view = new HelperPlugin().View;
+            // The view's await resumes on this thread (see ThisThread), as on the window's thread.
+            SynchronizationContext.SetSynchronizationContext(new ThisThread());
+            var messages = Find<RichTextBox>(view, "rtbMessages");
+            view.Controls.Find("pnlChat", true).Single().Controls[0].Controls.OfType<Button>().Single(b => (string)b.Tag == "help.en.json").PerformClick();
+            Ask(view, "How do I open a stall?");
+            Assert.True(UiPump.Until(() => messages.Text.Contains("The Stall tab creates the stall")));
+            Ask(view, "How do I add a plug in?");
+            Assert.True(UiPump.Until(() => messages.Text.Contains("I don't have an answer to that yet.")));
+
             Assert.Equal(SlotKind.Unavailable, HelpApiClient.AskAsync(url, "", "How do I add a plug in?", "help.en.json", "tester").Result.Kind);
             service.Stop();
             Assert.Equal(SlotKind.Unavailable, HelpApiClient.AskAsync(url, "secret", "What is the weather?", "help.en.json", "tester").Result.Kind);
         }
         finally
         {
+            SynchronizationContext.SetSynchronizationContext(context);
             service.Close();
         }
     }

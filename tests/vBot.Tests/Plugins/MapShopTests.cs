@@ -34,18 +34,6 @@ public class MapShopTests : IDisposable
             server.Stop();
     }
 
-    /// <summary>
-    /// Mono's Windows Forms context posts every continuation to one control, made on the first thread that
-    /// made a control; in a full run that is another test's thread, so the dialogs' awaits never resumed here.
-    /// This one posts to a control of the test's thread, which UiPump runs.
-    /// </summary>
-    sealed class ThisThread : SynchronizationContext
-    {
-        readonly Control _control = new();
-        public ThisThread() => _control.CreateControl();
-        public override void Post(SendOrPostCallback d, object state) => _control.BeginInvoke(d, state);
-    }
-
     /// <summary>alice_2 in the world (2000 gold, herbs 30 in slot 13 and 20 in 14); the merchant.</summary>
     SpawnedNpcNpc Enter()
     {

@@ -15,6 +15,18 @@ internal static class UiPump
     }
 }
 
+/// <summary>
+/// Mono's Windows Forms context posts every continuation to one control, made on the first thread that
+/// made a control; in a full run that is another test's thread, so a view's awaits never resumed here.
+/// This one posts to a control of the test's thread, which UiPump runs.
+/// </summary>
+internal sealed class ThisThread : SynchronizationContext
+{
+    readonly Control _control = new();
+    public ThisThread() => _control.CreateControl();
+    public override void Post(SendOrPostCallback d, object state) => _control.BeginInvoke(d, state);
+}
+
 internal static class SampleData
 {
     /// <summary>The repository's data/SampleClient, found from the test's folder upward.</summary>
