@@ -27,6 +27,7 @@ public static partial class Program
     private const uint HpHerb = 5, Sword = 3633, Mangnyang = 1933, PotionMerchant = 2000;
     private const ushort HerbStack = 50;
     private const float PickupReach = 50f;
+    private const uint Adventurer = 1907; // the sample's player character, which "Stranger" is
 
     private sealed partial class Session
     {
@@ -110,7 +111,7 @@ public static partial class Program
             }
             Spawn(2, _uniqueId + 200, PotionMerchant, Near(at, -15f, 0f), _ => { });
             _strangerId = _uniqueId + 300;
-            Spawn(3, _strangerId, 0, Near(at, 0f, 12f), p => { p.WriteString("Stranger"); p.WriteByte((byte)JobType.None); p.WriteString("Wanderers"); });
+            Spawn(3, _strangerId, Adventurer, Near(at, 0f, 12f), p => { p.WriteString("Stranger"); p.WriteByte((byte)JobType.None); p.WriteString("Wanderers"); });
             var herb = _ground[_uniqueId + 400] = (HpHerb, 3, Near(at, 3f, -3f));
             Spawn(4, _uniqueId + 400, herb.Id, herb.At, p => { p.WriteUShort(herb.Amount); p.WriteUInt(0); });
             SpawnGates();
