@@ -760,8 +760,8 @@ public class RefObjItem : RefObjCommon
 
 	public string GetName(bool displayRarity = false) => GetRealName(displayRarity);
 
-	/// <summary>The item's icon from the client's files; a blank one when the file is missing.</summary>
-	public Image GetIcon() => vBot.Core.Client.SkillIconCache.GetIconByFile(AssocFileIcon);
+	/// <summary>A copy of the item's icon from the client's files (a blank one when the file is missing): its caller owns it (the shop and storage dialogs dispose theirs).</summary>
+	public Image GetIcon() => vBot.Core.Client.SkillIconCache.GetIconByFile(AssocFileIcon) is { } icon ? new Bitmap(icon) : null;
 
 	public override string ToString()
 	{
