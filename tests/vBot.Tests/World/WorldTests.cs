@@ -108,7 +108,8 @@ public class WorldTests : IDisposable
     [Fact]
     public void StatisticsCountNoGainOnEnteringAndThreeKillsAcrossALevelUpUntilReset()
     {
-        vBot.Statistics.Stats.CalculatorRegistry.Calculators.Clear();
+        // The calculators are registered once a process, as in the program (a second scan of the loaded
+        // assemblies fails once the scripts' Roslyn is loaded).
         var plugin = new vBot.Statistics.StatisticsPlugin();
         plugin.Initialize();
         var view = (vBot.Statistics.Views.Main)plugin.View;
@@ -117,6 +118,7 @@ public class WorldTests : IDisposable
         Enter("alice_2");
         view.RefreshValues();
         Assert.Equal(("0", "SP gained/h = 0"), (Shown("live_xp_per_hour"), Shown("SPGAINED")));
+        view.ResetAll(); // the totals other tests of this process counted
 
         Kernel.Bot.Running = true;
         try
