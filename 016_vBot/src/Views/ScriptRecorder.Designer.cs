@@ -83,7 +83,7 @@ public partial class ScriptRecorder
         closeButton = new Button { Dock = DockStyle.Right, Width = 80, Text = "Close" };
         headerPanel.Controls.AddRange(new Control[] { titleLabel, closeButton });
 
-        splitContainer = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 220, Name = "splitContainer" };
+        splitContainer = new SplitContainer { Dock = DockStyle.Fill, Size = new Size(820, 524), FixedPanel = FixedPanel.Panel1, SplitterDistance = 220, Name = "splitContainer" };
         searchPanel = new Panel { Dock = DockStyle.Top, Height = 28 };
         searchBox = new TextBox { Dock = DockStyle.Fill };
         clearSearchButton = new Button { Dock = DockStyle.Right, Width = 28, Text = "x" };
