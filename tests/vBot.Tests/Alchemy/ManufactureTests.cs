@@ -93,4 +93,19 @@ public class ManufactureTests : IDisposable
         var second = Run(4);
         Assert.Equal((ManufactureStatus.Failed, 3, 3), (second.Status, second.Progress, _refusals));
     }
+
+    [Fact]
+    public void An_entry_that_is_no_recipe_fails_and_the_next_entry_is_still_made()
+    {
+        _plugin.Initialize();
+        var herb = new ManufactureQueueEntry { RecipeCodeName = "ITEM_ETC_HP_POTION_01", ItemName = "HP Herb", TotalQuantity = 1 };
+        var tablet = new ManufactureQueueEntry { RecipeCodeName = "ITEM_ETC_ARCHEMY_TABLET_01", ItemName = "Smithing Tablet", TotalQuantity = 1 };
+        AlchemyManufacturer.AddEntry(herb);
+        AlchemyManufacturer.AddEntry(tablet);
+
+        AlchemyManufacturer.StartProcessing();
+
+        Assert.True(SpinWait.SpinUntil(() => !AlchemyManufacturer.IsBusy, 10000));
+        Assert.Equal((ManufactureStatus.Failed, ManufactureStatus.Completed, 1), (herb.Status, tablet.Status, tablet.Progress));
+    }
 }

@@ -335,6 +335,9 @@ public static class AlchemyManufacturer
             CurrentEntry.Status = ManufactureStatus.Failed;
             SaveQueue();
             QueueChanged?.Invoke();
+
+            await Task.Delay(AlchemyTiming.NextDelay());
+            await ProcessLoopAsync();
             return;
         }
 
@@ -357,6 +360,9 @@ public static class AlchemyManufacturer
             CurrentEntry.Status = ManufactureStatus.Failed;
             SaveQueue();
             QueueChanged?.Invoke();
+
+            await Task.Delay(AlchemyTiming.NextDelay());
+            await ProcessLoopAsync();
             return;
         }
 
