@@ -173,6 +173,8 @@ public class CraftQueue
         if (_isRunning) return;
         _isRunning = true;
         _activeItem = GetNextPending();
+        if (_activeItem != null)
+            _activeItem.Status = QueueStatus.Active;
         Logger.Debug(LogCategory.Alchemy, "Queue: started processing");
     }
 
