@@ -138,6 +138,7 @@ public class AttributesSettingsView : DoubleBufferedControl
             if (attributes == null)
             {
                 Log.Debug($"No attribute groups could be read for the selected item {item.ItemId}, the attribute list stays empty.");
+                chooseItemPanel.Controls.Clear();
                 return;
             }
 
