@@ -199,7 +199,11 @@ public partial class MagicOptionsSettingsView : DoubleBufferedControl
                         // shows the existing value under the Id of the current degree's option.
                         if (option.Record.Level != container.Record.Degree)
                         {
-                            RefMagicOpt optionByGroupAndLevel = ClientAccess.GetReferenceManager().GetMagicOption(group.Group, (byte)container.Record.Degree);
+                            RefMagicOpt? optionByGroupAndLevel = ClientAccess.GetReferenceManager().GetMagicOption(group.Group, (byte)container.Record.Degree);
+                            if (optionByGroupAndLevel is null)
+                            {
+                                break;
+                            }
                             magicOptionInfo = new MagicOptionInfo
                             {
                                 Id = optionByGroupAndLevel.Id,
@@ -272,6 +276,9 @@ public partial class MagicOptionsSettingsView : DoubleBufferedControl
         catch (Exception ex)
         {
             ChatLogger.Log("An error occurred while adding item to OptionList: " + ex.Message);
+            this.listView.EndUpdate();
+            this._onSettingActivation = true;
+            this._previousContainerId = null;
         }
     }
 
