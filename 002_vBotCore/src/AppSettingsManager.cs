@@ -260,6 +260,9 @@ namespace vBot.Core
                 if (_config.Remove(k)) removed++;
             }
 
+            // Write the removals to disk first, since empty-node pruning reloads from the file
+            if (removed > 0) _config.Save();
+
             // Also prune empty object nodes
             RemoveEmptyNode(Strings.EmptyNodeKey1);
             RemoveEmptyNode(Strings.EmptyNodeKey2);
