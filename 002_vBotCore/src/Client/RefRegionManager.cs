@@ -13,7 +13,7 @@ namespace vBot.Core.Client
     /// </summary>
     public static class RefRegionManager
     {
-        private const string ServerDep = "server_dep\\silkroad\\textdata";
+        private const string ServerDep = "server_dep\\silkroad\\textdata\\regionname.txt";
 
         // region ID -> continent name
         private static readonly Dictionary<ushort, string> _regionContinents = new();

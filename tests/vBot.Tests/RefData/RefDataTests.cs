@@ -119,6 +119,32 @@ public class RefDataTests
     }
 
     [Fact]
+    public void RegionNames_LoadFromTheServerDepTextData()
+    {
+        string copy = Path.Combine(Path.GetTempPath(), "refdata-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            foreach (string file in Directory.GetFiles(Sample, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(copy, file.Substring(Sample.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            File.Move(Path.Combine(copy, "regionname.txt"), Path.Combine(copy, "server_dep", "silkroad", "textdata", "regionname.txt"));
+
+            LoadProfile(copy);
+
+            Assert.Equal("CHINA", RefRegionManager.GetContinent(25000));
+            Assert.True(RefRegionManager.IsTown(25000));
+        }
+        finally
+        {
+            Directory.Delete(copy, true);
+            LoadProfile(Sample);
+        }
+    }
+
+    [Fact]
     public void SkillIconsAndMasteryTree_BuildFromTheSampleMasteries()
     {
         LoadProfile(Sample);
