@@ -271,7 +271,7 @@ namespace vBot.Core.Client
             return _iconFileCache.GetOrAdd(iconFile, key =>
             {
                 var fileSystem = vBotMain.PK2Reader;
-                Image image = _defaultIcon; // Default icon
+                Image image = _defaultIcon ??= new Bitmap(28, 28); // Default icon
 
                 try
                 {
