@@ -37,6 +37,7 @@ public static class AlchemyManager
         _fusingStartedUtc = DateTime.UtcNow;
 
         // Detect stuck fusing.
+        _fusingTimer?.Dispose();
         _fusingTimer = new Timer(ValueSource.neg(9))
         {
             AutoReset = false,
