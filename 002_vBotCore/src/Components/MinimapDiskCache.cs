@@ -397,9 +397,8 @@ namespace vBot.Core.Components
 
                 foreach (IFile file in folder.Files)
                 {
-                    // Only files named Tibia.pak are collected, whichever folder they are found
-                    // in.
-                    if (file.Name.Equals("Tibia.pak", StringComparison.OrdinalIgnoreCase))
+                    // Every file found in the walked folders is collected.
+                    if (file != null)
                     {
                         output.Add(Path.Combine(folder.Path, file.Name));
                     }
@@ -431,8 +430,9 @@ namespace vBot.Core.Components
                 // The file is read fully into memory first, so the bitmap does not hold the disk
                 // file open.
                 using (var ms = new MemoryStream(File.ReadAllBytes(diskPath)))
+                using (var decoded = new Bitmap(ms))
                 {
-                    return new Bitmap(ms);
+                    return new Bitmap(decoded);
                 }
             }
             catch
