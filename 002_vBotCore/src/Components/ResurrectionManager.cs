@@ -286,16 +286,16 @@ namespace vBot.Core.Components
             }
 
             double unitX = (candidate.Position.X - myPosition.X) / distance;
-            double unitZ = (candidate.Position.Z - myPosition.Z) / distance;
+            double unitY = (candidate.Position.Y - myPosition.Y) / distance;
             // Each walk covers at most 45 units. At 100 units away, remaining is 96.5, so one step
             // lands 55 units from the body and later steps follow every 1.5 s.
             double step = Math.Min(ApproachMaxStepUnits, remaining);
             Position goal = new Position(
                 myPosition.X + (float)(unitX * step),
-                myPosition.Z + (float)(unitZ * step),
+                myPosition.Y + (float)(unitY * step),
                 candidate.Position.Region);
             // The goal keeps the player's current height instead of the body's.
-            goal.Y = myPosition.Y;
+            goal.Z = myPosition.Z;
 
             Kernel.Player.MoveTo(goal);
             _lastMoveTick = now;

@@ -1,5 +1,6 @@
 using vBot.Core;
 using vBot.Core.Components.Scripting;
+using vBot.Core.Objects;
 using Xunit;
 
 namespace vBot.Tests.Components;
@@ -67,5 +68,13 @@ public class ScriptCommandTests
             foreach (var server in servers)
                 server.Stop();
         }
+    }
+
+    [Fact]
+    public void DistanceToSegment_MeasuresOnTheGroundPlane_NotThroughTheHeight()
+    {
+        var point = new Position(15f, 4f);
+        point.SetZ(100f);
+        Assert.Equal(Math.Sqrt(41), ScriptPathPlanner.DistanceToSegment(point, new Position(0f, 0f), new Position(10f, 0f)), 3);
     }
 }

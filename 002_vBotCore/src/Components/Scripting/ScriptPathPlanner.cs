@@ -87,12 +87,12 @@ public static class ScriptPathPlanner
 
     /// <summary>
     /// Distance from <paramref name="point"/> to the segment
-    /// <paramref name="a"/>..<paramref name="b"/> in the (X, Z) horizontal plane.
+    /// <paramref name="a"/>..<paramref name="b"/> in the (X, Y) horizontal plane.
     /// </summary>
     public static double DistanceToSegment(Position point, Position a, Position b)
     {
-        double ax = a.X, az = a.Z;
-        double dx = b.X - ax, dz = b.Z - az;
+        double ax = a.X, az = a.Y;
+        double dx = b.X - ax, dz = b.Y - az;
         double segLen2 = dx * dx + dz * dz;
 
         if (segLen2 <= 1e-6)
@@ -101,13 +101,13 @@ public static class ScriptPathPlanner
         // Projects the point onto the segment. Clamping keeps the nearest point between a and b.
         // With a=(0,0), b=(10,0) and point (15,4), t=1.5 clamps to 1, giving distance
         // sqrt(25+16)≈6.4.
-        double t = ((point.X - ax) * dx + (point.Z - az) * dz) / segLen2;
+        double t = ((point.X - ax) * dx + (point.Y - az) * dz) / segLen2;
         t = Math.Clamp(t, 0.0, 1.0);
 
         double px = ax + t * dx;
         double pz = az + t * dz;
 
-        return Math.Sqrt((point.X - px) * (point.X - px) + (point.Z - pz) * (point.Z - pz));
+        return Math.Sqrt((point.X - px) * (point.X - px) + (point.Y - pz) * (point.Y - pz));
     }
 
     public const double MaxSegmentLength = 140.0;

@@ -492,14 +492,14 @@ namespace vBot.Core.Navigation.Autowalk {
             => regionId == JgCaveB1RegionId || regionId == JgCaveB2RegionId || regionId == JgCaveB3RegionId || regionId == JgCaveB4RegionId;
 
         /// <summary>
-        /// Distance in the X/Z plane from point to the segment start-end, with height ignored.
+        /// Distance in the X/Y plane from point to the segment start-end, with height ignored.
         /// Example: start (0,0), end (10,0), point (5,3) gives t = 0.5 and distance 3. Point (15,4)
         /// clamps t to 1, giving sqrt(25 + 16) ≈ 6.4 to the end.
         /// </summary>
         private static float DistancePointToSegment2D(Position point, Position start, Position end)
         {
             float dx = end.X - start.X;
-            float dy = end.Z - start.Z;
+            float dy = end.Y - start.Y;
             float lenSq = dx * dx + dy * dy;
 
             // A near-zero-length segment has no direction, so this falls back to the distance to
@@ -508,15 +508,15 @@ namespace vBot.Core.Navigation.Autowalk {
                 return (float)Distance(point, start);
 
             float px = point.X - start.X;
-            float py = point.Z - start.Z;
+            float py = point.Y - start.Y;
             // Clamping keeps the projection on the segment rather than on the infinite line.
             float t = Math.Clamp((px * dx + py * dy) / lenSq, 0f, 1f);
 
             float projectedX = start.X + dx * t;
-            float projectedY = start.Z + dy * t;
+            float projectedY = start.Y + dy * t;
 
             float ex = point.X - projectedX;
-            float ey = point.Z - projectedY;
+            float ey = point.Y - projectedY;
 
             return (float)Math.Sqrt(ex * ex + ey * ey);
         }
