@@ -22,7 +22,7 @@ internal static class WorkingSetManager
     private static bool _initialized;
 
     [DllImport("kernel32.dll", SetLastError = true)]
-    private static extern bool SetProcessWorkingSetSize(IntPtr hProcess, int dwMin, int dwMax);
+    private static extern bool SetProcessWorkingSetSize(IntPtr hProcess, IntPtr dwMin, IntPtr dwMax);
 
     public static void Initialize()
     {
@@ -93,7 +93,7 @@ internal static class WorkingSetManager
         try
         {
             var proc = System.Diagnostics.Process.GetCurrentProcess();
-            SetProcessWorkingSetSize(proc.Handle, -1, -1);
+            SetProcessWorkingSetSize(proc.Handle, new IntPtr(-1), new IntPtr(-1));
         }
         catch { }
     }
