@@ -194,7 +194,7 @@ namespace vBot.Core.Navigation.Autowalk
         {
             const int maxAttempts = 6;
             const float arrivalTolerance = 18f;
-            const int timeoutMs = 90;
+            const int timeoutMs = 1800;
 
             var currentPos = Bot.Movement.Source;
             if (currentPos.Region.Id != DwCaveRegionId || destination.Region.Id != DwCaveRegionId)
