@@ -943,11 +943,14 @@ public sealed partial class NavGraphAStarPathfinder
         }
 
         EnsureDungeonWallPenaltyCache(graph, nodeRegion);
-        if (_dungeonWallPenaltyByRegion != null
-            && _dungeonWallPenaltyByRegion.TryGetValue(nodeRegion, out var wallPenaltyByNode)
-            && wallPenaltyByNode.TryGetValue(nodeId, out var penalty))
+        lock (_cacheLock)
         {
-            return penalty;
+            if (_dungeonWallPenaltyByRegion != null
+                && _dungeonWallPenaltyByRegion.TryGetValue(nodeRegion, out var wallPenaltyByNode)
+                && wallPenaltyByNode.TryGetValue(nodeId, out var penalty))
+            {
+                return penalty;
+            }
         }
 
         return 0f;
