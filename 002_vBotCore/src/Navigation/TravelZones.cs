@@ -168,13 +168,13 @@ namespace vBot.Core.Navigation
                 case ZONE_HOTAN: return "Hotan";
                 case ZONE_ROC: return "Yutz";
                 case ZONE_AM: return "Dunhung";
-                case ZONE_CA: return "Senkadra";
-                case ZONE_EU: return "Samarkand";
-                case ZONE_SD: return "Constantinople";
+                case ZONE_CA: return "Samarkand";
+                case ZONE_EU: return "Constantinople";
+                case ZONE_SD: return "Jango";
                 case ZONE_DELTA: return "Giza";
                 case ZONE_ARABIA: return "Alexandria";
-                case ZONE_KINGSVALLEY: return "Baghdad";
-                case ZONE_PHARAOH: return "Kingsvalley";
+                case ZONE_KINGSVALLEY: return "Kingsvalley";
+                case ZONE_PHARAOH: return "Pallas";
                 default: return "Unknown";
             }
         }
