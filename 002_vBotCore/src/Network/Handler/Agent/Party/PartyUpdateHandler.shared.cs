@@ -122,9 +122,13 @@ internal class PartyUpdateHandler : IPacketHandler
             case PartyUpdateType.Strength:
             {
                 uint num = PacketUIntReader.rxq(packet);
-                // The member ID is expected to be in the party, since the result is used below
-                // without a null check.
+                // An update for a member ID that is not in the party is logged and ignored.
                 PartyMember partyMember = SharedSlot167.vjh(GameSessionProvider.trr(), num);
+                if (partyMember == null)
+                {
+                    Logger2.npu($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
+                    break;
+                }
                 // The field byte selects which values follow. An unlisted field reads nothing
                 // further but still raises the event.
                 switch ((PartyMemberField)PacketByteReader.rxo(packet))
