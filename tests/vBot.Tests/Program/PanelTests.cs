@@ -67,6 +67,12 @@ public class PanelTests
             EventManager.FireEvent("812");
             Assert.Equal(40, Field<ProgressBar>(panel, "hungerBar").Value);
             Assert.Equal(40, panel.MiniCos.HungerBar.Value);
+
+            // A starving fellow stays at zero instead of wrapping round to full.
+            fellow.CurrentHungerPoints = 0;
+            typeof(Growth).GetField("_lastHungerTick", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(fellow, Environment.TickCount - 100_000_000);
+            fellow.Update(0);
+            Assert.Equal(0, fellow.CurrentHungerPoints);
         }
         finally
         {

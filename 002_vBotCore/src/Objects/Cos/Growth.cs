@@ -93,7 +93,7 @@ public class Growth : Cos
         {
             var hungerPoints = CurrentHungerPoints;
 
-            CurrentHungerPoints = (ushort)(hungerPoints - 1);
+            CurrentHungerPoints = (ushort)(hungerPoints > 0 ? hungerPoints - 1 : 0);
 
             _lastHungerTick = Environment.TickCount;
 
