@@ -131,6 +131,7 @@ namespace vBot.Core.Objects.Skill {
                 {
                     if (skill != null && skill.Basic_Activity == 0) //buff
                         return skill.Params.Contains("HIT_ADDITIONAL_DAMAGE");
+                    return false;
                 }
 
                 return true;
