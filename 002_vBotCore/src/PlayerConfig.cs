@@ -407,10 +407,10 @@ public static class PlayerConfig
                 string prefix = key + " ";
                 foreach (string other in usedKeys)
                 {
-                    // A key clashes when any key in the file contains it followed by a space, so
+                    // A key clashes when any key in the file starts with it followed by a space, so
                     // "Nameless" clashes with "Nameless Bot". The key's own entry never matches,
                     // because its prefix adds a trailing space.
-                    if (!other.Contains(prefix, StringComparison.Ordinal)) continue;
+                    if (!other.StartsWith(prefix, StringComparison.Ordinal)) continue;
                     conflict = true; // a longer key starting with this one exists
                     break;
                 }
