@@ -83,9 +83,10 @@ public static class ProfileManager
         var safeServer = SanitizeName(ServerConfigHelper.GetIdentityKey(serverConfig, idKey) + "_" + userName);
         var agentDir = System.IO.Path.Combine(appData, "vBot", "profiles", safeServer);
 
-        // This runs on every path lookup, before the folder is created. Since existing files are
-        // never overwritten, it only adds files the per-install folder does not have yet.
-        CopyDirectoryFilesIfMissing(agentDir, userDir);
+        // This runs only while the per-install folder does not exist yet, before it is created, so
+        // later deletes and renames are not undone. Existing files are never overwritten.
+        if (!Directory.Exists(userDir))
+            CopyDirectoryFilesIfMissing(agentDir, userDir);
         Directory.CreateDirectory(userDir);
 
         return userDir;
