@@ -11,6 +11,7 @@ public static class ServerConfigManager
     /// </summary>
     private static Dictionary<string, ServerConfig> _configs = new(StringComparer.OrdinalIgnoreCase);
     private static string _configPath = string.Empty;
+    private static bool _loadFailed;
     
     /// <summary>
     /// Enums are stored as camelCase strings, and null properties are left out of the file.
@@ -55,6 +56,7 @@ public static class ServerConfigManager
         lock (_lock)
         {
             _configs.Clear();
+            _loadFailed = false;
             try
             {
                 if (File.Exists(path))
@@ -83,6 +85,7 @@ public static class ServerConfigManager
                 // Cleared again because a failure partway through the copy loop could leave some
                 // entries loaded.
                 _configs.Clear();
+                _loadFailed = true;
                 Log.CreateLog("設置1: 主機名-> vSRO188.");
             }
         }
@@ -131,6 +134,13 @@ public static class ServerConfigManager
                     Directory.CreateDirectory(directory);
                 }
                 
+                if (_loadFailed && File.Exists(_configPath))
+                {
+                    // The file that could not be loaded is kept aside before it is replaced.
+                    File.Copy(_configPath, $"{_configPath}.{DateTime.UtcNow:yyyyMMddHHmmss}.bak", false);
+                    _loadFailed = false;
+                }
+
                 var json = JsonSerializer.Serialize(_configs, _jsonOptions);
                 // The full JSON goes to a temp file first, so an error while writing leaves the
                 // previous file untouched.

@@ -103,6 +103,24 @@ public class SettingsTests
         Assert.Equal("Backup", ServerConfig.GetLastServerName());
     }
 
+    [Fact]
+    public void AServerFileThatFailsToLoadIsKeptAsideBeforeTheNextSaveReplacesIt()
+    {
+        var dir = TempDir();
+        var servers = Path.Combine(dir, "config", "servers.json");
+        Directory.CreateDirectory(Path.GetDirectoryName(servers));
+        const string broken = "{ \"Main\": { \"host\": ";
+        File.WriteAllText(servers, broken);
+        ServerConfigManager.LoadFromFile(servers);
+        Assert.False(ServerConfig.HasConfigs());
+
+        ServerConfigManager.AddOrUpdate(new ServerConfig { Name = "New", ServerName = "New" });
+        var kept = Assert.Single(Directory.GetFiles(Path.Combine(dir, "config"), "servers.json.*.bak"));
+        Assert.Equal(broken, File.ReadAllText(kept));
+        ServerConfigManager.LoadFromFile(servers);
+        Assert.True(ServerConfig.Exists("New"));
+    }
+
     /// <summary>A profile named on the command line is chosen without a dialog; its values land in GlobalConfig and its name is remembered.</summary>
     [Fact]
     public void NamedProfileIsChosenAndItsValuesLandInGlobalConfig()
