@@ -373,7 +373,7 @@ namespace renlaTra.Core.Navigation.Autowalk
                     // configured value is kept.
                     var gateResult = await ExecuteNavMeshPathAsync(
                         post.Value,
-                        finalDestination,
+                        gatePosition,
                         options with { StopDistance = MathF.Max(options.StopDistance, 3f) },
                         ct,
                         crossingExpectedRoom: (int)expectedRegion);
@@ -437,7 +437,7 @@ namespace renlaTra.Core.Navigation.Autowalk
                             // re-snapped spot. The next loop pass re-plans through
                             // ExecuteNavMeshPathAsync starting from the updated post.
                             var wpsResnap = Pathfinder.FindPath(
-                                WorldState.GetNavMesh()!.Id, resnapped.Value, finalDestination);
+                                WorldState.GetNavMesh()!.Id, resnapped.Value, gatePosition);
                             if (wpsResnap.Waypoints.Count == 0)
                             {
                                 Logger.Warning("[NavAutowalk] JgB2 gateway: no NavMesh path after backtrack snap, failing gateway leg.");
