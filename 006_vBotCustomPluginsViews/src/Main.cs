@@ -727,12 +727,12 @@ public class Main : UserControl
         var folderPath = Path.Combine(Application.StartupPath, "Scripts");
         if (!Directory.Exists(folderPath))
         {
-            // The folder is created under the startup path, so the editor always receives an
+            // The folder is created under the startup path, so the shell always receives an
             // existing folder.
             Directory.CreateDirectory(folderPath);
         }
 
-        Process.Start("notepad.exe", folderPath);
+        Process.Start(new ProcessStartInfo(folderPath) { UseShellExecute = true });
     }
 
     private async Task ReloadAllAsync()
