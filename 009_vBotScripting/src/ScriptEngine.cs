@@ -779,9 +779,13 @@ namespace vBot.Scripting
                 try { ScriptStatusChanged?.Invoke(script); } catch { }
             }
 
-            // Later GetGate calls create a new semaphore. A caller still holding the removed one
-            // releases that instance in its own finally.
-            lock (_scriptsLock) { _scriptGates.Remove(fileName); }
+            // An idle gate is removed, and later GetGate calls create a new semaphore. A gate
+            // still held by a caller is kept so later callers wait on that same instance.
+            lock (_scriptsLock)
+            {
+                if (_scriptGates.TryGetValue(fileName, out var heldGate) && heldGate.CurrentCount > 0)
+                    _scriptGates.Remove(fileName);
+            }
 
             lock (_reloadLock)
             {
