@@ -507,7 +507,14 @@ namespace vBot.Scripting
             var scripts = ScriptEngine.Instance.GetLoadedScripts();
             foreach (var script in scripts)
             {
-                await ScriptEngine.Instance.ReloadScriptAsync(script.FileName);
+                try
+                {
+                    await ScriptEngine.Instance.ReloadScriptAsync(script.FileName);
+                }
+                catch (Exception ex)
+                {
+                    Core.Log.Debug($"[ScriptHost] ReloadAllScripts failed for {script.FileName}: {ex.Message}");
+                }
             }
         }
         
