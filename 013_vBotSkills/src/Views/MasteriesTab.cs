@@ -1000,8 +1000,8 @@ public partial class MasteriesTab : UserControl
 
     /// <summary>
     /// A name is usable only if it is not blank, does not start with a fixed resource prefix, and
-    /// contains at least one character other than letters, digits, '-' and space. For example,
-    /// "Blade 2" is rejected, while "Blade's Edge" is accepted because of the apostrophe.
+    /// contains at least one letter or digit. For example, "Blade 2" and "Blade's Edge" are both
+    /// accepted.
     /// char.IsLetterOrDigit also counts non-Latin letters as letters.
     /// </summary>
     private static bool IsUsableName(string? value)
@@ -1014,7 +1014,7 @@ public partial class MasteriesTab : UserControl
         {
             return false;
         }
-        if (value.All(c => char.IsLetterOrDigit(c) || c == '-' || c == ' '))
+        if (!value.Any(c => char.IsLetterOrDigit(c)))
         {
             return false;
         }
