@@ -186,7 +186,8 @@ namespace vBot.Default.Components
 			LocalPlayerProvider.GetPlayer()?.MoveTo(target);
 			while (!cancelled && BotProvider.GetBot().Running && Game.IsInGame)
 			{
-				if (LocalPlayerProvider.GetPlayer().Movement.Source.DistanceFrom(target) <= radius)
+				var player = LocalPlayerProvider.GetPlayer();
+				if (player is not null && player.Movement.Source.DistanceFrom(target) <= radius)
 					break;
 
 				Thread.Sleep(PauseDelayMs);
