@@ -12,6 +12,7 @@ internal class RunningTotalCalculator : IStatistic
 
     long _baseTaken = 0;
     long _totalTaken = 0;
+    bool _hasBase = false;
 
     public object GetValue()
     {
@@ -20,8 +21,9 @@ internal class RunningTotalCalculator : IStatistic
             return _totalTaken;
 
         // The first nonzero reading only sets the baseline and adds nothing.
-        if (_baseTaken == 0 && player.Me.DamageTaken() > 0)
+        if (!_hasBase && player.Me.DamageTaken() > 0)
         {
+            _hasBase = true;
             _baseTaken = player.Me.DamageTaken();
             _totalTaken = 0;
             return 0;
@@ -53,5 +55,6 @@ internal class RunningTotalCalculator : IStatistic
     {
         _totalTaken = 0;
         _baseTaken = 0;
+        _hasBase = false;
     }
 }
