@@ -101,6 +101,12 @@ namespace vBot.Views.Controls
 
         private void ClearCharacterName()
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new System.Action(ClearCharacterName));
+                return;
+            }
+            
             lblPlayerTitle.Text = FallbackTitle;
         }
         
