@@ -569,9 +569,9 @@ public partial class Main : Form
         }
         internal void OnHideWelcomeChanged(object _, EventArgs __)
         {
-            // Stores the inverse of Checked, so a ticked box saves false. HideWelcomeCheckBox must
+            // Stores Checked as is, so a ticked box saves true. HideWelcomeCheckBox must
             // be assigned before this handler fires.
-            AppSettingsManager.Set<bool>("vBot.HideWelcomeMessage", !HideWelcomeCheckBox.Checked);
+            AppSettingsManager.Set<bool>("vBot.HideWelcomeMessage", HideWelcomeCheckBox.Checked);
         }
     }
 
