@@ -447,7 +447,7 @@ namespace vBot.Views
                 ProfileComboBox.Size = new Size(59, 76);
                 ProfileComboBox.Location = new Point(54, 94);
 
-                ToggleButton.Size = new Size(54, 0);
+                ToggleButton.Size = new Size(54, ProfileComboBox.Height);
                 ToggleButton.Location = new Point(23, 93);
                 ToggleButton.BackColor = Color.FromArgb(0, 150, 223);
                 ToggleButton.ForeColor = Color.White;
