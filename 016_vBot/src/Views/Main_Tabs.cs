@@ -25,7 +25,7 @@ namespace vBot.Views
             TabControl tabMenu = control.Controls.Find("tabControl", true).FirstOrDefault() as TabControl;
             if (tabMenu == null) { return false; }
 
-            TabPage foundPanel = tabMenu.TabPages.Cast<TabPage>().FirstOrDefault(t => t.Text.StartsWith("Farming"));
+            TabPage foundPanel = tabMenu.TabPages.Cast<TabPage>().FirstOrDefault(t => string.Equals(t.Name, "tabExtensionFarming", StringComparison.OrdinalIgnoreCase) || t.Text.StartsWith("Farming"));
             if (foundPanel == null)
             {
                 TabPage panel = new TabPage(EasyTranslation.GetText("tabExtensionFarming", "Tabs", "Farming"));
@@ -176,12 +176,12 @@ namespace vBot.Views
         {
             // IndexOfKey matches on Name. The outer tab is selected first, then the farming page
             // inside its nested strip.
-            int index = MainTabs2.TabPages.IndexOfKey("tabPlugin");
+            int index = MainTabs2.TabPages.IndexOfKey("tabPlugins");
 
             if (index >= 0 && MainTabs2.SelectedIndex != index) { MainTabs2.SelectedIndex = index; }
 
             IEnumerable<TabPage> pluginControl = MainTabs2.TabPages.Cast<TabPage>();
-            TabPage pluginPanel = pluginControl.FirstOrDefault(c => c.Name.Equals("tabPlugin", FormsHolder.Compare));
+            TabPage pluginPanel = pluginControl.FirstOrDefault(c => c.Name.Equals("tabPlugins", FormsHolder.Compare));
             if (pluginPanel == null) { return; }
 
             TabControl holder = pluginPanel.Controls.Find("tabPluginControl", true).FirstOrDefault() as TabControl;
