@@ -114,15 +114,15 @@ public partial class ScriptRecorder : Form
 
                 var distance = optionalDistance.Text?.Trim();
 
-                // A blank distance returns an empty line, the same result as Cancel.
+                // A blank distance is left empty; the command is still recorded.
                 if (string.IsNullOrWhiteSpace(distance))
                 {
-                    return "";
+                    distance = "";
                 }
                 
                 // The prefix is added only when it is not already there, case-insensitively. The
                 // match can be anywhere in the text, not only at the start.
-                if(!distance.Contains(StringTable.fcu(15529), StringComparison.OrdinalIgnoreCase))
+                else if(!distance.Contains(StringTable.fcu(15529), StringComparison.OrdinalIgnoreCase))
                 {
                     distance = string.Concat(StringTable.fcu(15529), distance);
                 }

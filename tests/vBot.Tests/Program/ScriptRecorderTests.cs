@@ -112,8 +112,8 @@ public class ScriptRecorderTests
             dialog => dialog.Controls.OfType<ListBox>().Single().SelectedIndex = 1);
         Assert.Equal("15944NPC_CH_POTION161442" + "16144PACKAGE_ITEM_ETC_HP_POTION_01", line);
 
-        // Command text: a blank distance records nothing; a distance gets its prefix.
-        Assert.Equal("", Answer(() => (string)Call(recorder, "PromptForCommandText"), _ => { }));
+        // Command text: a blank distance still records the command; a distance gets its prefix.
+        Assert.Equal("155061442415790", Answer(() => (string)Call(recorder, "PromptForCommandText"), _ => { }));
         Assert.Equal("15506144241579015529" + "10", Answer(() => (string)Call(recorder, "PromptForCommandText"), dialog => dialog.Controls.OfType<TextBox>().First().Text = "10"));
 
         Call(recorder, "AppendFormattedText", "move 1 2 3");
