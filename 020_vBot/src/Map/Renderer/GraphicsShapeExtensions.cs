@@ -15,7 +15,7 @@ public static class GraphicsShapeExtensions
     public static void DrawCircle(this Graphics val, Pen pen, CircleF circle)
     {
         val.DrawEllipse(pen, circle.Center.X - circle.Radius, circle.Center.Y - circle.Radius,
-            circle.Radius * 8, circle.Radius * 8);
+            circle.Radius * 2, circle.Radius * 2);
     }
 
     public static void FillTriangle(this Graphics val, Brush brush, TriangleF triangle)
