@@ -337,8 +337,8 @@ public class NavMeshPathFinder
     /// </summary>
     private float Distance(NavMeshTransform from, NavMeshTransform to)
     {
-        // Returns the squared distance. Cost, the heuristic and IsNearGoal all use this value.
-        return from.Position.DistanceSquared(to.Position);
+        // Returns the straight-line distance. Cost, the heuristic and IsNearGoal all use this value.
+        return MathF.Sqrt(from.Position.DistanceSquared(to.Position));
     }
 
     /// <summary>
