@@ -428,12 +428,12 @@ namespace Map.Renderer
                 // from the press.
                 _mousedownevent = e.Location;
 
-                // Converts pixels to world units with 76.8 / Width. For example, Width 293 gives
-                // about 0.262 units per pixel.
+                // Converts pixels to world units with 76.8 / (Width * _elementScale). For example,
+                // Width 293 at scale 7 gives about 0.0374 units per pixel.
                 _trans1.Offset = Vector3.Add(_trans1.Offset, new Vector3(
-                    deltaX * (76.8f / Width),
+                    deltaX * (76.8f / (Width * _elementScale)),
                     0,
-                    deltaY * (76.8f / Height)
+                    deltaY * (76.8f / (Height * _elementScale))
                 ));
 
                 Holder378.fnv(_trans1);
