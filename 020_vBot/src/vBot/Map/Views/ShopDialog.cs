@@ -237,13 +237,16 @@ public class ShopDialog : Form
         if (inv == null)
             return;
 
+        // Read here on the UI thread, before the work moves to the thread pool.
+        var sellValue = this.numQtySell.Value;
+
         await this.GuardInteraction(() =>
         {
             if (Game.SelectedEntity?.UniqueId != this._npc.UniqueId)
                 Game.SelectEntity(this._npc);
 
             // A value above 65535 would throw instead of wrapping.
-            var requestedQty = checked((ushort)this.numQtySell.Value);
+            var requestedQty = checked((ushort)sellValue);
             if (requestedQty == 0)
                 return;
 
