@@ -137,7 +137,7 @@ namespace vBot.Map.Views
                 Location = new Point(12, 480),
                 Size = new Size(180, 25),
                 Minimum = 0,
-                Maximum = decimal.MaxValue,
+                Maximum = ulong.MaxValue,
                 Value = 0,
                 ThousandsSeparator = true,
             };
