@@ -182,7 +182,7 @@ namespace vBot.Quest.Views
 
             if (_lastForm != null)
             {
-                Location = new Point(_lastForm.Location.X + 4, (_lastForm.Location.Y));
+                Location = new Point(_lastForm.Location.X + _lastForm.Width + 4, (_lastForm.Location.Y));
                 // Docking turns following back on, even after a drag had cleared it.
                 _linked = true;
             }

@@ -89,7 +89,7 @@ public class QuestTests : IDisposable
         Assert.True(panel.HasQuest(1));
         Assert.False(panel.HasQuest(5));
         panel.Show();
-        Assert.Equal(new Point(104, 60), panel.Location);
+        Assert.Equal(new Point(alchemy.Right + 4, 60), panel.Location);
     }
 
     [Fact]
