@@ -366,7 +366,7 @@ public static class NavGraphValidator
         // empty sample gives 0.
         result.HealthScore = arcSample.Count > 0 ? (float)missing / arcSample.Count : 0f;
 
-        progressCallback?.Invoke($"Quick: {missing}/{arcSample.Count} arc breaks → {result.HealthScore * 100f:F0}% health");
+        progressCallback?.Invoke($"Quick: {missing}/{arcSample.Count} arc breaks → {(1f - result.HealthScore) * 100f:F0}% health");
         return result;
     }
 
