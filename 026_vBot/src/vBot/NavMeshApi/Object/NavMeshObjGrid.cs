@@ -175,7 +175,7 @@ public class NavMeshObjGrid
 
             // On a tie (error_y == 0), x steps before y, so a corner crossing visits the x-side
             // neighbour.
-            if (error_y > 0)
+            if (error_y > 0 || dx == 0)
             {
                 tile_y += step_y;
                 error_y -= dx;
