@@ -95,6 +95,10 @@ public class TradeStallTests
             Assert.Equal(120, bought.Count);
             Assert.True(UiPump.Until(() => Game.Player.Gold == 20 && Game.Player.JobTransport.Inventory.Count == 3));
             Assert.Equal("Successfully bought items.", ShopTradeScripts.BuildResultMessage(bought));
+            // 120 owned, 125 wanted: one request of 5 (the 20 gold left pays exactly 5), not a stack of 50.
+            var topUp = ShopTradeScripts.PurchaseItems(125, Herbs);
+            Assert.Equal((5, false), (topUp.Count, topUp.IsFull));
+            Assert.True(UiPump.Until(() => Game.Player.Gold == 0));
 
             // With the talk closed every request is refused: it gives up after 8 of them.
             Game.EndTalk(Bot.Dialog.Npc.UniqueId);

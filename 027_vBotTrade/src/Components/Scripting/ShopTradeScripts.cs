@@ -311,10 +311,10 @@ internal static partial class ShopTradeScripts
             if (maxStackSize == 0)
                 break;
             
-            // Caps the last batch at what is still wanted. For example, qty 50, already bought 40
+            // Caps the last batch at what is still wanted. For example, qty 50, already owned 40
             // and a stack of 20 gives a request for 10.
-            if (qty > 0 && totalAmountBought + maxStackSize > qty)
-                maxStackSize = qty - totalAmountBought;
+            if (qty > 0 && ownedAmount + maxStackSize > qty)
+                maxStackSize = qty - ownedAmount;
 
             int itemsBeforeBuy = playerItems.ItemCountTotal(refPackageItem.RefItemCodeName);
             ShopOperationResult buyResult = FindTarget(SelfPlayer()).BuyFromNPC(category, item.SlotIndex, (ushort)maxStackSize);
