@@ -26,23 +26,23 @@ namespace vBot.Views.Dialog
             // always has a target.
             DialogHandlers handlers = new DialogHandlers();
             handlers.Owner = this;
-            FormLayoutSuspender.fvb(this);
+            SuspendLayout();
             Text = StringTable.fcu(25098);
-            SlotHolder212.ify(this, new Size(ConstantDecoder.fda(288), ConstantDecoder.fda(248)));
+            ClientSize = new Size(ConstantDecoder.fda(288), ConstantDecoder.fda(248));
             StartPosition = (FormStartPosition)ConstantDecoder.fda(10);
             FormBorderStyle = (FormBorderStyle)ConstantDecoder.fda(3);
             MaximizeBox = ConstantDecoder.fda(1) != 0;
             MinimizeBox = ConstantDecoder.fda(1) != 0;
             ControlBox = ConstantDecoder.fda(1) != 0;
             BackColor = Color.FromArgb(ConstantDecoder.fda(76), ConstantDecoder.fda(76), ConstantDecoder.fda(36));
-            ForeColor = ControlStyleSetter.fvx();
+            ForeColor = Color.White;
             Font = new Font(StringTable.fcu(25527), ConstantDecoder.fdc(1));
 
             // Any failure while loading the icon is swallowed, and the form keeps its default
             // icon. The dialog still opens either way.
             try
             {
-                Icon icon = IconLoader.jux(IconResourceProvider.juv());
+                Icon icon = Properties.Resources.botIcon;
                 if (icon != null)
                 {
                     Icon = icon;
@@ -54,7 +54,7 @@ namespace vBot.Views.Dialog
 
             Panel accentPanel = new Panel();
             accentPanel.Dock = (DockStyle)ConstantDecoder.fda(3);
-            PaddingSetter.gqe(accentPanel, ConstantDecoder.fda(10));
+            accentPanel.Padding = new Padding(ConstantDecoder.fda(10));
             accentPanel.BackColor = seperatorColor;
 
             Panel sidePanel = new Panel();
@@ -82,16 +82,16 @@ namespace vBot.Views.Dialog
             handlers.SidePanel.Controls.Add(subtitleLabel);
 
             RichTextBox contentBox = new RichTextBox();
-            SlotHolder366.ist(contentBox, ConstantDecoder.fda(2) != 0);
+            contentBox.ReadOnly = ConstantDecoder.fda(2) != 0;
             contentBox.BackColor = Color.FromArgb(ConstantDecoder.fda(76), ConstantDecoder.fda(76), ConstantDecoder.fda(36));
             contentBox.ForeColor = Color.FromArgb(ConstantDecoder.fda(236), ConstantDecoder.fda(236), ConstantDecoder.fda(274));
             contentBox.BorderStyle = (BorderStyle)ConstantDecoder.fda(1);
             contentBox.Font = new Font(StringTable.fcu(25527), ConstantDecoder.fdc(2));
             contentBox.ScrollBars = (RichTextBoxScrollBars)ConstantDecoder.fda(4);
             contentBox.Dock = (DockStyle)ConstantDecoder.fda(5);
-            PaddingApplier.juz(contentBox, new Padding(ConstantDecoder.fda(74), ConstantDecoder.fda(14), ConstantDecoder.fda(32), ConstantDecoder.fda(14)));
-            SlotHolder515.jef(contentBox, ConstantDecoder.fda(2) != 0);
-            TabStopSetter.jvb(contentBox, ConstantDecoder.fda(1) != 0);
+            contentBox.Padding = new Padding(ConstantDecoder.fda(74), ConstantDecoder.fda(14), ConstantDecoder.fda(32), ConstantDecoder.fda(14));
+            contentBox.WordWrap = ConstantDecoder.fda(2) != 0;
+            contentBox.TabStop = ConstantDecoder.fda(1) != 0;
 
             // Lines appear in call order. Empty text adds a bare line break and leaves the
             // formatting as it was. Only the fifth line passes the other flag value, so it alone
@@ -120,8 +120,8 @@ namespace vBot.Views.Dialog
             optionCheckBox.Font = new Font(StringTable.fcu(25527), ConstantDecoder.fdc(3));
             optionCheckBox.AutoSize = ConstantDecoder.fda(2) != 0;
             optionCheckBox.Location = new Point(ConstantDecoder.fda(74), ConstantDecoder.fda(76));
-            TagSetter.gct(optionCheckBox, ButtonStyleProvider.gcr());
-            optionCheckBox.BackColor = CheckBoxColorProvider.fzx();
+            optionCheckBox.Cursor = Cursors.Hand;
+            optionCheckBox.BackColor = Color.Transparent;
             handlers.OptionCheckBox = optionCheckBox;
 
             Button okButton = new Button();
@@ -129,13 +129,13 @@ namespace vBot.Views.Dialog
             okButton.Size = new Size(ConstantDecoder.fda(138), ConstantDecoder.fda(34));
             okButton.FlatStyle = (FlatStyle)ConstantDecoder.fda(1);
             okButton.BackColor = seperatorColor;
-            okButton.ForeColor = ControlStyleSetter.fvx();
+            okButton.ForeColor = Color.White;
             okButton.Font = new Font(StringTable.fcu(25527), ConstantDecoder.fdc(1), (FontStyle)ConstantDecoder.fda(2));
             okButton.DialogResult = (DialogResult)ConstantDecoder.fda(2);
-            TagSetter.gct(okButton, ButtonStyleProvider.gcr());
+            okButton.Cursor = Cursors.Hand;
             okButton.FlatAppearance.BorderSize = ConstantDecoder.fda(1);
-            SlotHolder530.jfj(okButton.FlatAppearance, Color.FromArgb(ConstantDecoder.fda(1), ConstantDecoder.fda(50), ConstantDecoder.fda(188)));
-            SlotHolder532.jfn(okButton.FlatAppearance, Color.FromArgb(ConstantDecoder.fda(1), ConstantDecoder.fda(57), ConstantDecoder.fda(47)));
+            okButton.FlatAppearance.MouseOverBackColor = Color.FromArgb(ConstantDecoder.fda(1), ConstantDecoder.fda(50), ConstantDecoder.fda(188));
+            okButton.FlatAppearance.MouseDownBackColor = Color.FromArgb(ConstantDecoder.fda(1), ConstantDecoder.fda(57), ConstantDecoder.fda(47));
             // Placed using the top panel's size at this point, before the panel is on the form.
             // The anchor keeps the button's margin once docking resizes the panel.
             okButton.Location = new Point(
