@@ -38,9 +38,6 @@ namespace vBot
     internal static class DesignModeQuery
     {
         internal static bool IsActive() => System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime;
-
-        /// <summary>The script recorder's colour set: dark with the dark theme.</summary>
-        internal static bool gwq() => vBot.Core.Theming.VBotThemeManager.IsDarkMode;
     }
 
     internal static class Translator
@@ -75,8 +72,6 @@ namespace vBot
     internal static class SlotHolder160
     {
         internal static string Translate(string text) => text;
-
-        internal static string iby(string text) => Translate(text);
     }
 
     internal static class SlotHolder166

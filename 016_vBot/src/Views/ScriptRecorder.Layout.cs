@@ -80,7 +80,7 @@ namespace vBot.Views
                 // The theme is built once, on first use, and cached in recorderState. Later
                 // changes to the DesignModeQuery result have no effect unless recorderState is
                 // cleared.
-                return recorderState ??= BuildTheme(DesignModeQuery.gwq());
+                return recorderState ??= BuildTheme(vBot.Core.Theming.VBotThemeManager.IsDarkMode);
             }
         }
 
@@ -157,18 +157,18 @@ namespace vBot.Views
             // Otherwise it is neutral with ThemeColor08 text.
             if (IsRecording)
             {
-                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.iby(StringTable.fcu(49271)));
+                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
                 StyleButton(addButton, c.ThemeColor08, c.ThemeColor09, c.ThemeColor08);
             }
             else
             {
-                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49266), SlotHolder160.iby(StringTable.fcu(49478)));
+                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49266), SlotHolder160.Translate(StringTable.fcu(49478)));
                 StyleButton(addButton, c.ThemeColor15, c.ThemeColor08, c.ThemeColor04);
             }
 
             if (IsPaused)
             {
-                insertButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.iby(StringTable.fcu(49271)));
+                insertButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
                 StyleButton(insertButton, c.ThemeColor15, c.ThemeColor08, c.ThemeColor04);
             }
             else
@@ -408,7 +408,7 @@ namespace vBot.Views
                 // Elapsed time is measured from lastUpdate on the local clock.
                 TimeSpan elapsed = DateTime.Now - lastUpdate;
                 statusLabel.Text = StringTable.fcu(50337)
-                    + SlotHolder160.iby(StringTable.fcu(50367))
+                    + SlotHolder160.Translate(StringTable.fcu(50367))
                     + StringTable.fcu(50309)
                     + elapsed.ToString(StringTable.fcu(50307))
                     + StringTable.fcu(50316)
@@ -421,7 +421,7 @@ namespace vBot.Views
             if (IsPaused)
             {
                 statusLabel.Text = StringTable.fcu(50426)
-                    + SlotHolder160.iby(StringTable.fcu(50373))
+                    + SlotHolder160.Translate(StringTable.fcu(50373))
                     + StringTable.fcu(50316)
                     + count
                     + StringTable.fcu(50417);
@@ -430,7 +430,7 @@ namespace vBot.Views
             }
 
             statusLabel.Text = StringTable.fcu(50381)
-                + SlotHolder160.iby(StringTable.fcu(50376))
+                + SlotHolder160.Translate(StringTable.fcu(50376))
                 + StringTable.fcu(50316)
                 + count
                 + StringTable.fcu(50417);
