@@ -74,49 +74,9 @@ namespace vBot
         internal static string Translate(string text) => text;
     }
 
-    internal static class SlotHolder166
-    {
-        internal static bool Matches(string text, string value) => string.Equals(text, value, StringComparison.Ordinal);
-    }
-
     internal static class SlotHolder254
     {
         internal static bool ContainsText(string text, string value) => text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
-    }
-
-    internal static class SlotHolder256
-    {
-        internal static int GetOrder(IPlugin plugin) => plugin.Index;
-    }
-
-    internal static class SlotHolder257
-    {
-        internal static bool IsEnabled(IPlugin plugin) => plugin.DisplayAsTab;
-    }
-
-    internal static class SlotHolder261
-    {
-        internal static void Wait(int milliseconds) => Thread.Sleep(milliseconds);
-    }
-
-    internal static class SlotHolder235
-    {
-        internal static Rectangle GetArea(Control control) => Screen.FromControl(control).WorkingArea;
-    }
-
-    internal static class SlotHolder237
-    {
-        internal static void Open(Form form, IWin32Window owner) => form.Show(owner);
-    }
-
-    internal static class SlotHolder239
-    {
-        internal static string Format(Main.ComboEntry entry) => entry.Value;
-    }
-
-    internal static class SlotHolder242
-    {
-        internal static string Format(Main.ProfileEntry entry) => entry.Description;
     }
 
     internal static class PluginNameProvider
@@ -254,21 +214,6 @@ namespace vBot
         internal static void Fire(string name, object[] args) => EventManager.FireEvent(name, args);
     }
 
-    internal static class SlotHolder181
-    {
-        internal static ToolStripItem Create() => new ToolStripSeparator();
-    }
-
-    internal static class SlotHolder083
-    {
-        internal static string GetName(vBot.Core.Objects.Player player) => player?.Name;
-    }
-
-    internal static class SlotHolder088
-    {
-        internal static string GetId() => CharacterProvider.Get()?.Name;
-    }
-
     internal static class DivisionListProvider
     {
         internal static List<vBot.Core.Client.ReferenceObjects.Division> Get(vBot.Core.Client.DivisionInfo division) => division.Divisions;
@@ -282,33 +227,6 @@ namespace vBot
     internal static class ConfigResetter
     {
         internal static void Reset() => PlayerConfig.FlushAndSuspendSave();
-    }
-
-    /// <summary>Shutdown steps: the application settings, then the log.</summary>
-    internal static class SlotHolder258
-    {
-        internal static void Invoke() => GlobalConfig.Save();
-    }
-
-    internal static class SlotHolder262
-    {
-        internal static void Invoke() => Kernel.Shutdown();
-    }
-
-    internal static class SlotHolder263
-    {
-        internal static void Invoke() => Core.Log.Flush();
-    }
-
-    /// <summary>The trim steps between the collections: let finalizers run.</summary>
-    internal static class SlotHolder269
-    {
-        internal static void Invoke() => GC.WaitForPendingFinalizers();
-    }
-
-    internal static class SlotHolder271
-    {
-        internal static void Invoke() => GC.WaitForPendingFinalizers();
     }
 
     internal static class SlotHolder272
@@ -343,11 +261,6 @@ namespace vBot
         internal static Dictionary<string, IBotbase> Get(PluginManager manager) => manager.Botbases;
     }
 
-    internal static class SlotHolder161
-    {
-        internal static void Reload(PluginManager manager) => manager.LoadAssemblies();
-    }
-
     internal static class ConfigSourceProvider
     {
         internal static PluginManager Get() => PluginManager.Instance;
@@ -372,38 +285,6 @@ namespace vBot
     internal static class BotbaseProvider
     {
         internal static IBotbase Get(Bot bot) => bot.Botbase;
-    }
-
-    internal static class SlotHolder174
-    {
-        internal static void Run() => PlayerConfig.Load(CharacterProvider.Get()?.Name);
-    }
-
-    internal static class SlotHolder175
-    {
-        internal static bool IsActive() => Kernel.Bot.Running;
-    }
-
-    internal static class SlotHolder121
-    {
-        internal static vBot.Core.Network.Proxy GetProxy() => Kernel.Proxy;
-    }
-
-    internal static class SlotHolder260
-    {
-        internal static void Stop(vBot.Core.Network.Proxy proxy) => proxy.Stop();
-    }
-
-    /// <summary>Shutdown step before the proxy stops: the bot.</summary>
-    internal static class SlotHolder259
-    {
-        internal static void Invoke() => Kernel.Bot.Stop();
-    }
-
-    /// <summary>Delayed start step: the allow-listed outside plug-ins.</summary>
-    internal static class SlotHolder264
-    {
-        internal static void Invoke() => PluginManager.Instance.LoadAssemblies();
     }
 
     /// <summary>A licence entitlement, as the licence service grants it.</summary>

@@ -20,21 +20,6 @@ namespace vBot.Views
             internal static bool Check(Main owner) => owner.isLoggedIn;
         }
 
-        private static class SlotHolder165
-        {
-            internal static void Reset(Main owner) => owner.pluginEnabled = false;
-        }
-
-        private static class SlotHolder172
-        {
-            internal static void Apply(Main owner) => owner.PerformLayout();
-        }
-
-        private static class SlotHolder173
-        {
-            internal static void Apply(Main owner) => owner.UpdateWindowTitle();
-        }
-
         private static class CharacterLoadNotifier
         {
             internal static void Notify(Main owner) => owner.DetectPlugin();
@@ -100,21 +85,6 @@ namespace vBot.Views
         private static class ShutdownHandler
         {
             internal static void Handle(Main owner) => owner.FormClosed += (_, _) => DelegateCache.Instance2.ShutdownServices();
-        }
-
-        private static class SlotHolder240
-        {
-            internal static string Format(ConfigEntry entry) => entry.Label + ": " + entry.Text;
-        }
-
-        private static class SlotHolder241
-        {
-            internal static string Format(NamedEntry entry) => entry.Name;
-        }
-
-        private static class SlotHolder243
-        {
-            internal static Task LoadAsync(Main owner) => owner.RefreshStateAsync();
         }
     }
 }

@@ -20,12 +20,12 @@ public partial class Main : Form
     {
         ServerListForm serverList = new ServerListForm();
         serverList.StartPosition = FormStartPosition.Manual;
-        Rectangle area = SlotHolder235.GetArea(this);
+        Rectangle area = Screen.FromControl(this).WorkingArea;
         // Places the list at a quarter of the spare space on each axis, not centred. With area.X
         // 0, area.Width 1920 and serverList.Right 800, X is (1920 - 800) / 4 = 280. If the form is
         // larger than the area, the offset goes negative.
         serverList.Location = new Point(area.X + (area.Width - serverList.Right) / 4, area.Y + (area.Height - serverList.Bottom) / 4);
-        SlotHolder237.Open(serverList, this);
+        serverList.Show(this);
     }
 
     /// <summary>
@@ -69,7 +69,7 @@ public partial class Main : Form
         /// </summary>
         public override string ToString()
         {
-            return SlotHolder239.Format(this);
+            return Value;
         }
     }
 
@@ -109,7 +109,7 @@ public partial class Main : Form
 
         public override string ToString()
         {
-            return SlotHolder240.Format(this);
+            return Label + ": " + Text;
         }
     }
 
@@ -126,7 +126,7 @@ public partial class Main : Form
         public string Value => _value;
         public override string ToString()
         {
-            return SlotHolder241.Format(this);
+            return Name;
         }
     }
 
@@ -143,7 +143,7 @@ public partial class Main : Form
         public string Description => _description;
         public override string ToString()
         {
-            return SlotHolder242.Format(this);
+            return Description;
         }
     }
 
@@ -171,7 +171,7 @@ public partial class Main : Form
                 TaskAwaiter taskAwaiter;
                 if (state != 0)
                 {
-                    taskAwaiter = SlotHolder243.LoadAsync(owner).GetAwaiter();
+                    taskAwaiter = owner.RefreshStateAsync().GetAwaiter();
                     if (!taskAwaiter.IsCompleted)
                     {
                         State = 0;
@@ -359,7 +359,7 @@ public partial class Main : Form
 
         internal int GetPluginOrderKey(KeyValuePair<string, IPlugin> p)
         {
-            return SlotHolder256.GetOrder(p.Value);
+            return p.Value.Index;
         }
 
         internal string GetPluginName(KeyValuePair<string, IPlugin> p)
@@ -374,7 +374,7 @@ public partial class Main : Form
 
         internal int GetPluginOrderKeyAlt(KeyValuePair<string, IPlugin> p)
         {
-            return SlotHolder256.GetOrder(p.Value);
+            return p.Value.Index;
         }
 
         internal string GetPluginNameAlt(KeyValuePair<string, IPlugin> p)
@@ -389,12 +389,12 @@ public partial class Main : Form
 
         internal bool IsPluginEnabled(KeyValuePair<string, IPlugin> p)
         {
-            return SlotHolder257.IsEnabled(p.Value);
+            return p.Value.DisplayAsTab;
         }
 
         internal bool IsPluginDisabled(KeyValuePair<string, IPlugin> p)
         {
-            return !SlotHolder257.IsEnabled(p.Value);
+            return !p.Value.DisplayAsTab;
         }
 
         internal bool IsGeneralTabAlt(TabPage x)
@@ -419,7 +419,7 @@ public partial class Main : Form
                 // The fixed 1500 delay runs first. Any failure in the step after it is swallowed,
                 // so the returned Task always completes normally.
                 await Task.Delay(1500);
-                SlotHolder264.Invoke();
+                PluginManager.Instance.LoadAssemblies();
             }
             catch
             {
@@ -436,14 +436,14 @@ public partial class Main : Form
             // Optimized mode lets the runtime skip this gen 2 collection if it judges it
             // unproductive. Passing false for blocking lets it run in the background.
             GC.Collect(2, GCCollectionMode.Optimized, false);
-            SlotHolder269.Invoke();
+            GC.WaitForPendingFinalizers();
             // A forced, blocking gen 1 collection with compaction. It runs regardless of what the
             // optimized pass decided.
             GC.Collect(1, GCCollectionMode.Forced, true);
             // CompactOnce only takes effect at the next blocking full collection, and then reverts
             // to Default. Setting it here does not compact the large object heap by itself.
             GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
-            SlotHolder271.Invoke();
+            GC.WaitForPendingFinalizers();
             // 1048576 is 1024 * 1024, and integer division truncates, so 157,286,400 bytes logs as
             // 150MB. Passing false means reading the figure does not trigger another collection.
             ErrorLogger3.Log($"[Memory] Post-startup trim complete. Managed={GC.GetTotalMemory(false) / 1048576}MB");
@@ -487,7 +487,7 @@ public partial class Main : Form
 
         internal bool IsPluginEnabledDirect(IPlugin p)
         {
-            return SlotHolder257.IsEnabled(p);
+            return p.DisplayAsTab;
         }
 
         internal bool IsMasteriesTab(TabPage x)
@@ -504,7 +504,7 @@ public partial class Main : Form
             try
             {
                 ConfigResetter.Reset();
-                SlotHolder258.Invoke();
+                GlobalConfig.Save();
             }
             catch
             {
@@ -512,7 +512,7 @@ public partial class Main : Form
 
             try
             {
-                SlotHolder259.Invoke();
+                Kernel.Bot.Stop();
             }
             catch
             {
@@ -520,16 +520,16 @@ public partial class Main : Form
 
             try
             {
-                Proxy proxy = SlotHolder121.GetProxy();
+                Proxy proxy = Kernel.Proxy;
                 // The stop call is skipped when no proxy exists, but the wait and the step after
                 // it still run.
                 if (proxy != null)
                 {
-                    SlotHolder260.Stop(proxy);
+                    proxy.Stop();
                 }
 
-                SlotHolder261.Wait(500);
-                SlotHolder262.Invoke();
+                Thread.Sleep(500);
+                Kernel.Shutdown();
             }
             catch
             {
@@ -537,7 +537,7 @@ public partial class Main : Form
 
             try
             {
-                SlotHolder263.Invoke();
+                Core.Log.Flush();
             }
             catch
             {

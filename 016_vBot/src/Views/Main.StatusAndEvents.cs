@@ -62,7 +62,7 @@ namespace vBot.Views
 					switch (dialogResult)
 					{
 						case DialogResult.Retry:
-							SlotHolder161.Reload(BotContext.Get());
+							BotContext.Get().LoadAssemblies();
 							break;
 						case DialogResult.Abort:
 							Environment.Exit(-1);
@@ -103,7 +103,7 @@ namespace vBot.Views
 				return;
 			}
 			isCharacterLoaded = false;
-			SlotHolder165.Reset(this);
+			pluginEnabled = false;
 			IEnumerator enumerator = MainTabs2.Controls.GetEnumerator();
 			try
 			{
@@ -126,7 +126,7 @@ namespace vBot.Views
 				}
 			}
 			string text = SlotHolder160.Translate("-");
-			if (!SlotHolder166.Matches(Text, text))
+			if (!string.Equals(Text, text, StringComparison.Ordinal))
 			{
 				Text = string.Concat(StringTable.Get(57768), cnt, StringTable.Get(57787), text);
 				trayIcon.Text = Text;
@@ -140,7 +140,7 @@ namespace vBot.Views
 				Invoke(new Action(DetectPlugin));
 				return;
 			}
-			SlotHolder165.Reset(this);
+			pluginEnabled = false;
 			if (pluginControl != null && !pluginControl.IsDisposed)
 			{
 				if (CharacterProvider.Get() != null)
@@ -155,7 +155,7 @@ namespace vBot.Views
 							if ((bool)result)
 							{
 								pluginEnabled = true;
-								cachedCharacterId = SlotHolder088.GetId();
+								cachedCharacterId = CharacterProvider.Get()?.Name;
 							}
 						}
 					}
@@ -249,16 +249,16 @@ namespace vBot.Views
 			{
 				menuItem.Enabled = true;
 			}
-			cnt = SlotHolder083.GetName(CharacterProvider.Get());
-			text = SlotHolder088.GetId();
+			cnt = CharacterProvider.Get()?.Name;
+			text = CharacterProvider.Get()?.Name;
 			if (!string.IsNullOrEmpty(cachedCharacterId))
 			{
 				if (!string.Equals(cachedCharacterId, text, StringComparison.Ordinal))
 				{
-					SlotHolder165.Reset(this);
+					pluginEnabled = false;
 				}
 			}
-			SlotHolder172.Apply(this);
+			PerformLayout();
 			PluginLoader.Load(this);
 			try
 			{
@@ -320,7 +320,7 @@ namespace vBot.Views
 				{
 				}
 				isCharacterLoaded = true;
-				SlotHolder173.Apply(this);
+				UpdateWindowTitle();
 			}
 			try
 			{
@@ -344,7 +344,7 @@ namespace vBot.Views
 				ErrorLogger3.Log("Couldn't check if botplayer is configured: " + ex.Message);
 			}
 			DebugLogger.Log("Ws connected");
-			SlotHolder174.Run();
+			PlayerConfig.Load(CharacterProvider.Get()?.Name);
 			CharacterLoadNotifier.Notify(this);
 		}
 
@@ -359,14 +359,14 @@ namespace vBot.Views
 				Invoke(new Action(UpdateWindowTitle));
 				return;
 			}
-			string state = SlotHolder175.IsActive() ? StringTable.Get(58322) : StringTable.Get(58313);
+			string state = Kernel.Bot.Running ? StringTable.Get(58322) : StringTable.Get(58313);
 			Text = string.Concat(StringTable.Get(58151), cnt, StringTable.Get(58154), state, StringTable.Get(58167));
 			trayIcon.Text = Text;
 		}
 
 		private void RefreshLayout(bool force)
 		{
-			SlotHolder172.Apply(this);
+			PerformLayout();
 		}
 
 		private void UpdateVersionStatus()
@@ -409,7 +409,7 @@ namespace vBot.Views
 					: string.Concat(StringTable.Get(58138), name);
 				((ToolStripMenuItem)menu.Items.Add(caption)).Click += new EventHandler(handler.OnApplyClick);
 			}
-			menu.Items.Add(SlotHolder181.Create());
+			menu.Items.Add(new ToolStripSeparator());
 			((ToolStripMenuItem)menu.Items.Add(StringTable.Get(58222))).Click += new EventHandler(OnFormLoad);
 			bounds = ClockLabel.Bounds;
 			menu.Show(statusStrip, new Point(bounds.X, 0));
