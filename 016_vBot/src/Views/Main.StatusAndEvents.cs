@@ -148,8 +148,7 @@ namespace vBot.Views
 					try
 					{
 						MethodInfo methodInfo = pluginControl.GetType().GetMethod("IsPlayerConfigured", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-						object obj = ((methodInfo != null) ? methodInfo.Invoke(pluginControl, null) : null);
-						object result = obj;
+						object result = ((methodInfo != null) ? methodInfo.Invoke(pluginControl, null) : null);
 						if (result is bool)
 						{
 							if ((bool)result)
@@ -327,8 +326,7 @@ namespace vBot.Views
 				if (pluginControl != null && !pluginControl.IsDisposed && !pluginEnabled)
 				{
 					MethodInfo methodInfo = pluginControl.GetType().GetMethod(Constants.nzRBotpc, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-					object obj = ((methodInfo != null) ? methodInfo.Invoke(pluginControl, null) : null);
-					object result = obj;
+					object result = ((methodInfo != null) ? methodInfo.Invoke(pluginControl, null) : null);
 					if (result is bool)
 					{
 						if ((bool)result)
