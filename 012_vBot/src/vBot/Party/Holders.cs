@@ -35,31 +35,10 @@ namespace vBot.Party
         }
     }
 
-    /// <summary>The plug-in's view: the Main control.</summary>
-    internal static class ee
-    {
-        internal static Control ccs() => Views.PartyViewLocator.Instance;
-    }
-
-    internal static class ei
-    {
-        internal static Control cda() => ee.ccs();
-    }
-
     /// <summary>The translation table is a stand-in that keeps the texts as they are, so there is nothing to apply.</summary>
     internal static class eh
     {
         internal static void ccy(object target, object languages) { }
-    }
-
-    internal static class ef
-    {
-        internal static object ccu(IPlugin plugin) => plugin;
-    }
-
-    internal static class eg
-    {
-        internal static object ccw() => Language.Current;
     }
 
     /// <summary>The masteries allowed into our party-matching entry.</summary>

@@ -42,12 +42,12 @@ public class PartyPlugin : IPlugin
 
     public Control View
     {
-        get { return ee.ccs(); }
+        get { return PartyViewLocator.Instance; }
     }
 
     public void Translate()
     {
-        eh.ccy(ef.ccu(this), eg.ccw());
-        eh.ccy(ei.cda(), eg.ccw());
+        eh.ccy(this, Language.Current);
+        eh.ccy(PartyViewLocator.Instance, Language.Current);
     }
 }

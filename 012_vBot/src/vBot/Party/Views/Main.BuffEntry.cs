@@ -68,7 +68,7 @@ namespace vBot.Party.Views
                 if ( Skill != null )
                 {
                     RefSkill refSkill = Skill.ReferenceSkill;
-                    text = refSkill == null ? null : aas.dvk( refSkill );
+                    text = refSkill == null ? null : refSkill.GetRealName();
                     // A missing reference skill and a null name from the lookup both fall back to
                     // the same lookup string.
                     if ( text == null )

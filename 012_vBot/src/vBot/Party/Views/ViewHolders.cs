@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Reflection;
 using vBot.Core;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Event;
@@ -61,115 +60,11 @@ namespace vBot.Party.Views
 
 namespace vBot.Party.Views
 {
-    // The auto-form dialog's own members.
-    internal static class ej { internal static void cdc(Form form) => Call(form, "InitializeComponent"); internal static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args); }
-    internal static class ev { internal static string cea(AutoFormParty form, object value) => (string)ej.Call(form, "LootSharingToString", value); }
-    internal static class gd { internal static bool cgq(AutoFormParty form, string text) => (bool)ej.Call(form, "SetLootMembersEnabled", text); }
-
     // The party-matching entry's settings (purpose, level range, title) as the dialog edits them.
     internal static class fh { internal static readonly fh.Settings Current = new Settings(); internal static Settings cey() => Current; internal class Settings { public MatchConfig beg; } }
-    internal static class fi { internal static PartyPurpose cfa(ref MatchConfig c) => c.Purpose; }
-    internal static class fo { internal static byte cfm(ref MatchConfig c) => c.MaxLevel; }
-    internal static class fr { internal static byte cfs(ref MatchConfig c) => c.MinLevel; }
-    internal static class fs { internal static string cfu(ref MatchConfig c) => c.DefaultName; }
-    internal static class fu { internal static void cfy(ref MatchConfig c, PartyPurpose v) => c.Purpose = v; }
-    internal static class fw { internal static void cgc(ref MatchConfig c, string v) => c.DefaultName = v; }
-    internal static class fz { internal static void cgi(ref MatchConfig c, byte v) => c.MaxLevel = v; }
-    internal static class ga { internal static void cgk(ref MatchConfig c, byte v) => c.MinLevel = v; }
 
-    // The character: its item in a slot and its job.
-    internal static class fa { internal static Player cek() => Game.Player; }
-    internal static class fb { internal static CharacterInventory cem(Player p) => p?.Inventory; }
-    internal static class fc { internal static InventoryItem ceo(CharacterInventory i, byte slot) => i?.GetItemAt(slot); }
-    internal static class fd { internal static JobType ceq(Player p) => p?.JobType ?? JobType.None; }
-    internal static class fe { internal static JobType ces(JobType t) => t; }
-    internal static class fj { internal static Player cfc() => Game.Player; }
-    internal static class fk { internal static string cfe(Player p) => p?.Name; }
-    internal static class fl { internal static string cfg() => Environment.NewLine; }
-
-    // Language and text.
-    internal static class el { internal static bool cdg() => Language.IsLoaded; }
-    internal static class em { internal static Translation cdi() => Language.Current; }
-    internal static class en { internal static string cdk(object o) => o?.ToString(); }
-    internal static class eo { internal static string cdm(string a, string b) => a + b; }
-    internal static class ep { internal static string cdo(Translation t, string key) => t.Translate(key); }
-    internal static class eq { internal static bool cdq(string s) => string.IsNullOrEmpty(s); }
-    internal static class ew { internal static bool cec(string a, string b, StringComparison c) => string.Equals(a, b, c); }
-    internal static class ii { internal static bool cky(string a, string b) => a == b; }
-    internal static class fm { internal static string[] cfi(string s, string[] separators, StringSplitOptions o) => (s ?? "").Split(separators, o); }
-    internal static class ft { internal static int cfw(object o) => Convert.ToInt32(o); }
-    internal static class fp { internal static decimal cfo(byte b) => b; }
-    internal static class fy { internal static byte cgg(decimal d) => (byte)d; }
-    internal static class aas { internal static string dvk(RefSkill s) => s.GetRealName(); }
-
-    // Controls: reading and setting their properties, as a designer does.
-    internal static class ChildControlsProvider { internal static Control.ControlCollection cds(Control c) => c.Controls; }
-    internal static class ControlAttacher { internal static void cde(Control c) => Attach(c); internal static void Attach(Control c) => vBot.Core.Theming.VBotThemeManager.ApplyIfDark(c); }
-    internal static class ControlEnabler { internal static void ceu(Control c, bool v) => c.Enabled = v; }
-    internal static class DisposableReleaser { internal static void ceg(IDisposable d) => d.Dispose(); }
-    internal static class eu { internal static object cdy(Control c) => c.Tag; }
-    internal static class gc { internal static object cgo(Control c) => c.Tag; }
-    internal static class ih { internal static string ckw(Control c) => c.Name; }
-    internal static class ez { internal static void cei(RadioButton r, bool v) => r.Checked = v; }
-    internal static class fg { internal static bool cew(RadioButton r) => r.Checked; }
-    internal static class gb { internal static bool cgm(RadioButton r) => r.Checked; }
-    internal static class ij { internal static bool cla(RadioButton r) => r.Checked; }
-    internal static class fn { internal static void cfk(Control c, string v) => c.Text = v; }
-    internal static class fv { internal static string cga(Control c) => c.Text; }
-    internal static class fq { internal static void cfq(NumericUpDown n, decimal v) => n.Value = v; }
-    internal static class fx { internal static decimal cge(NumericUpDown n) => n.Value; }
-    internal static class gf { internal static Button cgu() => new Button(); }
-    internal static class gg { internal static GroupBox cgw() => new GroupBox(); }
-    internal static class gh { internal static RadioButton cgy() => new RadioButton(); }
-    internal static class gi { internal static Label cha() => new Label(); }
-    internal static class gj { internal static NumericUpDown chc() => new NumericUpDown(); }
-    internal static class gk { internal static TextBox che() => new TextBox(); }
-    internal static class gl { internal static void chg(Control c) => c.SuspendLayout(); }
-    internal static class gm { internal static void chi(Control c) => c.SuspendLayout(); }
-    internal static class gn { internal static void chk(Button b, DialogResult r) => b.DialogResult = r; }
-    internal static class go { internal static void chm(Control c, Point p) => c.Location = p; }
-    internal static class gp { internal static void cho(Control c, string v) => c.Name = v; }
-    internal static class gq { internal static void chq(Control c, Size v) => c.Size = v; }
-    internal static class gr { internal static void chs(Control c, int v) => c.TabIndex = v; }
-    internal static class gs { internal static void chu(ButtonBase b, bool v) => b.UseVisualStyleBackColor = v; }
-    internal static class gt { internal static void chw(Control c, EventHandler h) => c.Click += h; }
-    internal static class gu { internal static Color chy() => Color.Transparent; }
-    internal static class gv { internal static void cia(Control c, Color v) => c.BackColor = v; }
-    internal static class gw { internal static void cic(Control.ControlCollection c, Control v) => c.Add(v); }
-    internal static class gx { internal static void cie(Control c, Padding v) => c.Padding = v; }
-    internal static class gy { internal static void cig(Control c, bool v) => c.TabStop = v; }
-    internal static class gz { internal static void cii(Control c, Padding v) => c.Margin = v; }
-    internal static class ha { internal static void cik(Control c, bool v) => c.TabStop = v; }
-    internal static class hb { internal static void cim(Control c, object v) => c.Tag = v; }
-    internal static class hc { internal static void cio(RadioButton r, EventHandler h) => r.CheckedChanged += h; }
-    internal static class hd { internal static void ciq(Control c, bool v) => c.AutoSize = v; }
-    internal static class he { internal static Color cis(int r, int g, int b) => Color.FromArgb(r, g, b); }
-    internal static class hf { internal static void ciu(Control c, Color v) => c.ForeColor = v; }
-    internal static class hg { internal static Font ciw(string family, float size, FontStyle style, GraphicsUnit unit) => new Font(family, size, style, unit); }
-    internal static class hh { internal static void ciy(Control c, Font v) => c.Font = v; }
-    internal static class hi { internal static void cja(NumericUpDown n, decimal v) => n.Maximum = v; }
-    internal static class hj { internal static void cjc(NumericUpDown n, decimal v) => n.Minimum = v; }
-    internal static class hk { internal static void cje(Control c, Size v) => c.MinimumSize = v; }
-    internal static class hl { internal static void cjg(TextBox t, int v) => t.MaxLength = v; }
-    internal static class hm { internal static void cji(TextBox t, bool v) => t.Multiline = v; }
-    internal static class hn { internal static void cjk(TextBox t, HorizontalAlignment v) => t.TextAlign = v; }
-    internal static class ho { internal static void cjm(TextBox t, bool v) => t.WordWrap = v; }
-    internal static class hp { internal static void cjo(Form f, IButtonControl v) => f.AcceptButton = v; }
-    internal static class hq { internal static void cjq(Form f, SizeF v) => f.AutoScaleDimensions = v; }
-    internal static class hr { internal static void cjs(Form f, AutoScaleMode v) => f.AutoScaleMode = v; }
-    internal static class hs { internal static void cju(Form f, IButtonControl v) => f.CancelButton = v; }
-    internal static class ht { internal static void cjw(Form f, Size v) => f.ClientSize = v; }
-    internal static class hu { internal static Control.ControlCollection cjy(Control c) => c.Controls; }
-    internal static class hv { internal static void cka(Form f, FormBorderStyle v) => f.FormBorderStyle = v; }
-    internal static class hw { internal static void ckc(Form f, bool v) => f.MaximizeBox = v; }
-    internal static class hx { internal static void cke(Form f, bool v) => f.MinimizeBox = v; }
-    internal static class hy { internal static void ckg(Control c, string v) => c.Name = v; }
-    internal static class hz { internal static void cki(Form f, bool v) => f.ShowInTaskbar = v; }
-    internal static class ia { internal static void ckk(Form f, FormStartPosition v) => f.StartPosition = v; }
-    internal static class ib { internal static void ckm(Form f, EventHandler h) => f.Shown += h; }
-    internal static class ic { internal static void cko(Control c, bool v) => c.ResumeLayout(v); }
-    internal static class id { internal static void ckq(Control c) => c.PerformLayout(); }
-    internal static class ie { internal static void cks(Control c, bool v) => c.ResumeLayout(v); }
+    // Controls: theming them.
+    internal static class ControlAttacher { internal static void Attach(Control c) => vBot.Core.Theming.VBotThemeManager.ApplyIfDark(c); }
 }
 
 namespace vBot.Party.Views
