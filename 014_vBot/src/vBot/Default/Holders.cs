@@ -19,41 +19,12 @@ namespace vBot.Default
 {
     internal static class LocalPlayerProvider
     {
-        internal static Player dfa() => Game.Player;
-
         internal static Player GetPlayer() => Game.Player;
-    }
-
-    internal static class EntityPositionConverter
-    {
-        internal static Position dfs(SpawnedEntity entity) => entity.Position;
-
-        internal static Position dfs(Player player) => player.Position;
-    }
-
-    internal static class DistanceCalculator
-    {
-        /// <summary>Distance from the player to the position.</summary>
-        internal static double dfq(ref Position position) => position.DistanceToPlayer();
     }
 
     internal static class TextValidator
     {
-        internal static bool dpi(string text) => string.IsNullOrWhiteSpace(text);
-
         internal static bool IsNullOrWhiteSpace(string text) => string.IsNullOrWhiteSpace(text);
-    }
-
-    /// <summary>Named events with no arguments (EventManager).</summary>
-    internal static class EventHub
-    {
-        internal static void dms(string name, Action handler) => EventManager.SubscribeEvent(name, handler);
-    }
-
-    /// <summary>Named events with arguments (EventManager).</summary>
-    internal static class EventBus
-    {
-        internal static void dmu(string name, Delegate handler) => EventManager.SubscribeEvent(name, handler);
     }
 
     /// <summary>A call into a window by name: the window subscribes to the event of that name.</summary>
@@ -193,21 +164,8 @@ namespace vBot.Default
         }
     }
 
-    internal static class Holder292 { internal static LootSettings gfg() => new(); }
-    internal static class Holder293 { internal static void gfi(LootSettings s, bool value) => s.AutoLoot = value; }
-    internal static class Holder294 { internal static void gfk(LootSettings s, bool value) => s.LootGold = value; }
-    internal static class Holder295 { internal static void gfm(LootSettings s, bool value) => s.LootItems = value; }
-    internal static class Holder296 { internal static void gfo(LootSettings s, bool value) => s.LootCorpses = value; }
-    internal static class Holder297 { internal static void gfq(LootController controller, LootSettings s) => controller.Apply(s); }
-    internal static class Holder298 { internal static void gfs() => Bundle.Loot.LootController.Pending.Clear(); }
 
     // PartyBuffer's helpers.
-    internal static class Holder009 { internal static int fjk() => Environment.TickCount; }
-    internal static class Holder021 { internal static RefSkill fki(SkillInfo skill) => skill.Record; }
-    internal static class Holder029 { internal static bool fky(Player player) => player.InCombat; }
-    internal static class Holder050 { internal static HashSet<uint> fmo() => new(); }
-    internal static class Holder072 { internal static Skills fog(Player player) => player.Skills; }
-    internal static class Holder073 { internal static SkillInfo foi(Skills skills, uint id) => skills.GetSkillById(id); }
 
     /// <summary>The buff runs on the entity already.</summary>
     internal static class Holder084
@@ -220,7 +178,6 @@ namespace vBot.Default
         }
     }
 
-    internal static class Holder086 { internal static RefSkill fpj(SkillInfo skill) => skill.Record; }
 
     /// <summary>A buff is a skill cast on friends: one that targets no enemy.</summary>
     internal static class Holder087
@@ -233,12 +190,6 @@ namespace vBot.Default
         }
     }
 
-    internal static class Holder088 { internal static string fpn(RefSkill skill) => skill.GetRealName(); }
-    internal static class Holder090 { internal static Dictionary<string, int> fpr() => new(); }
-    internal static class Holder091 { internal static Dictionary<string, bool> fpt() => new(); }
-    internal static class Holder092 { internal static HashSet<string> fpv() => new(); }
-    internal static class Holder093 { internal static Dictionary<uint, (int, bool, string)> fpx() => new(); }
-    internal static class Holder096 { internal static List<PartyMember> fqd(Party party) => party.Members; }
     internal static class Holder097 { internal static bool fqf(Player player) => player == null || player.State.LifeState == LifeState.Dead; }
 
     /// <summary>The player is busy with something that keeps him from buffing (a talk or an exchange).</summary>
@@ -248,7 +199,6 @@ namespace vBot.Default
     }
 
     internal static class Holder099 { internal static bool fqj() => Game.Player?.Teleportation.IsTeleporting ?? true; }
-    internal static class Holder105 { internal static string fqv(Player player) => player.Name; }
 
     internal static class Holder106
     {
@@ -256,9 +206,6 @@ namespace vBot.Default
             SpawnManager.TryGetEntity<SpawnedPlayer>(p => string.Equals(p.Name, member.Name, StringComparison.OrdinalIgnoreCase), out var player) ? player : null;
     }
 
-    internal static class Holder115 { internal static bool frp(SkillInfo skill) => skill.HasCooldown; }
-    internal static class Holder117 { internal static bool frt(SkillInfo skill) => skill.IsPassive; }
-    internal static class Holder122 { internal static float fsd(float a, float b) => Math.Max(a, b); }
 
     /// <summary>
     /// Walks the player toward the target until he is the stop distance from it; false when no
@@ -302,54 +249,23 @@ namespace vBot.Default
     }
 
     /// <summary>An error without a reason is passing: it is tried again on the next tick.</summary>
-    internal static class Holder131 { internal static bool fsv(string error) => string.IsNullOrEmpty(error); }
 
     /// <summary>Nothing of the buffer's own walk is kept between ticks.</summary>
     internal static class Holder133 { internal static void fsz(Player player) { } }
 
     internal static class Holder134 { internal static bool ftb() => Game.Player?.InAction ?? true; }
-    internal static class Holder135 { internal static bool ftd() => Game.Ready; }
-    internal static class Holder136 { internal static bool ftf() => Game.IsInteracting; }
     internal static class Holder137 { internal static bool fth() => (Game.Player?.TargetId ?? 0) != 0; }
     internal static class Holder138 { internal static int ftj() => (int)(Game.Player?.TargetId ?? 0); }
 
     /// <summary>Drops the player's attack target, so the buffs can go.</summary>
     internal static class Holder139 { internal static void ftl() { if (Game.Player != null) Game.Player.TargetId = 0; } }
 
-    internal static class Holder140 { internal static List<BuffingPartyMember> ftn() => new(); }
-    internal static class Holder141 { internal static BuffingPartyMember ftp(string entry) => new(entry); }
-    internal static class Holder143 { internal static void ftt(PartyBuffer buffer) => buffer.ResetRoutine(); }
-    internal static class Holder149 { internal static void fuf() => SkillInfo.ClearSharedCooldowns(); }
-    internal static class Holder155 { internal static void fur(PartyBuffer buffer) => buffer.ResetRoutine(); }
     internal static class Holder161 { internal static float fvd(float value, float min, float max) => Math.Max(min, Math.Min(max, value)); }
-    internal static class Holder168 { internal static void fvr(PartyBuffer buffer) => buffer.SaveRoutine(); }
-    internal static class Holder169 { internal static string fvt(BuffingPartyMember member) => member.Serialize(); }
     internal static class Holder177 { internal static bool fwj() => Game.Ready && Game.Player != null; }
-    internal static class Holder180 { internal static bool fwp(SkillInfo skill) => skill.HasCooldown; }
 
-    internal static class gc { internal static EntityState dfm(SpawnedEntity entity) => entity.State; internal static EntityState dfm(Player player) => player.State; }
-    internal static class gd { internal static LifeState dfo(EntityState state) => state.LifeState; }
-    internal static class ia { internal static void dji(string message) => Log.Debug(LogCategory.Party, message); }
-    internal static class kk { internal static Player dnw() => Game.Player; }
-    internal static class ly { internal static void dqy(LogCategory category, string message) => Log.Write(category, message); }
-    internal static class px { internal static void dys(string message) => Log.Notify(LogCategory.Party, message); }
     internal static class qm { internal static float dzw(int value, int min, int max) => Math.Max(min, Math.Min(max, value)); }
-    internal static class qz { internal static string eaw(Exception ex) => ex.ToStringShortAndInner(); }
-    internal static class vx { internal static double eks(ref Position from, Position to) => from.DistanceTo(to); }
-    internal static class yu { internal static void eqm(int milliseconds) => Thread.Sleep(milliseconds); }
 
     // The script commands' helpers.
-    internal static class aah { internal static string etm(RefObjItem item, bool displayRarity) => item.GetRealName(displayRarity); }
-    internal static class abe { internal static bool evg(Player player, Position target, bool sleep, bool wait) => player.MoveTo(target); }
-    internal static class abh { internal static uint evm(SpawnedEntity entity) => entity.UniqueId; }
-    internal static class abs { internal static AwaitCallbackResult ewi(AwaitCallback callback, int timeoutMs) => callback.AwaitResponse(timeoutMs); }
-    internal static class abt { internal static bool ewk(AwaitCallback callback) => callback.IsCompleted; }
-    internal static class aby { internal static void ewu(Packet packet, uint value) => packet.WriteUInt(value); }
-    internal static class abz { internal static void eww(Packet packet, byte value) => packet.WriteByte(value); }
-    internal static class aca { internal static void ewy(Packet packet, PacketDestination destination, AwaitCallback[] callbacks) => PacketManager.SendPacket(packet, destination, callbacks); }
-    internal static class acj { internal static void exq(Packet packet, PacketDestination destination) => PacketManager.SendPacket(packet, destination); }
-    internal static class acl { internal static byte exu(Packet packet) => packet.ReadByte(); }
-    internal static class acv { internal static RefObjChar eyo(SpawnedBionic entity) => entity.Record; }
 
     /// <summary>Writes the player's status (name, level, health, mana, place) to the log.</summary>
     internal static class ada
@@ -363,11 +279,6 @@ namespace vBot.Default
         }
     }
 
-    internal static class adc { internal static string ezc(string[] args, int index) => Components.CommandArguments.JoinArgumentsFrom(args, index); }
-    internal static class adf { internal static bool ezg(InventoryItem item, bool secondary, uint target) => item.UseTo(target); }
-    internal static class adg { internal static RefObjItem ezi(InventoryItem item) => item.Record; }
-    internal static class adi { internal static CharacterInventory ezm(Player player) => player.Inventory; }
-    internal static class adj { internal static List<InventoryItem> ezo(CharacterInventory inventory, Func<InventoryItem, bool> predicate) => inventory.GetItems(predicate); }
     internal static class adn { internal static Party ezw() => Game.Party is { IsInParty: true } party ? party : null; }
 
     /// <summary>Asks the server to take the player out of his party.</summary>
@@ -378,9 +289,6 @@ namespace vBot.Default
         internal static void ezy(Party party) => PacketManager.SendPacket(new Packet(PartyLeave), PacketDestination.Server);
     }
 
-    internal static class adv { internal static SpawnedEntity fam() => Game.SelectedEntity; }
-    internal static class aea { internal static void faw(uint npcUniqueId, TalkOption option) => EventManager.FireEvent("OnTalkNpc", npcUniqueId, option); }
-    internal static class aeb { internal static void fay(bool value) => Game.IsInteracting = value; }
 }
 
 namespace vBot.Default.Components
@@ -388,8 +296,6 @@ namespace vBot.Default.Components
     /// <summary>The log under the names this folder's commands use.</summary>
     internal static class Logger
     {
-        internal static void dgq(string message) => vBot.Core.Log.Warn(message);
-
         internal static void Error(string message) => vBot.Core.Log.Error(message);
 
         internal static void Notify(string message) => vBot.Core.Log.Notify(message);

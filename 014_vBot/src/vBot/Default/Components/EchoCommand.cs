@@ -26,17 +26,17 @@ namespace vBot.Default.Components
         public bool Execute(string[] args = null)
         {
             // Read before IsBusy is set, so empty input never marks the command busy.
-            var text = adc.ezc(args, 0);
-            // Text rejected by TextValidator.dpi is replaced with a fixed localized message, so
+            var text = CommandArguments.JoinArgumentsFrom(args, 0);
+            // Empty or blank text is replaced with a fixed localized message, so
             // the command always logs something and returns true.
-            if (TextValidator.dpi(text))
+            if (string.IsNullOrWhiteSpace(text))
                 text = LocalizedStrings.cwo(18751);
 
             try
             {
                 IsBusy = true;
 
-                ly.dqy((LogCategory)IntDecoder.cwu(14), text);
+                Log.Write((LogCategory)IntDecoder.cwu(14), text);
                 return true;
             }
             finally

@@ -32,7 +32,7 @@ namespace vBot.Default.Components
             // A missing or empty argument list is logged and rejected before IsBusy is set.
             if (args == null || args.Length == 0)
             {
-                Logger.dgq(LocalizedStrings.cwo(17445));
+                Log.Warn(LocalizedStrings.cwo(17445));
                 return false;
             }
 
@@ -40,25 +40,25 @@ namespace vBot.Default.Components
             {
                 IsBusy = true;
 
-                var itemName = adc.ezc(args, 0);
+                var itemName = CommandArguments.JoinArgumentsFrom(args, 0);
                 var item = FindItem(itemName);
                 if (item == null)
                 {
-                    Logger.dgq(LocalizedStrings.cwo(18377) + itemName + LocalizedStrings.cwo(18309));
+                    Log.Warn(LocalizedStrings.cwo(18377) + itemName + LocalizedStrings.cwo(18309));
                     return false;
                 }
 
-                var used = adf.ezg(item, false, 0u);
+                var used = item.UseTo(0u);
                 if (used)
                 {
-                    var record = adg.ezi(item);
+                    var record = item.Record;
                     // When the record is null, the CodeName lookup is null too, so the searched
                     // name is shown instead.
-                    var displayName = (record == null ? null : aah.etm(record, false))
-                                      ?? adg.ezi(item)?.CodeName
+                    var displayName = (record == null ? null : record.GetRealName(false))
+                                      ?? item.Record?.CodeName
                                       ?? itemName;
 
-                    ly.dqy((LogCategory)IntDecoder.cwu(14), LocalizedStrings.cwo(18310) + displayName + LocalizedStrings.cwo(18302));
+                    Log.Write((LogCategory)IntDecoder.cwu(14), LocalizedStrings.cwo(18310) + displayName + LocalizedStrings.cwo(18302));
                 }
 
                 // False when the use call fails; nothing is logged in that case.
@@ -73,27 +73,27 @@ namespace vBot.Default.Components
         public void Stop() => IsBusy = false;
 
         /// <summary>
-        /// Returns null when there is no local player, no inventory, or the name is rejected by
-        /// TextValidator.dpi.
+        /// Returns null when there is no local player, no inventory, or the name is empty or
+        /// blank.
         /// </summary>
         private static InventoryItem FindItem(string name)
         {
-            var player = LocalPlayerProvider.dfa();
-            var inventory = player == null ? null : adi.ezm(player);
+            var player = Game.Player;
+            var inventory = player == null ? null : player.Inventory;
 
-            if (inventory == null || TextValidator.dpi(name))
+            if (inventory == null || string.IsNullOrWhiteSpace(name))
                 return null;
 
             // Items without a record are dropped here, so the later adg.ezi calls always have a
             // record.
-            var items = adj.ezo(inventory, m => adg.ezi(m) != null).ToList();
+            var items = inventory.GetItems(m => m.Record != null).ToList();
 
             // An exact case-insensitive match on CodeName or display name wins over any partial
             // match. For example, searching "potion" takes an item named "Potion" even if "Large
             // Potion" comes first.
             var exactMatch = items.FirstOrDefault(m =>
-                string.Equals(adg.ezi(m).CodeName, name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(aah.etm(adg.ezi(m), false), name, StringComparison.OrdinalIgnoreCase));
+                string.Equals(m.Record.CodeName, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(m.Record.GetRealName(false), name, StringComparison.OrdinalIgnoreCase));
 
             if (exactMatch != null)
                 return exactMatch;
@@ -102,10 +102,10 @@ namespace vBot.Default.Components
             // returned, in inventory order.
             return items.FirstOrDefault(m =>
             {
-                if (adg.ezi(m).CodeName.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (m.Record.CodeName.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
                     return true;
 
-                var realName = aah.etm(adg.ezi(m), false);
+                var realName = m.Record.GetRealName(false);
                 var index = realName == null ? -1 : realName.IndexOf(name, StringComparison.OrdinalIgnoreCase);
                 return index >= 0;
             });

@@ -32,7 +32,7 @@ namespace vBot.Default.Components
                 if (party != null)
                     ado.ezy(party);
 
-                ly.dqy((LogCategory)IntDecoder.cwu(14), LocalizedStrings.cwo(20882));
+                Log.Write((LogCategory)IntDecoder.cwu(14), LocalizedStrings.cwo(20882));
                 return true;
             }
             finally

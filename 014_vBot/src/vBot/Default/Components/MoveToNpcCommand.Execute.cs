@@ -3,6 +3,7 @@ namespace vBot.Default.Components
     using System.Globalization;
     using System.Linq;
     using System.Threading;
+    using vBot.Core;
     using vBot.Core.Objects;
     using vBot.Core.Objects.Spawn;
 
@@ -19,7 +20,7 @@ namespace vBot.Default.Components
                 || !float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
                 || !float.TryParse(args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
             {
-                Logger.dgq($"[{Name}] Usage: {Name} <npc code name> <x> <y>");
+                Log.Warn($"[{Name}] Usage: {Name} <npc code name> <x> <y>");
                 return false;
             }
 
@@ -28,13 +29,13 @@ namespace vBot.Default.Components
                 IsBusy = true;
                 Approach(args[0], new Position(x, y));
                 var until = DateTime.Now.AddMinutes(1);
-                while (IsBusy && DateTime.Now < until && (LocalPlayerProvider.dfa()?.Movement.Moving ?? false))
+                while (IsBusy && DateTime.Now < until && (Game.Player?.Movement.Moving ?? false))
                     Thread.Sleep(100);
 
-                if (SpawnManager.TryGetEntities<SpawnedNpcNpc>(m => acv.eyo(m)?.CodeName == args[0], out var npcs) && npcs.Any(m => m.DistanceToPlayer <= 40d))
+                if (SpawnManager.TryGetEntities<SpawnedNpcNpc>(m => m.Record?.CodeName == args[0], out var npcs) && npcs.Any(m => m.DistanceToPlayer <= 40d))
                     return true;
 
-                Logger.dgq($"[{Name}] '{args[0]}' not found nearby.");
+                Log.Warn($"[{Name}] '{args[0]}' not found nearby.");
                 return false;
             }
             finally

@@ -2,6 +2,7 @@ namespace vBot.Default.Components
 {
     using System.Collections.Generic;
     using System.Linq;
+    using vBot.Core;
     using vBot.Core.Components;
     using vBot.Core.Components.Scripting;
     using vBot.Core.Objects;
@@ -33,28 +34,28 @@ namespace vBot.Default.Components
         private static void Approach(string name, Position target)
         {
             // Does nothing if any NPC with this exact CodeName is within 40 units.
-            if (SpawnManager.TryGetEntities<SpawnedNpcNpc>(m => acv.eyo(m)?.CodeName == name, out var result) && result.Any(m =>
+            if (SpawnManager.TryGetEntities<SpawnedNpcNpc>(m => m.Record?.CodeName == name, out var result) && result.Any(m =>
             {
-                var position = EntityPositionConverter.dfs(m);
-                return DistanceCalculator.dfq(ref position) <= 40d;
+                var position = m.Position;
+                return position.DistanceToPlayer() <= 40d;
             }))
                 return;
 
-            if (LocalPlayerProvider.dfa() == null)
+            if (Game.Player == null)
                 return;
 
-            var source = LocalPlayerProvider.dfa().Movement.Source;
+            var source = Game.Player.Movement.Source;
             // Already within the first threshold of the target: no movement.
-            if (vx.eks(ref source, target) <= IntDecoder.cwx(6))
+            if (source.DistanceTo(target) <= IntDecoder.cwx(6))
                 return;
 
             // Movement is issued only between the two thresholds; beyond the second one the method
             // returns without moving.
-            if (vx.eks(ref source, target) <= IntDecoder.cwx(7))
+            if (source.DistanceTo(target) <= IntDecoder.cwx(7))
             {
-                abe.evg(LocalPlayerProvider.dfa(), target, true, false);
+                Game.Player.MoveTo(target);
                 // Waits after issuing the move before the method returns.
-                yu.eqm(IntDecoder.cwu(61));
+                Thread.Sleep(IntDecoder.cwu(61));
             }
         }
     }

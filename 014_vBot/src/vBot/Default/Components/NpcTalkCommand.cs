@@ -3,6 +3,7 @@ namespace vBot.Default.Components
     using System.Collections.Generic;
     using vBot.Core;
     using vBot.Core.Components.Scripting;
+    using vBot.Core.Event;
     using vBot.Core.Network;
     using vBot.Core.Objects;
     using vBot.Core.Objects.Spawn;
@@ -35,7 +36,7 @@ namespace vBot.Default.Components
             // else is logged and rejected.
             if (args == null || args.Length != 1 || !int.TryParse(args[0], out talkAction) || talkAction < 0 || talkAction > IntDecoder.cwu(61))
             {
-                Logger.dgq(LocalizedStrings.cwo(18575));
+                Log.Warn(LocalizedStrings.cwo(18575));
                 return false;
             }
 
@@ -43,47 +44,47 @@ namespace vBot.Default.Components
             {
                 IsBusy = true;
                 // Fails when the current target is missing or is not a SpawnedNpcNpc.
-                if (adv.fam() is not SpawnedNpcNpc spawnedNpcNpc)
+                if (Game.SelectedEntity is not SpawnedNpcNpc spawnedNpcNpc)
                 {
-                    Logger.dgq(LocalizedStrings.cwo(18458));
+                    Log.Warn(LocalizedStrings.cwo(18458));
                     return false;
                 }
 
                 // The cast keeps only the low eight bits, so a sum of 256 would become 0.
                 var optionId = (byte)(IntDecoder.cwu(12) + talkAction);
 
-                aea.faw(abh.evm(spawnedNpcNpc), (TalkOption)optionId);
+                EventManager.FireEvent("OnTalkNpc", spawnedNpcNpc.UniqueId, (TalkOption)optionId);
 
                 var packet = new Packet((ushort)IntDecoder.cwu(67));
-                aby.ewu(packet, abh.evm(spawnedNpcNpc));
-                abz.eww(packet, optionId);
+                packet.WriteUInt(spawnedNpcNpc.UniqueId);
+                packet.WriteByte(optionId);
 
                 // Success only when the response matches both checks; any other response leaves
                 // the callback unresolved.
                 var awaitCallback = new AwaitCallback(
-                    response => acl.exu(response) == 1 && acl.exu(response) == optionId
+                    response => response.ReadByte() == 1 && response.ReadByte() == optionId
                         ? AwaitCallbackResult.Success
                         : AwaitCallbackResult.None,
                     (ushort)IntDecoder.cwu(68));
 
                 // The finally block resets this flag even if sending or waiting throws.
-                aeb.fay(true);
+                Game.IsInteracting = true;
                 try
                 {
-                    aca.ewy(packet, PacketDestination.ServerBound, new[] { awaitCallback });
-                    abs.ewi(awaitCallback, IntDecoder.cwu(16));
+                    PacketManager.SendPacket(packet, PacketDestination.ServerBound, new[] { awaitCallback });
+                    awaitCallback.AwaitResponse(IntDecoder.cwu(16));
                 }
                 finally
                 {
-                    aeb.fay(false);
+                    Game.IsInteracting = false;
                 }
 
                 // The log reports the script's option number, not the offset optionId that was
                 // sent.
-                if (!abt.ewk(awaitCallback))
-                    Logger.dgq($"{LocalizedStrings.cwo(19349)}{talkAction}{LocalizedStrings.cwo(19306)}");
+                if (!awaitCallback.IsCompleted)
+                    Log.Warn($"{LocalizedStrings.cwo(19349)}{talkAction}{LocalizedStrings.cwo(19306)}");
 
-                return abt.ewk(awaitCallback);
+                return awaitCallback.IsCompleted;
             }
             finally
             {

@@ -42,8 +42,8 @@ namespace vBot.Default.Components
                 IsBusy = true;
 
                 var packet = new Packet((ushort)IntDecoder.cwu(64));
-                abz.eww(packet, value);
-                acj.exq(packet, PacketDestination.ServerBound);
+                packet.WriteByte(value);
+                PacketManager.SendPacket(packet, PacketDestination.ServerBound);
 
                 return true;
             }

@@ -28,7 +28,7 @@ namespace vBot.Default.Components
             {
                 IsBusy = true;
 
-                ly.dqy((LogCategory)IntDecoder.cwu(14), LocalizedStrings.cwo(28535));
+                Log.Write((LogCategory)IntDecoder.cwu(14), LocalizedStrings.cwo(28535));
                 // Runs after the log line, so the message is written even if this call throws.
                 ada.eyy();
 

@@ -28,18 +28,18 @@ namespace vBot.Default.Bundle.Loot
         public void Refresh()
         {
             LootController controller = this;
-            LootSettings loaded = Holder292.gfg();
-            Holder293.gfi(loaded, vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26919), IntDecoder.cwu(0) != 0));
-            Holder294.gfk(loaded, vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26794), IntDecoder.cwu(0) != 0));
-            Holder295.gfm(loaded, vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26749), IntDecoder.cwu(0) != 0));
-            Holder296.gfo(loaded, vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26715), IntDecoder.cwu(0) != 0));
+            LootSettings loaded = new LootSettings();
+            loaded.AutoLoot = vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26919), IntDecoder.cwu(0) != 0);
+            loaded.LootGold = vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26794), IntDecoder.cwu(0) != 0);
+            loaded.LootItems = vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26749), IntDecoder.cwu(0) != 0);
+            loaded.LootCorpses = vBot.Core.PlayerConfig.Get<bool>(LocalizedStrings.cwo(26715), IntDecoder.cwu(0) != 0);
             // Keep this last: it receives the controller and the settings only after all four
             // preferences have been written into them.
-            Holder297.gfq(controller, loaded);
+            controller.Apply(loaded);
         }
         public void Stop()
         {
-            Holder298.gfs();
+            LootController.Pending.Clear();
         } private System.DateTime timestamp = System.DateTime.MinValue;
     }
     /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using vBot.Core;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Components;
+using vBot.Core.Event;
 using vBot.Core.Objects;
 using vBot.Core.Objects.Party;
 using vBot.Core.Objects.Skill;
@@ -64,20 +65,20 @@ namespace vBot.Default.Bundle.PartyBuffing
         /// </summary>
         private bool IsBuffSkill(SkillInfo skill)
         {
-            if (skill == null || Holder086.fpj(skill) == null)
+            if (skill == null || skill.Record == null)
                 return IntDecoder.cwu(2) != 0;
 
             bool isBuff;
             string reason = null;
-            if (buffCheckCache.TryGetValue(skill.Id, out var cached) && Holder009.fjk() - cached.Item1 < IntDecoder.cwu(16))
+            if (buffCheckCache.TryGetValue(skill.Id, out var cached) && Environment.TickCount - cached.Item1 < IntDecoder.cwu(16))
             {
                 isBuff = cached.Item2;
                 reason = cached.Item3;
             }
             else
             {
-                isBuff = Holder087.fpl(Holder021.fki(skill), ref reason);
-                buffCheckCache[skill.Id] = (Holder009.fjk(), isBuff, reason);
+                isBuff = Holder087.fpl(skill.Record, ref reason);
+                buffCheckCache[skill.Id] = (Environment.TickCount, isBuff, reason);
             }
             if (!isBuff)
             {
@@ -85,9 +86,9 @@ namespace vBot.Default.Bundle.PartyBuffing
                 // per skill and not on every tick.
                 if (reportedSkips.Add(skill.Id))
                 {
-                    RefSkill refSkill = Holder021.fki(skill);
-                    string skillName = refSkill == null ? null : Holder088.fpn(refSkill);
-                    ly.dqy((LogCategory)IntDecoder.cwu(12), $"{LocalizedStrings.cwo(24415)}{skillName}{LocalizedStrings.cwo(26541)}{reason}{LocalizedStrings.cwo(26489)}");
+                    RefSkill refSkill = skill.Record;
+                    string skillName = refSkill == null ? null : refSkill.GetRealName();
+                    Log.Write((LogCategory)IntDecoder.cwu(12), $"{LocalizedStrings.cwo(24415)}{skillName}{LocalizedStrings.cwo(26541)}{reason}{LocalizedStrings.cwo(26489)}");
                 }
             }
             else
@@ -105,13 +106,13 @@ namespace vBot.Default.Bundle.PartyBuffing
         /// ClearAttempts and the reset paths all update both, so the cooldown and the attempt count
         /// never disagree for a key.
         /// </summary>
-        private readonly Dictionary<string, int> lastAttemptTicks = Holder090.fpr();
-        private readonly Dictionary<string, int> attemptCounts = Holder090.fpr();
-        private readonly Dictionary<string, bool> outOfReach = Holder091.fpt();
-        private readonly HashSet<string> outOfRangeNames = Holder092.fpv();
-        private readonly Dictionary<string, int> lastHealTicks = Holder090.fpr();
-        private readonly Dictionary<uint, (int, bool, string)> buffCheckCache = Holder093.fpx();
-        private readonly HashSet<uint> reportedSkips = Holder050.fmo();
+        private readonly Dictionary<string, int> lastAttemptTicks = new Dictionary<string, int>();
+        private readonly Dictionary<string, int> attemptCounts = new Dictionary<string, int>();
+        private readonly Dictionary<string, bool> outOfReach = new Dictionary<string, bool>();
+        private readonly HashSet<string> outOfRangeNames = new HashSet<string>();
+        private readonly Dictionary<string, int> lastHealTicks = new Dictionary<string, int>();
+        private readonly Dictionary<uint, (int, bool, string)> buffCheckCache = new Dictionary<uint, (int, bool, string)>();
+        private readonly HashSet<uint> reportedSkips = new HashSet<uint>();
 
         /// <summary>
         /// Both handlers stay registered for as long as the hubs hold them. Reset requests and
@@ -119,8 +120,8 @@ namespace vBot.Default.Bundle.PartyBuffing
         /// </summary>
         public PartyBuffer()
         {
-            EventHub.dms(LocalizedStrings.cwo(28437), new Action(OnResetRequested));
-            EventBus.dmu(LocalizedStrings.cwo(28426), new Action<SkillInfo, SkillInfo>(ReplaceSkill));
+            EventManager.SubscribeEvent(LocalizedStrings.cwo(28437), new Action(OnResetRequested));
+            EventManager.SubscribeEvent(LocalizedStrings.cwo(28426), new Action<SkillInfo, SkillInfo>(ReplaceSkill));
         }
 
         public void Invoke()
@@ -141,7 +142,7 @@ namespace vBot.Default.Bundle.PartyBuffing
             if (!PlayerConfig.Get<bool>(LocalizedStrings.cwo(29018), IntDecoder.cwu(2) != 0))
                 return;
 
-            if (adn.ezw() == null || Holder096.fqd(adn.ezw()) == null || Holder097.fqf(LocalPlayerProvider.dfa()))
+            if (adn.ezw() == null || adn.ezw().Members == null || Holder097.fqf(Game.Player))
                 return;
 
             if (Holder098.fqh(ref stateId, ref stateText, ref stateValue))
@@ -153,7 +154,7 @@ namespace vBot.Default.Bundle.PartyBuffing
             string groupName = PlayerConfig.Get<string>(LocalizedStrings.cwo(28968), LocalizedStrings.cwo(28939));
             // ToList takes a snapshot, so later changes to the party collection cannot disturb the
             // loops below during this tick.
-            List<PartyMember> partyMembers = Holder096.fqd(adn.ezw())?.ToList();
+            List<PartyMember> partyMembers = adn.ezw().Members?.ToList();
             if (partyMembers == null)
                 return;
 
@@ -173,7 +174,7 @@ namespace vBot.Default.Bundle.PartyBuffing
 
             foreach (PartyMember member in partyMembers.Where(p => buffingMembers.Any(b => string.Equals(b.Group, groupName, StringComparison.OrdinalIgnoreCase) && string.Equals(b.Name, p.Name, StringComparison.OrdinalIgnoreCase))))
             {
-                if (string.Equals(member.Name, Holder105.fqv(LocalPlayerProvider.dfa())))
+                if (string.Equals(member.Name, Game.Player.Name))
                     continue;
 
                 SpawnedPlayer spawned = Holder106.fqx(member);
@@ -183,8 +184,8 @@ namespace vBot.Default.Bundle.PartyBuffing
                     continue;
                 }
 
-                Position position = EntityPositionConverter.dfs(spawned);
-                float distance = (float)vx.eks(ref position, EntityPositionConverter.dfs(LocalPlayerProvider.dfa()));
+                Position position = spawned.Position;
+                float distance = (float)position.DistanceTo(Game.Player.Position);
                 bool isOutOfReach = distance > IntDecoder.cww(2);
                 // The stored flag from the previous sighting, including the one set for an
                 // unspawned member, is compared below. When a member goes from out of reach to in
@@ -196,26 +197,26 @@ namespace vBot.Default.Bundle.PartyBuffing
                 if (wasOutOfReach && !isOutOfReach)
                 {
                     ClearAttempts(member.Name);
-                    ia.dji($"{LocalizedStrings.cwo(28926)}{member.Name}{LocalizedStrings.cwo(29390)}{distance.ToString(LocalizedStrings.cwo(28915))}{LocalizedStrings.cwo(29420)}");
+                    Log.Debug(LogCategory.Party, $"{LocalizedStrings.cwo(28926)}{member.Name}{LocalizedStrings.cwo(29390)}{distance.ToString(LocalizedStrings.cwo(28915))}{LocalizedStrings.cwo(29420)}");
                 }
 
                 if (!IsWithinRange(member.Name, distance))
                     continue;
 
                 BuffingPartyMember settings = buffingMembers.Find(b => string.Equals(b.Group, groupName, StringComparison.OrdinalIgnoreCase) && string.Equals(b.Name, member.Name, StringComparison.OrdinalIgnoreCase));
-                if (settings == null || settings.Buffs.Count == 0 || (int)gd.dfo(gc.dfm(spawned)) == IntDecoder.cwu(1))
+                if (settings == null || settings.Buffs.Count == 0 || (int)spawned.State.LifeState == IntDecoder.cwu(1))
                     continue;
 
                 foreach (uint skillId in settings.Buffs)
                 {
-                    SkillInfo skill = Holder073.foi(Holder072.fog(LocalPlayerProvider.dfa()), skillId);
-                    if (skill == null || Holder115.frp(skill) || !IsBuffSkill(skill) || Holder117.frt(skill))
+                    SkillInfo skill = Game.Player.Skills.GetSkillById(skillId);
+                    if (skill == null || skill.HasCooldown || !IsBuffSkill(skill) || skill.IsPassive)
                         continue;
 
                     // When this check passes, the buff needs no cast. Its retry state for this
                     // member is dropped, so the next time it is needed the count starts again from
                     // zero.
-                    if (Holder084.fpf(gc.dfm(spawned), skill, ref activeSkill))
+                    if (Holder084.fpf(spawned.State, skill, ref activeSkill))
                     {
                         attemptCounts.Remove(MakeKey(member.Name, skill.Id));
                         lastAttemptTicks.Remove(MakeKey(member.Name, skill.Id));
@@ -228,19 +229,19 @@ namespace vBot.Default.Bundle.PartyBuffing
                     // member.
                     if (distance > range)
                     {
-                        if (Holder123.fsf(kk.dnw(), EntityPositionConverter.dfs(spawned), string.Concat(LocalizedStrings.cwo(30201), member.Name), GetFollowRange(), Holder122.fsd(IntDecoder.cww(3), range - IntDecoder.cww(4))))
+                        if (Holder123.fsf(Game.Player, spawned.Position, string.Concat(LocalizedStrings.cwo(30201), member.Name), GetFollowRange(), Math.Max(IntDecoder.cww(3), range - IntDecoder.cww(4))))
                         {
                             IsRunning = IntDecoder.cwu(2) != 0;
-                            px.dys(string.Concat(LocalizedStrings.cwo(30167), member.Name));
+                            Log.Notify(LogCategory.Party, string.Concat(LocalizedStrings.cwo(30167), member.Name));
                             return;
                         }
                         continue;
                     }
 
                     string key = MakeKey(member.Name, skill.Id);
-                    RefSkill refSkill = Holder021.fki(skill);
-                    string skillName = refSkill == null ? null : Holder088.fpn(refSkill);
-                    if (TryCast(skill, abh.evm(spawned), key, string.Concat(LocalizedStrings.cwo(30096), skillName, LocalizedStrings.cwo(30065), member.Name), member.Name))
+                    RefSkill refSkill = skill.Record;
+                    string skillName = refSkill == null ? null : refSkill.GetRealName();
+                    if (TryCast(skill, spawned.UniqueId, key, string.Concat(LocalizedStrings.cwo(30096), skillName, LocalizedStrings.cwo(30065), member.Name), member.Name))
                         return;
                 }
             }
@@ -258,7 +259,7 @@ namespace vBot.Default.Bundle.PartyBuffing
             // between attempts.
             int cooldown = attemptCount >= IntDecoder.cwu(12) ? IntDecoder.cwu(76) : IntDecoder.cwu(75);
 
-            if (lastAttemptTicks.TryGetValue(key, out int lastTick) && Holder009.fjk() - lastTick < cooldown)
+            if (lastAttemptTicks.TryGetValue(key, out int lastTick) && Environment.TickCount - lastTick < cooldown)
                 return IntDecoder.cwu(0) != 0;
 
             IsRunning = IntDecoder.cwu(2) != 0;
@@ -281,11 +282,11 @@ namespace vBot.Default.Bundle.PartyBuffing
             {
                 // Errors that pass this check are logged but not recorded. They add no attempt and
                 // start no cooldown, so the cast is tried again on the next tick.
-                if (Holder131.fsv(error))
+                if (string.IsNullOrEmpty(error))
                 {
-                    RefSkill refSkill = Holder021.fki(skill);
-                    string skillName = refSkill == null ? null : Holder088.fpn(refSkill);
-                    ia.dji($"{LocalizedStrings.cwo(30968)}{skillName}{LocalizedStrings.cwo(31447)}{targetName}{LocalizedStrings.cwo(31450)}{error}");
+                    RefSkill refSkill = skill.Record;
+                    string skillName = refSkill == null ? null : refSkill.GetRealName();
+                    Log.Debug(LogCategory.Party, $"{LocalizedStrings.cwo(30968)}{skillName}{LocalizedStrings.cwo(31447)}{targetName}{LocalizedStrings.cwo(31450)}{error}");
                     return IntDecoder.cwu(2) != 0;
                 }
                 RecordFailure(key, attemptCount, skill, targetName, error);
@@ -294,10 +295,10 @@ namespace vBot.Default.Bundle.PartyBuffing
 
             // The stamp is set before the count goes up, so the cooldown gate above applies to the
             // very next call for this key.
-            lastAttemptTicks[key] = Holder009.fjk();
+            lastAttemptTicks[key] = Environment.TickCount;
             attemptCounts[key] = attemptCount + IntDecoder.cwu(2);
-            px.dys(announcement);
-            Holder133.fsz(kk.dnw());
+            Log.Notify(LogCategory.Party, announcement);
+            Holder133.fsz(Game.Player);
 
             // The summary is logged only when the new count equals exactly the value that switches
             // this key to the longer cooldown. It therefore appears once, not on every later
@@ -305,9 +306,9 @@ namespace vBot.Default.Bundle.PartyBuffing
             if (attemptCount + IntDecoder.cwu(2) != IntDecoder.cwu(12))
                 return IntDecoder.cwu(2) != 0;
 
-            RefSkill castSkill = Holder021.fki(skill);
-            string castName = castSkill == null ? null : Holder088.fpn(castSkill);
-            ia.dji($"{LocalizedStrings.cwo(31395)}{castName}{LocalizedStrings.cwo(31447)}{targetName}{LocalizedStrings.cwo(31304)}{LocalizedStrings.cwo(622)}{attemptCount + IntDecoder.cwu(2)}{LocalizedStrings.cwo(599)}{IntDecoder.cwu(77)}{LocalizedStrings.cwo(582)}");
+            RefSkill castSkill = skill.Record;
+            string castName = castSkill == null ? null : castSkill.GetRealName();
+            Log.Debug(LogCategory.Party, $"{LocalizedStrings.cwo(31395)}{castName}{LocalizedStrings.cwo(31447)}{targetName}{LocalizedStrings.cwo(31304)}{LocalizedStrings.cwo(622)}{attemptCount + IntDecoder.cwu(2)}{LocalizedStrings.cwo(599)}{IntDecoder.cwu(77)}{LocalizedStrings.cwo(582)}");
             return IntDecoder.cwu(2) != 0;
         }
 
@@ -320,13 +321,13 @@ namespace vBot.Default.Bundle.PartyBuffing
         {
             if (Holder134.ftb() ||
                 SkillManager.PetTransferInProgress ||
-                !Holder135.ftd() ||
-                Holder136.ftf())
+                !Game.Ready ||
+                Game.IsInteracting)
             {
                 return IntDecoder.cwu(0) != 0;
             }
 
-            if (!Holder029.fky(LocalPlayerProvider.dfa()))
+            if (!Game.Player.InCombat)
             {
                 // Both timers are reset, so the next busy or idle phase starts counting fresh.
                 idleSince = IntDecoder.cwu(0);
@@ -334,7 +335,7 @@ namespace vBot.Default.Bundle.PartyBuffing
                 return IntDecoder.cwu(2) != 0;
             }
 
-            int now = Holder009.fjk();
+            int now = Environment.TickCount;
             if (Holder137.fth())
             {
                 idleSince = IntDecoder.cwu(0);
@@ -346,7 +347,7 @@ namespace vBot.Default.Bundle.PartyBuffing
                     lastTargetId = targetId;
                     busySince = now;
                     Holder139.ftl();
-                    ia.dji(LocalizedStrings.cwo(1409));
+                    Log.Debug(LogCategory.Party, LocalizedStrings.cwo(1409));
                     return IntDecoder.cwu(0) != 0;
                 }
 
@@ -365,7 +366,7 @@ namespace vBot.Default.Bundle.PartyBuffing
             {
                 lastRestartTick = now;
                 Holder139.ftl();
-                ia.dji(LocalizedStrings.cwo(1575));
+                Log.Debug(LogCategory.Party, LocalizedStrings.cwo(1575));
             }
 
             return IntDecoder.cwu(0) != 0;
@@ -378,11 +379,11 @@ namespace vBot.Default.Bundle.PartyBuffing
         private void RecordFailure(string key, int attemptCount, SkillInfo skill, string targetName, string reason)
         {
             int attempt = attemptCount + IntDecoder.cwu(2);
-            lastAttemptTicks[key] = Holder009.fjk();
+            lastAttemptTicks[key] = Environment.TickCount;
             attemptCounts[key] = attempt;
-            RefSkill refSkill = Holder021.fki(skill);
-            string skillName = refSkill == null ? null : Holder088.fpn(refSkill);
-            ia.dji($"{LocalizedStrings.cwo(2944)}{skillName}{LocalizedStrings.cwo(2861)}{targetName}{LocalizedStrings.cwo(2877)}{reason}{LocalizedStrings.cwo(2864)}{LocalizedStrings.cwo(2894)}{attempt}");
+            RefSkill refSkill = skill.Record;
+            string skillName = refSkill == null ? null : refSkill.GetRealName();
+            Log.Debug(LogCategory.Party, $"{LocalizedStrings.cwo(2944)}{skillName}{LocalizedStrings.cwo(2861)}{targetName}{LocalizedStrings.cwo(2877)}{reason}{LocalizedStrings.cwo(2864)}{LocalizedStrings.cwo(2894)}{attempt}");
         }
 
         private static bool MatchesStatusName(string name)
@@ -403,25 +404,25 @@ namespace vBot.Default.Bundle.PartyBuffing
             isRefreshing = IntDecoder.cwu(2) != 0;
             try
             {
-                List<BuffingPartyMember> members = Holder140.ftn();
+                List<BuffingPartyMember> members = new List<BuffingPartyMember>();
                 string[] entries = PlayerConfig.Get<string>(LocalizedStrings.cwo(2655), string.Empty).Split(new[] { (char)IntDecoder.cwu(78) }, (StringSplitOptions)IntDecoder.cwu(2));
                 for (int counter = IntDecoder.cwu(0); counter < entries.Length; counter += IntDecoder.cwu(2))
                 {
                     string entry = entries[counter];
                     try
                     {
-                        members.Add(Holder141.ftp(entry));
+                        members.Add(new BuffingPartyMember(entry));
                     }
                     catch (Exception ex)
                     {
-                        ia.dji(string.Concat(LocalizedStrings.cwo(2606), entry, LocalizedStrings.cwo(3571), qz.eaw(ex)));
+                        Log.Debug(LogCategory.Party, string.Concat(LocalizedStrings.cwo(2606), entry, LocalizedStrings.cwo(3571), ex.ToStringShortAndInner()));
                     }
                 }
 
                 // The field is assigned only after all entries are parsed, so Invoke never sees a
                 // partly filled list.
                 configuredMembers = members;
-                Holder143.ftt(this);
+                ResetRoutine();
             }
             finally
             {
@@ -431,7 +432,7 @@ namespace vBot.Default.Bundle.PartyBuffing
 
         public void Stop()
         {
-            Holder143.ftt(this);
+            ResetRoutine();
         }
 
         /// <summary>
@@ -452,8 +453,8 @@ namespace vBot.Default.Bundle.PartyBuffing
             lastHealTicks.Clear();
             buffCheckCache.Clear();
             reportedSkips.Clear();
-            Holder149.fuf();
-            Holder133.fsz(kk.dnw());
+            SkillInfo.ClearSharedCooldowns();
+            Holder133.fsz(Game.Player);
         }
 
         private void ClearAttempts(string name)
@@ -469,7 +470,7 @@ namespace vBot.Default.Bundle.PartyBuffing
 
         private void OnResetRequested()
         {
-            Holder155.fur(this);
+            ResetRoutine();
         }
 
         private static float GetFollowRange()
@@ -488,7 +489,7 @@ namespace vBot.Default.Bundle.PartyBuffing
             {
                 if (outOfRangeNames.Add(name))
                 {
-                    ia.dji($"{LocalizedStrings.cwo(3449)}{name}{LocalizedStrings.cwo(3452)}{distance.ToString(LocalizedStrings.cwo(3484))}{LocalizedStrings.cwo(3415)}{range.ToString(LocalizedStrings.cwo(3484))}");
+                    Log.Debug(LogCategory.Party, $"{LocalizedStrings.cwo(3449)}{name}{LocalizedStrings.cwo(3452)}{distance.ToString(LocalizedStrings.cwo(3484))}{LocalizedStrings.cwo(3415)}{range.ToString(LocalizedStrings.cwo(3484))}");
                 }
                 return IntDecoder.cwu(0) != 0;
             }
@@ -499,7 +500,7 @@ namespace vBot.Default.Bundle.PartyBuffing
 
         private static float GetSkillRange(SkillInfo skill)
         {
-            RefSkill refSkill = Holder021.fki(skill);
+            RefSkill refSkill = skill.Record;
             // When refSkill is null, the null-conditional makes scaled null. GetValueOrDefault
             // then yields the fallback range, as does any range that is not positive.
             float? scaled = refSkill?.Action_Range / IntDecoder.cww(5);
@@ -512,34 +513,34 @@ namespace vBot.Default.Bundle.PartyBuffing
         private bool CastOwnBuffs(string groupName, List<BuffingPartyMember> members)
         {
             SkillInfo activeSkill = null;
-            if ((int)gd.dfo(gc.dfm(LocalPlayerProvider.dfa())) != IntDecoder.cwu(2))
+            if ((int)Game.Player.State.LifeState != IntDecoder.cwu(2))
                 return IntDecoder.cwu(0) != 0;
 
             BuffingPartyMember own = members.Find(b => string.Equals(b.Group, groupName, StringComparison.OrdinalIgnoreCase) &&
-                                                      string.Equals(b.Name, Holder105.fqv(LocalPlayerProvider.dfa()), StringComparison.OrdinalIgnoreCase));
+                                                      string.Equals(b.Name, Game.Player.Name, StringComparison.OrdinalIgnoreCase));
             if (own == null || own.Buffs.Count == 0)
                 return IntDecoder.cwu(0) != 0;
 
             foreach (uint skillId in own.Buffs)
             {
-                SkillInfo skill = Holder073.foi(Holder072.fog(LocalPlayerProvider.dfa()), skillId);
-                if (skill == null || Holder115.frp(skill) || !IsBuffSkill(skill) || Holder117.frt(skill))
+                SkillInfo skill = Game.Player.Skills.GetSkillById(skillId);
+                if (skill == null || skill.HasCooldown || !IsBuffSkill(skill) || skill.IsPassive)
                     continue;
 
-                if (Holder084.fpf(gc.dfm(LocalPlayerProvider.dfa()), skill, ref activeSkill))
+                if (Holder084.fpf(Game.Player.State, skill, ref activeSkill))
                 {
                     // This is the same key that TryCast uses below. A buff that needs no cast
                     // clears the player's own retry state, just as it does for the other members.
-                    string resetKey = MakeKey(Holder105.fqv(LocalPlayerProvider.dfa()), skill.Id);
+                    string resetKey = MakeKey(Game.Player.Name, skill.Id);
                     attemptCounts.Remove(resetKey);
                     lastAttemptTicks.Remove(resetKey);
                     continue;
                 }
 
-                string key = MakeKey(Holder105.fqv(LocalPlayerProvider.dfa()), skill.Id);
-                RefSkill refSkill = Holder021.fki(skill);
-                string skillName = refSkill == null ? null : Holder088.fpn(refSkill);
-                if (TryCast(skill, (uint)IntDecoder.cwu(0), key, string.Concat(LocalizedStrings.cwo(3253), skillName, LocalizedStrings.cwo(3217)), Holder105.fqv(LocalPlayerProvider.dfa())))
+                string key = MakeKey(Game.Player.Name, skill.Id);
+                RefSkill refSkill = skill.Record;
+                string skillName = refSkill == null ? null : refSkill.GetRealName();
+                if (TryCast(skill, (uint)IntDecoder.cwu(0), key, string.Concat(LocalizedStrings.cwo(3253), skillName, LocalizedStrings.cwo(3217)), Game.Player.Name))
                     return IntDecoder.cwu(2) != 0;
             }
 
@@ -563,18 +564,18 @@ namespace vBot.Default.Bundle.PartyBuffing
                     if (member.Buffs[counter] == oldSkill.Id)
                     {
                         member.Buffs[counter] = newSkill.Id;
-                        RefSkill oldRef = Holder021.fki(oldSkill);
-                        string oldName = (oldRef == null ? null : Holder088.fpn(oldRef)) ?? LocalizedStrings.cwo(4093);
-                        RefSkill newRef = Holder021.fki(newSkill);
-                        string newName = (newRef == null ? null : Holder088.fpn(newRef)) ?? LocalizedStrings.cwo(4093);
-                        ly.dqy((LogCategory)IntDecoder.cwu(56), $"{LocalizedStrings.cwo(4067)}{member.Name}{LocalizedStrings.cwo(4033)}{oldName}{LocalizedStrings.cwo(4030)}{newName}");
+                        RefSkill oldRef = oldSkill.Record;
+                        string oldName = (oldRef == null ? null : oldRef.GetRealName()) ?? LocalizedStrings.cwo(4093);
+                        RefSkill newRef = newSkill.Record;
+                        string newName = (newRef == null ? null : newRef.GetRealName()) ?? LocalizedStrings.cwo(4093);
+                        Log.Write((LogCategory)IntDecoder.cwu(56), $"{LocalizedStrings.cwo(4067)}{member.Name}{LocalizedStrings.cwo(4033)}{oldName}{LocalizedStrings.cwo(4030)}{newName}");
                         changed = IntDecoder.cwu(2) != 0;
                     }
                 }
             }
 
             if (changed)
-                Holder168.fvr(this);
+                SaveRoutine();
         }
 
         private void SaveMembers()
@@ -583,7 +584,7 @@ namespace vBot.Default.Bundle.PartyBuffing
             // character, so each serialized member must carry that delimiter itself.
             string text = "";
             foreach (BuffingPartyMember member in configuredMembers)
-                text = string.Concat(text, Holder169.fvt(member));
+                text = string.Concat(text, member.Serialize());
 
             PlayerConfig.Set<string>(LocalizedStrings.cwo(3881), text);
         }
@@ -610,17 +611,17 @@ namespace vBot.Default.Bundle.PartyBuffing
             if (primaryId == 0u && secondaryId == 0u)
                 return IntDecoder.cwu(0) != 0;
 
-            if ((int)gd.dfo(gc.dfm(LocalPlayerProvider.dfa())) != IntDecoder.cwu(2))
+            if ((int)Game.Player.State.LifeState != IntDecoder.cwu(2))
                 return IntDecoder.cwu(0) != 0;
 
             // An id of 0 means "not configured", so the lookup is skipped and the skill stays
             // null.
-            SkillInfo primary = primaryId != 0u ? Holder073.foi(Holder072.fog(LocalPlayerProvider.dfa()), primaryId) : null;
-            SkillInfo secondary = secondaryId != 0u ? Holder073.foi(Holder072.fog(LocalPlayerProvider.dfa()), secondaryId) : null;
+            SkillInfo primary = primaryId != 0u ? Game.Player.Skills.GetSkillById(primaryId) : null;
+            SkillInfo secondary = secondaryId != 0u ? Game.Player.Skills.GetSkillById(secondaryId) : null;
 
             foreach (PartyMember member in members)
             {
-                if (string.Equals(member.Name, Holder105.fqv(LocalPlayerProvider.dfa())))
+                if (string.Equals(member.Name, Game.Player.Name))
                     continue;
 
                 int hpPercent = (member.HealthMana & IntDecoder.cwu(77)) * IntDecoder.cwu(56);
@@ -628,33 +629,33 @@ namespace vBot.Default.Bundle.PartyBuffing
                     continue;
 
                 SpawnedPlayer spawned = Holder106.fqx(member);
-                if (spawned == null || (int)gd.dfo(gc.dfm(spawned)) == IntDecoder.cwu(1))
+                if (spawned == null || (int)spawned.State.LifeState == IntDecoder.cwu(1))
                     continue;
 
                 if (lastHealTicks.TryGetValue(member.Name, out int lastTick) &&
-                    Holder009.fjk() - lastTick < IntDecoder.cwu(7))
+                    Environment.TickCount - lastTick < IntDecoder.cwu(7))
                     continue;
 
                 // The primary skill is used when it is set and passes the check. Otherwise the
                 // secondary is used, and with neither available the member is skipped.
-                SkillInfo skill = primary != null && !Holder180.fwp(primary)
+                SkillInfo skill = primary != null && !primary.HasCooldown
                     ? primary
-                    : secondary != null && !Holder180.fwp(secondary)
+                    : secondary != null && !secondary.HasCooldown
                         ? secondary
                         : null;
 
                 if (skill == null || !IsBuffSkill(skill))
                     continue;
 
-                Position targetPosition = EntityPositionConverter.dfs(spawned);
-                float distance = (float)vx.eks(ref targetPosition, EntityPositionConverter.dfs(LocalPlayerProvider.dfa()));
+                Position targetPosition = spawned.Position;
+                float distance = (float)targetPosition.DistanceTo(Game.Player.Position);
                 if (!IsWithinRange(member.Name, distance))
                     continue;
 
                 float range = GetSkillRange(skill);
                 if (distance > range)
                 {
-                    if (!Holder123.fsf(kk.dnw(), EntityPositionConverter.dfs(spawned), string.Concat(LocalizedStrings.cwo(3661), member.Name), GetFollowRange(), Holder122.fsd(IntDecoder.cww(3), range - IntDecoder.cww(4))))
+                    if (!Holder123.fsf(Game.Player, spawned.Position, string.Concat(LocalizedStrings.cwo(3661), member.Name), GetFollowRange(), Math.Max(IntDecoder.cww(3), range - IntDecoder.cww(4))))
                         continue;
 
                     IsRunning = IntDecoder.cwu(2) != 0;
@@ -674,29 +675,29 @@ namespace vBot.Default.Bundle.PartyBuffing
                 // retried on every tick.
                 if (state == BuffWeaponPreparationState.RedHold)
                 {
-                    lastHealTicks[member.Name] = Holder009.fjk();
-                    RefSkill heldSkill = Holder021.fki(skill);
-                    string heldName = heldSkill == null ? null : Holder088.fpn(heldSkill);
-                    ia.dji(string.Concat(LocalizedStrings.cwo(3659), heldName, LocalizedStrings.cwo(3646), reason));
+                    lastHealTicks[member.Name] = Environment.TickCount;
+                    RefSkill heldSkill = skill.Record;
+                    string heldName = heldSkill == null ? null : heldSkill.GetRealName();
+                    Log.Debug(LogCategory.Party, string.Concat(LocalizedStrings.cwo(3659), heldName, LocalizedStrings.cwo(3646), reason));
                     return IntDecoder.cwu(2) != 0;
                 }
 
                 string error = null;
-                if (!Holder130.fst(skill, abh.evm(spawned), IntDecoder.cwu(0) != 0, IntDecoder.cwu(0) != 0, ref error))
+                if (!Holder130.fst(skill, spawned.UniqueId, IntDecoder.cwu(0) != 0, IntDecoder.cwu(0) != 0, ref error))
                 {
                     // Errors that pass this check are logged without stamping, so the heal is
                     // retried on the next tick. All other errors make the member wait the gap.
-                    if (!Holder131.fsv(error))
-                        lastHealTicks[member.Name] = Holder009.fjk();
+                    if (!string.IsNullOrEmpty(error))
+                        lastHealTicks[member.Name] = Environment.TickCount;
 
-                    RefSkill failedSkill = Holder021.fki(skill);
-                    string failedName = failedSkill == null ? null : Holder088.fpn(failedSkill);
-                    ia.dji($"{LocalizedStrings.cwo(3659)}{failedName}{LocalizedStrings.cwo(3630)}{member.Name}{LocalizedStrings.cwo(3646)}{error}");
+                    RefSkill failedSkill = skill.Record;
+                    string failedName = failedSkill == null ? null : failedSkill.GetRealName();
+                    Log.Debug(LogCategory.Party, $"{LocalizedStrings.cwo(3659)}{failedName}{LocalizedStrings.cwo(3630)}{member.Name}{LocalizedStrings.cwo(3646)}{error}");
                     return IntDecoder.cwu(2) != 0;
                 }
 
-                lastHealTicks[member.Name] = Holder009.fjk();
-                px.dys($"{LocalizedStrings.cwo(3605)}{member.Name}{LocalizedStrings.cwo(3610)}{hpPercent}{LocalizedStrings.cwo(3612)}");
+                lastHealTicks[member.Name] = Environment.TickCount;
+                Log.Notify(LogCategory.Party, $"{LocalizedStrings.cwo(3605)}{member.Name}{LocalizedStrings.cwo(3610)}{hpPercent}{LocalizedStrings.cwo(3612)}");
                 return IntDecoder.cwu(2) != 0;
             }
 
