@@ -60,7 +60,7 @@ internal static class RenderPointExtensions
 }
 
 internal static class Holder407 { internal static Position fqc() => Game.Player?.Position ?? default; }
-internal static class Holder392 { internal static NavMeshTransform foy(Position p) => vBot.Map.RoutePlanning.Holder243.fdl(new RID(p.Region.Id), new Vector3(vBot.Map.RoutePlanning.ka.czt(ref p), vBot.Map.RoutePlanning.mi.dej(ref p), vBot.Map.RoutePlanning.kc.czx(ref p))); }
+internal static class Holder392 { internal static NavMeshTransform foy(Position p) => new NavMeshTransform(new RID(p.Region.Id), new Vector3(p.XOffset, p.ZOffset, p.YOffset)); }
 internal static class Holder396 { internal static float fpg(Vector3 a, Vector3 b, bool squared) => squared ? Vector3.DistanceSquared(a, b) : Vector3.Distance(a, b); }
 internal static class Holder417 { internal static bool fqw(RID? region, out NavMeshDungeon dungeon) => (dungeon = region != null && NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshDungeon : null) != null; }
 internal static class Holder419 { internal static bool fra(RID region, out NavMeshTerrain terrain) => (terrain = NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshTerrain : null) != null; }
@@ -79,7 +79,7 @@ internal static class Holder378 { internal static void fnv(NavMeshTransform tran
 internal static class Holder350 { internal static bool flr(NavMeshTransform transform) => transform.Resolve(); }
 internal static class Holder354 { internal static NavMeshTransform flz(NavMeshTransform transform) => transform.Clone(); }
 internal static class Holder393 { internal static bool fpa(NavMeshTransform src, NavMeshTransform dst, NavMeshRaycastType type, out NavMeshRaycastHit? hit) => NavMeshManager.Raycast(src, dst, type, out hit); }
-internal static class Holder227 { internal static Vector3 fcf(NavMeshTransform transform) => vBot.Map.RoutePlanning.Holder227.fcf(transform); }
+internal static class Holder227 { internal static Vector3 fcf(NavMeshTransform transform) => transform.WorldPosition; }
 internal static class Holder229 { internal static bool fcj(ref RID? region) => region!.IsDungeon; }
 internal static class Holder230 { internal static ushort fcl(RID? region) => region?.Id ?? 0; }
 internal static class Log { internal static void Error(string message) => vBot.Core.Log.Error(message); }

@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading;
+using vBot.Core;
 using vBot.Core.Client;
 using vBot.Core.Client.ReferenceObjects;
 using vBot.Core.Navigation;
+using vBot.Core.Navigation.Autowalk;
 using vBot.Core.Navigation.DynamicWorld;
 using vBot.Core.Objects;
 using vBot.NavMeshApi;
@@ -19,7 +21,7 @@ namespace vBot.Map.RoutePlanning
     {
         private const int NodeLimit = 1500000;
 
-        private readonly NavGraphAStarPathfinder pathfinder = Holder296.fhn();
+        private readonly NavGraphAStarPathfinder pathfinder = new NavGraphAStarPathfinder();
 
         public RouteResult FindRoute(Position start, Position destination, RouteOptions options, CancellationToken ct)
         {
@@ -32,61 +34,61 @@ namespace vBot.Map.RoutePlanning
             try
             {
                 ct.ThrowIfCancellationRequested();
-                if ((int)ty.dtl(options) == 1 && isStart)
+                if ((int)options.Heuristic == 1 && isStart)
                 {
                     return FindAlternativeRoute(start, destination, options, ct);
                 }
-                if (Holder161.exd() == null)
+                if (NavGraphAStarPathfinder.DefaultGraph == null)
                 {
-                    return Holder162.exf(Localizer.chb(19378));
+                    return RouteResult.Failure(Localizer.chb(19378));
                 }
-                TeleportGraph teleGraph = Holder163.exh();
+                TeleportGraph teleGraph = TeleportGraphService.GetOrBuild();
                 TownGraph townGraph = Holder164.exj();
                 TownIndex townIndex = Holder165.exl();
                 if (teleGraph == null || townGraph == null || townIndex == null)
                 {
-                    return Holder162.exf(Localizer.chb(19282));
+                    return RouteResult.Failure(Localizer.chb(19282));
                 }
                 List<RouteSegment> segments = new List<RouteSegment>();
-                bool needsTeleport = Holder167.exp(start.Region.Id, destination.Region.Id);
+                bool needsTeleport = TravelZones.RequiresTeleport(start.Region.Id, destination.Region.Id);
                 if (!needsTeleport)
                 {
                     WalkSegment directWalk = FindWalkingSegment(start, destination, options, ct);
                     if (directWalk != null)
                     {
                         segments.Add(directWalk);
-                        return Holder172.exz(Holder171.exx(start, destination, CopyOptions(options), segments, false));
+                        return RouteResult.Success(new Route(start, destination, CopyOptions(options), segments, false));
                     }
                 }
                 if (!TryGetTownIndex(townIndex, start, out int fromIndex) ||
                     !TryGetTownIndex(townIndex, destination, out int toIndex))
                 {
-                    return Holder162.exf(Localizer.chb(19206));
+                    return RouteResult.Failure(Localizer.chb(19206));
                 }
-                HashSet<uint> excluded = Holder137.evh(options)
+                HashSet<uint> excluded = options.AllowDiagonal
                                              ? CollectExcludedTeleportNodes(teleGraph)
                                              : new HashSet<uint>();
                 if (excludedNodes != null)
                 {
                     excluded.UnionWith(excludedNodes);
                 }
-                Player player = fs.crj();
-                byte playerMask = (byte)(player == null ? 0 : Holder177.eyj(player));
+                Player player = Game.Player;
+                byte playerMask = (byte)(player == null ? 0 : player.Level);
                 string teleportError = null;
                 for (int attempt = 0; attempt < 8; attempt++)
                 {
                     ct.ThrowIfCancellationRequested();
-                    List<TownGraph.TownEdge> path = Holder178.eyl(townGraph, fromIndex, toIndex, start, destination,
+                    List<TownGraph.TownEdge> path = townGraph.FindRouteEdgesWithDistances(fromIndex, toIndex, start, destination,
                                                                   teleGraph, playerMask, excluded);
                     if (path == null || path.Count == 0)
                     {
-                        if (!ko.dav(teleportError))
+                        if (!string.IsNullOrEmpty(teleportError))
                         {
-                            return Holder162.exf(teleportError + Localizer.chb(18665));
+                            return RouteResult.Failure(teleportError + Localizer.chb(18665));
                         }
-                        string seafareHint = Holder137.evh(options) ? Localizer.chb(18590) : string.Empty;
+                        string seafareHint = options.AllowDiagonal ? Localizer.chb(18590) : string.Empty;
                         string walkHint = needsTeleport ? string.Empty : Localizer.chb(18616);
-                        return Holder162.exf(string.Concat(Localizer.chb(18434), seafareHint, Localizer.chb(18468),
+                        return RouteResult.Failure(string.Concat(Localizer.chb(18434), seafareHint, Localizer.chb(18468),
                                                            walkHint));
                     }
                     segments.Clear();
@@ -95,7 +97,7 @@ namespace vBot.Map.RoutePlanning
                     foreach (TownGraph.TownEdge edge in path)
                     {
                         ct.ThrowIfCancellationRequested();
-                        if (Holder184.eyx(edge) == 0u || Holder185.eyz(edge) == 0u)
+                        if (edge.OwnerTeleportId == 0u || edge.TargetTeleportId == 0u)
                         {
                             continue;
                         }
@@ -103,28 +105,28 @@ namespace vBot.Map.RoutePlanning
                                               out TeleportGraph.Building building, out string error))
                         {
                             teleportError = error;
-                            failedNode = Holder184.eyx(edge);
+                            failedNode = edge.OwnerTeleportId;
                             break;
                         }
-                        Position landing = Holder187.ezd(teleGraph, Holder185.eyz(edge));
+                        Position landing = teleGraph.GetLandingPosition(edge.TargetTeleportId);
                         if (landing.Region.Id == 0)
                         {
                             teleportError =
-                                $"{Localizer.chb(18888)}{Holder185.eyz(edge)}{Localizer.chb(18470)}";
-                            failedNode = Holder184.eyx(edge);
+                                $"{Localizer.chb(18888)}{edge.TargetTeleportId}{Localizer.chb(18470)}";
+                            failedNode = edge.OwnerTeleportId;
                             break;
                         }
-                        string landingName = GetLandingName(teleGraph, Holder184.eyx(edge), building);
-                        if (ko.dav(landingName))
+                        string landingName = GetLandingName(teleGraph, edge.OwnerTeleportId, building);
+                        if (string.IsNullOrEmpty(landingName))
                         {
                             teleportError =
-                                $"{Localizer.chb(18888)}{Holder184.eyx(edge)}{Localizer.chb(18882)}";
-                            failedNode = Holder184.eyx(edge);
+                                $"{Localizer.chb(18888)}{edge.OwnerTeleportId}{Localizer.chb(18882)}";
+                            failedNode = edge.OwnerTeleportId;
                             break;
                         }
                         segments.Add(approach);
-                        segments.Add(Holder191.ezl(Holder189.ezh(building), landing, landingName, Holder184.eyx(edge),
-                                                   Holder185.eyz(edge), Holder190.ezj(edge)));
+                        segments.Add(new TravelSegment(TeleportGraph.GetBuildingPosition(building), landing, landingName, edge.OwnerTeleportId,
+                                                   edge.TargetTeleportId, !edge.IsFerryOrFlyship));
                         exitPosition = landing;
                     }
                     if (failedNode != 0u)
@@ -133,58 +135,58 @@ namespace vBot.Map.RoutePlanning
                         {
                             continue;
                         }
-                        return Holder162.exf(teleportError ?? Localizer.chb(18919));
+                        return RouteResult.Failure(teleportError ?? Localizer.chb(18919));
                     }
                     ct.ThrowIfCancellationRequested();
                     WalkSegment finalWalk = FindWalkingSegment(exitPosition, destination, options, ct);
                     if (finalWalk == null)
                     {
                         TownGraph.TownEdge lastTeleport = path.LastOrDefault(
-                            candidate => Holder184.eyx(candidate) != 0u && Holder185.eyz(candidate) != 0u);
+                            candidate => candidate.OwnerTeleportId != 0u && candidate.TargetTeleportId != 0u);
                         teleportError = Localizer.chb(18841);
-                        if (lastTeleport != null && excluded.Add(Holder184.eyx(lastTeleport)))
+                        if (lastTeleport != null && excluded.Add(lastTeleport.OwnerTeleportId))
                         {
                             continue;
                         }
-                        return Holder162.exf(teleportError);
+                        return RouteResult.Failure(teleportError);
                     }
                     segments.Add(finalWalk);
-                    Route route = Holder171.exx(start, destination, CopyOptions(options), segments, false);
-                    return Holder195.ezt(route) > 0
-                               ? Holder172.exz(route)
-                               : Holder162.exf(Localizer.chb(18768));
+                    Route route = new Route(start, destination, CopyOptions(options), segments, false);
+                    return route.Segments.Count > 0
+                               ? RouteResult.Success(route)
+                               : RouteResult.Failure(Localizer.chb(18768));
                 }
-                return Holder162.exf(teleportError ?? Localizer.chb(18715));
+                return RouteResult.Failure(teleportError ?? Localizer.chb(18715));
             }
             catch (OperationCanceledException)
             {
-                return Holder162.exf(Localizer.chb(18736));
+                return RouteResult.Failure(Localizer.chb(18736));
             }
             catch (Exception ex)
             {
-                Holder008.elj(Localizer.chb(18134) + ExceptionFormatter.crv(ex));
-                return Holder162.exf(ExceptionFormatter.crv(ex));
+                Log.Error(Localizer.chb(18134) + ExceptionFormatter.Format(ex));
+                return RouteResult.Failure(ExceptionFormatter.Format(ex));
             }
         }
 
         private RouteResult FindAlternativeRoute(Position start, Position destination, RouteOptions options,
                                                  CancellationToken ct)
         {
-            RouteOptions baseOptions = zw.efh();
-            zy.efl(baseOptions, default(RouteKind));
-            aaa.efp(baseOptions, Holder137.evh(options));
+            RouteOptions baseOptions = new RouteOptions();
+            baseOptions.Heuristic = default(RouteKind);
+            baseOptions.AllowDiagonal = options.AllowDiagonal;
             RouteResult baseResult = PlanRoute(start, destination, baseOptions, ct, null, false);
-            if (!wc.dxt(baseResult) || wd.dxv(baseResult) == null)
+            if (!baseResult.Succeeded || baseResult.Path == null)
             {
                 return baseResult;
             }
-            Route baseRoute = wd.dxv(baseResult);
-            double minLength = Holder196.ezv(baseRoute) * Constants.chk(3);
-            double maxLength = Holder196.ezv(baseRoute) * Constants.chk(4);
+            Route baseRoute = baseResult.Path;
+            double minLength = baseRoute.TotalDistance * Constants.chk(3);
+            double maxLength = baseRoute.TotalDistance * Constants.chk(4);
             Route alternative = ValidateRouteResult(PlanRoute(start, destination, options, ct, null, false));
             if (alternative == null)
             {
-                List<uint> teleportNodes = ud.dtv(baseRoute).Select(segment => Holder299.fht(segment)).Distinct().ToList();
+                List<uint> teleportNodes = baseRoute.TravelSegments.Select(segment => segment.Cost).Distinct().ToList();
                 foreach (uint node in teleportNodes)
                 {
                     ct.ThrowIfCancellationRequested();
@@ -205,24 +207,24 @@ namespace vBot.Map.RoutePlanning
             }
             if (alternative != null)
             {
-                return Holder172.exz(Holder171.exx(un.dup(alternative), ts.dsz(alternative), CopyOptions(options),
-                                                   vs.dwz(alternative), true));
+                return RouteResult.Success(new Route(alternative.Start, alternative.Destination, CopyOptions(options),
+                                                   alternative.Segments, true));
             }
-            return Holder172.exz(Holder171.exx(un.dup(baseRoute), ts.dsz(baseRoute), CopyOptions(options),
-                                               vs.dwz(baseRoute), false));
+            return RouteResult.Success(new Route(baseRoute.Start, baseRoute.Destination, CopyOptions(options),
+                                               baseRoute.Segments, false));
 
             Route ValidateRouteResult(RouteResult candidate)
             {
-                if (!wc.dxt(candidate) || wd.dxv(candidate) == null)
+                if (!candidate.Succeeded || candidate.Path == null)
                 {
                     return null;
                 }
-                Route route = wd.dxv(candidate);
-                if (Holder196.ezv(route) <= minLength)
+                Route route = candidate.Path;
+                if (route.TotalDistance <= minLength)
                 {
                     return null;
                 }
-                if (Holder196.ezv(route) > maxLength)
+                if (route.TotalDistance > maxLength)
                 {
                     return null;
                 }
@@ -237,17 +239,17 @@ namespace vBot.Map.RoutePlanning
         private static bool IsAlternativeRoute(Route baseRoute, Route candidate)
         {
             IEnumerable<(uint, uint)> baseKeys =
-                ud.dtv(baseRoute).Select(segment => (Holder299.fht(segment), Holder144.evv(segment)));
+                baseRoute.TravelSegments.Select(segment => (segment.Cost, segment.Steps));
             IEnumerable<(uint, uint)> candidateKeys =
-                ud.dtv(candidate).Select(segment => (Holder299.fht(segment), Holder144.evv(segment)));
+                candidate.TravelSegments.Select(segment => (segment.Cost, segment.Steps));
             if (!baseKeys.SequenceEqual(candidateKeys))
             {
                 return true;
             }
-            List<WalkSegment> longWalks = tn.dsp(candidate).Where(walk => Holder151.ewj(walk) >= 100d).ToList();
+            List<WalkSegment> longWalks = candidate.WalkSegments.Where(walk => walk.Distance >= 100d).ToList();
             if (longWalks.Count > 0)
             {
-                return longWalks.All(walk => Holder153.ewn(walk));
+                return longWalks.All(walk => walk.IsDirect);
             }
             return false;
         }
@@ -260,64 +262,64 @@ namespace vBot.Map.RoutePlanning
             {
                 ct.ThrowIfCancellationRequested();
                 if (desired == null || requestedTransport == null ||
-                    !vs.dwz(desired).Contains<RouteSegment>(requestedTransport))
+                    !desired.Segments.Contains<RouteSegment>(requestedTransport))
                 {
-                    return Holder162.exf(Localizer.chb(17076));
+                    return RouteResult.Failure(Localizer.chb(17076));
                 }
-                IReadOnlyList<Position> steps = td.drv(requestedTransport);
+                IReadOnlyList<Position> steps = requestedTransport.Positions;
                 if (requestedStepIndex <= 0 || requestedStepIndex >= steps.Count - 1)
                 {
-                    return Holder162.exf(Localizer.chb(16909));
+                    return RouteResult.Failure(Localizer.chb(16909));
                 }
-                INavGraph navGraph = Holder161.exd();
+                INavGraph navGraph = NavGraphAStarPathfinder.DefaultGraph;
                 if (navGraph == null)
                 {
-                    return Holder162.exf(Localizer.chb(17358));
+                    return RouteResult.Failure(Localizer.chb(17358));
                 }
                 if (!TryProjectToNavGraph(navGraph, requestedPosition, Constants.chj(43), out int targetNode,
                                           out Position netPosition, out _))
                 {
-                    return Holder162.exf(Localizer.chb(17390));
+                    return RouteResult.Failure(Localizer.chb(17390));
                 }
                 Position laneBefore = steps[requestedStepIndex - 1];
                 Position laneAfter = steps[requestedStepIndex + 1];
-                int lane = Holder206.fap(navGraph, targetNode);
+                int lane = navGraph.GetNodeComponent(targetNode);
                 if (lane >= 0)
                 {
                     if (!TryProjectToNavGraph(navGraph, laneBefore, Constants.chj(44), out int nodeBefore, out _, out _) ||
                         !TryProjectToNavGraph(navGraph, laneAfter, Constants.chj(44), out int nodeAfter, out _, out _) ||
-                        Holder206.fap(navGraph, nodeBefore) != lane || Holder206.fap(navGraph, nodeAfter) != lane)
+                        navGraph.GetNodeComponent(nodeBefore) != lane || navGraph.GetNodeComponent(nodeAfter) != lane)
                     {
-                        return Holder162.exf(Localizer.chb(17342));
+                        return RouteResult.Failure(Localizer.chb(17342));
                     }
                 }
-                RouteOptions walkOptions = zw.efh();
-                zy.efl(walkOptions, default(RouteKind));
-                aaa.efp(walkOptions, Holder137.evh(tx.dtj(desired)));
+                RouteOptions walkOptions = new RouteOptions();
+                walkOptions.Heuristic = default(RouteKind);
+                walkOptions.AllowDiagonal = desired.Options.AllowDiagonal;
                 WalkSegment before = FindWalkingSegment(laneBefore, netPosition, walkOptions, ct);
                 WalkSegment after = FindWalkingSegment(netPosition, laneAfter, walkOptions, ct);
                 bool joined = false;
                 if (before != null && after != null)
                 {
-                    IReadOnlyList<Position> beforeSteps = td.drv(before);
+                    IReadOnlyList<Position> beforeSteps = before.Positions;
                     Position beforeEnd = beforeSteps[beforeSteps.Count - 1];
-                    if (!(jg.cyf(ref beforeEnd, netPosition) > Constants.chk(5)))
+                    if (!(beforeEnd.DistanceTo(netPosition) > Constants.chk(5)))
                     {
-                        Position afterStart = td.drv(after)[0];
-                        joined = !(jg.cyf(ref afterStart, netPosition) > Constants.chk(6));
+                        Position afterStart = after.Positions[0];
+                        joined = !(afterStart.DistanceTo(netPosition) > Constants.chk(6));
                     }
                 }
                 if (!joined)
                 {
-                    return Holder162.exf(Localizer.chb(17275));
+                    return RouteResult.Failure(Localizer.chb(17275));
                 }
                 List<Position> path = new List<Position>();
                 for (int i = 0; i < requestedStepIndex; i++)
                 {
                     path.Add(steps[i]);
                 }
-                path.AddRange(td.drv(before).Skip(1));
-                path.AddRange(td.drv(after).Skip(1));
+                path.AddRange(before.Positions.Skip(1));
+                path.AddRange(after.Positions.Skip(1));
                 for (int i = requestedStepIndex + 2; i < steps.Count; i++)
                 {
                     path.Add(steps[i]);
@@ -325,25 +327,25 @@ namespace vBot.Map.RoutePlanning
                 RemoveClosePoints(path);
                 if (path.Count < 2)
                 {
-                    return Holder162.exf(Localizer.chb(17203));
+                    return RouteResult.Failure(Localizer.chb(17203));
                 }
-                WalkSegment replacement = Holder212.fbb(path, MeasurePath(path), Holder153.ewn(requestedTransport));
-                List<RouteSegment> replaced = vs.dwz(desired)
+                WalkSegment replacement = new WalkSegment(path, MeasurePath(path), requestedTransport.IsDirect);
+                List<RouteSegment> replaced = desired.Segments
                                               .Select(segment => ReferenceEquals(segment, requestedTransport)
                                                                      ? replacement
                                                                      : segment)
                                               .ToList();
-                return Holder172.exz(Holder171.exx(un.dup(desired), ts.dsz(desired), CopyOptions(tx.dtj(desired)),
-                                                   replaced, Holder213.fbd(desired)));
+                return RouteResult.Success(new Route(desired.Start, desired.Destination, CopyOptions(desired.Options),
+                                                   replaced, desired.AllowPartial));
             }
             catch (OperationCanceledException)
             {
-                return Holder162.exf(Localizer.chb(16625));
+                return RouteResult.Failure(Localizer.chb(16625));
             }
             catch (Exception ex)
             {
-                Holder008.elj(Localizer.chb(16529) + ExceptionFormatter.crv(ex));
-                return Holder162.exf(ExceptionFormatter.crv(ex));
+                Log.Error(Localizer.chb(16529) + ExceptionFormatter.Format(ex));
+                return RouteResult.Failure(ExceptionFormatter.Format(ex));
             }
         }
 
@@ -354,14 +356,14 @@ namespace vBot.Map.RoutePlanning
             {
                 ct.ThrowIfCancellationRequested();
                 if (desired == null || requestedTransport == null ||
-                    !vs.dwz(desired).Contains<RouteSegment>(requestedTransport))
+                    !desired.Segments.Contains<RouteSegment>(requestedTransport))
                 {
-                    return Holder162.exf(Localizer.chb(16729));
+                    return RouteResult.Failure(Localizer.chb(16729));
                 }
-                IReadOnlyList<Position> steps = td.drv(requestedTransport);
+                IReadOnlyList<Position> steps = requestedTransport.Positions;
                 if (requestedStepIndex <= 0 || requestedStepIndex >= steps.Count - 1)
                 {
-                    return Holder162.exf(Localizer.chb(16644));
+                    return RouteResult.Failure(Localizer.chb(16644));
                 }
                 Position laneBefore = steps[requestedStepIndex - 1];
                 Position target = steps[requestedStepIndex];
@@ -374,29 +376,29 @@ namespace vBot.Map.RoutePlanning
                 }
                 else
                 {
-                    INavGraph navGraph = Holder161.exd();
+                    INavGraph navGraph = NavGraphAStarPathfinder.DefaultGraph;
                     if (navGraph == null)
                     {
-                        return Holder162.exf(Localizer.chb(24261));
+                        return RouteResult.Failure(Localizer.chb(24261));
                     }
                     if (!TryProjectToNavGraph(navGraph, target, Constants.chj(29), out int targetNode, out _, out _))
                     {
-                        return Holder162.exf(Localizer.chb(24293));
+                        return RouteResult.Failure(Localizer.chb(24293));
                     }
                     HashSet<int> avoided = new HashSet<int>();
                     avoided.Add(targetNode);
-                    NavGraphAStarPathfinder.PathResult walk = Holder219.fbp(pathfinder, ToNavMeshTransform(laneBefore),
+                    NavGraphAStarPathfinder.PathResult walk = pathfinder.FindPath(ToNavMeshTransform(laneBefore),
                                                                             ToNavMeshTransform(laneAfter),
                                                                             Constants.chj(45), avoided, ct);
-                    if (!Holder220.fbr(walk) || Holder221.fbt(walk) == null || Holder221.fbt(walk).Count < 2)
+                    if (!walk.Success || walk.Path == null || walk.Path.Count < 2)
                     {
-                        return Holder162.exf(Localizer.chb(24238));
+                        return RouteResult.Failure(Localizer.chb(24238));
                     }
-                    if (CollectPathNodes(Holder221.fbt(walk)).Contains(targetNode))
+                    if (CollectPathNodes(walk.Path).Contains(targetNode))
                     {
-                        return Holder162.exf(Localizer.chb(24173));
+                        return RouteResult.Failure(Localizer.chb(24173));
                     }
-                    bypass.AddRange(Holder221.fbt(walk).Select(ToPosition));
+                    bypass.AddRange(walk.Path.Select(ToPosition));
                     RemoveClosePoints(bypass);
                 }
                 List<Position> path = new List<Position>();
@@ -412,44 +414,44 @@ namespace vBot.Map.RoutePlanning
                 RemoveClosePoints(path);
                 if (path.Count < 2)
                 {
-                    return Holder162.exf(Localizer.chb(24099));
+                    return RouteResult.Failure(Localizer.chb(24099));
                 }
-                WalkSegment replacement = Holder212.fbb(path, MeasurePath(path), Holder153.ewn(requestedTransport));
-                List<RouteSegment> replaced = vs.dwz(desired)
+                WalkSegment replacement = new WalkSegment(path, MeasurePath(path), requestedTransport.IsDirect);
+                List<RouteSegment> replaced = desired.Segments
                                               .Select(segment => ReferenceEquals(segment, requestedTransport)
                                                                      ? replacement
                                                                      : segment)
                                               .ToList();
-                return Holder172.exz(Holder171.exx(un.dup(desired), ts.dsz(desired), CopyOptions(tx.dtj(desired)),
-                                                   replaced, Holder213.fbd(desired)));
+                return RouteResult.Success(new Route(desired.Start, desired.Destination, CopyOptions(desired.Options),
+                                                   replaced, desired.AllowPartial));
             }
             catch (OperationCanceledException)
             {
-                return Holder162.exf(Localizer.chb(24551));
+                return RouteResult.Failure(Localizer.chb(24551));
             }
             catch (Exception ex)
             {
-                Holder008.elj(Localizer.chb(24448) + ExceptionFormatter.crv(ex));
-                return Holder162.exf(ExceptionFormatter.crv(ex));
+                Log.Error(Localizer.chb(24448) + ExceptionFormatter.Format(ex));
+                return RouteResult.Failure(ExceptionFormatter.Format(ex));
             }
         }
 
         private static bool IsNearStraightLine(Position previous, Position point, Position next)
         {
-            double length = jg.cyf(ref previous, next);
+            double length = previous.DistanceTo(next);
             if (length <= Constants.chk(7) || length > Constants.chk(8))
             {
                 return false;
             }
-            float deltaX = mb.ddv(ref next) - mb.ddv(ref previous);
-            float deltaY = mc.ddx(ref next) - mc.ddx(ref previous);
-            double t = ((mb.ddv(ref point) - mb.ddv(ref previous)) * deltaX +
-                        (mc.ddx(ref point) - mc.ddx(ref previous)) * deltaY) / (length * length);
-            t = Holder225.fcb(t, Constants.chk(9), Constants.chk(6));
-            double projectedX = mb.ddv(ref previous) + t * deltaX;
-            double projectedY = mc.ddx(ref previous) + t * deltaY;
-            double offsetX = mb.ddv(ref point) - projectedX;
-            double offsetY = mc.ddx(ref point) - projectedY;
+            float deltaX = next.X - previous.X;
+            float deltaY = next.Y - previous.Y;
+            double t = ((point.X - previous.X) * deltaX +
+                        (point.Y - previous.Y) * deltaY) / (length * length);
+            t = Math.Max(Constants.chk(9), Math.Min(Constants.chk(6), t));
+            double projectedX = previous.X + t * deltaX;
+            double projectedY = previous.Y + t * deltaY;
+            double offsetX = point.X - projectedX;
+            double offsetY = point.Y - projectedY;
             return Math.Sqrt(offsetX * offsetX + offsetY * offsetY) <= Constants.chk(10);
         }
 
@@ -459,12 +461,12 @@ namespace vBot.Map.RoutePlanning
             nodeIndex = -1;
             netPosition = default(Position);
             distanceToAnchor = Constants.chk(11);
-            Vector3 anchor = Holder227.fcf(ToNavMeshTransform(position));
+            Vector3 anchor = ToNavMeshTransform(position).WorldPosition;
             RID region = new RID(position.Region.Id);
             List<ushort> searchRegions = new List<ushort>();
-            if (Holder229.fcj(ref region))
+            if (region.IsDungeon)
             {
-                searchRegions.Add(Holder230.fcl(region));
+                searchRegions.Add(region.Id);
             }
             else
             {
@@ -472,11 +474,11 @@ namespace vBot.Map.RoutePlanning
                 {
                     for (int offsetY = -1; offsetY <= 1; offsetY++)
                     {
-                        int column = Holder232.fcp(ref region) + offsetX;
-                        int row = Holder233.fcr(ref region) + offsetY;
+                        int column = region.X + offsetX;
+                        int row = region.Y + offsetY;
                         if (column >= 0 && column <= Constants.chh(12) && row >= 0 && row <= Constants.chh(92))
                         {
-                            searchRegions.Add(Holder230.fcl(new RID((byte)column, (byte)row)));
+                            searchRegions.Add(new RID((byte)column, (byte)row).Id);
                         }
                     }
                 }
@@ -484,13 +486,13 @@ namespace vBot.Map.RoutePlanning
             float bestDistance = radius * radius;
             foreach (ushort searchRegion in searchRegions)
             {
-                if (!Holder237.fcz(Holder236.fcx(navGraph), searchRegion, out int[] regionNodes))
+                if (!navGraph.RegionNodes.TryGetValue(searchRegion, out int[] regionNodes))
                 {
                     continue;
                 }
                 foreach (int candidate in regionNodes)
                 {
-                    Vector3 node = Holder238.fdb(navGraph, candidate);
+                    Vector3 node = navGraph.GetNodePosition(candidate);
                     float deltaX = node.X - anchor.X;
                     float deltaZ = node.Z - anchor.Z;
                     float distance = deltaX * deltaX + deltaZ * deltaZ;
@@ -506,12 +508,12 @@ namespace vBot.Map.RoutePlanning
             {
                 return false;
             }
-            RID anchorRegion = new RID(Holder240.fdf(navGraph, nodeIndex));
-            Vector3 anchorNode = Holder238.fdb(navGraph, nodeIndex);
-            Vector3 anchorClampPoint = Holder229.fcj(ref anchorRegion)
+            RID anchorRegion = new RID(navGraph.GetNodeRegion(nodeIndex));
+            Vector3 anchorNode = navGraph.GetNodePosition(nodeIndex);
+            Vector3 anchorClampPoint = anchorRegion.IsDungeon
                                            ? anchorNode
-                                           : Holder242.fdj(anchorNode, Holder241.fdh(ref anchorRegion));
-            netPosition = Holder244.fdn(Holder243.fdl(anchorRegion, anchorClampPoint));
+                                           : anchorNode - anchorRegion.Origin;
+            netPosition = Holder244.fdn(new NavMeshTransform(anchorRegion, anchorClampPoint));
             distanceToAnchor = Math.Sqrt(bestDistance);
             return true;
         }
@@ -524,13 +526,13 @@ namespace vBot.Map.RoutePlanning
             building = null;
             error = null;
             List<TeleportGraph.Building> candidates = new List<TeleportGraph.Building>();
-            if (Holder247.fdt(teleGraph, Holder184.eyx(edge), currentPosition, out TeleportGraph.Building preferred))
+            if (teleGraph.TryGetBestBuildingForTeleport(edge.OwnerTeleportId, currentPosition, out TeleportGraph.Building preferred))
             {
                 candidates.Add(preferred);
             }
-            IReadOnlyList<TeleportGraph.Building> buildings = Holder249.fdx(teleGraph, Holder184.eyx(edge));
+            IReadOnlyList<TeleportGraph.Building> buildings = teleGraph.GetBuildingsForTeleport(edge.OwnerTeleportId);
             foreach (TeleportGraph.Building candidate in
-                     buildings.OrderBy(entry => jg.cyf(ref currentPosition, Holder189.ezh(entry))))
+                     buildings.OrderBy(entry => currentPosition.DistanceTo(TeleportGraph.GetBuildingPosition(entry))))
             {
                 if (!candidates.Any(existing => IsSameBuilding(existing, candidate)))
                 {
@@ -539,13 +541,13 @@ namespace vBot.Map.RoutePlanning
             }
             if (candidates.Count == 0)
             {
-                error = $"{Localizer.chb(24401)}{Holder184.eyx(edge)}{Localizer.chb(24447)}";
+                error = $"{Localizer.chb(24401)}{edge.OwnerTeleportId}{Localizer.chb(24447)}";
                 return false;
             }
             foreach (TeleportGraph.Building candidate in candidates)
             {
                 ct.ThrowIfCancellationRequested();
-                Position entrance = Holder189.ezh(candidate);
+                Position entrance = TeleportGraph.GetBuildingPosition(candidate);
                 WalkSegment walk = FindWalkingSegment(currentPosition, entrance, options, ct);
                 if (walk != null)
                 {
@@ -554,7 +556,7 @@ namespace vBot.Map.RoutePlanning
                     return true;
                 }
             }
-            error = $"{Localizer.chb(24350)}{Holder184.eyx(edge)}{Localizer.chb(24377)}";
+            error = $"{Localizer.chb(24350)}{edge.OwnerTeleportId}{Localizer.chb(24377)}";
             return false;
         }
 
@@ -563,18 +565,18 @@ namespace vBot.Map.RoutePlanning
             ct.ThrowIfCancellationRequested();
             NavMeshTransform fromTransform = ToNavMeshTransform(from);
             NavMeshTransform toTransform = ToNavMeshTransform(to);
-            NavGraphAStarPathfinder.PathResult result = Holder219.fbp(pathfinder, fromTransform, toTransform,
+            NavGraphAStarPathfinder.PathResult result = pathfinder.FindPath(fromTransform, toTransform,
                                                                       Constants.chj(45), null, ct);
-            if (!Holder220.fbr(result) || Holder221.fbt(result) == null || Holder221.fbt(result).Count < 2)
+            if (!result.Success || result.Path == null || result.Path.Count < 2)
             {
                 return null;
             }
-            List<NavMeshTransform> transforms = Holder221.fbt(result);
+            List<NavMeshTransform> transforms = result.Path;
             double length = MeasureTransformPath(transforms);
             bool isDetour = false;
-            if ((int)ty.dtl(options) == 1)
+            if ((int)options.Heuristic == 1)
             {
-                List<NavMeshTransform> detour = FindDetourPath(fromTransform, toTransform, Holder221.fbt(result),
+                List<NavMeshTransform> detour = FindDetourPath(fromTransform, toTransform, result.Path,
                                                                length, ct);
                 if (detour != null)
                 {
@@ -588,7 +590,7 @@ namespace vBot.Map.RoutePlanning
             {
                 return null;
             }
-            return Holder212.fbb(path, MeasurePath(path), isDetour);
+            return new WalkSegment(path, MeasurePath(path), isDetour);
         }
 
         private List<NavMeshTransform> FindDetourPath(NavMeshTransform startTransform, NavMeshTransform endTransform,
@@ -619,14 +621,14 @@ namespace vBot.Map.RoutePlanning
                 {
                     continue;
                 }
-                NavGraphAStarPathfinder.PathResult result = Holder219.fbp(pathfinder, startTransform, endTransform,
+                NavGraphAStarPathfinder.PathResult result = pathfinder.FindPath(startTransform, endTransform,
                                                                           Constants.chj(45), avoided, ct);
-                if (Holder220.fbr(result) && Holder221.fbt(result) != null && Holder221.fbt(result).Count >= 2)
+                if (result.Success && result.Path != null && result.Path.Count >= 2)
                 {
-                    double length = MeasureTransformPath(Holder221.fbt(result));
+                    double length = MeasureTransformPath(result.Path);
                     if (!(length <= minLength) && !(length > maxLength))
                     {
-                        return Holder221.fbt(result);
+                        return result.Path;
                     }
                 }
             }
@@ -637,8 +639,8 @@ namespace vBot.Map.RoutePlanning
                                                       double endFraction)
         {
             HashSet<int> avoided = new HashSet<int>();
-            int first = Math.Max(1, (int)kv.dbj(pathNodes.Count * startFraction));
-            int last = Math.Min(pathNodes.Count - 2, (int)Holder263.fez(pathNodes.Count * endFraction));
+            int first = Math.Max(1, (int)Math.Floor(pathNodes.Count * startFraction));
+            int last = Math.Min(pathNodes.Count - 2, (int)Math.Ceiling(pathNodes.Count * endFraction));
             for (int i = first; i <= last; i++)
             {
                 avoided.Add(pathNodes[i]);
@@ -648,7 +650,7 @@ namespace vBot.Map.RoutePlanning
 
         private static List<int> CollectPathNodes(IReadOnlyList<NavMeshTransform> transforms)
         {
-            INavGraph navGraph = Holder161.exd();
+            INavGraph navGraph = NavGraphAStarPathfinder.DefaultGraph;
             List<int> nodes = new List<int>();
             if (navGraph == null)
             {
@@ -656,17 +658,17 @@ namespace vBot.Map.RoutePlanning
             }
             foreach (NavMeshTransform transform in transforms)
             {
-                ushort regionKey = Holder230.fcl(transform.Region);
-                if (!Holder237.fcz(Holder236.fcx(navGraph), regionKey, out int[] regionNodes))
+                ushort regionKey = transform.Region.Id;
+                if (!navGraph.RegionNodes.TryGetValue(regionKey, out int[] regionNodes))
                 {
                     continue;
                 }
-                Vector3 point = Holder227.fcf(transform);
+                Vector3 point = transform.WorldPosition;
                 int bestNode = -1;
                 float bestDistance = Constants.chj(33);
                 foreach (int candidate in regionNodes)
                 {
-                    float distance = Holder268.ffj(Holder238.fdb(navGraph, candidate), point);
+                    float distance = Vector3.Distance(navGraph.GetNodePosition(candidate), point);
                     if (distance >= bestDistance)
                     {
                         continue;
@@ -688,11 +690,11 @@ namespace vBot.Map.RoutePlanning
 
         private static bool TryGetTownIndex(TownIndex townIndex, Position position, out int index)
         {
-            if (Holder271.ffp(townIndex, position.Region.Id, out index))
+            if (townIndex.TryResolveTownAreaForRegion(position.Region.Id, out index))
             {
                 return true;
             }
-            int fallback = Holder272.ffr(position.Region.Id);
+            int fallback = TravelZones.GetZone(position.Region.Id);
             if (fallback == 0)
             {
                 index = 0;
@@ -706,21 +708,21 @@ namespace vBot.Map.RoutePlanning
         {
             HashSet<uint> excluded = new HashSet<uint>();
             using (IEnumerator<TeleportGraph.Node> enumerator =
-                   Holder275.ffx(Holder274.ffv(Holder273.fft(teleGraph))))
+                   teleGraph.Nodes.Values.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     TeleportGraph.Node node = enumerator.Current;
-                    string name = Holder277.fgb(node);
-                    string trimmed = name == null ? null : Holder278.fgd(name);
+                    string name = node.CodeName;
+                    string trimmed = name == null ? null : name.Trim();
                     if (trimmed == null)
                     {
                         trimmed = string.Empty;
                     }
-                    if (Holder279.fgf(trimmed, Localizer.chb(23654), StringComparison.OrdinalIgnoreCase) &&
+                    if (trimmed.StartsWith(Localizer.chb(23654), StringComparison.OrdinalIgnoreCase) &&
                         !IsExemptName(trimmed))
                     {
-                        excluded.Add(Holder281.fgj(node));
+                        excluded.Add(node.TeleportId);
                     }
                 }
             }
@@ -761,33 +763,33 @@ namespace vBot.Map.RoutePlanning
 
         private static string GetLandingName(TeleportGraph teleGraph, uint nodeGuid, TeleportGraph.Building building)
         {
-            if (Holder283.fgn(Holder273.fft(teleGraph), nodeGuid, out TeleportGraph.Node node) &&
-                Holder284.fgp(node) != 0u)
+            if (teleGraph.Nodes.TryGetValue(nodeGuid, out TeleportGraph.Node node) &&
+                node.AssocRefObjId != 0u)
             {
-                ReferenceManager manager = km.dar();
-                RefObjChar character = manager == null ? null : Holder285.fgr(manager, Holder284.fgp(node));
-                if (!ko.dav(character != null ? character.CodeName : null))
+                ReferenceManager manager = Game.ReferenceManager;
+                RefObjChar character = manager == null ? null : manager.GetCharObj(node.AssocRefObjId);
+                if (!string.IsNullOrEmpty(character != null ? character.CodeName : null))
                 {
                     return character.CodeName;
                 }
             }
-            string name = !ko.dav(Holder286.fgt(building)) ? Holder286.fgt(building) : Holder287.fgv(building);
-            if (name == null || !Holder279.fgf(name, Localizer.chb(22695), StringComparison.OrdinalIgnoreCase))
+            string name = !string.IsNullOrEmpty(building.NpcRef) ? building.NpcRef : building.CodeName;
+            if (name == null || !name.StartsWith(Localizer.chb(22695), StringComparison.OrdinalIgnoreCase))
             {
                 return name;
             }
-            return qm.dmn(name, 3);
+            return name.Substring(3);
         }
 
         private static NavMeshTransform ToNavMeshTransform(Position position)
         {
-            return Holder243.fdl(new RID(position.Region.Id),
-                                 new Vector3(ka.czt(ref position), mi.dej(ref position), kc.czx(ref position)));
+            return new NavMeshTransform(new RID(position.Region.Id),
+                                 new Vector3(position.XOffset, position.ZOffset, position.YOffset));
         }
 
         private static Position ToPosition(NavMeshTransform transform)
         {
-            return new Position(new Region(Holder230.fcl(transform.Region)), transform.Offset.X, transform.Offset.Z,
+            return new Position(new Region(transform.Region.Id), transform.Offset.X, transform.Offset.Z,
                                 transform.Offset.Y);
         }
 
@@ -797,7 +799,7 @@ namespace vBot.Map.RoutePlanning
             for (int i = 1; i < transforms.Count; i++)
             {
                 Position previous = Holder244.fdn(transforms[i - 1]);
-                length += jg.cyf(ref previous, Holder244.fdn(transforms[i]));
+                length += previous.DistanceTo(Holder244.fdn(transforms[i]));
             }
             return length;
         }
@@ -808,7 +810,7 @@ namespace vBot.Map.RoutePlanning
             for (int i = 1; i < path.Count; i++)
             {
                 Position previous = path[i - 1];
-                length += jg.cyf(ref previous, path[i]);
+                length += previous.DistanceTo(path[i]);
             }
             return length;
         }
@@ -818,7 +820,7 @@ namespace vBot.Map.RoutePlanning
             for (int i = path.Count - 1; i > 0; i--)
             {
                 Position previous = path[i - 1];
-                if (jg.cyf(ref previous, path[i]) < Constants.chk(22))
+                if (previous.DistanceTo(path[i]) < Constants.chk(22))
                 {
                     path.RemoveAt(i);
                 }
@@ -827,18 +829,18 @@ namespace vBot.Map.RoutePlanning
 
         private static bool IsSameBuilding(TeleportGraph.Building first, TeleportGraph.Building second)
         {
-            return Holder291.fhd(first) == Holder291.fhd(second) &&
-                   Holder292.fhf(first) == Holder292.fhf(second) &&
-                   Holder293.fhh(first) == Holder293.fhh(second) &&
-                   Holder294.fhj(first) == Holder294.fhj(second) &&
-                   Holder295.fhl(first) == Holder295.fhl(second);
+            return first.RefObjId == second.RefObjId &&
+                   first.RegionId == second.RegionId &&
+                   first.X == second.X &&
+                   first.Y == second.Y &&
+                   first.Z == second.Z;
         }
 
         private static RouteOptions CopyOptions(RouteOptions options)
         {
-            RouteOptions result = zw.efh();
-            zy.efl(result, ty.dtl(options));
-            aaa.efp(result, Holder137.evh(options));
+            RouteOptions result = new RouteOptions();
+            result.Heuristic = options.Heuristic;
+            result.AllowDiagonal = options.AllowDiagonal;
             return result;
         }
     }
