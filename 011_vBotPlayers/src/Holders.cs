@@ -1,7 +1,5 @@
 using vBot.Core;
 using vBot.Core.Controls;
-using vBot.Core.Event;
-using vBot.Core.Plugins;
 
 namespace vBot.Players;
 
@@ -20,43 +18,6 @@ internal static class ResourceData
 internal static class StateSource
 {
     internal static int alp(int id) => id;
-}
-
-internal static class EventRegistry
-{
-    internal static void auj(string name, Action handler) => EventManager.SubscribeEvent(name, handler);
-}
-
-internal static class Logger
-{
-    internal static void aul(LogCategory category, string message) => Log.Notify(category, message);
-}
-
-internal static class Startup
-{
-    /// <summary>The trace controller's start: its packet handler and saved trace.</summary>
-    internal static void aun()
-    {
-        BotController.RegisterHandlers();
-        BotController.LoadConfig();
-    }
-}
-
-internal static class PlayerValidator
-{
-    /// <summary>True when no player name is stored.</summary>
-    internal static bool aup(string value) => string.IsNullOrWhiteSpace(value);
-}
-
-internal static class Notifier
-{
-    internal static void aur(string message) => Log.Notify(message);
-}
-
-internal static class PlayerLoader
-{
-    /// <summary>Traces the stored player again.</summary>
-    internal static void aut(string name) => PlayerTraceBridge.StartTraceByName(name);
 }
 
 internal static class ViewProvider
@@ -86,16 +47,6 @@ internal sealed class PlayersView : DoubleBufferedControl
     }
 
     private void ShowState() => labelState.Text = BotController.IsRunning ? "Tracing " + BotController.TrackedName : "Not tracing";
-}
-
-internal static class TranslatorBinder
-{
-    internal static Control aux(IPlugin plugin) => plugin.View;
-}
-
-internal static class TranslationKeys
-{
-    internal static string auz() => Thread.CurrentThread.CurrentUICulture.Name;
 }
 
 /// <summary>The program loads no translation tables (Language hands keys back), so nothing is applied.</summary>

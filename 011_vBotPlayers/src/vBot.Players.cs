@@ -1,5 +1,6 @@
 using System;
 using vBot.Core;
+using vBot.Core.Event;
 using vBot.Core.Plugins;
 using System.Windows.Forms;
 
@@ -63,17 +64,18 @@ namespace vBot.Players
         public void Initialize()
         {
             // The startup handler is registered first.
-            EventRegistry.auj(StringTable.GetString(29073), new Action(HandleStartup));
+            EventManager.SubscribeEvent(StringTable.GetString(29073), new Action(HandleStartup));
             // The load-players handler, then the log line: the path of the original's state loop
             // (states 49, 50, then 51 to return), whose hidden values the number-table stand-ins
             // cannot reproduce (with them the loop never ends).
-            EventRegistry.auj(StringTable.GetString(28751), new Action(HandleLoadPlayers));
-            Logger.aul((LogCategory)ResourceData.GetInt(0), StringTable.GetString(28850));
+            EventManager.SubscribeEvent(StringTable.GetString(28751), new Action(HandleLoadPlayers));
+            Log.Notify((LogCategory)ResourceData.GetInt(0), StringTable.GetString(28850));
         }
 
         private static void HandleStartup()
         {
-            Startup.aun();
+            BotController.RegisterHandlers();
+            BotController.LoadConfig();
         }
 
         private static void HandleLoadPlayers()
@@ -82,7 +84,7 @@ namespace vBot.Players
             // any stored value.
             string value = PlayerConfig.Get(StringTable.GetString(28822), string.Empty);
             int num;
-            if (!PlayerValidator.aup(value))
+            if (!string.IsNullOrWhiteSpace(value))
             {
                 num = 1;
             }
@@ -90,14 +92,14 @@ namespace vBot.Players
             {
                 num = 0;
             }
-            // The loader runs only when aup returns false. A true result shows the notice and
+            // The loader runs only when the stored name is not blank. A blank one shows the notice and
             // stops.
             if (num == 0)
             {
-                Notifier.aur(StringTable.GetString(28916));
+                Log.Notify(StringTable.GetString(28916));
                 return;
             }
-            PlayerLoader.aut(value);
+            PlayerTraceBridge.StartTraceByName(value);
         }
 
         public Control View
@@ -110,7 +112,7 @@ namespace vBot.Players
 
         public void Translate()
         {
-            TranslationService.avb(TranslatorBinder.aux(this), TranslationKeys.auz());
+            TranslationService.avb(View, Thread.CurrentThread.CurrentUICulture.Name);
         }
     }
 }
