@@ -20,16 +20,6 @@ namespace vBot.Protection.Views
         internal static void clm(Control control, string message) => vBot.Core.Log.Debug($"[{control.Name}] {message}");
     }
 
-    internal static class FormResetter
-    {
-        internal static void clo(Control control) => control.Invalidate(true);
-    }
-
-    internal static class MessageLogger
-    {
-        internal static void cmc(string format, object[] args) => vBot.Core.Log.Notify(string.Format(format, args));
-    }
-
     internal static class MonsterReferenceExtensions
     {
         /// <summary>Monsters are type 1/2/1; any other character (NPC, guard, structure) cannot be attacked.</summary>

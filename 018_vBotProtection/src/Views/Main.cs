@@ -124,7 +124,7 @@ public partial class Main : DoubleBufferedControl
         this.AutoRepeatBox.Checked = ConstantProvider.bnu(0) != 0;
 
         MessageSender.clm(this, LocalText.bnn(33972));
-        FormResetter.clo(this);
+        this.Invalidate(true);
     }
 
     /// <summary>
@@ -291,6 +291,6 @@ public partial class Main : DoubleBufferedControl
         PlayerConfig.SetArray(LocalText.bnn(48146), players, LocalText.bnn(48248));
 
         // Logged only after the list has been handed to the store.
-        MessageLogger.cmc(LocalText.bnn(48250), System.Array.Empty<object>());
+        Log.Notify(string.Format(LocalText.bnn(48250), System.Array.Empty<object>()));
     }
 }
