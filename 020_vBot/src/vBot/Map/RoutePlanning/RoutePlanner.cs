@@ -302,11 +302,9 @@ namespace vBot.Map.RoutePlanning
                 if (before != null && after != null)
                 {
                     IReadOnlyList<Position> beforeSteps = before.Positions;
-                    Position beforeEnd = beforeSteps[beforeSteps.Count - 1];
-                    if (!(beforeEnd.DistanceTo(netPosition) > Constants.chk(5)))
+                    if (!(beforeSteps[beforeSteps.Count - 1].DistanceTo(netPosition) > Constants.chk(5)))
                     {
-                        Position afterStart = after.Positions[0];
-                        joined = !(afterStart.DistanceTo(netPosition) > Constants.chk(6));
+                        joined = !(after.Positions[0].DistanceTo(netPosition) > Constants.chk(6));
                     }
                 }
                 if (!joined)
@@ -798,8 +796,7 @@ namespace vBot.Map.RoutePlanning
             double length = Constants.chk(9);
             for (int i = 1; i < transforms.Count; i++)
             {
-                Position previous = Holder244.fdn(transforms[i - 1]);
-                length += previous.DistanceTo(Holder244.fdn(transforms[i]));
+                length += Holder244.fdn(transforms[i - 1]).DistanceTo(Holder244.fdn(transforms[i]));
             }
             return length;
         }
@@ -809,8 +806,7 @@ namespace vBot.Map.RoutePlanning
             double length = Constants.chk(9);
             for (int i = 1; i < path.Count; i++)
             {
-                Position previous = path[i - 1];
-                length += previous.DistanceTo(path[i]);
+                length += path[i - 1].DistanceTo(path[i]);
             }
             return length;
         }
@@ -819,8 +815,7 @@ namespace vBot.Map.RoutePlanning
         {
             for (int i = path.Count - 1; i > 0; i--)
             {
-                Position previous = path[i - 1];
-                if (previous.DistanceTo(path[i]) < Constants.chk(22))
+                if (path[i - 1].DistanceTo(path[i]) < Constants.chk(22))
                 {
                     path.RemoveAt(i);
                 }
