@@ -34,7 +34,7 @@ namespace vBot.Map.RoutePlanning
             try
             {
                 ct.ThrowIfCancellationRequested();
-                if ((int)options.Heuristic == 1 && isStart)
+                if (options.Heuristic == RouteKind.Alternative && isStart)
                 {
                     return FindAlternativeRoute(start, destination, options, ct);
                 }
@@ -572,7 +572,7 @@ namespace vBot.Map.RoutePlanning
             List<NavMeshTransform> transforms = result.Path;
             double length = MeasureTransformPath(transforms);
             bool isDetour = false;
-            if ((int)options.Heuristic == 1)
+            if (options.Heuristic == RouteKind.Alternative)
             {
                 List<NavMeshTransform> detour = FindDetourPath(fromTransform, toTransform, result.Path,
                                                                length, ct);
