@@ -293,7 +293,7 @@ namespace Map.Renderer
                 g.FillEllipse(gradient, Constants.chj(15), Constants.chj(15), Constants.chj(21), Constants.chj(21));
             }
 
-            using (SolidBrush highlight = new SolidBrush(ThemeColors.dor()))
+            using (SolidBrush highlight = new SolidBrush(SystemColors.Highlight))
             {
                 g.FillPolygon(highlight, new PointF[]
                 {

@@ -110,10 +110,4 @@ namespace Map.Renderer
         internal static int chh(int id) => id;
         internal static float chj(int id) => id;
     }
-
-    /// <summary>The highlight colour of the icons: the system's.</summary>
-    internal static class ThemeColors
-    {
-        internal static Color dor() => SystemColors.Highlight;
-    }
 }
