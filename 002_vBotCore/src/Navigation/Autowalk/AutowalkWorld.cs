@@ -2,7 +2,7 @@ using vBot.Core.Navigation;
 using vBot.Core.Objects;
 using vBot.NavMeshApi;
 
-// The world as the autowalker's gate runs, cave rooms and detours (NavMeshAutowalker.4-.7) ask it.
+// The world as the autowalker's gate runs, cave rooms and detours (NavMeshAutowalker.SingleGate, .CaveRooms, .DungeonGates, .GraphDetours) ask it.
 
 namespace vBot.Core.Navigation.Autowalk
 {
