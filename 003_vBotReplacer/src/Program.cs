@@ -460,17 +460,16 @@ class Program
         if (files.Count == 0)
             return;
 
-        const int repairAttempts = VerificationRepairAttempts;
         IReadOnlyList<UpdateVerificationFailure>? failures = null;
 
-        for (var attempt = 1; attempt <= repairAttempts; attempt++)
+        for (var attempt = 1; attempt <= VerificationRepairAttempts; attempt++)
         {
             failures = GetVerificationFailures(files, targetPath);
             if (failures.Count == 0)
                 return;
 
             // The final attempt only verifies. Repairing here would leave the result unchecked.
-            if (attempt == repairAttempts)
+            if (attempt == VerificationRepairAttempts)
                 break;
 
             UpdateStatus($"Repairing {failures.Count} update file(s)...");
@@ -705,12 +704,11 @@ class Program
     {
         // Files can be briefly locked by other processes. Because the retried
         // operation is Copy+Move, a retry recovers once the lock clears.
-        const int maxRetries = CopyRetryAttempts;
         // Declared outside the loop so the catch can delete the partial copy left by the failed
         // attempt.
         string? tempFile = null;
 
-        for (int i = 0; i < maxRetries; i++)
+        for (int i = 0; i < CopyRetryAttempts; i++)
         {
             try
             {
@@ -728,7 +726,7 @@ class Program
                 File.Move(tempFile, dest, true);
                 return;
             }
-            catch (Exception ex) when (IsRetryableFileException(ex) && i < maxRetries - 1)
+            catch (Exception ex) when (IsRetryableFileException(ex) && i < CopyRetryAttempts - 1)
             {
                 TryDeleteFile(tempFile);
                 // Collecting and finalizing releases file handles still held by unreferenced
@@ -751,9 +749,7 @@ class Program
     /// </summary>
     private static async Task DeleteFileWithRetryAsync(string path)
     {
-        const int maxRetries = CopyRetryAttempts;
-
-        for (int i = 0; i < maxRetries; i++)
+        for (int i = 0; i < CopyRetryAttempts; i++)
         {
             try
             {
@@ -764,7 +760,7 @@ class Program
                 File.Delete(path);
                 return;
             }
-            catch (Exception ex) when (IsRetryableFileException(ex) && i < maxRetries - 1)
+            catch (Exception ex) when (IsRetryableFileException(ex) && i < CopyRetryAttempts - 1)
             {
                 GC.Collect();
                 GC.WaitForPendingFinalizers();

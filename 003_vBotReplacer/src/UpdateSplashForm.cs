@@ -38,8 +38,7 @@ namespace vBot.Replacer
             try
             {
                 // Uses the running executable's own icon. On failure the default form icon stays.
-                var iconPath = Application.ExecutablePath;
-                var icon = Icon.ExtractAssociatedIcon(iconPath);
+                var icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
                 if (icon != null)
                 {
                     Icon = icon;
