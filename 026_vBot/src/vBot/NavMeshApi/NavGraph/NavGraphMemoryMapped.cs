@@ -92,8 +92,7 @@ public sealed unsafe class NavGraphMemoryMapped : INavGraph, IDisposable
 
         _edgeCount = *(int*)(_basePtr + 12);
 
-        long offset = 16;
-        _positionOffset = offset;
+        _positionOffset = 16;
 
         _regionOffset = _positionOffset + (long)_nodeCount * _positionBytes;
 
