@@ -13,24 +13,18 @@ namespace vBot.Alchemy
         internal static Player GetPlayer() => Game.Player;
 
         internal static Player GetLocalPlayer() => Game.Player;
-
-        internal static Player eit() => Game.Player;
     }
 
     /// <summary>Lines for the user in the bot's log.</summary>
     internal static class ChatLogger
     {
         internal static void Log(string text) => vBot.Core.Log.Notify(LogCategory.Alchemy, text);
-
-        internal static void ebx(string text) => Log(text);
     }
 
     /// <summary>Warnings for the user in the bot's log.</summary>
     internal static class AlertService
     {
         internal static void Show(string text) => vBot.Core.Log.Warn(LogCategory.Alchemy, text);
-
-        internal static void ezj(string text) => Show(text);
     }
 
     internal static class TextExtensions

@@ -89,8 +89,8 @@ public static class AlchemyAutomation
 
 	public static void ClearState()
 	{
-		SingletonHolder378.hhj();
-		SingletonHolder379.hhl();
+		AlchemyAutomation.RefreshSnapshot();
+		AlchemyAutomation.ReservedHook();
 		SingletonHolder380.hhn(ConstantProvider.dtb(0));
 		SingletonHolder381.hhp(ConstantProvider.dtb(0));
 	}
@@ -105,12 +105,12 @@ public static class AlchemyAutomation
 			return;
 		}
 
-		SingletonHolder174.grr(StringTable.dsv(21536), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyResult));
-		SingletonHolder174.grr(StringTable.dsv(22481), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
-		SingletonHolder174.grr(StringTable.dsv(22356), new Action<ushort, AlchemyType>(OnAlchemyUsed));
-		SingletonHolder174.grr(StringTable.dsv(22387), new Action<AlchemyType>(OnAlchemyComplete));
-		ClientEventHub.evz(StringTable.dsv(22217), new Action(OnRefreshRequested));
-		ClientEventHub.evz(StringTable.dsv(22247), new Action(OnStopRequested));
+		EventManager.SubscribeEvent(StringTable.dsv(21536), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyResult));
+		EventManager.SubscribeEvent(StringTable.dsv(22481), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
+		EventManager.SubscribeEvent(StringTable.dsv(22356), new Action<ushort, AlchemyType>(OnAlchemyUsed));
+		EventManager.SubscribeEvent(StringTable.dsv(22387), new Action<AlchemyType>(OnAlchemyComplete));
+		EventManager.SubscribeEvent(StringTable.dsv(22217), new Action(OnRefreshRequested));
+		EventManager.SubscribeEvent(StringTable.dsv(22247), new Action(OnStopRequested));
 		_handlersRegistered = ConstantProvider.dtb(1) != 0;
 	}
 
@@ -124,20 +124,20 @@ public static class AlchemyAutomation
 			return;
 		}
 
-		SingletonHolder182.gsh(StringTable.dsv(22164), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyResult));
-		SingletonHolder182.gsh(StringTable.dsv(22066), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
-		SingletonHolder182.gsh(StringTable.dsv(20951), new Action<ushort, AlchemyType>(OnAlchemyUsed));
-		SingletonHolder182.gsh(StringTable.dsv(20975), new Action<AlchemyType>(OnAlchemyComplete));
-		SingletonHolder362.hgd(StringTable.dsv(20987), new Action(OnRefreshRequested));
-		SingletonHolder362.hgd(StringTable.dsv(20892), new Action(OnStopRequested));
+		EventManager.UnsubscribeEvent(StringTable.dsv(22164), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyResult));
+		EventManager.UnsubscribeEvent(StringTable.dsv(22066), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
+		EventManager.UnsubscribeEvent(StringTable.dsv(20951), new Action<ushort, AlchemyType>(OnAlchemyUsed));
+		EventManager.UnsubscribeEvent(StringTable.dsv(20975), new Action<AlchemyType>(OnAlchemyComplete));
+		EventManager.UnsubscribeEvent(StringTable.dsv(20987), new Action(OnRefreshRequested));
+		EventManager.UnsubscribeEvent(StringTable.dsv(20892), new Action(OnStopRequested));
 		_handlersRegistered = ConstantProvider.dtb(0) != 0;
 	}
 
 	private static void OnStopRequested()
 	{
 		_isRunning = ConstantProvider.dtb(0) != 0;
-		SingletonHolder382.hhr(ConstantProvider.dtb(0) != 0);
-		SingletonHolder383.hht(_items);
+		AlchemyAutomation.IsActive = ConstantProvider.dtb(0) != 0;
+		_items.Clear();
 		StateChanged?.Invoke();
 		SingletonHolder380.hhn(ConstantProvider.dtb(0));
 		SingletonHolder381.hhp(ConstantProvider.dtb(0));
@@ -160,8 +160,8 @@ public static class AlchemyAutomation
 			return;
 		}
 
-		var item = zv.fnz(InventoryItemSource.eix(GameSession.eit()), code);
-		if (item == null || ObjectCaster.fob(item) == null)
+		var item = Game.Player?.Inventory?.GetItemBySlot(code);
+		if (item == null || item?.Record == null)
 		{
 			return;
 		}
@@ -169,15 +169,15 @@ public static class AlchemyAutomation
 		var entry = new ItemSnapshot
 		{
 			Code = code,
-			Count = ItemCountReader.epx(item),
-			Tier = ItemByteReader.ejr(item),
-			Description = OptionFormatter.ejf(ItemDefinitionLookup.ejd(item), ConstantProvider.dtb(0) != 0),
+			Count = item.ItemId,
+			Tier = item.OptLevel,
+			Description = item?.Record?.GetName(ConstantProvider.dtb(0) != 0),
 		};
-		SingletonHolder387.hib(_items, entry);
+		_items.Add(entry);
 		StateChanged?.Invoke();
 
-		LogWriter.eyn((LogCategory)ConstantProvider.dtb(56),
-			$"{StringTable.dsv(20850)}{OptionFormatter.ejf(ItemDefinitionLookup.ejd(item), ConstantProvider.dtb(0) != 0)}{StringTable.dsv(18989)}{code}{StringTable.dsv(18997)}");
+		LogWriter.Write((LogCategory)ConstantProvider.dtb(56),
+			$"{StringTable.dsv(20850)}{item?.Record?.GetName(ConstantProvider.dtb(0) != 0)}{StringTable.dsv(18989)}{code}{StringTable.dsv(18997)}");
 	}
 
 	public static void CacheItemsByCodes(IEnumerable<byte> codes)
@@ -190,8 +190,8 @@ public static class AlchemyAutomation
 				continue;
 			}
 
-			var item = zv.fnz(InventoryItemSource.eix(GameSession.eit()), code);
-			if (item == null || ObjectCaster.fob(item) == null)
+			var item = Game.Player?.Inventory?.GetItemBySlot(code);
+			if (item == null || item?.Record == null)
 			{
 				continue;
 			}
@@ -199,42 +199,42 @@ public static class AlchemyAutomation
 			var entry = new ItemSnapshot
 			{
 				Code = code,
-				Count = ItemCountReader.epx(item),
-				Tier = ItemByteReader.ejr(item),
-				Description = OptionFormatter.ejf(ItemDefinitionLookup.ejd(item), ConstantProvider.dtb(0) != 0),
+				Count = item.ItemId,
+				Tier = item.OptLevel,
+				Description = item?.Record?.GetName(ConstantProvider.dtb(0) != 0),
 			};
-			SingletonHolder387.hib(_items, entry);
+			_items.Add(entry);
 			added += ConstantProvider.dtb(1);
 		}
 
 		if (added > ConstantProvider.dtb(0))
 		{
 			StateChanged?.Invoke();
-			LogWriter.eyn((LogCategory)ConstantProvider.dtb(56),
+			LogWriter.Write((LogCategory)ConstantProvider.dtb(56),
 				$"{StringTable.dsv(17806)}{added}{StringTable.dsv(15370)}");
 		}
 	}
 
 	public static void RemoveItemsByCode(byte code)
 	{
-		if (SingletonHolder392.hil(_items, x => x.Code == code) > ConstantProvider.dtb(0))
+		if (_items.RemoveAll(x => x.Code == code) > ConstantProvider.dtb(0))
 		{
 			StateChanged?.Invoke();
-			LogWriter.eyn((LogCategory)ConstantProvider.dtb(56),
+			LogWriter.Write((LogCategory)ConstantProvider.dtb(56),
 				$"{StringTable.dsv(16261)}{code}{StringTable.dsv(16283)}");
 		}
 	}
 
 	public static void ClearCache()
 	{
-		SingletonHolder383.hht(_items);
+		_items.Clear();
 		StateChanged?.Invoke();
-		LogWriter.eyn((LogCategory)ConstantProvider.dtb(56), StringTable.dsv(16297));
+		LogWriter.Write((LogCategory)ConstantProvider.dtb(56), StringTable.dsv(16297));
 	}
 
 	public static List<byte> GetCachedCodes()
 	{
-		SingletonHolder393.hin();
+		AlchemyAutomation.SyncCachedItems();
 		return _items.Select(x => x.Code).ToList();
 	}
 
@@ -244,13 +244,13 @@ public static class AlchemyAutomation
 	internal static void SyncCachedItems()
 	{
 		var seen = new HashSet<byte>();
-		if (SingletonHolder395.hir(_items) == 0)
+		if (_items.Count == 0)
 		{
 			return;
 		}
 
-		var player = GameSession.eit();
-		var inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
+		var player = Game.Player;
+		var inventory = player == null ? null : player?.Inventory;
 		if (inventory == null)
 		{
 			return;
@@ -260,32 +260,32 @@ public static class AlchemyAutomation
 		var stale = new List<ItemSnapshot>();
 		foreach (var snapshot in _items)
 		{
-			var item = zv.fnz(inventory, snapshot.Code);
-			if (item == null || ItemCountReader.epx(item) != snapshot.Count || ItemByteReader.ejr(item) != snapshot.Tier ||
-			    !SingletonHolder399.hiz(seen, snapshot.Code))
+			var item = inventory?.GetItemBySlot(snapshot.Code);
+			if (item == null || item.ItemId != snapshot.Count || item.OptLevel != snapshot.Tier ||
+			    !seen.Add(snapshot.Code))
 			{
-				SingletonHolder387.hib(stale, snapshot);
+				stale.Add(snapshot);
 			}
 		}
 
 		foreach (var snapshot in stale)
 		{
-			var moved = SingletonHolder145.gpl(inventory).FirstOrDefault(x =>
-				x != null && ObjectCaster.fob(x) != null && ItemCountReader.epx(x) == snapshot.Count &&
-				ItemByteReader.ejr(x) == snapshot.Tier && !ade.fuq(seen, ItemKeys.erz(x)));
+			var moved = inventory.GetAllGridInventoryItems().FirstOrDefault(x =>
+				x != null && x?.Record != null && x.ItemId == snapshot.Count &&
+				x.OptLevel == snapshot.Tier && !seen.Contains(x.Slot));
 
-			if (moved != null && SingletonHolder399.hiz(seen, ItemKeys.erz(moved)))
+			if (moved != null && seen.Add(moved.Slot))
 			{
-				ChatLogger.ebx(
-					$"{StringTable.dsv(16145)}{snapshot.Description}{StringTable.dsv(16246)}{snapshot.Code}{StringTable.dsv(16132)}{ItemKeys.erz(moved)}{StringTable.dsv(16180)}");
-				snapshot.Code = ItemKeys.erz(moved);
+				ChatLogger.Log(
+					$"{StringTable.dsv(16145)}{snapshot.Description}{StringTable.dsv(16246)}{snapshot.Code}{StringTable.dsv(16132)}{moved.Slot}{StringTable.dsv(16180)}");
+				snapshot.Code = moved.Slot;
 				changed = ConstantProvider.dtb(1) != 0;
 				continue;
 			}
 
-			AlertService.ezj(
+			AlertService.Show(
 				$"{StringTable.dsv(16145)}{snapshot.Description}{StringTable.dsv(16012)}{snapshot.Code}{StringTable.dsv(16084)}");
-			SingletonHolder402.hjf(_items, snapshot);
+			_items.Remove(snapshot);
 			changed = ConstantProvider.dtb(1) != 0;
 		}
 
@@ -302,35 +302,35 @@ public static class AlchemyAutomation
 
 	public static bool HasAlchemyItems()
 	{
-		var player = GameSession.eit();
-		var inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
+		var player = Game.Player;
+		var inventory = player == null ? null : player?.Inventory;
 		if (inventory == null)
 		{
 			return ConstantProvider.dtb(0) != 0;
 		}
 
-		return SingletonHolder145.gpl(inventory).Any(x =>
+		return inventory.GetAllGridInventoryItems().Any(x =>
 		{
 			if (x == null)
 			{
 				return false;
 			}
 
-			var record = ObjectCaster.fob(x);
-			return record != null && SingletonHolder411.hjx(record) && acs.ftu(x) > 0;
+			var record = x?.Record;
+			return record != null && record.IsDismantleable() && (int)x.Amount > 0;
 		});
 	}
 
 	public static int CountAlchemyItems()
 	{
-		var player = GameSession.eit();
-		var inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
+		var player = Game.Player;
+		var inventory = player == null ? null : player?.Inventory;
 		if (inventory == null)
 		{
 			return ConstantProvider.dtb(0);
 		}
 
-		return SingletonHolder145.gpl(inventory)
+		return inventory.GetAllGridInventoryItems()
 			.Where(x =>
 			{
 				if (x == null)
@@ -338,50 +338,50 @@ public static class AlchemyAutomation
 					return false;
 				}
 
-				var record = ObjectCaster.fob(x);
-				return record != null && SingletonHolder411.hjx(record);
+				var record = x?.Record;
+				return record != null && record.IsDismantleable();
 			})
-			.Sum(x => acs.ftu(x));
+			.Sum(x => (int)x.Amount);
 	}
 
 	public static void RunAlchemyCheck()
 	{
-		if (!rg.ewv())
+		if (!AlchemyAutomation.AutoAlchemy)
 		{
-			AlertService.ezj(StringTable.dsv(14637));
+			AlertService.Show(StringTable.dsv(14637));
 			return;
 		}
 
-		var player = GameSession.eit();
-		var inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
+		var player = Game.Player;
+		var inventory = player == null ? null : player?.Inventory;
 		if (inventory == null)
 		{
-			AlertService.ezj(StringTable.dsv(14552));
+			AlertService.Show(StringTable.dsv(14552));
 			return;
 		}
 
-		if (!SingletonHolder404.hjj())
+		if (!AlchemyAutomation.HasAlchemyItems())
 		{
-			AlertService.ezj(StringTable.dsv(14468));
+			AlertService.Show(StringTable.dsv(14468));
 			return;
 		}
 
-		var freeSlots = SingletonHolder405.hjl();
-		ChatLogger.ebx($"{StringTable.dsv(14383)}{freeSlots}{StringTable.dsv(14446)}");
+		var freeSlots = AlchemyAutomation.GetFreeSlots();
+		ChatLogger.Log($"{StringTable.dsv(14383)}{freeSlots}{StringTable.dsv(14446)}");
 		_isRunning = ConstantProvider.dtb(1) != 0;
-		SingletonHolder382.hhr(ConstantProvider.dtb(1) != 0);
-		LogWriter.eyn((LogCategory)ConstantProvider.dtb(56), StringTable.dsv(14336));
+		AlchemyAutomation.IsActive = ConstantProvider.dtb(1) != 0;
+		LogWriter.Write((LogCategory)ConstantProvider.dtb(56), StringTable.dsv(14336));
 
-		SingletonHolder406.hjn(async () =>
+		Task.Run(async () =>
 		{
 			try
 			{
-				await SingletonHolder418.hkl();
+				await AlchemyAutomation.RunLoopAsync();
 			}
 			catch (Exception ex)
 			{
-				abu.fry(rv.exz("[Dismantle] Error: ", ru.exx(ex)));
-				yx.fmd();
+				vBot.Core.Log.Warn(LogCategory.Alchemy, string.Concat("[Dismantle] Error: ", ExceptionText.Describe(ex)));
+				AlchemyAutomation.StopAutomation();
 			}
 		});
 	}
@@ -389,90 +389,90 @@ public static class AlchemyAutomation
 	public static void StopAutomation()
 	{
 		_isRunning = ConstantProvider.dtb(0) != 0;
-		SingletonHolder382.hhr(ConstantProvider.dtb(0) != 0);
-		LogWriter.eyn((LogCategory)ConstantProvider.dtb(56), StringTable.dsv(15171));
+		AlchemyAutomation.IsActive = ConstantProvider.dtb(0) != 0;
+		LogWriter.Write((LogCategory)ConstantProvider.dtb(56), StringTable.dsv(15171));
 	}
 
 	public static async Task RunLoopAsync()
 	{
 		try
 		{
-			if (!_isRunning || !rg.ewv())
+			if (!_isRunning || !AlchemyAutomation.AutoAlchemy)
 			{
 				return;
 			}
 
-			var player = GameSession.eit();
-			var inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
+			var player = Game.Player;
+			var inventory = player == null ? null : player?.Inventory;
 			if (inventory == null)
 			{
-				await SingletonHolder276.gzn(ConstantProvider.dtb(52));
+				await Task.Delay(ConstantProvider.dtb(52));
 				if (_isRunning)
 				{
-					await SingletonHolder418.hkl();
+					await AlchemyAutomation.RunLoopAsync();
 				}
 
 				return;
 			}
 
-			if (gr.ecb())
+			if (vBot.Core.Components.AlchemyManager.IsFusing)
 			{
-				await SingletonHolder276.gzn(ConstantProvider.dtb(109));
+				await Task.Delay(ConstantProvider.dtb(109));
 				if (_isRunning)
 				{
-					await SingletonHolder418.hkl();
+					await AlchemyAutomation.RunLoopAsync();
 				}
 
 				return;
 			}
 
-			if (SingletonHolder422.hkt(InventoryItemSource.eix(GameSession.eit())) == 0)
+			if ((Game.Player?.Inventory?.FreeSlots ?? 0) == 0)
 			{
-				ChatLogger.ebx(StringTable.dsv(25074));
+				ChatLogger.Log(StringTable.dsv(25074));
 			}
 
-			var item = SingletonHolder423.hkv();
+			var item = AlchemyAutomation.FindNextCandidate();
 			if (item == null)
 			{
-				var elapsed = SingletonHolder425.hkz(SingletonHolder424.hkx(), _lastNotice);
-				if (sr.ezr(ref elapsed) >= ConstantProvider.dte(1))
+				var elapsed = DateTime.Now - _lastNotice;
+				if (elapsed.TotalSeconds >= ConstantProvider.dte(1))
 				{
-					_lastNotice = SingletonHolder424.hkx();
-					var state = ri.ewz() && SingletonHolder395.hir(_items) == 0
+					_lastNotice = DateTime.Now;
+					var state = AlchemyAutomation.StopOnLevel && _items.Count == 0
 						? StringTable.dsv(23888)
 						: StringTable.dsv(24928);
-					ChatLogger.ebx(ConfirmationTextBuilder.eyx(StringTable.dsv(23798), state, StringTable.dsv(24496)));
+					ChatLogger.Log(string.Concat(StringTable.dsv(23798), state, StringTable.dsv(24496)));
 				}
 
-				await SingletonHolder276.gzn(ro.exl());
+				await Task.Delay(AlchemyAutomation.DelayMs);
 				if (_isRunning)
 				{
-					await SingletonHolder418.hkl();
+					await AlchemyAutomation.RunLoopAsync();
 				}
 
 				return;
 			}
 
-			LogWriter.eyn((LogCategory)ConstantProvider.dtb(56),
-				rv.exz(StringTable.dsv(24436), OptionFormatter.ejf(ItemDefinitionLookup.ejd(item), ConstantProvider.dtb(0) != 0)));
-			if (!SingletonHolder426.hlb(ItemKeys.erz(item)))
+			LogWriter.Write((LogCategory)ConstantProvider.dtb(56),
+				string.Concat(StringTable.dsv(24436), item?.Record?.GetName(ConstantProvider.dtb(0) != 0)));
+			if (!vBot.Core.Components.AlchemyManager.TryDismantle(item.Slot))
 			{
-				AlertService.ezj(rv.exz(StringTable.dsv(24333),
-					OptionFormatter.ejf(ItemDefinitionLookup.ejd(item), ConstantProvider.dtb(0) != 0)));
-				await SingletonHolder276.gzn(ro.exl());
+				AlertService.Show(string.Concat(StringTable.dsv(24333),
+					item?.Record?.GetName(ConstantProvider.dtb(0) != 0)));
+				await Task.Delay(AlchemyAutomation.DelayMs);
 				if (_isRunning)
 				{
-					await SingletonHolder418.hkl();
+					await AlchemyAutomation.RunLoopAsync();
 				}
 			}
 		}
 		catch (Exception ex)
 		{
-			abu.fry(rv.exz(StringTable.dsv(24368), ru.exx(ex)));
-			await SingletonHolder276.gzn(ConstantProvider.dtb(52));
+			vBot.Core.Log.Warn(LogCategory.Alchemy, string.Concat(StringTable.dsv(24368), ExceptionText.Describe(ex)));
+			await Task.Delay(ConstantProvider.dtb(52));
 			if (_isRunning)
 			{
-				await SingletonHolder418.hkl();
+				await AlchemyAutomation.RunLoopAsync();
 			}
 		}
 	}
@@ -484,37 +484,37 @@ public static class AlchemyAutomation
 	{
 		try
 		{
-			var player = GameSession.eit();
-			var inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
+			var player = Game.Player;
+			var inventory = player == null ? null : player?.Inventory;
 			if (inventory == null)
 			{
 				return null;
 			}
 
-			var candidates = SingletonHolder145.gpl(inventory).Where(x =>
+			var candidates = inventory.GetAllGridInventoryItems().Where(x =>
 			{
 				if (x == null)
 				{
 					return false;
 				}
 
-				var record = ObjectCaster.fob(x);
-				return record != null && SingletonHolder412.hjz(record);
+				var record = x?.Record;
+				return record != null && record.IsDismantleable();
 			}).ToList();
 
-			if (ri.ewz())
+			if (AlchemyAutomation.StopOnLevel)
 			{
-				SingletonHolder393.hin();
+				AlchemyAutomation.SyncCachedItems();
 				return candidates.FirstOrDefault(x =>
-					x != null && ObjectCaster.fob(x) != null && SingletonHolder413.hkb(ItemKeys.erz(x)) &&
-					SingletonHolder414.hkd(x));
+					x != null && x?.Record != null && AlchemyAutomation.ContainsCode(x.Slot) &&
+					AlchemyAutomation.MeetsLevelRequirement(x));
 			}
 
-			return candidates.FirstOrDefault(x => SingletonHolder414.hkd(x));
+			return candidates.FirstOrDefault(x => AlchemyAutomation.MeetsLevelRequirement(x));
 		}
 		catch (Exception ex)
 		{
-			ChatLogger.ebx(rv.exz(StringTable.dsv(15214), ru.exx(ex)));
+			ChatLogger.Log(string.Concat(StringTable.dsv(15214), ExceptionText.Describe(ex)));
 			return null;
 		}
 	}
@@ -524,13 +524,13 @@ public static class AlchemyAutomation
 	/// </summary>
 	internal static bool MeetsLevelRequirement(InventoryItem? item)
 	{
-		if (item == null || ObjectCaster.fob(item) == null)
+		if (item == null || item?.Record == null)
 		{
 			return ConstantProvider.dtb(0) != 0;
 		}
 
-		var record = ItemDefinitionLookup.ejd(item);
-		if (rj.exb() && (int)record.ReqLevelType1 == ConstantProvider.dtb(1) && record.ReqLevel1 > rk.exd())
+		var record = item?.Record;
+		if (AlchemyAutomation.ConfirmUse && (int)record.ReqLevelType1 == ConstantProvider.dtb(1) && record.ReqLevel1 > AlchemyAutomation.MinLevel)
 		{
 			return ConstantProvider.dtb(0) != 0;
 		}
@@ -540,50 +540,50 @@ public static class AlchemyAutomation
 
 	public static List<InventoryItem> GetAlchemyItems()
 	{
-		var inventory = InventoryItemSource.eix(GameSession.eit());
+		var inventory = Game.Player?.Inventory;
 		if (inventory == null)
 		{
-			return lz.eml();
+			return new List<InventoryItem>();
 		}
 
-		var items = SingletonHolder145.gpl(inventory).Where(x =>
+		var items = inventory.GetAllGridInventoryItems().Where(x =>
 		{
-			var record = ItemDefinitionLookup.ejd(x);
-			return record != null && SingletonHolder412.hjz(record);
+			var record = x?.Record;
+			return record != null && record.IsDismantleable();
 		});
 
-		if (ri.ewz())
+		if (AlchemyAutomation.StopOnLevel)
 		{
-			SingletonHolder393.hin();
-			return items.Where(x => SingletonHolder413.hkb(ItemKeys.erz(x)) && SingletonHolder414.hkd(x)).ToList();
+			AlchemyAutomation.SyncCachedItems();
+			return items.Where(x => AlchemyAutomation.ContainsCode(x.Slot) && AlchemyAutomation.MeetsLevelRequirement(x)).ToList();
 		}
 
-		return items.Where(x => SingletonHolder414.hkd(x)).ToList();
+		return items.Where(x => AlchemyAutomation.MeetsLevelRequirement(x)).ToList();
 	}
 
 	public static int GetFreeSlots()
 	{
-		return ListChecker.fcz(SingletonHolder407.hjp());
+		return SingletonHolder407.hjp().Count;
 	}
 
 	private static void OnRefreshRequested()
 	{
-		if (!_isRunning || !rg.ewv())
+		if (!_isRunning || !AlchemyAutomation.AutoAlchemy)
 		{
 			return;
 		}
 
-		if (rh.ewx() && SingletonHolder408.hjr(InventoryItemSource.eix(GameSession.eit())))
+		if (AlchemyAutomation.AutoDismantle && (Game.Player?.Inventory?.FreeSlots ?? 0) > 0)
 		{
-			SingletonHolder406.hjn(async () =>
+			Task.Run(async () =>
 			{
-				await SingletonHolder276.gzn(ro.exl());
-				if (!_isRunning || !rg.ewv() || gr.ecb())
+				await Task.Delay(AlchemyAutomation.DelayMs);
+				if (!_isRunning || !AlchemyAutomation.AutoAlchemy || vBot.Core.Components.AlchemyManager.IsFusing)
 				{
 					return;
 				}
 
-				await SingletonHolder418.hkl();
+				await AlchemyAutomation.RunLoopAsync();
 			});
 		}
 	}
@@ -599,17 +599,17 @@ public static class AlchemyAutomation
 		SingletonHolder381.hhp(zl.fnf() + ConstantProvider.dtb(1));
 		ItemsChanged?.Invoke();
 
-		if (ri.ewz() && item != null)
+		if (AlchemyAutomation.StopOnLevel && item != null)
 		{
-			var code = ItemKeys.erz(item);
-			if (SingletonHolder392.hil(_items, x => x.Code == code) > ConstantProvider.dtb(0))
+			var code = item.Slot;
+			if (_items.RemoveAll(x => x.Code == code) > ConstantProvider.dtb(0))
 			{
 				StateChanged?.Invoke();
-				ChatLogger.ebx($"{StringTable.dsv(14998)}{code}{StringTable.dsv(15028)}");
+				ChatLogger.Log($"{StringTable.dsv(14998)}{code}{StringTable.dsv(15028)}");
 			}
 		}
 
-		ChatLogger.ebx($"{StringTable.dsv(14914)}{zk.fnd()}");
+		ChatLogger.Log($"{StringTable.dsv(14914)}{zk.fnd()}");
 	}
 
 	private static void OnAlchemyFailed(InventoryItem item, InventoryItem material, AlchemyType type)
@@ -619,16 +619,16 @@ public static class AlchemyAutomation
 			return;
 		}
 
-		AlertService.ezj(StringTable.dsv(14974));
-		SingletonHolder406.hjn(async () =>
+		AlertService.Show(StringTable.dsv(14974));
+		Task.Run(async () =>
 		{
-			await SingletonHolder276.gzn(ro.exl());
-			if (!_isRunning || !rg.ewv())
+			await Task.Delay(AlchemyAutomation.DelayMs);
+			if (!_isRunning || !AlchemyAutomation.AutoAlchemy)
 			{
 				return;
 			}
 
-			await SingletonHolder418.hkl();
+			await AlchemyAutomation.RunLoopAsync();
 		});
 	}
 
@@ -641,29 +641,29 @@ public static class AlchemyAutomation
 
 		if (result == ConstantProvider.dtb(139))
 		{
-			AlertService.ezj(StringTable.dsv(14867));
-			yx.fmd();
+			AlertService.Show(StringTable.dsv(14867));
+			AlchemyAutomation.StopAutomation();
 			return;
 		}
 
 		if (result == ConstantProvider.dtb(140))
 		{
-			var freeSlots = SingletonHolder405.hjl();
-			AlertService.ezj($"{StringTable.dsv(13807)}{freeSlots}{StringTable.dsv(13781)}");
-			yx.fmd();
+			var freeSlots = AlchemyAutomation.GetFreeSlots();
+			AlertService.Show($"{StringTable.dsv(13807)}{freeSlots}{StringTable.dsv(13781)}");
+			AlchemyAutomation.StopAutomation();
 			return;
 		}
 
-		AlertService.ezj($"{StringTable.dsv(13735)}{result}{StringTable.dsv(13759)}");
-		SingletonHolder406.hjn(async () =>
+		AlertService.Show($"{StringTable.dsv(13735)}{result}{StringTable.dsv(13759)}");
+		Task.Run(async () =>
 		{
-			await SingletonHolder276.gzn(ro.exl());
-			if (!_isRunning || !rg.ewv())
+			await Task.Delay(AlchemyAutomation.DelayMs);
+			if (!_isRunning || !AlchemyAutomation.AutoAlchemy)
 			{
 				return;
 			}
 
-			await SingletonHolder418.hkl();
+			await AlchemyAutomation.RunLoopAsync();
 		});
 	}
 
@@ -674,15 +674,15 @@ public static class AlchemyAutomation
 			return;
 		}
 
-		SingletonHolder406.hjn(async () =>
+		Task.Run(async () =>
 		{
-			await SingletonHolder276.gzn(ro.exl());
-			if (!_isRunning || !rg.ewv())
+			await Task.Delay(AlchemyAutomation.DelayMs);
+			if (!_isRunning || !AlchemyAutomation.AutoAlchemy)
 			{
 				return;
 			}
 
-			await SingletonHolder418.hkl();
+			await AlchemyAutomation.RunLoopAsync();
 		});
 	}
 }

@@ -182,7 +182,7 @@ namespace vBot.Alchemy.Views
 			hintLabel.Text = StringTable.dsv(32677);
 			hintLabel.Location = new System.Drawing.Point(ConstantProvider.dtb(11), currY);
 			hintLabel.AutoSize = true;
-			ComboDataBinder.egr(hintLabel, jb.egp());
+			hintLabel.Tag = string.Empty;
 			this.generalTab.Controls.Add(hintLabel);
 			currY += ConstantProvider.dtb(12);
 
@@ -471,7 +471,7 @@ namespace vBot.Alchemy.Views
 		private void LoadInventoryItems()
 		{
 			listView1.Items.Clear();
-			Player player = GameSession.eit();
+			Player player = vBot.Core.Game.Player;
 			CharacterInventory characterInventory;
 			if (player == null)
 			{
@@ -479,7 +479,7 @@ namespace vBot.Alchemy.Views
 			}
 			else
 			{
-				characterInventory = CharacterInventoryLocator.eiv(player);
+				characterInventory = player?.Inventory;
 			}
 
 			// No player or no inventory leaves the item list empty, and the dialog still opens.
@@ -488,21 +488,21 @@ namespace vBot.Alchemy.Views
 				return;
 			}
 
-			CharacterInventory inventory = InventoryItemSource.eix(GameSession.eit());
+			CharacterInventory inventory = vBot.Core.Game.Player?.Inventory;
 
 			foreach (InventoryItem i in inventory
-				         .Where(i => os.ert(ItemDefinitionLookup.ejd(i)) &&
-				                     !ot.erv(ItemDefinitionLookup.ejd(i)) &&
-				                     !ou.erx(ItemDefinitionLookup.ejd(i)) &&
-				                     ItemKeys.erz(i) > 12)
+				         .Where(i => os.ert(i?.Record) &&
+				                     !(i?.Record).IsJobEquip &&
+				                     !(i?.Record).IsFellowEquip &&
+				                     i.Slot > 12)
 				         .ToList())
 			{
 				// Tag holds the InventoryItem; TakeCheckedItems and okButton_Click read it back
 				// from here.
-				ListViewItem row = new ListViewItem(OptionFormatter.ejf(ItemDefinitionLookup.ejd(i), false));
+				ListViewItem row = new ListViewItem(i?.Record?.GetName(false));
 				row.Tag = i;
 				row.Checked = false;
-				row.SubItems.Add($"{StringTable.dsv(20908)}{ItemByteReader.ejr(i)}");
+				row.SubItems.Add($"{StringTable.dsv(20908)}{i.OptLevel}");
 				listView1.Items.Add(row);
 			}
 		}
@@ -521,8 +521,8 @@ namespace vBot.Alchemy.Views
 			HashSet<RefMagicOpt> options = new HashSet<RefMagicOpt>();
 			foreach (InventoryItem item in items)
 			{
-				RefObjCommon reference = (RefObjCommon)ItemDefinitionLookup.ejd(item);
-				foreach (RefMagicOpt option in kx.ekh(ClientAccess.ekf(), reference.TypeID3, reference.TypeID4))
+				RefObjCommon reference = (RefObjCommon)item?.Record;
+				foreach (RefMagicOpt option in vBot.Core.Game.ReferenceManager?.GetMagicOptions(reference.TypeID3, reference.TypeID4) ?? Enumerable.Empty<RefMagicOpt>())
 				{
 					if (option != null)
 					{
@@ -531,9 +531,9 @@ namespace vBot.Alchemy.Views
 				}
 			}
 
-			foreach (RefMagicOpt option in options.OrderBy(o => RefOptionNamer.ekv(o)))
+			foreach (RefMagicOpt option in options.OrderBy(o => o.GetDisplayName()))
 			{
-				ListViewItem row = new ListViewItem(RefOptionNamer.ekv(option));
+				ListViewItem row = new ListViewItem(option.GetDisplayName());
 				// GetQueueSettings reads Tag as a string and falls back to the row text when it is
 				// not one.
 				row.Tag = option.Group;
@@ -567,7 +567,7 @@ namespace vBot.Alchemy.Views
 			HashSet<ItemAttributeGroup> groups = new HashSet<ItemAttributeGroup>();
 			foreach (InventoryItem item in items)
 			{
-				IEnumerable<ItemAttributeGroup> itemGroups = lp.elr(ItemDefinitionLookup.ejd(item));
+				IEnumerable<ItemAttributeGroup> itemGroups = (item?.Record).GetAttributeGroups();
 				if (itemGroups != null)
 				{
 					foreach (ItemAttributeGroup group in itemGroups)
@@ -579,7 +579,7 @@ namespace vBot.Alchemy.Views
 
 			foreach (ItemAttributeGroup group in groups.OrderBy(g => g.ToString()))
 			{
-				ListViewItem row = new ListViewItem(lu.emb(group));
+				ListViewItem row = new ListViewItem(group.ToString());
 				row.Tag = group;
 				row.Checked = false;
 				row.SubItems.Add(StringTable.dsv(20626));
@@ -624,10 +624,10 @@ namespace vBot.Alchemy.Views
 				return false;
 			}
 
-			return StringEqualityChecker.ebh(str, StringTable.dsv(21230)) ||
-			       StringEqualityChecker.ebh(str, StringTable.dsv(21063)) ||
-			       StringEqualityChecker.ebh(str, StringTable.dsv(21099)) ||
-			       StringEqualityChecker.ebh(str, StringTable.dsv(21116));
+			return string.Equals(str, StringTable.dsv(21230)) ||
+			       string.Equals(str, StringTable.dsv(21063)) ||
+			       string.Equals(str, StringTable.dsv(21099)) ||
+			       string.Equals(str, StringTable.dsv(21116));
 		}
 
 		private List<InventoryItem> TakeCheckedItems()
@@ -666,22 +666,22 @@ namespace vBot.Alchemy.Views
 
 			// Materials depend only on the first ticked item, even when several are ticked.
 			InventoryItem first = items.First();
-			if (mg.emz(first))
+			if (first.Record?.IsEquip ?? false)
 			{
 				// One combo entry per distinct ItemCountReader.epx key. For example, five stacks
 				// sharing two keys give two entries.
-				foreach (IGrouping<uint, InventoryItem> group in mh.enb().GroupBy(i => ItemCountReader.epx(i)))
+				foreach (IGrouping<uint, InventoryItem> group in mh.enb().GroupBy(i => i.ItemId))
 				{
-					this.materialComboBox.Items.Add(mi.end(group));
+					this.materialComboBox.Items.Add(new EnhanceSettingsView.InventoryItemList(group.ToList()));
 				}
 			}
 			else
 			{
 				foreach (IGrouping<uint, InventoryItem> group in ml.enj(mk.enh(first))
-					         .Where(i => !ow.esb(i))
-					         .GroupBy(i => ItemCountReader.epx(i)))
+					         .Where(i => !(i.State == vBot.Core.Objects.Item.InventoryItemState.Locked))
+					         .GroupBy(i => i.ItemId))
 				{
-					this.materialComboBox.Items.Add(mi.end(group));
+					this.materialComboBox.Items.Add(new EnhanceSettingsView.InventoryItemList(group.ToList()));
 				}
 			}
 
@@ -711,7 +711,7 @@ namespace vBot.Alchemy.Views
 				}
 
 				QueueItem queueItem = new QueueItem();
-				AlchemyJobConfigurer.env(queueItem, item);
+				queueItem.Item = item;
 				// GetQueueSettings is called once per item, so each job gets its own new
 				// RecipeFilter.
 				AlchemyJobScheduler.enz(queueItem, this.GetQueueSettings());
@@ -737,28 +737,28 @@ namespace vBot.Alchemy.Views
 			byte upgradeLevel = decimal.ToByte(upgradeLevelNumeric.Value);
 			if (upgradeLevel > 0)
 			{
-				nc.eor(filter, upgradeLevel);
+				filter.MaxLevel = upgradeLevel;
 			}
 
-			nd.eot(filter, slotsCheckBox.Checked);
-			ne.eov(filter, attributesCheckBox.Checked);
-			nf.eox(filter, upgradeCheckBox.Checked);
-			ng.eoz(filter, singleEnhanceCheckBox.Checked);
-			nh.epb(filter, singleEnhanceSettings.Checked);
-			ni.epd(filter, magicOptionsCheckBox.Checked);
-			nj.epf(filter, gemListCheckBox.Checked);
+			filter.IsMinLevelSet = slotsCheckBox.Checked;
+			filter.IsMinGradeSet = attributesCheckBox.Checked;
+			filter.IsMaxLevelSet = upgradeCheckBox.Checked;
+			filter.IsMaxGradeSet = singleEnhanceCheckBox.Checked;
+			filter.IsMinRankSet = singleEnhanceSettings.Checked;
+			filter.IsMaxRankSet = magicOptionsCheckBox.Checked;
+			filter.Flag = gemListCheckBox.Checked;
 			// Each limit comes from a three-character box. Text that is not a byte becomes 0:
 			// "255" gives 255, "300" or "abc" gives 0.
-			nl.epj(filter, ParseByte(textBox1));
-			nm.epl(filter, ParseByte(textBox2));
-			nn.epn(filter, ParseByte(textBox4));
-			no.epp(filter, ParseByte(textBox5));
-			np.epr(filter, ParseByte(textBox3));
+			filter.MinLevel = ParseByte(textBox1);
+			filter.MinGrade = ParseByte(textBox2);
+			filter.MaxGrade = ParseByte(textBox4);
+			filter.MinRank = ParseByte(textBox5);
+			filter.MaxRank = ParseByte(textBox3);
 
 			EnhanceSettingsView.InventoryItemList material = materialComboBox.SelectedItem as EnhanceSettingsView.InventoryItemList;
-			if (material != null && nr.epv(material).Any())
+			if (material != null && material.Items.Any())
 			{
-				nt.epz(filter, ItemCountReader.epx(nr.epv(material).First()));
+				filter.Mask = material.Items.First().ItemId;
 			}
 
 			List<string> listOfSelectedOptions = blacklistItemsListView.CheckedItems.Cast<ListViewItem>()
@@ -769,8 +769,8 @@ namespace vBot.Alchemy.Views
 			// Otherwise the filter keeps its defaults.
 			if (listOfSelectedOptions.Count > 0 || blackListCheckbox.Checked)
 			{
-				nw.eqf(filter, blackListCheckbox.Checked);
-				nx.eqh(filter, listOfSelectedOptions);
+				filter.Enabled = blackListCheckbox.Checked;
+				filter.ExcludedNames = listOfSelectedOptions;
 			}
 
 			List<string> listOfSelectedAttributes = attributesListView.CheckedItems.Cast<ListViewItem>()
@@ -779,10 +779,10 @@ namespace vBot.Alchemy.Views
 				.ToList();
 			if (listOfSelectedAttributes.Count > 0)
 			{
-				ny.eqj(filter, listOfSelectedAttributes);
+				filter.IncludedNames = listOfSelectedAttributes;
 				// A new dictionary is assigned first. The loop then adds one entry per checked
 				// group, keyed by the same group.ToString() used in the names list.
-				oa.eqn(filter, new Dictionary<string, int>());
+				filter.Counts = new Dictionary<string, int>();
 				foreach (ListViewItem row in attributesListView.CheckedItems)
 				{
 					if (row.Tag is ItemAttributeGroup group)
@@ -791,7 +791,7 @@ namespace vBot.Alchemy.Views
 						// column.
 						string text = row.SubItems.Count > 1 ? row.SubItems[1].Text : StringTable.dsv(19723);
 						int value = og.eqz(text.Replace(StringTable.dsv(18713), ""));
-						oh.erb(filter)[group.ToString()] = value;
+						filter.Counts[group.ToString()] = value;
 					}
 				}
 			}

@@ -83,22 +83,9 @@ namespace vBot.Alchemy
 
     // AddMultiWindow's helpers.
     internal static class os { internal static bool ert(RefObjItem item) => item != null && item.IsEquip; }
-    internal static class ot { internal static bool erv(RefObjItem item) => item.IsJobEquip; }
-    internal static class ou { internal static bool erx(RefObjItem item) => item.IsFellowEquip; }
-    internal static class kx { internal static IEnumerable<RefMagicOpt> ekh(ReferenceManager manager, byte typeId3, byte typeId4) => manager?.GetMagicOptions(typeId3, typeId4) ?? Enumerable.Empty<RefMagicOpt>(); }
-    internal static class lp { internal static IEnumerable<ItemAttributeGroup> elr(RefObjItem item) => item.GetAttributeGroups(); }
-    internal static class lu { internal static string emb(ItemAttributeGroup group) => group.ToString(); }
-    /// <summary>Equipment takes elixirs (stackable items) as its material.</summary>
-    internal static class mg { internal static bool emz(InventoryItem item) => item.Record?.IsEquip ?? false; }
     internal static class mh { internal static IEnumerable<InventoryItem> enb() => Game.Player?.Inventory.GetItems(i => i.Slot >= CharacterInventory.FirstBagSlot && (i.Record?.IsStackable ?? false)) ?? new List<InventoryItem>(); }
-    internal static class mi { internal static EnhanceSettingsView.InventoryItemList end(IGrouping<uint, InventoryItem> group) => new(group.ToList()); }
     internal static class mk { internal static Func<InventoryItem, bool> enh(InventoryItem item) => i => i.Slot >= CharacterInventory.FirstBagSlot && i.ItemId != item.ItemId; }
     internal static class ml { internal static IEnumerable<InventoryItem> enj(Func<InventoryItem, bool> filter) => Game.Player?.Inventory.GetItems(filter) ?? new List<InventoryItem>(); }
-    internal static class ow { internal static bool esb(InventoryItem item) => item.State == InventoryItemState.Locked; }
-    internal static class ItemStateChecker { internal static bool esb(InventoryItem item) => ow.esb(item); }
-    internal static class jb { internal static string egp() => string.Empty; }
-    internal static class ComboDataBinder { internal static void egr(Label label, string text) => label.Tag = text; }
-    internal static class AlchemyJobConfigurer { internal static void env(QueueItem queueItem, InventoryItem item) => queueItem.Item = item; }
     /// <summary>Gives the entry its filter and builds its phases from it.</summary>
     internal static class AlchemyJobScheduler
     {
@@ -109,29 +96,7 @@ namespace vBot.Alchemy
         }
     }
 
-    // RecipeFilter setters of the multi-add window: the target plus, the ticked bounds and limits,
-    // the elixir, the excluded options and the attribute targets.
-    internal static class nc { internal static void eor(RecipeFilter f, byte v) => f.MaxLevel = v; }
-    internal static class nd { internal static void eot(RecipeFilter f, bool v) => f.IsMinLevelSet = v; }
-    internal static class ne { internal static void eov(RecipeFilter f, bool v) => f.IsMinGradeSet = v; }
-    internal static class nf { internal static void eox(RecipeFilter f, bool v) => f.IsMaxLevelSet = v; }
-    internal static class ng { internal static void eoz(RecipeFilter f, bool v) => f.IsMaxGradeSet = v; }
-    internal static class nh { internal static void epb(RecipeFilter f, bool v) => f.IsMinRankSet = v; }
-    internal static class ni { internal static void epd(RecipeFilter f, bool v) => f.IsMaxRankSet = v; }
-    internal static class nj { internal static void epf(RecipeFilter f, bool v) => f.Flag = v; }
-    internal static class nl { internal static void epj(RecipeFilter f, byte v) => f.MinLevel = v; }
-    internal static class nm { internal static void epl(RecipeFilter f, byte v) => f.MinGrade = v; }
-    internal static class nn { internal static void epn(RecipeFilter f, byte v) => f.MaxGrade = v; }
-    internal static class no { internal static void epp(RecipeFilter f, byte v) => f.MinRank = v; }
-    internal static class np { internal static void epr(RecipeFilter f, byte v) => f.MaxRank = v; }
-    internal static class nr { internal static List<InventoryItem> epv(EnhanceSettingsView.InventoryItemList list) => list.Items; }
-    internal static class nt { internal static void epz(RecipeFilter f, uint v) => f.Mask = v; }
-    internal static class nw { internal static void eqf(RecipeFilter f, bool v) => f.Enabled = v; }
-    internal static class nx { internal static void eqh(RecipeFilter f, List<string> v) => f.ExcludedNames = v; }
-    internal static class ny { internal static void eqj(RecipeFilter f, List<string> v) => f.IncludedNames = v; }
-    internal static class oa { internal static void eqn(RecipeFilter f, Dictionary<string, int> v) => f.Counts = v; }
     internal static class og { internal static int eqz(string text) => int.TryParse(text, out var v) ? v : 0; }
-    internal static class oh { internal static Dictionary<string, int> erb(RecipeFilter f) => f.Counts; }
 }
 
 namespace vBot.Alchemy

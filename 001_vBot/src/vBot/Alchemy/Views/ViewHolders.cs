@@ -19,7 +19,6 @@ namespace vBot.Alchemy
     internal static class ViewLocator
     {
         internal static Main GetView() => Main.Instance;
-        internal static Main ebl() => Main.Instance;
     }
 
     internal static class SelectedItemProvider
@@ -65,7 +64,6 @@ namespace vBot.Alchemy
     internal static class ClientEventHub
     {
         internal static void Subscribe(string name, Action action) => EventManager.SubscribeEvent(name, action);
-        internal static void evz(string name, Action action) => EventManager.SubscribeEvent(name, action);
         internal static void Unsubscribe(string name, Action action) => EventManager.UnsubscribeEvent(name, action);
     }
 
@@ -78,19 +76,16 @@ namespace vBot.Alchemy
     {
         internal static ReferenceManager GetReferenceManager() => Game.ReferenceManager;
         internal static ReferenceManager Get() => Game.ReferenceManager;
-        internal static ReferenceManager ekf() => Game.ReferenceManager;
     }
 
     internal static class InventoryItemSource
     {
         internal static CharacterInventory GetInventory(Player player) => player?.Inventory;
-        internal static CharacterInventory eix(Player player) => player?.Inventory;
     }
 
     internal static class CharacterInventoryLocator
     {
         internal static CharacterInventory Find(Player player) => player?.Inventory;
-        internal static CharacterInventory eiv(Player player) => player?.Inventory;
     }
 
     internal static class InventoryExtensions
@@ -101,22 +96,11 @@ namespace vBot.Alchemy
     internal static class ItemDefinitionLookup
     {
         internal static RefObjItem Find(InventoryItem item) => item?.Record;
-        internal static RefObjItem ejd(InventoryItem item) => item?.Record;
     }
 
     internal static class ItemExtensions
     {
         internal static RefObjItem RefObjItem(InventoryItem item) => item.Record;
-    }
-
-    internal static class ItemKeys
-    {
-        internal static byte erz(InventoryItem item) => item.Slot;
-    }
-
-    internal static class ItemByteReader
-    {
-        internal static byte ejr(InventoryItem item) => item.OptLevel;
     }
 
     internal static class ItemCountReader
@@ -125,27 +109,19 @@ namespace vBot.Alchemy
         internal static uint epx(InventoryItem item) => item.ItemId;
     }
 
-    internal static class OptionFormatter
-    {
-        internal static string ejf(RefObjItem item, bool rarity) => item?.GetName(rarity);
-    }
-
     internal static class ItemOptionSource
     {
         internal static List<MagicOptionInfo> Get(InventoryItem item) => item.MagicOptions;
-        internal static List<MagicOptionInfo> fbt(InventoryItem item) => item.MagicOptions;
     }
 
     internal static class OptionKeyReader
     {
         internal static uint Read(MagicOptionInfo option) => option.Id;
-        internal static uint fbz(MagicOptionInfo option) => option.Id;
     }
 
     internal static class OptionIds
     {
         internal static uint Read(MagicOptionInfo option) => option.Value;
-        internal static uint fcd(MagicOptionInfo option) => option.Value;
     }
 
     internal static class RefOptionLookup
@@ -158,15 +134,9 @@ namespace vBot.Alchemy
         internal static string Format(RefMagicOpt option, uint value) => $"{option.GetDisplayName()} {value}";
     }
 
-    internal static class RefOptionNamer
-    {
-        internal static string ekv(RefMagicOpt option) => option.GetDisplayName();
-    }
-
     internal static class ItemAttributeReader
     {
         internal static ItemAttributesInfo Read(InventoryItem item) => item.AttributeMagicOption;
-        internal static ItemAttributesInfo fcl(InventoryItem item) => item.AttributeMagicOption;
     }
 
     internal static class AttributeTotal
@@ -197,7 +167,6 @@ namespace vBot.Alchemy
     internal static class StringFormatter
     {
         internal static string Join(string separator, IEnumerable<string> values) => string.Join(separator, values);
-        internal static string ewp(string separator, IEnumerable<string> values) => string.Join(separator, values);
     }
 
     internal static class ExceptionText
@@ -208,7 +177,6 @@ namespace vBot.Alchemy
     internal static class LogWriter
     {
         internal static void Write(LogCategory category, string text) => vBot.Core.Log.Notify(category, text);
-        internal static void eyn(LogCategory category, string text) => Write(category, text);
     }
 
     internal static class Chat
@@ -418,7 +386,6 @@ namespace vBot.Alchemy
     internal static class BotProvider
     {
         internal static vBot.Core.Bot GetBot() => Kernel.Bot;
-        internal static vBot.Core.Bot ebb() => Kernel.Bot;
     }
 
     internal static class PluginProvider
@@ -507,10 +474,6 @@ namespace vBot.Alchemy
         internal static bool ShouldSystemUseDarkMode() => vBot.Core.Theming.VBotThemeManager.IsDarkMode;
     }
 
-    internal static class StringEqualityChecker
-    {
-        internal static bool ebh(string a, string b) => string.Equals(a, b);
-    }
 }
 
 namespace vBot.Alchemy.Views.Settings

@@ -39,7 +39,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
 
     public AlchemyEnhancer()
     {
-        SingletonHolder513.hrt(this);
+        this.Subscribe();
         enhance = true;
     }
 
@@ -50,7 +50,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
     {
         enhance = false;
         pickItem = null;
-        SingletonHolder261.gyj();
+        vBot.Core.Components.AlchemyManager.Stop();
     }
 
     public void Start()
@@ -60,12 +60,12 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
 
     private void SubscribeEvents()
     {
-        SingletonHolder174.grr(StringTable.dsv(22580), new Action<InventoryItem, AlchemyType>(OnAlchemyDestroyed));
-        SingletonHolder174.grr(StringTable.dsv(23432), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
-        ClientEventHub.evz(StringTable.dsv(23508), new Action(OnResume));
-        SingletonHolder174.grr(StringTable.dsv(23520), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemySucceeded));
-        SingletonHolder174.grr(StringTable.dsv(23479), new Action<AlchemyAction, AlchemyType>(OnAlchemyCanceled));
-        ClientEventHub.evz(StringTable.dsv(23268), new Action(OnInventoryUpdated));
+        EventManager.SubscribeEvent(StringTable.dsv(22580), new Action<InventoryItem, AlchemyType>(OnAlchemyDestroyed));
+        EventManager.SubscribeEvent(StringTable.dsv(23432), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
+        EventManager.SubscribeEvent(StringTable.dsv(23508), new Action(OnResume));
+        EventManager.SubscribeEvent(StringTable.dsv(23520), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemySucceeded));
+        EventManager.SubscribeEvent(StringTable.dsv(23479), new Action<AlchemyAction, AlchemyType>(OnAlchemyCanceled));
+        EventManager.SubscribeEvent(StringTable.dsv(23268), new Action(OnInventoryUpdated));
     }
 
     private void TryEnhance()
@@ -74,7 +74,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
         // Nothing is sent unless a pick exists, enhancing is on, and hrx(pickItem) yields at least
         // one entry. The log records which of these failed, with the item count left null when
         // there is no pick.
-        if (pickItem == null || !enhance || !SingletonHolder515.hrx(pickItem).Any())
+        if (pickItem == null || !enhance || !pickItem.Elixirs.Any())
         {
             // The two constructor arguments only size the buffer, so the text does not depend on
             // them.
@@ -84,36 +84,36 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             handler.AppendLiteral(StringTable.dsv(9317));
             handler.AppendFormatted(enhance);
             handler.AppendLiteral(StringTable.dsv(9321));
-            IEnumerable<InventoryItem>? items = pickItem == null ? null : SingletonHolder034.ggx(pickItem);
+            IEnumerable<InventoryItem>? items = pickItem == null ? null : pickItem.Elixirs;
             int? itemCount = items == null ? null : items.Count();
-            handler.AppendFormatted(SingletonHolder119.gnl(ref itemCount));
-            ChatLogger.ebx(handler.ToStringAndClear());
+            handler.AppendFormatted(itemCount?.ToString());
+            ChatLogger.Log(handler.ToStringAndClear());
             return;
         }
-        InventoryItem? target = SingletonHolder285.haf(InventoryItemSource.eix(GameSession.eit()), ItemCountReader.epx(SingletonHolder515.hrx(pickItem).First()));
+        InventoryItem? target = Game.Player?.Inventory?.GetItem(pickItem.Elixirs.First().ItemId);
         if (target == null)
         {
             handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(131), 1);
             handler.AppendLiteral(StringTable.dsv(9339));
-            handler.AppendFormatted(ItemCountReader.epx(SingletonHolder515.hrx(pickItem).First()));
+            handler.AppendFormatted(pickItem.Elixirs.First().ItemId);
             handler.AppendLiteral(StringTable.dsv(9260));
-            ChatLogger.ebx(handler.ToStringAndClear());
+            ChatLogger.Log(handler.ToStringAndClear());
             return;
         }
         // When this check holds, the user gets an alert and no attempt is made for this target.
-        if (ItemStateChecker.esb(target))
+        if (target.State == InventoryItemState.Locked)
         {
             string messageKey = StringTable.dsv(10199);
-            RefObjItem? definition = ItemDefinitionLookup.ejd(target);
-            AlertService.ezj(ConfirmationTextBuilder.eyx(messageKey, definition == null ? null : OptionFormatter.ejf(definition, false), StringTable.dsv(10127)));
+            RefObjItem? definition = target?.Record;
+            AlertService.Show(string.Concat(messageKey, definition == null ? null : definition?.GetName(false), StringTable.dsv(10127)));
             return;
         }
         // Material is only looked for in material mode with a stored list. It takes the first
         // non-null entry whose quantity is above zero, so used-up stacks are skipped, and it stays
         // null when none is left.
-        InventoryItem? material = !MaterialModeChecker.fkj(pickItem) || originalMaterialItemList == null
+        InventoryItem? material = !pickItem.UsePowder || originalMaterialItemList == null
             ? null
-            : originalMaterialItemList.FirstOrDefault(item => item != null && ItemQuantityReader.ftu(item) > 0);
+            : originalMaterialItemList.FirstOrDefault(item => item != null && item.Amount > 0);
         // This starting value marks "no material". The log below compares against the same
         // ConstantProvider.dtb(6) value, and hal receives the slot unchanged, so both must stay in
         // step with this default.
@@ -121,39 +121,39 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
         // A material slot is used only when a material exists and the value read from
         // hrv(pickItem) has reached fkl(pickItem). Otherwise the attempt goes ahead with the
         // no-material value and the else branch logs why.
-        if (material != null && MaterialModeChecker.fkj(pickItem) && ItemByteReader.ejr(SingletonHolder514.hrv(pickItem)) >= TargetLevelReader.fkl(pickItem))
+        if (material != null && pickItem.UsePowder && pickItem.Item.OptLevel >= pickItem.PowderThreshold)
         {
-            materialSlot = ItemKeys.erz(material);
+            materialSlot = material.Slot;
             handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(131), ConstantProvider.dtb(37));
             handler.AppendLiteral(StringTable.dsv(10152));
-            RefObjItem? materialDefinition = ItemDefinitionLookup.ejd(material);
-            handler.AppendFormatted(materialDefinition == null ? null : OptionFormatter.ejf(materialDefinition, false));
+            RefObjItem? materialDefinition = material?.Record;
+            handler.AppendFormatted(materialDefinition == null ? null : materialDefinition?.GetName(false));
             handler.AppendLiteral(StringTable.dsv(10076));
             handler.AppendFormatted(materialSlot);
             handler.AppendLiteral(StringTable.dsv(10085));
-            handler.AppendFormatted(ItemQuantityReader.ftu(material));
+            handler.AppendFormatted(material.Amount);
             handler.AppendLiteral(StringTable.dsv(10105));
-            RefObjItem? targetDefinition = ItemDefinitionLookup.ejd(target);
-            handler.AppendFormatted(targetDefinition == null ? null : OptionFormatter.ejf(targetDefinition, false));
+            RefObjItem? targetDefinition = target?.Record;
+            handler.AppendFormatted(targetDefinition == null ? null : targetDefinition?.GetName(false));
             handler.AppendLiteral(StringTable.dsv(10076));
-            handler.AppendFormatted(ItemKeys.erz(target));
+            handler.AppendFormatted(target.Slot);
             handler.AppendLiteral(StringTable.dsv(10085));
-            handler.AppendFormatted(ItemQuantityReader.ftu(target));
+            handler.AppendFormatted(target.Amount);
             handler.AppendLiteral(StringTable.dsv(9984));
-            ChatLogger.ebx(handler.ToStringAndClear());
+            ChatLogger.Log(handler.ToStringAndClear());
         }
         else
         {
             string reason;
-            if (MaterialModeChecker.fkj(pickItem))
+            if (pickItem.UsePowder)
             {
                 if (material != null)
                 {
                     handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(15), 2);
                     handler.AppendLiteral(StringTable.dsv(9998));
-                    handler.AppendFormatted(ItemByteReader.ejr(SingletonHolder514.hrv(pickItem)));
+                    handler.AppendFormatted(pickItem.Item.OptLevel);
                     handler.AppendLiteral(StringTable.dsv(10013));
-                    handler.AppendFormatted(TargetLevelReader.fkl(pickItem));
+                    handler.AppendFormatted(pickItem.PowderThreshold);
                     reason = handler.ToStringAndClear();
                 }
                 else
@@ -169,27 +169,27 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             handler.AppendLiteral(StringTable.dsv(9932));
             handler.AppendFormatted(reason);
             handler.AppendLiteral(StringTable.dsv(9973));
-            RefObjItem? targetDefinition = ItemDefinitionLookup.ejd(target);
-            handler.AppendFormatted(targetDefinition == null ? null : OptionFormatter.ejf(targetDefinition, false));
+            RefObjItem? targetDefinition = target?.Record;
+            handler.AppendFormatted(targetDefinition == null ? null : targetDefinition?.GetName(false));
             handler.AppendLiteral(StringTable.dsv(10076));
-            handler.AppendFormatted(ItemKeys.erz(target));
+            handler.AppendFormatted(target.Slot);
             handler.AppendLiteral(StringTable.dsv(10085));
-            handler.AppendFormatted(ItemQuantityReader.ftu(target));
+            handler.AppendFormatted(target.Amount);
             handler.AppendLiteral(StringTable.dsv(9977));
-            ChatLogger.ebx(handler.ToStringAndClear());
+            ChatLogger.Log(handler.ToStringAndClear());
         }
         handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(129), ConstantProvider.dtb(29));
         handler.AppendLiteral(StringTable.dsv(9856));
-        handler.AppendFormatted(ItemKeys.erz(SingletonHolder514.hrv(pickItem)));
+        handler.AppendFormatted(pickItem.Item.Slot);
         handler.AppendLiteral(StringTable.dsv(9793));
-        handler.AppendFormatted(ItemKeys.erz(target));
+        handler.AppendFormatted(target.Slot);
         handler.AppendLiteral(StringTable.dsv(9916));
-        handler.AppendFormatted(materialSlot == ConstantProvider.dtb(6) ? StringTable.dsv(9810) : SingletonHolder037.ghd(ref materialSlot));
-        ChatLogger.ebx(handler.ToStringAndClear());
+        handler.AppendFormatted(materialSlot == ConstantProvider.dtb(6) ? StringTable.dsv(9810) : materialSlot.ToString());
+        ChatLogger.Log(handler.ToStringAndClear());
         // Everything is logged before hsb and hal run. hal gets the slot from hrv(pickItem), the
         // target's slot and the material slot, in that order.
-        SingletonHolder517.hsb(this);
-        SingletonHolder288.hal(ItemKeys.erz(SingletonHolder514.hrv(pickItem)), ItemKeys.erz(target), materialSlot);
+        this.Capture();
+        vBot.Core.Components.AlchemyManager.TryFuseElixir(pickItem.Item.Slot, target.Slot, materialSlot);
     }
 
     private void OnResume()
@@ -205,16 +205,16 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
     {
         DefaultInterpolatedStringHandler handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(123), ConstantProvider.dtb(29));
         handler.AppendLiteral(StringTable.dsv(8073));
-        RefObjItem? definition = item == null ? null : ObjectCaster.fob(item);
-        handler.AppendFormatted(definition == null ? null : OptionFormatter.ejf(definition, false));
+        RefObjItem? definition = item == null ? null : item?.Record;
+        handler.AppendFormatted(definition == null ? null : definition?.GetName(false));
         handler.AppendLiteral(StringTable.dsv(7942));
         handler.AppendLiteral(StringTable.dsv(7941));
-        byte? level = item == null ? null : AttributeValueProvider.ftm(item);
+        byte? level = item == null ? null : item.OptLevel;
         handler.AppendFormatted(level);
         handler.AppendLiteral(StringTable.dsv(7967));
         handler.AppendFormatted(type);
         handler.AppendLiteral(StringTable.dsv(7946));
-        ChatLogger.ebx(handler.ToStringAndClear());
+        ChatLogger.Log(handler.ToStringAndClear());
         enhance = false;
     }
 
@@ -229,41 +229,41 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             handler.AppendLiteral(StringTable.dsv(7838));
             handler.AppendFormatted(type);
             handler.AppendLiteral(StringTable.dsv(7750));
-            ChatLogger.ebx(handler.ToStringAndClear());
+            ChatLogger.Log(handler.ToStringAndClear());
             return;
         }
         enhance = true;
-        AlertService.ezj(AlertTextBuilder.exz(StringTable.dsv(7792), OptionFormatter.ejf(ItemDefinitionLookup.ejd(current), false)));
+        AlertService.Show(string.Concat(StringTable.dsv(7792), current?.Record?.GetName(false)));
         handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(39), ConstantProvider.dtb(28));
         handler.AppendLiteral(StringTable.dsv(7710));
-        handler.AppendFormatted(OptionFormatter.ejf(ItemDefinitionLookup.ejd(current), false));
+        handler.AppendFormatted(current?.Record?.GetName(false));
         handler.AppendLiteral(StringTable.dsv(7797));
         handler.AppendLiteral(StringTable.dsv(7791));
         string? previousLevelText = null;
         if (previous != null)
         {
-            byte previousLevel = AttributeValueProvider.ftm(previous);
-            previousLevelText = SingletonHolder037.ghd(ref previousLevel);
+            byte previousLevel = previous.OptLevel;
+            previousLevelText = previousLevel.ToString();
         }
         handler.AppendFormatted(previousLevelText ?? StringTable.dsv(7740));
         handler.AppendLiteral(StringTable.dsv(7738));
-        handler.AppendFormatted(ItemByteReader.ejr(current));
+        handler.AppendFormatted(current.OptLevel);
         handler.AppendLiteral(StringTable.dsv(6599));
         handler.AppendLiteral(StringTable.dsv(6609));
         string? previousValueText = null;
         if (previous != null)
         {
-            uint previousValue = SingletonHolder503.hqz(previous);
-            previousValueText = SingletonHolder112.gmx(ref previousValue);
+            uint previousValue = previous.Durability;
+            previousValueText = previousValue.ToString();
         }
         handler.AppendFormatted(previousValueText ?? StringTable.dsv(7740));
         handler.AppendLiteral(StringTable.dsv(7738));
-        handler.AppendFormatted(SingletonHolder510.hrn(current));
-        ChatLogger.ebx(handler.ToStringAndClear());
-        Main? view = ViewLocator.ebl();
+        handler.AppendFormatted(current.Durability);
+        ChatLogger.Log(handler.ToStringAndClear());
+        Main? view = Main.Instance;
         if (view != null)
         {
-            SingletonHolder502.hqx(view, OptionFormatter.ejf(ItemDefinitionLookup.ejd(current), false), StringTable.dsv(6465));
+            view.LogBotStatus(current?.Record?.GetName(false), StringTable.dsv(6465));
         }
         // With no previous item the level and value are logged with placeholder text, and the
         // change message and the gin update are skipped.
@@ -272,29 +272,29 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             return;
         }
         string message = string.Empty;
-        if (SingletonHolder510.hrn(current) < SingletonHolder510.hrn(previous))
+        if (current.Durability < previous.Durability)
         {
-            message = StringFormatting.FormatOne(SingletonHolder177.grx(ClientAccess.ekf(), StringTable.dsv(6300)), SingletonHolder510.hrn(current));
+            message = StringFormatting.FormatOne(Language.GetString(StringTable.dsv(6300)), current.Durability);
         }
-        if (ItemByteReader.ejr(previous) > 0 && ItemByteReader.ejr(current) == 0)
+        if (previous.OptLevel > 0 && current.OptLevel == 0)
         {
-            message = SingletonHolder177.grx(ClientAccess.ekf(), StringTable.dsv(6213));
+            message = Language.GetString(StringTable.dsv(6213));
         }
         // The three checks run in order and each match replaces the message, so a level rise wins
         // over a drop to zero, which wins over a lower value. A previous level of 0 never counts
         // as a rise. The second number is the gap to the level read from hrv(pickItem), e.g. 10
         // there and 7 now gives 3.
-        if (ItemByteReader.ejr(previous) > 0 && ItemByteReader.ejr(previous) < ItemByteReader.ejr(current))
+        if (previous.OptLevel > 0 && previous.OptLevel < current.OptLevel)
         {
-            message = StringFormatting.FormatTwo(SingletonHolder177.grx(ClientAccess.ekf(), StringTable.dsv(6249)), ItemByteReader.ejr(current), ItemByteReader.ejr(SingletonHolder514.hrv(pickItem)) - ItemByteReader.ejr(current));
+            message = StringFormatting.FormatTwo(Language.GetString(StringTable.dsv(6249)), current.OptLevel, pickItem.Item.OptLevel - current.OptLevel);
         }
-        if (NameComparer.ewt(message, string.Empty))
+        if (!string.Equals(message, string.Empty))
         {
-            ChatLogger.ebx(message);
+            ChatLogger.Log(message);
         }
         if (pickItem != null)
         {
-            SingletonHolder055.gin(pickItem, current);
+            pickItem.Item = current;
         }
     }
 
@@ -310,13 +310,13 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
     {
         AlchemyBotState? state = BotSession.ebn();
         // Inventory updates are ignored unless a bot state exists and hrh reports 0.
-        if (state == null || (int)SingletonHolder507.hrh(state) != 0)
+        if (state == null || (int)state.Phase != 0)
         {
             return;
         }
-        Player? player = GameSession.eit();
-        CharacterInventory? inventory = player == null ? null : CharacterInventoryLocator.eiv(player);
-        InventoryItem? item = inventory == null ? null : SingletonHolder245.gxd(inventory, clickedSlot);
+        Player? player = Game.Player;
+        CharacterInventory? inventory = player == null ? null : player?.Inventory;
+        InventoryItem? item = inventory == null ? null : inventory.GetItemBySlot(clickedSlot);
         DefaultInterpolatedStringHandler handler;
         // An empty clickedSlot ends here: it logs, calls gsd, and hands the bot to gsb when one
         // exists. The enhance and isWaitEnhanceItem flags are left untouched on this path.
@@ -327,18 +327,18 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             handler.AppendLiteral(StringTable.dsv(6173));
             handler.AppendFormatted(clickedSlot);
             handler.AppendLiteral(StringTable.dsv(7105));
-            LogWriter.eyn((LogCategory)category, handler.ToStringAndClear());
-            SingletonHolder180.gsd(StringTable.dsv(7144), Array.Empty<object>());
-            vBot.Core.Bot? bot = BotProvider.ebb();
+            LogWriter.Write((LogCategory)category, handler.ToStringAndClear());
+            EventManager.FireEvent(StringTable.dsv(7144), Array.Empty<object>());
+            vBot.Core.Bot? bot = Kernel.Bot;
             if (bot == null)
             {
                 return;
             }
-            SingletonHolder179.gsb(bot);
+            BotStopper.Stop(bot);
             return;
         }
-        string name = SingletonHolder519.hsf(item);
-        if (NameComparer.ewt(name, itemName))
+        string name = item.Record?.GetName(false);
+        if (!string.Equals(name, itemName))
         {
             handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(149), ConstantProvider.dtb(8));
             handler.AppendLiteral(StringTable.dsv(7161));
@@ -346,12 +346,12 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             handler.AppendLiteral(StringTable.dsv(6991));
             handler.AppendFormatted(name);
             handler.AppendLiteral(StringTable.dsv(6977));
-            ChatLogger.ebx(handler.ToStringAndClear());
-            SingletonHolder055.gin(pickItem, item);
+            ChatLogger.Log(handler.ToStringAndClear());
+            pickItem.Item = item;
         }
         else
         {
-            ChatLogger.ebx(StringTable.dsv(6997));
+            ChatLogger.Log(StringTable.dsv(6997));
         }
         // Once the slot holds an item, enhancing is re-enabled and the wait flag is cleared,
         // whether or not the name check matched.
@@ -365,13 +365,13 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
     /// </summary>
     private void CaptureTargetItem()
     {
-        InventoryItem? item = pickItem == null ? null : SingletonHolder520.hsh(pickItem);
+        InventoryItem? item = pickItem == null ? null : pickItem.Item;
         if (item == null)
         {
             return;
         }
-        clickedSlot = ItemKeys.erz(item);
-        itemName = SingletonHolder519.hsf(item);
+        clickedSlot = item.Slot;
+        itemName = item.Record?.GetName(false);
     }
 
     /// <summary>
@@ -385,10 +385,10 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
             return StringTable.dsv(6936);
         }
         string options;
-        if (ItemOptionSource.fbt(item) != null && SingletonHolder509.hrl(ItemOptionSource.fbt(item)) != 0)
+        if (item.MagicOptions != null && item.MagicOptions.Count != 0)
         {
             string separator = StringTable.dsv(6949);
-            options = StringFormatter.ewp(separator, ItemOptionSource.fbt(item).Select(option => $"{OptionKeyReader.fbz(option)}:{OptionIds.fcd(option)}"));
+            options = string.Join(separator, item.MagicOptions.Select(option => $"{option.Id}:{option.Value}"));
         }
         else
         {
@@ -396,14 +396,14 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
         }
         DefaultInterpolatedStringHandler handler = new DefaultInterpolatedStringHandler(ConstantProvider.dtb(34), ConstantProvider.dtb(28));
         handler.AppendLiteral(StringTable.dsv(6969));
-        handler.AppendFormatted(ItemCountReader.epx(item));
+        handler.AppendFormatted(item.ItemId);
         handler.AppendLiteral(StringTable.dsv(6947));
-        handler.AppendFormatted(ItemByteReader.ejr(item));
+        handler.AppendFormatted(item.OptLevel);
         handler.AppendLiteral(StringTable.dsv(6975));
-        handler.AppendFormatted(SingletonHolder510.hrn(item));
+        handler.AppendFormatted(item.Durability);
         handler.AppendLiteral(StringTable.dsv(6965));
-        ItemAttributesInfo attributes = ItemAttributeReader.fcl(item);
-        handler.AppendFormatted(SingletonHolder511.hrp(ref attributes));
+        ItemAttributesInfo attributes = item.AttributeMagicOption;
+        handler.AppendFormatted(attributes?.Value.ToString());
         handler.AppendLiteral(StringTable.dsv(6957));
         handler.AppendFormatted(options);
         return handler.ToStringAndClear();
@@ -415,11 +415,11 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
     /// </summary>
     public void Dispose()
     {
-        SingletonHolder182.gsh(StringTable.dsv(6853), new Action<InventoryItem, AlchemyType>(OnAlchemyDestroyed));
-        SingletonHolder182.gsh(StringTable.dsv(6864), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
-        SingletonHolder362.hgd(StringTable.dsv(6881), new Action(OnResume));
-        SingletonHolder182.gsh(StringTable.dsv(6903), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemySucceeded));
-        SingletonHolder182.gsh(StringTable.dsv(6791), new Action<AlchemyAction, AlchemyType>(OnAlchemyCanceled));
-        SingletonHolder362.hgd(StringTable.dsv(6793), new Action(OnInventoryUpdated));
+        EventManager.UnsubscribeEvent(StringTable.dsv(6853), new Action<InventoryItem, AlchemyType>(OnAlchemyDestroyed));
+        EventManager.UnsubscribeEvent(StringTable.dsv(6864), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemyFailed));
+        EventManager.UnsubscribeEvent(StringTable.dsv(6881), new Action(OnResume));
+        EventManager.UnsubscribeEvent(StringTable.dsv(6903), new Action<InventoryItem, InventoryItem, AlchemyType>(OnAlchemySucceeded));
+        EventManager.UnsubscribeEvent(StringTable.dsv(6791), new Action<AlchemyAction, AlchemyType>(OnAlchemyCanceled));
+        EventManager.UnsubscribeEvent(StringTable.dsv(6793), new Action(OnInventoryUpdated));
     }
 }
