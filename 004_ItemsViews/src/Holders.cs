@@ -176,29 +176,10 @@ namespace Items.Views
     internal static class RaceNameSource { internal static IEnumerable<string> bdf() => Enumerable.Empty<string>(); }
     internal static class ClassNameSource { internal static IEnumerable<string> bdh() => Enumerable.Empty<string>(); }
 
-    internal static class ViewPreparer { internal static void ber(Main view) => view.ShowLoading(true); }
-    internal static class ViewRefresher { internal static void bat(Main view) => view.RefreshView(); }
-    internal static class VirtualListCleaner { internal static void ban(ListView list) => list.BeginUpdate(); }
-    internal static class ListClearer { internal static void bar(ListView list) => list.EndUpdate(); }
-    internal static class ItemKeySetter { internal static void bcn(ListViewItem item, string key) => item.Name = key; }
-
-    internal static class SharedSlot017 { internal static void bij(ListViewItem item, RefShopGood good) => item.SubItems.Add(good.SlotIndex.ToString()); }
-    internal static class SharedSlot023 { internal static void biv(TypeIdFilter filter, byte value) => filter.TypeID2 = value; }
-    internal static class SharedSlot025 { internal static void biz(TypeIdFilter filter, byte value) => filter.TypeID1 = value; }
-    internal static class SharedSlot026 { internal static void bjb(TypeIdFilter filter, byte value) => filter.TypeID3 = value; }
-    internal static class SharedSlot034 { internal static void bjr(Main view) => view.ClearItems(); }
-    internal static class SharedSlot073 { internal static Keys bmr(KeyEventArgs args) => args.KeyCode; }
-    internal static class SharedSlot134 { internal static void brj(LogCategory category, string message) => Log.Notify(category, message); }
-    internal static class SharedSlot295 { internal static void cdt(Main view) => view.ClearItems(); }
-    internal static class SharedSlot296 { internal static bool cdv(ComboBox box) => box.Enabled; }
-    internal static class SharedSlot298 { internal static void cdz(TypeIdFilter filter, bool value) => filter.AnyType = value; }
-    internal static class SharedSlot299 { internal static TypeIdFilter ceb(Predicate<RefObjCommon> predicate) => new() { Predicate = predicate }; }
-    internal static class SharedSlot300 { internal static void ced(Main view, List<TypeIdFilter> filters, int level, int detail, int type) => filters.Add(SharedSlot299.ceb(o => o is RefObjItem i && i.IsWeapon && (level == 0 || i.Degree == level) && (detail == 0 || i.TypeID4 == detail) && (type == 0 || i.TwoHanded == type - 1))); }
-    internal static class SharedSlot301 { internal static void cef(Main view, List<TypeIdFilter> filters, int level) => filters.Add(SharedSlot299.ceb(o => o is RefObjItem i && i.IsArmor && (level == 0 || i.Degree == level))); }
-    internal static class SharedSlot302 { internal static void ceh(Main view, List<TypeIdFilter> filters, int level) => filters.Add(SharedSlot299.ceb(o => o is RefObjItem i && i.IsShield && (level == 0 || i.Degree == level))); }
-    internal static class SharedSlot303 { internal static void cej(Main view, List<TypeIdFilter> filters, int level) => filters.Add(SharedSlot299.ceb(o => o is RefObjItem i && i.IsAccessory && (level == 0 || i.Degree == level))); }
-    internal static class SharedSlot306 { internal static Task cep(Main view, List<RefObjItem> items) => view.ShowItemsAsync(items); }
-    internal static class SharedSlot310 { internal static Task cex(Main view) => view.LoadItemsAsync(); }
+    internal static class SharedSlot300 { internal static void ced(Main view, List<TypeIdFilter> filters, int level, int detail, int type) => filters.Add(new TypeIdFilter { Predicate = o => o is RefObjItem i && i.IsWeapon && (level == 0 || i.Degree == level) && (detail == 0 || i.TypeID4 == detail) && (type == 0 || i.TwoHanded == type - 1) }); }
+    internal static class SharedSlot301 { internal static void cef(Main view, List<TypeIdFilter> filters, int level) => filters.Add(new TypeIdFilter { Predicate = o => o is RefObjItem i && i.IsArmor && (level == 0 || i.Degree == level) }); }
+    internal static class SharedSlot302 { internal static void ceh(Main view, List<TypeIdFilter> filters, int level) => filters.Add(new TypeIdFilter { Predicate = o => o is RefObjItem i && i.IsShield && (level == 0 || i.Degree == level) }); }
+    internal static class SharedSlot303 { internal static void cej(Main view, List<TypeIdFilter> filters, int level) => filters.Add(new TypeIdFilter { Predicate = o => o is RefObjItem i && i.IsAccessory && (level == 0 || i.Degree == level) }); }
 
     // The item options as the rest of the program reads them, set from the view's settings.
     internal static class SharedSlot104 { internal static bool Value; internal static void bpb(bool value) => Value = value; }

@@ -134,7 +134,7 @@ namespace Items.Views
                             if (ready)
                             {
                                 List<(string, RefShopGood, string, string)> goods = awaiter.GetResult();
-                                VirtualListCleaner.ban(owner.itemListView);
+                                owner.itemListView.BeginUpdate();
                                 owner.itemListView.Items.Clear();
                                 owner.itemListView.Groups.Clear();
                                 // Groups are created on first use and keyed by name. Goods sharing
@@ -153,12 +153,12 @@ namespace Items.Views
                                     }
                                     ListViewItem item = new ListViewItem(text);
                                     item.Tag = good;
-                                    ItemKeySetter.bcn(item, key);
+                                    item.Name = key;
                                     item.Group = owner.itemListView.Groups[groupName];
-                                    SharedSlot017.bij(item, good);
+                                    item.SubItems.Add(good.SlotIndex.ToString());
                                     owner.itemListView.Items.Add(item);
                                 }
-                                ListClearer.bar(owner.itemListView);
+                                owner.itemListView.EndUpdate();
                             }
                         }
                         finally
@@ -194,7 +194,7 @@ namespace Items.Views
 
         /// <summary>
         /// Loads items for the category and filter controls in two steps. State 0 waits on the
-        /// RefObjItem query running on a worker thread, and state 1 waits on SharedSlot306.cep with
+        /// RefObjItem query running on a worker thread, and state 1 waits on owner.ShowItemsAsync with
         /// the result. This method returns a Task, so a caller can await the whole reload.
         /// </summary>
         [StructLayout(LayoutKind.Auto)]
@@ -230,15 +230,15 @@ namespace Items.Views
                         if (state != 0)
                         {
                             ObjectLoadState loadState = new ObjectLoadState();
-                            ViewPreparer.ber(owner);
-                            SharedSlot295.cdt(owner);
+                            owner.ShowLoading(true);
+                            owner.ClearItems();
                             // All control values are read here, on the calling thread, before
                             // Task.Run. The worker sees only loadState.
                             int category = owner.categoryBox.SelectedIndex;
-                            // Level and detail fall back to 0 unless SharedSlot296.cdv accepts
-                            // their box.
-                            int level = SharedSlot296.cdv(owner.levelCombo) ? owner.levelCombo.SelectedIndex : 0;
-                            int detail = SharedSlot296.cdv(owner.detailBox) ? owner.detailBox.SelectedIndex : 0;
+                            // Level and detail fall back to 0 unless their box
+                            // is enabled.
+                            int level = owner.levelCombo.Enabled ? owner.levelCombo.SelectedIndex : 0;
+                            int detail = owner.detailBox.Enabled ? owner.detailBox.SelectedIndex : 0;
                             int type = owner.typeCombo.SelectedIndex;
                             int genderIndex = owner.categoryCombo.SelectedIndex;
                             loadState.sortMode = owner.slotCombo.SelectedIndex;
@@ -251,15 +251,15 @@ namespace Items.Views
                                 case 0:
                                     {
                                         TypeIdFilter filter = new TypeIdFilter();
-                                        SharedSlot298.cdz(filter, true);
-                                        SharedSlot025.biz(filter, (byte)3);
+                                        filter.AnyType = true;
+                                        filter.TypeID1 = 3;
                                         loadState.typeFilters.Add(filter);
                                         break;
                                     }
                                 case 1:
                                     // ??= builds each predicate delegate once and reuses the
                                     // cached instance on later loads.
-                                    loadState.typeFilters.Add(SharedSlot299.ceb(FilterDelegates.IsEtcGoldPredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsEtcGold)));
+                                    loadState.typeFilters.Add(new TypeIdFilter { Predicate = FilterDelegates.IsEtcGoldPredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsEtcGold) });
                                     break;
                                 case 2:
                                     SharedSlot300.ced(owner, loadState.typeFilters, level, detail, type);
@@ -274,31 +274,31 @@ namespace Items.Views
                                     SharedSlot303.cej(owner, loadState.typeFilters, level);
                                     break;
                                 case 6:
-                                    loadState.typeFilters.Add(SharedSlot299.ceb(FilterDelegates.IsRefItemPredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsRefItem)));
+                                    loadState.typeFilters.Add(new TypeIdFilter { Predicate = FilterDelegates.IsRefItemPredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsRefItem) });
                                     break;
                                 case 7:
                                     {
                                         TypeIdFilter filter = new TypeIdFilter();
-                                        SharedSlot025.biz(filter, (byte)3);
-                                        SharedSlot023.biv(filter, (byte)3);
-                                        SharedSlot026.bjb(filter, (byte)ConstantSource.aqh(15));
+                                        filter.TypeID1 = 3;
+                                        filter.TypeID2 = 3;
+                                        filter.TypeID3 = (byte)ConstantSource.aqh(15);
                                         loadState.typeFilters.Add(filter);
                                         break;
                                     }
                                 case 8:
                                     {
                                         TypeIdFilter filter = new TypeIdFilter();
-                                        SharedSlot025.biz(filter, (byte)3);
-                                        SharedSlot023.biv(filter, (byte)3);
-                                        SharedSlot026.bjb(filter, (byte)ConstantSource.aqh(11));
+                                        filter.TypeID1 = 3;
+                                        filter.TypeID2 = 3;
+                                        filter.TypeID3 = (byte)ConstantSource.aqh(11);
                                         loadState.typeFilters.Add(filter);
                                         break;
                                     }
                                 case 9:
-                                    loadState.typeFilters.Add(SharedSlot299.ceb(FilterDelegates.IsTalismanPredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsTalisman)));
+                                    loadState.typeFilters.Add(new TypeIdFilter { Predicate = FilterDelegates.IsTalismanPredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsTalisman) });
                                     break;
                                 case 10:
-                                    loadState.typeFilters.Add(SharedSlot299.ceb(FilterDelegates.IsTradeablePredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsTradeable)));
+                                    loadState.typeFilters.Add(new TypeIdFilter { Predicate = FilterDelegates.IsTradeablePredicate ??= new Predicate<RefObjCommon>(FilterDelegates.Default.IsTradeable) });
                                     break;
                             }
                             // This guarantees at least one filter. If the category added none, the
@@ -306,8 +306,8 @@ namespace Items.Views
                             if (loadState.typeFilters.Count == 0)
                             {
                                 TypeIdFilter filter = new TypeIdFilter();
-                                SharedSlot298.cdz(filter, true);
-                                SharedSlot025.biz(filter, (byte)3);
+                                filter.AnyType = true;
+                                filter.TypeID1 = 3;
                                 loadState.typeFilters.Add(filter);
                             }
                             // Gender index 1 means Male, and the index equal to
@@ -355,7 +355,7 @@ namespace Items.Views
                         List<RefObjItem> items = objectsAwaiter.GetResult();
                         // The second await starts only after the items are back, and it receives
                         // them unchanged.
-                        awaiter = SharedSlot306.cep(owner, items).GetAwaiter();
+                        awaiter = owner.ShowItemsAsync(items).GetAwaiter();
                         if (!awaiter.IsCompleted)
                         {
                             state = 1;
@@ -385,7 +385,7 @@ namespace Items.Views
         }
 
         /// <summary>
-        /// Awaits SharedSlot310.cex without returning a task. Because of that, a failure is not
+        /// Awaits owner.LoadItemsAsync without returning a task. Because of that, a failure is not
         /// handed to any caller; AsyncVoidMethodBuilder raises it on the captured synchronization
         /// context.
         /// </summary>
@@ -409,7 +409,7 @@ namespace Items.Views
                     TaskAwaiter awaiter;
                     if (state != 0)
                     {
-                        awaiter = SharedSlot310.cex(owner).GetAwaiter();
+                        awaiter = owner.LoadItemsAsync().GetAwaiter();
                         if (!awaiter.IsCompleted)
                         {
                             State = 0;
@@ -445,7 +445,7 @@ namespace Items.Views
 
         /// <summary>
         /// Rebuilds the item list from saved name sources. State 0 waits on the sorted item query,
-        /// and state 1 waits on SharedSlot306.cep.
+        /// and state 1 waits on owner.ShowItemsAsync.
         /// </summary>
         [StructLayout(LayoutKind.Auto)]
         private struct HashLoadStateMachine : IAsyncStateMachine
@@ -481,8 +481,8 @@ namespace Items.Views
                         if (state != 0)
                         {
                             HashLoadState loadState = new HashLoadState();
-                            ViewPreparer.ber(owner);
-                            SharedSlot295.cdt(owner);
+                            owner.ShowLoading(true);
+                            owner.ClearItems();
                             // A HashSet is used so that a name present in several sources is
                             // queried only once.
                             loadState.codeNames = new HashSet<string>();
@@ -506,13 +506,13 @@ namespace Items.Views
                                 loadState.codeNames.Add(name);
                             }
                             // With no names at all, the query is skipped. Instead, the view is
-                            // reset through SharedSlot034.bjr and ViewRefresher.bat, and an
+                            // reset through owner.ClearItems and owner.RefreshView, and an
                             // information message is logged.
                             if (loadState.codeNames.Count == 0)
                             {
-                                SharedSlot034.bjr(owner);
-                                ViewRefresher.bat(owner);
-                                SharedSlot134.brj(LogCategory.Information, LocalizedStrings.aqb(20561));
+                                owner.ClearItems();
+                                owner.RefreshView();
+                                Log.Notify(LogCategory.Information, LocalizedStrings.aqb(20561));
                                 // loading stays true on every resume, because only this path sets
                                 // it false and this path never suspends.
                                 loading = false;
@@ -540,7 +540,7 @@ namespace Items.Views
                         if (loading)
                         {
                             List<RefObjItem> items = itemsAwaiter.GetResult();
-                            awaiter = SharedSlot306.cep(owner, items).GetAwaiter();
+                            awaiter = owner.ShowItemsAsync(items).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 state = 1;
@@ -603,12 +603,12 @@ namespace Items.Views
                     {
                         // Only the key equal to ConstantSource.aqh(17) is handled; any other key
                         // passes through untouched.
-                        handled = (int)SharedSlot073.bmr(KeyArgs) == ConstantSource.aqh(17);
+                        handled = (int)KeyArgs.KeyCode == ConstantSource.aqh(17);
                         if (handled)
                         {
                             KeyArgs.SuppressKeyPress = true;
                             KeyArgs.Handled = true;
-                            awaiter = SharedSlot310.cex(owner).GetAwaiter();
+                            awaiter = owner.LoadItemsAsync().GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 State = 0;
