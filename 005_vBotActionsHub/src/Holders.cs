@@ -1,15 +1,8 @@
 using vBot.ActionsHub.Network;
 using vBot.Core.Client;
 using vBot.Core.Controls;
-using vBot.Core.Event;
-using vBot.Core.Plugins;
 
 namespace vBot.ActionsHub;
-
-internal static class EventRegistry
-{
-    internal static void ack(string name, Action handler) => EventManager.SubscribeEvent(name, handler);
-}
 
 internal static class ViewFactory
 {
@@ -44,16 +37,6 @@ internal sealed class HubView : DoubleBufferedControl
             foreach (var id in ids)
                 listPotions.Items.Add($"{kind}: {ReferenceManager.ReferenceManagerInstance?.GetRefItem(id)?.GetRealName() ?? id.ToString()}");
     }
-}
-
-internal static class PluginContext
-{
-    internal static Control aco(IPlugin plugin) => plugin.View;
-}
-
-internal static class TranslationSource
-{
-    internal static string acq() => Thread.CurrentThread.CurrentUICulture.Name;
 }
 
 /// <summary>The program loads no translation tables (Language hands keys back), so nothing is applied.</summary>

@@ -21,8 +21,8 @@ public class NetworkHubPlugin : IPlugin
     {
         // Both action names are hooked to the same handler, so it runs for either; dropping one
         // registration leaves that action unhandled by this add-on.
-        EventRegistry.ack("NetworkPlugin.Ignore", DetectPotionHook.RegisterIdSets);
-        EventRegistry.ack("ShoppingPlugin.ClearIgnoreItems", DetectPotionHook.RegisterIdSets);
+        vBot.Core.Event.EventManager.SubscribeEvent("NetworkPlugin.Ignore", DetectPotionHook.RegisterIdSets);
+        vBot.Core.Event.EventManager.SubscribeEvent("ShoppingPlugin.ClearIgnoreItems", DetectPotionHook.RegisterIdSets);
     }
 
     /// <summary>
@@ -35,6 +35,6 @@ public class NetworkHubPlugin : IPlugin
     /// </summary>
     public void Translate()
     {
-        Translator.acs(PluginContext.aco(this), TranslationSource.acq());
+        Translator.acs(this.View, Thread.CurrentThread.CurrentUICulture.Name);
     }
 }
