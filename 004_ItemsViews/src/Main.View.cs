@@ -14,7 +14,7 @@ namespace Items.Views
 {
     /// <summary>
     /// The item browser's controls, constructor and the methods its handlers and state machines
-    /// call; the async methods here start the state machines of Main.2.cs.
+    /// call; the async methods here start the state machines of Main.StateMachines.cs.
     /// </summary>
     public partial class Main : DoubleBufferedControl
     {
