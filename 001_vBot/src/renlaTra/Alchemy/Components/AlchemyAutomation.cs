@@ -434,8 +434,7 @@ public static class AlchemyAutomation
 			var item = AlchemyAutomation.FindNextCandidate();
 			if (item == null)
 			{
-				var elapsed = DateTime.Now - _lastNotice;
-				if (elapsed.TotalSeconds >= ConstantProvider.dte(1))
+				if ((DateTime.Now - _lastNotice).TotalSeconds >= ConstantProvider.dte(1))
 				{
 					_lastNotice = DateTime.Now;
 					var state = AlchemyAutomation.StopOnLevel && _items.Count == 0

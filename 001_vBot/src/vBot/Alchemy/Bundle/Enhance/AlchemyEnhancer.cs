@@ -242,8 +242,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
         string? previousLevelText = null;
         if (previous != null)
         {
-            byte previousLevel = previous.OptLevel;
-            previousLevelText = previousLevel.ToString();
+            previousLevelText = previous.OptLevel.ToString();
         }
         handler.AppendFormatted(previousLevelText ?? StringTable.dsv(7740));
         handler.AppendLiteral(StringTable.dsv(7738));
@@ -253,8 +252,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
         string? previousValueText = null;
         if (previous != null)
         {
-            uint previousValue = previous.Durability;
-            previousValueText = previousValue.ToString();
+            previousValueText = previous.Durability.ToString();
         }
         handler.AppendFormatted(previousValueText ?? StringTable.dsv(7740));
         handler.AppendLiteral(StringTable.dsv(7738));
@@ -310,7 +308,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
     {
         AlchemyBotState? state = BotSession.ebn();
         // Inventory updates are ignored unless a bot state exists and hrh reports 0.
-        if (state == null || (int)state.Phase != 0)
+        if (state == null || state.Phase != 0)
         {
             return;
         }
@@ -402,8 +400,7 @@ internal partial class AlchemyEnhancer : IBundleRunner, IDisposable
         handler.AppendLiteral(StringTable.dsv(6975));
         handler.AppendFormatted(item.Durability);
         handler.AppendLiteral(StringTable.dsv(6965));
-        ItemAttributesInfo attributes = item.AttributeMagicOption;
-        handler.AppendFormatted(attributes?.Value.ToString());
+        handler.AppendFormatted(item.AttributeMagicOption?.Value.ToString());
         handler.AppendLiteral(StringTable.dsv(6957));
         handler.AppendFormatted(options);
         return handler.ToStringAndClear();
