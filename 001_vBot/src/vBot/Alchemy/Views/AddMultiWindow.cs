@@ -668,7 +668,7 @@ namespace vBot.Alchemy.Views
 			InventoryItem first = items.First();
 			if (first.Record?.IsEquip ?? false)
 			{
-				// One combo entry per distinct ItemCountReader.epx key. For example, five stacks
+				// One combo entry per distinct ItemId. For example, five stacks
 				// sharing two keys give two entries.
 				foreach (IGrouping<uint, InventoryItem> group in mh.enb().GroupBy(i => i.ItemId))
 				{

@@ -103,12 +103,6 @@ namespace vBot.Alchemy
         internal static RefObjItem RefObjItem(InventoryItem item) => item.Record;
     }
 
-    internal static class ItemCountReader
-    {
-        /// <summary>The item's reference id (stacks of one kind share it).</summary>
-        internal static uint epx(InventoryItem item) => item.ItemId;
-    }
-
     internal static class ItemOptionSource
     {
         internal static List<MagicOptionInfo> Get(InventoryItem item) => item.MagicOptions;
