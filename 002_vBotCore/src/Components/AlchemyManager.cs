@@ -28,7 +28,7 @@ public static class AlchemyManager
 
     public static void Initialize()
     {
-        Logger2.npu("Alchemy Manager started.");
+        Log.Notify("Alchemy Manager started.");
     }
 
     internal static void StartTimer()
@@ -50,13 +50,13 @@ public static class AlchemyManager
         string value = ((ActiveAlchemyItems == null || ActiveAlchemyItems.Count == 0)
             ? "none"
             : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
-        Logger2.npu($"Alchemy session opened. items=[{value}] timeout=25s");
+        Log.Notify($"Alchemy session opened. items=[{value}] timeout=25s");
     }
 
     // Revert alchemy states
     public static void Stop()
     {
-        Logger2.npu("Alchemy Manager stopped.");
+        Log.Notify("Alchemy Manager stopped.");
         StopTimer();
         // The list is cleared in place, so anyone holding the same reference also sees it empty.
         List<InventoryItem> activeAlchemyItems = ActiveAlchemyItems;
@@ -85,13 +85,13 @@ public static class AlchemyManager
         }
 
         _fusingTimer = null;
-        Logger2.npu($"Alchemy session closed. wasFusing={flag} elapsedMs={num}");
+        Log.Notify($"Alchemy session closed. wasFusing={flag} elapsedMs={num}");
     }
 
     public static void CancelPending()
     {
-        Logger2.npu("Canceling pending fusing.");
-        Logger2.npu(StringTable.ndx(18980));
+        Log.Notify("Canceling pending fusing.");
+        Log.Notify(StringTable.ndx(18980));
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(357));
         packet.WriteByte(1);
         PacketAdvancer.uji(packet);
@@ -125,7 +125,7 @@ public static class AlchemyManager
         packet.WriteByte(targetSlot);
         packet.WriteByte(stoneSlot);
         PacketAdvancer.uji(packet);
-        Logger2.npu($"[TryFuseMagicStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
+        Log.Notify($"[TryFuseMagicStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -153,11 +153,11 @@ public static class AlchemyManager
 
         if (inventoryItem3 != null)
         {
-            Logger2.npu("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()} " + $"powder={inventoryItem3.RefObjItem?.GetDisplayName()}");
+            Log.Notify("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()} " + $"powder={inventoryItem3.RefObjItem?.GetDisplayName()}");
         }
         else
         {
-            Logger2.npu("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()}");
+            Log.Notify("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()}");
         }
 
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(357));
@@ -174,7 +174,7 @@ public static class AlchemyManager
         }
 
         PacketAdvancer.uji(packet);
-        Logger2.npu($"[TryFuseElixir] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} " + $"elixir=slot={elixirSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id} powder=" + ((powderSlot == byte.MaxValue) ? "none" : powderSlot.ToString()));
+        Log.Notify($"[TryFuseElixir] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} " + $"elixir=slot={elixirSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id} powder=" + ((powderSlot == byte.MaxValue) ? "none" : powderSlot.ToString()));
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -197,7 +197,7 @@ public static class AlchemyManager
         packet.WriteByte(targetSlot);
         packet.WriteByte(stoneSlot);
         PacketAdvancer.uji(packet);
-        Logger2.npu($"[TryFuseAttributeStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
+        Log.Notify($"[TryFuseAttributeStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -244,7 +244,7 @@ public static class AlchemyManager
         }
 
         PacketAdvancer.uji(packet);
-        Logger2.npu($"Manufacturing: materialSlots=[{string.Join(",", materialSlots)}]");
+        Log.Notify($"Manufacturing: materialSlots=[{string.Join(",", materialSlots)}]");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -266,7 +266,7 @@ public static class AlchemyManager
         packet.WriteByte(1);
         packet.WriteByte(itemSlot);
         PacketAdvancer.uji(packet);
-        Logger2.npu($"Dismantling: slot={itemSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} id={inventoryItem.Id}");
+        Log.Notify($"Dismantling: slot={itemSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} id={inventoryItem.Id}");
         NetworkManager.SendPacket(packet);
 
         // Dismantle is the only request here that records active items and opens a timed session.
@@ -293,7 +293,7 @@ public static class AlchemyManager
         string value = ((ActiveAlchemyItems == null || ActiveAlchemyItems.Count == 0)
             ? "none"
             : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
-        Logger2.npu($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
+        Log.Notify($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
         StopTimer();
         SingletonHolder5682.aakf();
         ScriptEventRaiser.nmx(StringTable.ndx(30576), Array.Empty<object>());

@@ -23,16 +23,16 @@ internal class PartyMemberInfoHandler : IPacketHandler
                 // An extra byte or ushort follows only for TypeID2 1 or 3. Type 2 carries no extra
                 // field.
                 byte b = PacketByteReader.rxo(packet);
-                Logger2.npu($"Channel is {refObjCommon.CodeName}. Channel number: {b}. Leader: {leader?.Name}");
+                Log.Notify($"Channel is {refObjCommon.CodeName}. Channel number: {b}. Leader: {leader?.Name}");
             }
             else if (refObjCommon.TypeID2 == 2)
             {
-                Logger2.npu(StringFormatter.nti("Challenge has begun at ", refObjCommon.CodeName, ". Leader: ", leader?.Name));
+                Log.Notify(StringFormatter.nti("Challenge has begun at ", refObjCommon.CodeName, ". Leader: ", leader?.Name));
             }
             else if (refObjCommon.TypeID2 == 3)
             {
                 ushort num3 = PacketConsumer.sid(packet);
-                Logger2.npu($"Channel is {refObjCommon.CodeName}. Challenge level: {num3}. Leader: {leader?.Name}");
+                Log.Notify($"Channel is {refObjCommon.CodeName}. Challenge level: {num3}. Leader: {leader?.Name}");
             }
         }
         // This event is raised for every packet, even when nothing was logged.

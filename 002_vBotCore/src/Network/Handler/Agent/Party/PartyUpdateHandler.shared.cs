@@ -59,7 +59,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 // A duplicate join is logged, is not added, and raises no join event.
                 if (SharedSlot164.vjb(GameSessionProvider.trr()).Any(holder.MatchesJoinedMember))
                 {
-                    Logger2.npu($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
+                    Log.Notify($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
                     break;
                 }
                 List<PartyMember> list = SharedSlot164.vjb(GameSessionProvider.trr());
@@ -79,7 +79,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 PartyResponseType leaveReason = (PartyResponseType)PacketByteReader.rxo(packet);
                 if (partyMember2 == null)
                 {
-                    Logger2.npu($"\"Member leave party\" : Unable to process party as member with ID:{num3} is not in the party. Reason: {leaveReason}");
+                    Log.Notify($"\"Member leave party\" : Unable to process party as member with ID:{num3} is not in the party. Reason: {leaveReason}");
                     break;
                 }
                 // The member is removed before the events below, so script handlers see the list
@@ -88,24 +88,24 @@ internal class PartyUpdateHandler : IPacketHandler
                 switch (leaveReason)
                 {
                     case PartyResponseType.Left:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " leaved the party."));
+                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " leaved the party."));
                         ScriptEventRaiser.nmx("MemberLeft parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Kicked:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been kicked from the party."));
+                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been kicked from the party."));
                         ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Banished:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been banished from the party."));
+                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been banished from the party."));
                         ScriptEventRaiser.nmx("MemberBanished parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Disauthorized:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " disauthorized from the party."));
+                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " disauthorized from the party."));
                         ScriptEventRaiser.nmx("MemberDisauthorized parsed succesfully", partyMember2);
                         break;
                     // Unknown reasons are logged with their raw value and raise the kicked event.
                     default:
-                        Logger2.npu($"Player {partyMember2.Name}'s party leave reason type is unknown: {leaveReason}");
+                        Log.Notify($"Player {partyMember2.Name}'s party leave reason type is unknown: {leaveReason}");
                         ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
                         break;
                 }
@@ -126,7 +126,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 PartyMember partyMember = SharedSlot167.vjh(GameSessionProvider.trr(), num);
                 if (partyMember == null)
                 {
-                    Logger2.npu($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
+                    Log.Notify($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
                     break;
                 }
                 // The field byte selects which values follow. An unlisted field reads nothing
@@ -174,7 +174,7 @@ internal class PartyUpdateHandler : IPacketHandler
             default:
                 // Unknown types are logged with the opcode from PacketPeeker.twm, and nothing more
                 // is read.
-                Logger2.npu($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {PacketPeeker.twm(packet)}");
+                Log.Notify($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {PacketPeeker.twm(packet)}");
                 break;
         }
     }

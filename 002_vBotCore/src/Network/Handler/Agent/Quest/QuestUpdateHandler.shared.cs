@@ -61,7 +61,7 @@ internal class QuestUpdateHandler : IPacketHandler
         {
             ActiveQuest objActvQuest = QuestReader.tpt(packet, num);
             SharedSlot158.vip(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, objActvQuest);
-            Logger2.npu(MessageFormatter.nof("Quest update: ", SharedSlot156.vil(SharedSlot155.vij(ref objActvQuest))));
+            Log.Notify(MessageFormatter.nof("Quest update: ", SharedSlot156.vil(SharedSlot155.vij(ref objActvQuest))));
         }
         ScriptEventRaiser.nmx("QuestUpdateCommon: test mode for updates.", Array.Empty<object>());
     }
