@@ -106,14 +106,14 @@ public static class AlchemyManager
         // Both slots must hold an item, otherwise nothing is sent and false is returned.
         if (inventoryItem == null || inventoryItem2 == null)
         {
-            Logger3.odt($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
+            Log.Warn($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
             return false;
         }
 
         // A stoneId of 0 skips the id check and accepts whatever item is in the slot.
         if (stoneId != 0 && inventoryItem2.Id != stoneId)
         {
-            Logger3.odt($"Failed to fuse: stone id mismatch. Expected {stoneId}, got {inventoryItem2.Id}");
+            Log.Warn($"Failed to fuse: stone id mismatch. Expected {stoneId}, got {inventoryItem2.Id}");
             return false;
         }
 
@@ -139,7 +139,7 @@ public static class AlchemyManager
         InventoryItem inventoryItem3 = ((powderSlot != byte.MaxValue) ? ObjectManager.Self?.Inventory?.GetItemBySlot(powderSlot) : null);
         if (inventoryItem == null || inventoryItem2 == null)
         {
-            Logger3.odt($"Failed to fuse: target item or elixir was not found. targetSlot={targetSlot} elixirSlot={elixirSlot}");
+            Log.Warn($"Failed to fuse: target item or elixir was not found. targetSlot={targetSlot} elixirSlot={elixirSlot}");
             return false;
         }
 
@@ -147,7 +147,7 @@ public static class AlchemyManager
         // without powder.
         if (powderSlot != byte.MaxValue && inventoryItem3 == null)
         {
-            Logger3.odt($"Failed to fuse: no powder found in slot {powderSlot}");
+            Log.Warn($"Failed to fuse: no powder found in slot {powderSlot}");
             return false;
         }
 
@@ -186,7 +186,7 @@ public static class AlchemyManager
         InventoryItem inventoryItem2 = ObjectManager.Self?.Inventory?.GetItemBySlot(stoneSlot);
         if (inventoryItem == null || inventoryItem2 == null)
         {
-            Logger3.odt($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
+            Log.Warn($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
             return false;
         }
 
@@ -207,13 +207,13 @@ public static class AlchemyManager
     {
         if (materialSlots == null || materialSlots.Length == 0)
         {
-            Logger3.odt("Failed to manufacture: material slot list cannot be empty.");
+            Log.Warn("Failed to manufacture: material slot list cannot be empty.");
             return false;
         }
 
         if (materialSlots.Length > 10)
         {
-            Logger3.odt("Failed to manufacture: Sagacious can use at most 15 ingredients.");
+            Log.Warn("Failed to manufacture: Sagacious can use at most 15 ingredients.");
             return false;
         }
 
@@ -224,7 +224,7 @@ public static class AlchemyManager
         {
             if ((ObjectManager.Self?.Inventory?.GetItemBySlot(b)) == null)
             {
-                Logger3.odt($"Failed to manufacture: material item (slot {b}) was not found.");
+                Log.Warn($"Failed to manufacture: material item (slot {b}) was not found.");
                 return false;
             }
         }
@@ -255,7 +255,7 @@ public static class AlchemyManager
         InventoryItem inventoryItem = ObjectManager.Self?.Inventory?.GetItemBySlot(itemSlot);
         if (inventoryItem == null)
         {
-            Logger3.odt($"Failed to dismantle: item was not found in slot {itemSlot}.");
+            Log.Warn($"Failed to dismantle: item was not found in slot {itemSlot}.");
             return false;
         }
 

@@ -36,7 +36,6 @@ namespace vBot.Core.Components
 {
     internal static class Logger3
     {
-        public static void odt(string message) => vBot.Core.Log.Warn(message);
         public static void Log(string message) => vBot.Core.Log.Warn(message);
         public static void Error(string message) => vBot.Core.Log.Error(message);
     }
@@ -44,8 +43,6 @@ namespace vBot.Core.Components
     internal static class ErrorLogger
     {
         public static void Log(string message) => vBot.Core.Log.Error(message);
-
-        public static void noh(string message) => vBot.Core.Log.Error(message);
     }
 
     /// <summary>The hidden number table under the alchemy's name (see ConstantProvider).</summary>

@@ -51,7 +51,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
                 // "PartyResponseSummonOut".
                 name = $"PartyResponseSummonOut: Unhandled member status ID: {num}";
             }
-            Logger3.odt(MessageFormatter.nof("PartyResponseSummonOut: Received member status notification: ", name));
+            Log.Warn(MessageFormatter.nof("PartyResponseSummonOut: Received member status notification: ", name));
             ScriptEventRaiser.nmx("PartyResponseSummonOut: test mode for updates.", name);
         }
     }

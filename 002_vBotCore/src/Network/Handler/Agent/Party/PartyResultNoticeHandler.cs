@@ -52,7 +52,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
                 // the text.
                 name = $"Unhandled member status ID: {num}";
             }
-            Logger3.odt(MessageFormatter.nof("PartyResponseMemberStatus: Received member status notification : ", name));
+            Log.Warn(MessageFormatter.nof("PartyResponseMemberStatus: Received member status notification : ", name));
             ScriptEventRaiser.nmx("PartyResponseMemberStatus: test mode for updates.", name);
         }
     }
