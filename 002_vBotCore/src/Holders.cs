@@ -50,8 +50,6 @@ namespace vBot.Core
     internal static class ScriptEventRaiser
     {
         public static void Raise(string name, object[] args) => EventManager.FireEvent(name, args);
-
-        public static void nmx(string name, params object[] args) => EventManager.FireEvent(name, args);
     }
 
     internal static class ScriptEvents

@@ -12,6 +12,7 @@ using vBot.Core.Network.Handler.Agent.Action;
 using vBot.Core.Network.Handler.Agent.Job;
 using vBot.Core.Network.Handler.Agent.Party;
 using vBot.Core.Objects;
+using vBot.Core.Event;
 
 namespace vBot.Core.Components;
 
@@ -276,7 +277,7 @@ public static class AlchemyManager
         list.Add(inventoryItem);
         ActiveAlchemyItems = list;
         // The script event is raised before the session timer starts.
-        ScriptEventRaiser.nmx(StringTable.ndx(29793), new object[] { AlchemyAction.Fuse, AlchemyType.Disjoin });
+        EventManager.FireEvent(StringTable.ndx(29793), new object[] { AlchemyAction.Fuse, AlchemyType.Disjoin });
         IsFusing = true;
         StartTimer();
         return true;
@@ -296,6 +297,6 @@ public static class AlchemyManager
         Log.Notify($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
         StopTimer();
         SingletonHolder5682.aakf();
-        ScriptEventRaiser.nmx(StringTable.ndx(30576), Array.Empty<object>());
+        EventManager.FireEvent(StringTable.ndx(30576), Array.Empty<object>());
     }
 }

@@ -91,11 +91,6 @@ namespace vBot.Core.Components
         public static void aakf() => AlchemyManager.Stop();
     }
 
-    internal static class ScriptEventRaiser
-    {
-        public static void nmx(string name, object[] args) => Event.EventManager.FireEvent(name, args);
-    }
-
     internal static class ItemNameExtensions
     {
         public static string GetDisplayName(this Client.ReferenceObjects.RefObjItem item) => item.GetRealName();

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Logout;
 
 internal class LogoutHandler : IPacketHandler
@@ -16,6 +18,6 @@ internal class LogoutHandler : IPacketHandler
         {
             ProxyCloser.oop(proxy);
         }
-        ScriptEventRaiser.nmx("LogoutCompleted: test mode for updates.", Array.Empty<object>());
+        EventManager.FireEvent("LogoutCompleted: test mode for updates.", Array.Empty<object>());
     }
 }

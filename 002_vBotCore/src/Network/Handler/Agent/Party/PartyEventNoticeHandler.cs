@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyEventNoticeHandler : IPacketHandler
@@ -52,7 +54,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
                 name = $"PartyResponseSummonOut: Unhandled member status ID: {num}";
             }
             Log.Warn(MessageFormatter.nof("PartyResponseSummonOut: Received member status notification: ", name));
-            ScriptEventRaiser.nmx("PartyResponseSummonOut: test mode for updates.", name);
+            EventManager.FireEvent("PartyResponseSummonOut: test mode for updates.", name);
         }
     }
 }

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyInviteCancelHandler : IPacketHandler
@@ -14,6 +16,6 @@ internal class PartyInviteCancelHandler : IPacketHandler
         {
             Game.AcceptanceRequest = null;
         }
-        ScriptEventRaiser.nmx("PartyUpdateGroupDismissed: test mode for updates.", Array.Empty<object>());
+        EventManager.FireEvent("PartyUpdateGroupDismissed: test mode for updates.", Array.Empty<object>());
     }
 }

@@ -1,4 +1,5 @@
 using vBot.Core.Objects;
+using vBot.Core.Event;
 
 namespace vBot.Core.Network.Handler.Agent.Party;
 
@@ -23,15 +24,15 @@ internal class PartyInviteHandler : IPacketHandler
                 {
                     // This event fires only when SharedSlot159.vir holds for the session. Types
                     // not listed raise no event.
-                    ScriptEventRaiser.nmx("Some invite request sent. Could be party or duel", Array.Empty<object>());
+                    EventManager.FireEvent("Some invite request sent. Could be party or duel", Array.Empty<object>());
                 }
                 break;
             case InviteRequestType.Exchange:
-                ScriptEventRaiser.nmx("PartyResponseAskMakeAcceptance: received invitation from player.", Game.AcceptanceRequest.PlayerUniqueId);
+                EventManager.FireEvent("PartyResponseAskMakeAcceptance: received invitation from player.", Game.AcceptanceRequest.PlayerUniqueId);
                 break;
             case InviteRequestType.Duel:
             case InviteRequestType.GuildDuel:
-                ScriptEventRaiser.nmx("<insert text for handling duel request>", Array.Empty<object>());
+                EventManager.FireEvent("<insert text for handling duel request>", Array.Empty<object>());
                 break;
         }
     }

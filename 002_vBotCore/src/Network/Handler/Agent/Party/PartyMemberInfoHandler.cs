@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyMemberInfoHandler : IPacketHandler
@@ -36,6 +38,6 @@ internal class PartyMemberInfoHandler : IPacketHandler
             }
         }
         // This event is raised for every packet, even when nothing was logged.
-        ScriptEventRaiser.nmx("PartyResponseUpdateMatching: test mode for updates.", leader, num2);
+        EventManager.FireEvent("PartyResponseUpdateMatching: test mode for updates.", leader, num2);
     }
 }

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyResultNoticeHandler : IPacketHandler
@@ -53,7 +55,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
                 name = $"Unhandled member status ID: {num}";
             }
             Log.Warn(MessageFormatter.nof("PartyResponseMemberStatus: Received member status notification : ", name));
-            ScriptEventRaiser.nmx("PartyResponseMemberStatus: test mode for updates.", name);
+            EventManager.FireEvent("PartyResponseMemberStatus: test mode for updates.", name);
         }
     }
 }

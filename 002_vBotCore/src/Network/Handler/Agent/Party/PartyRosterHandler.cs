@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyRosterHandler : IPacketHandler
@@ -28,6 +30,6 @@ internal class PartyRosterHandler : IPacketHandler
         }
         // The leader ID read earlier is resolved only after every member has been added.
         SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), num));
-        ScriptEventRaiser.nmx("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
+        EventManager.FireEvent("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
     }
 }

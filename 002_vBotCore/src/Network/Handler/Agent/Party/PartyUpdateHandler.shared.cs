@@ -1,5 +1,6 @@
 using vBot.Core.Objects;
 using vBot.Core.Objects.Party;
+using vBot.Core.Event;
 
 namespace vBot.Core.Network.Handler.Agent.Party;
 
@@ -44,7 +45,7 @@ internal class PartyUpdateHandler : IPacketHandler
         {
             case PartyUpdateType.CreateParty:
                 SharedSlot172.vjr(GameSessionProvider.trr());
-                ScriptEventRaiser.nmx("CreateParty parsed succesfully", Array.Empty<object>());
+                EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.MemberJoined:
             {
@@ -67,7 +68,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 {
                     SharedSlot174.vjv(list, holder.memberJoined);
                 }
-                ScriptEventRaiser.nmx("MemberJoined parsed succesfully", holder.memberJoined);
+                EventManager.FireEvent("MemberJoined parsed succesfully", holder.memberJoined);
                 break;
             }
             case PartyUpdateType.MemberLeft:
@@ -89,24 +90,24 @@ internal class PartyUpdateHandler : IPacketHandler
                 {
                     case PartyResponseType.Left:
                         Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " leaved the party."));
-                        ScriptEventRaiser.nmx("MemberLeft parsed succesfully", partyMember2);
+                        EventManager.FireEvent("MemberLeft parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Kicked:
                         Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been kicked from the party."));
-                        ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
+                        EventManager.FireEvent("MemberKicked parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Banished:
                         Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been banished from the party."));
-                        ScriptEventRaiser.nmx("MemberBanished parsed succesfully", partyMember2);
+                        EventManager.FireEvent("MemberBanished parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Disauthorized:
                         Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " disauthorized from the party."));
-                        ScriptEventRaiser.nmx("MemberDisauthorized parsed succesfully", partyMember2);
+                        EventManager.FireEvent("MemberDisauthorized parsed succesfully", partyMember2);
                         break;
                     // Unknown reasons are logged with their raw value and raise the kicked event.
                     default:
                         Log.Notify($"Player {partyMember2.Name}'s party leave reason type is unknown: {leaveReason}");
-                        ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
+                        EventManager.FireEvent("MemberKicked parsed succesfully", partyMember2);
                         break;
                 }
                 // When the member who left is the local player, the party is reset with the same
@@ -115,7 +116,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 {
                     break;
                 }
-                ScriptEventRaiser.nmx("CreateParty parsed succesfully", Array.Empty<object>());
+                EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
                 SharedSlot172.vjr(GameSessionProvider.trr());
                 return;
             }
@@ -155,18 +156,18 @@ internal class PartyUpdateHandler : IPacketHandler
                         partyMember.Guild = PacketStringReader.sht(packet, ConstantProvider.ned(183));
                         break;
                 }
-                ScriptEventRaiser.nmx("MemberStatsUpdated parsed succesfully", partyMember);
+                EventManager.FireEvent("MemberStatsUpdated parsed succesfully", partyMember);
                 break;
             }
             // Enter and exit both read a member ID and pass the matching member, or null, to
             // SharedSlot168.vjj.
             case PartyUpdateType.EnterGameParty:
                 SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
-                ScriptEventRaiser.nmx("EnterGameParty parsed succesfully", Array.Empty<object>());
+                EventManager.FireEvent("EnterGameParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.ExitGameParty:
                 SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
-                ScriptEventRaiser.nmx("ExitGameParty parsed succesfully", Array.Empty<object>());
+                EventManager.FireEvent("ExitGameParty parsed succesfully", Array.Empty<object>());
                 break;
             // A settings change reads nothing more and raises no event.
             case PartyUpdateType.SettingsChanged:

@@ -63,6 +63,6 @@ internal class QuestUpdateHandler : IPacketHandler
             SharedSlot158.vip(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, objActvQuest);
             Log.Notify(MessageFormatter.nof("Quest update: ", SharedSlot156.vil(SharedSlot155.vij(ref objActvQuest))));
         }
-        ScriptEventRaiser.nmx("QuestUpdateCommon: test mode for updates.", Array.Empty<object>());
+        EventManager.FireEvent("QuestUpdateCommon: test mode for updates.", Array.Empty<object>());
     }
 }
