@@ -26,7 +26,6 @@ namespace vBot.Core.Network
     internal static class ReferenceObjectLookup { public static RefObjCommon tjy(ReferenceManager r, uint id) => r?.GetRefObjCommon(id); }
 
     // The party session.
-    internal static class GameSessionProvider { public static Party trr() => Game.Party; }
     internal static class PartyAccessor { public static Party oqh() => new Party(); }
     internal static class PartyRegistry { public static void oqj(Party party) => Game.Party = party; }
     /// <summary>The client's version, whose roster carries one more uint past version 1.</summary>

@@ -12,7 +12,7 @@ internal class PartyInviteCancelHandler : IPacketHandler
     {
         // The pending request is cleared only when SharedSlot159.vir holds for the session;
         // otherwise it is kept.
-        if (SharedSlot159.vir(GameSessionProvider.trr()))
+        if (SharedSlot159.vir(Game.Party))
         {
             Game.AcceptanceRequest = null;
         }

@@ -20,7 +20,7 @@ internal class PartyInviteHandler : IPacketHandler
                 // Only party requests carry a settings byte after the request. Other types read
                 // nothing more.
                 Game.AcceptanceRequest.Settings = SharedSlot162.vix(PacketByteReader.rxo(packet));
-                if (SharedSlot159.vir(GameSessionProvider.trr()))
+                if (SharedSlot159.vir(Game.Party))
                 {
                     // This event fires only when SharedSlot159.vir holds for the session. Types
                     // not listed raise no event.

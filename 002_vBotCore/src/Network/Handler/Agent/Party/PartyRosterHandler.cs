@@ -21,15 +21,15 @@ internal class PartyRosterHandler : IPacketHandler
             PacketUIntReader.rxq(packet);
         }
         uint num = PacketUIntReader.rxq(packet);
-        SharedSlot163.viz(GameSessionProvider.trr(), SharedSlot162.vix(PacketByteReader.rxo(packet)));
+        SharedSlot163.viz(Game.Party, SharedSlot162.vix(PacketByteReader.rxo(packet)));
         byte b = PacketByteReader.rxo(packet);
         // The member count byte bounds the loop. A count of zero adds no members.
         for (int i = 0; i < b; i++)
         {
-            SharedSlot166.vjf(SharedSlot164.vjb(GameSessionProvider.trr()), SharedSlot165.vjd(packet));
+            SharedSlot166.vjf(SharedSlot164.vjb(Game.Party), SharedSlot165.vjd(packet));
         }
         // The leader ID read earlier is resolved only after every member has been added.
-        SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), num));
+        SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, num));
         EventManager.FireEvent("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
     }
 }

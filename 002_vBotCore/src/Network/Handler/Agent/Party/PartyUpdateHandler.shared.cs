@@ -44,7 +44,7 @@ internal class PartyUpdateHandler : IPacketHandler
         switch (updateType)
         {
             case PartyUpdateType.CreateParty:
-                SharedSlot172.vjr(GameSessionProvider.trr());
+                SharedSlot172.vjr(Game.Party);
                 EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.MemberJoined:
@@ -53,17 +53,17 @@ internal class PartyUpdateHandler : IPacketHandler
                 holder.memberJoined = SharedSlot165.vjd(packet);
                 // Without a member list the duplicate check would call Any on null, so a list is
                 // assigned first.
-                if (SharedSlot164.vjb(GameSessionProvider.trr()) == null)
+                if (SharedSlot164.vjb(Game.Party) == null)
                 {
-                    SharedSlot161.viv(GameSessionProvider.trr(), SharedSlot160.vit());
+                    SharedSlot161.viv(Game.Party, SharedSlot160.vit());
                 }
                 // A duplicate join is logged, is not added, and raises no join event.
-                if (SharedSlot164.vjb(GameSessionProvider.trr()).Any(holder.MatchesJoinedMember))
+                if (SharedSlot164.vjb(Game.Party).Any(holder.MatchesJoinedMember))
                 {
                     Log.Notify($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
                     break;
                 }
-                List<PartyMember> list = SharedSlot164.vjb(GameSessionProvider.trr());
+                List<PartyMember> list = SharedSlot164.vjb(Game.Party);
                 if (list != null)
                 {
                     SharedSlot174.vjv(list, holder.memberJoined);
@@ -74,7 +74,7 @@ internal class PartyUpdateHandler : IPacketHandler
             case PartyUpdateType.MemberLeft:
             {
                 uint num3 = PacketUIntReader.rxq(packet);
-                PartyMember partyMember2 = SharedSlot167.vjh(GameSessionProvider.trr(), num3);
+                PartyMember partyMember2 = SharedSlot167.vjh(Game.Party, num3);
                 // The reason byte is read before the null check, so the packet is consumed the
                 // same way whether or not the member is known.
                 PartyResponseType leaveReason = (PartyResponseType)PacketByteReader.rxo(packet);
@@ -85,7 +85,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 }
                 // The member is removed before the events below, so script handlers see the list
                 // without them.
-                SharedSlot175.vjx(SharedSlot164.vjb(GameSessionProvider.trr()), partyMember2);
+                SharedSlot175.vjx(SharedSlot164.vjb(Game.Party), partyMember2);
                 switch (leaveReason)
                 {
                     case PartyResponseType.Left:
@@ -117,14 +117,14 @@ internal class PartyUpdateHandler : IPacketHandler
                     break;
                 }
                 EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
-                SharedSlot172.vjr(GameSessionProvider.trr());
+                SharedSlot172.vjr(Game.Party);
                 return;
             }
             case PartyUpdateType.Strength:
             {
                 uint num = PacketUIntReader.rxq(packet);
                 // An update for a member ID that is not in the party is logged and ignored.
-                PartyMember partyMember = SharedSlot167.vjh(GameSessionProvider.trr(), num);
+                PartyMember partyMember = SharedSlot167.vjh(Game.Party, num);
                 if (partyMember == null)
                 {
                     Log.Notify($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
@@ -162,11 +162,11 @@ internal class PartyUpdateHandler : IPacketHandler
             // Enter and exit both read a member ID and pass the matching member, or null, to
             // SharedSlot168.vjj.
             case PartyUpdateType.EnterGameParty:
-                SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
+                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, PacketUIntReader.rxq(packet)));
                 EventManager.FireEvent("EnterGameParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.ExitGameParty:
-                SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
+                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, PacketUIntReader.rxq(packet)));
                 EventManager.FireEvent("ExitGameParty parsed succesfully", Array.Empty<object>());
                 break;
             // A settings change reads nothing more and raises no event.
