@@ -18,7 +18,6 @@ namespace vBot.Core.Network
     internal static class PacketStringReader { public static string sht(Packet p, int maxLength) => p.ReadString(maxLength); }
     internal static class PacketPositionReader { public static Position spl(Packet p, bool withRegion) => p.ReadPosition(); }
     internal static class PacketPeeker { public static ushort twm(Packet p) => p.Opcode; }
-    internal static class MessageFormatter2 { public static string nwm(string a, string b, string c) => string.Concat(a, b, c); }
     internal static class StringMatcher { public static bool nts(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
     internal static class PlayerProvider { public static Player nnx() => Game.Player; }
     internal static class ddb { public static string tqz(Player player) => player?.Name; }

@@ -103,7 +103,7 @@ internal class EntityStateChangeHandler : IPacketHandler
             default:
                 // Types 2, 3, 5, 6, 9, 10 and anything above 11 are logged, and no state is
                 // changed.
-                Log.Error(MessageFormatter.nof(StringTable.ndx(1868), stateType.ToString()));
+                Log.Error(string.Concat(StringTable.ndx(1868), stateType.ToString()));
                 return;
         }
     }

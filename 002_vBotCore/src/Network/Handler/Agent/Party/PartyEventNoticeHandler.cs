@@ -25,19 +25,19 @@ internal class PartyEventNoticeHandler : IPacketHandler
             // These two codes and the code in the next branch all produce the same expelled text.
             if (num == ConstantProvider.ned(8) || num == ConstantProvider.ned(289))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(288))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(173))
             {
-                name = MessageFormatter.nof(text, " Challenge requested. ");
+                name = string.Concat(text, " Challenge requested. ");
             }
             else if (num == ConstantProvider.ned(290))
             {
-                name = MessageFormatter.nof("You have left the ", text);
+                name = string.Concat("You have left the ", text);
             }
             else if (num == ConstantProvider.ned(291))
             {
@@ -45,7 +45,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
             }
             else if (num == ConstantProvider.ned(292))
             {
-                name = MessageFormatter.nof(text, " Group challenge rejected");
+                name = string.Concat(text, " Group challenge rejected");
             }
             else
             {
@@ -53,7 +53,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
                 // "PartyResponseSummonOut".
                 name = $"PartyResponseSummonOut: Unhandled member status ID: {num}";
             }
-            Log.Warn(MessageFormatter.nof("PartyResponseSummonOut: Received member status notification: ", name));
+            Log.Warn(string.Concat("PartyResponseSummonOut: Received member status notification: ", name));
             EventManager.FireEvent("PartyResponseSummonOut: test mode for updates.", name);
         }
     }

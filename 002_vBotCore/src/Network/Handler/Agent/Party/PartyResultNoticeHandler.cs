@@ -26,19 +26,19 @@ internal class PartyResultNoticeHandler : IPacketHandler
             // These two codes and the code in the next branch all produce the same expelled text.
             if (num == ConstantProvider.ned(8) || num == ConstantProvider.ned(289))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(288))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(173))
             {
-                name = MessageFormatter.nof(text, " Challenge requested.");
+                name = string.Concat(text, " Challenge requested.");
             }
             else if (num == ConstantProvider.ned(290))
             {
-                name = MessageFormatter.nof("You have left the ", text);
+                name = string.Concat("You have left the ", text);
             }
             else if (num == ConstantProvider.ned(291))
             {
@@ -46,7 +46,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
             }
             else if (num == ConstantProvider.ned(292))
             {
-                name = MessageFormatter.nof(text, " Group challenge rejected.");
+                name = string.Concat(text, " Group challenge rejected.");
             }
             else
             {
@@ -54,7 +54,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
                 // the text.
                 name = $"Unhandled member status ID: {num}";
             }
-            Log.Warn(MessageFormatter.nof("PartyResponseMemberStatus: Received member status notification : ", name));
+            Log.Warn(string.Concat("PartyResponseMemberStatus: Received member status notification : ", name));
             EventManager.FireEvent("PartyResponseMemberStatus: test mode for updates.", name);
         }
     }

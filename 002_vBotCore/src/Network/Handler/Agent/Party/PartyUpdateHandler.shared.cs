@@ -89,19 +89,19 @@ internal class PartyUpdateHandler : IPacketHandler
                 switch (leaveReason)
                 {
                     case PartyResponseType.Left:
-                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " leaved the party."));
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " leaved the party."));
                         EventManager.FireEvent("MemberLeft parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Kicked:
-                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been kicked from the party."));
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " has been kicked from the party."));
                         EventManager.FireEvent("MemberKicked parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Banished:
-                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been banished from the party."));
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " has been banished from the party."));
                         EventManager.FireEvent("MemberBanished parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Disauthorized:
-                        Log.Notify(MessageFormatter2.nwm("Player ", partyMember2.Name, " disauthorized from the party."));
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " disauthorized from the party."));
                         EventManager.FireEvent("MemberDisauthorized parsed succesfully", partyMember2);
                         break;
                     // Unknown reasons are logged with their raw value and raise the kicked event.
