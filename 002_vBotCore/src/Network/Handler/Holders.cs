@@ -111,11 +111,3 @@ namespace vBot.Core.Network.Handler.Agent.Party
         Guild = 0x40
     }
 }
-
-namespace vBot.Core
-{
-    public static partial class Logger
-    {
-        public static void nnb(LogCategory category, string message) => vBot.Core.Log.Notify(category, message);
-    }
-}

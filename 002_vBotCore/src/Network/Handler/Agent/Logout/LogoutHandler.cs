@@ -10,7 +10,7 @@ internal class LogoutHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        Logger.nnb((LogCategory)ConstantProvider.ned(6), "Character has logged out!");
+        Log.Notify((LogCategory)ConstantProvider.ned(6), "Character has logged out!");
         Proxy proxy = AgentContext.onr();
         // AgentContext.onr can return null. Closing is then skipped, but the logout event is still
         // raised.

@@ -30,7 +30,7 @@ internal class QuestUpdateHandler : IPacketHandler
         }
         if ((byte)updateType == ConstantProvider.ned(8))
         {
-            Logger.nnb((LogCategory)ConstantProvider.ned(12), string.Concat("\"", SharedSlot156.vil(refQuest), "\" quest status is set to completed."));
+            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("\"", SharedSlot156.vil(refQuest), "\" quest status is set to completed."));
             ActiveQuest activeQuest = default;
             // If the quest is not among the active ones, the handler returns early, so the final
             // script event is not raised.
@@ -44,7 +44,7 @@ internal class QuestUpdateHandler : IPacketHandler
         }
         if ((byte)updateType == ConstantProvider.ned(7))
         {
-            Logger.nnb((LogCategory)ConstantProvider.ned(12), string.Concat("Quest status is set to none: ", SharedSlot156.vil(refQuest)));
+            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest status is set to none: ", SharedSlot156.vil(refQuest)));
             SharedSlot154.vih(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num);
             EventManager.FireEvent("RemoveQuest", num);
         }
@@ -55,7 +55,7 @@ internal class QuestUpdateHandler : IPacketHandler
             ActiveQuest value = QuestReader.tpt(packet, num);
             QuestStore.tpv(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, value);
             EventManager.FireEvent("AddQuest", num);
-            Logger.nnb((LogCategory)ConstantProvider.ned(12), string.Concat("Quest has been added: ", SharedSlot156.vil(SharedSlot155.vij(ref value))));
+            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest has been added: ", SharedSlot156.vil(SharedSlot155.vij(ref value))));
         }
         if ((byte)updateType == ConstantProvider.ned(6))
         {

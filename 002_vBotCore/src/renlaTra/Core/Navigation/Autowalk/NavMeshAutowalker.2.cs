@@ -108,7 +108,7 @@ public sealed partial class NavMeshAutowalker
 						{
 							SingletonHolder0682.yrx(result4, StringTable.ndx(7134));
 							SingletonHolder0692.yrz(result4, ElapsedReader.xgd(stopwatch));
-							Logger.nnb((LogCategory)ConstantProvider.ned(0), string.Concat(StringTable.ndx(6768), SingletonHolder1362.yzf(result4)));
+							Log.Notify((LogCategory)ConstantProvider.ned(0), string.Concat(StringTable.ndx(6768), SingletonHolder1362.yzf(result4)));
 							result = result4;
 							step = Done;
 							break;
@@ -151,7 +151,7 @@ public sealed partial class NavMeshAutowalker
 						{
 							SingletonHolder0682.yrx(result4, StringTable.ndx(6724));
 							SingletonHolder0692.yrz(result4, ElapsedReader.xgd(stopwatch));
-							Logger.nnb((LogCategory)ConstantProvider.ned(0), string.Concat(StringTable.ndx(6768), SingletonHolder1362.yzf(result4)));
+							Log.Notify((LogCategory)ConstantProvider.ned(0), string.Concat(StringTable.ndx(6768), SingletonHolder1362.yzf(result4)));
 							result = result4;
 							step = Done;
 							break;
