@@ -95,7 +95,7 @@ public static class AlchemyManager
         Log.Notify(StringTable.ndx(18980));
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(357));
         packet.WriteByte(1);
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         NetworkManager.SendPacket(packet);
         SingletonHolder5672.aakd();
     }
@@ -125,7 +125,7 @@ public static class AlchemyManager
         packet.WriteByte(2);
         packet.WriteByte(targetSlot);
         packet.WriteByte(stoneSlot);
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         Log.Notify($"[TryFuseMagicStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
@@ -174,7 +174,7 @@ public static class AlchemyManager
             packet.WriteByte(powderSlot);
         }
 
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         Log.Notify($"[TryFuseElixir] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} " + $"elixir=slot={elixirSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id} powder=" + ((powderSlot == byte.MaxValue) ? "none" : powderSlot.ToString()));
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
@@ -197,7 +197,7 @@ public static class AlchemyManager
         packet.WriteByte(2);
         packet.WriteByte(targetSlot);
         packet.WriteByte(stoneSlot);
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         Log.Notify($"[TryFuseAttributeStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
@@ -244,7 +244,7 @@ public static class AlchemyManager
             packet.WriteByte(value);
         }
 
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         Log.Notify($"Manufacturing: materialSlots=[{string.Join(",", materialSlots)}]");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
@@ -266,7 +266,7 @@ public static class AlchemyManager
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(355));
         packet.WriteByte(1);
         packet.WriteByte(itemSlot);
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         Log.Notify($"Dismantling: slot={itemSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} id={inventoryItem.Id}");
         NetworkManager.SendPacket(packet);
 

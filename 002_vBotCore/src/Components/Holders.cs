@@ -62,12 +62,6 @@ namespace vBot.Core.Components
         public static Network.Packet CreatePacket(ushort opcode) => new Network.Packet(opcode);
     }
 
-    /// <summary>Finishes a packet for sending.</summary>
-    internal static class PacketAdvancer
-    {
-        public static void uji(Network.Packet packet) => packet.Lock();
-    }
-
     internal static class NetworkManager
     {
         public static void SendPacket(Network.Packet packet) => Network.PacketManager.SendPacket(packet, Network.PacketDestination.Server);

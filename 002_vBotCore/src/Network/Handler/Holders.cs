@@ -12,12 +12,6 @@ using vBot.Core.Objects.Spawn;
 
 namespace vBot.Core.Network
 {
-    internal static class PacketByteReader { public static byte rxo(Packet p) => p.ReadByte(); }
-    internal static class PacketUIntReader { public static uint rxq(Packet p) => p.ReadUInt(); }
-    internal static class PacketConsumer { public static ushort sid(Packet p) => p.ReadUShort(); }
-    internal static class PacketStringReader { public static string sht(Packet p, int maxLength) => p.ReadString(maxLength); }
-    internal static class PacketPositionReader { public static Position spl(Packet p, bool withRegion) => p.ReadPosition(); }
-    internal static class PacketPeeker { public static ushort twm(Packet p) => p.Opcode; }
     internal static class StringMatcher { public static bool nts(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
     internal static class PlayerProvider { public static Player nnx() => Game.Player; }
     internal static class ddb { public static string tqz(Player player) => player?.Name; }

@@ -10,7 +10,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        byte b = PacketByteReader.rxo(packet);
+        byte b = packet.ReadByte();
         // Type 1 returns at once. Values other than 1 and 2 also raise no event and write no log.
         if (b == 1)
         {
@@ -18,7 +18,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
         }
         if (b == 2)
         {
-            ushort num = PacketConsumer.sid(packet);
+            ushort num = packet.ReadUShort();
             // Falls back to this text when SharedSlot169.vjl returns null.
             string text = SharedSlot169.vjl() ?? "Unknown channel";
             string name;

@@ -19,7 +19,7 @@ internal class PartyInviteHandler : IPacketHandler
             case InviteRequestType.PartyInvitation:
                 // Only party requests carry a settings byte after the request. Other types read
                 // nothing more.
-                Game.AcceptanceRequest.Settings = SharedSlot162.vix(PacketByteReader.rxo(packet));
+                Game.AcceptanceRequest.Settings = SharedSlot162.vix(packet.ReadByte());
                 if (SharedSlot159.vir(Game.Party))
                 {
                     // This event fires only when SharedSlot159.vir holds for the session. Types

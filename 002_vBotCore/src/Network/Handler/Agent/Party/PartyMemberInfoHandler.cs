@@ -10,8 +10,8 @@ internal class PartyMemberInfoHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        uint num = PacketUIntReader.rxq(packet);
-        uint num2 = PacketUIntReader.rxq(packet);
+        uint num = packet.ReadUInt();
+        uint num2 = packet.ReadUInt();
         // The leader is null when no member has this ID, which is why the log lines use
         // leader?.Name.
         vBot.Core.Objects.Party.PartyMember leader = SharedSlot167.vjh(Game.Party, num);
@@ -24,7 +24,7 @@ internal class PartyMemberInfoHandler : IPacketHandler
             {
                 // An extra byte or ushort follows only for TypeID2 1 or 3. Type 2 carries no extra
                 // field.
-                byte b = PacketByteReader.rxo(packet);
+                byte b = packet.ReadByte();
                 Log.Notify($"Channel is {refObjCommon.CodeName}. Channel number: {b}. Leader: {leader?.Name}");
             }
             else if (refObjCommon.TypeID2 == 2)
@@ -33,7 +33,7 @@ internal class PartyMemberInfoHandler : IPacketHandler
             }
             else if (refObjCommon.TypeID2 == 3)
             {
-                ushort num3 = PacketConsumer.sid(packet);
+                ushort num3 = packet.ReadUShort();
                 Log.Notify($"Channel is {refObjCommon.CodeName}. Challenge level: {num3}. Leader: {leader?.Name}");
             }
         }

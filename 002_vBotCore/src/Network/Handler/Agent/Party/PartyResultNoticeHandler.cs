@@ -10,7 +10,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        byte b = PacketByteReader.rxo(packet);
+        byte b = packet.ReadByte();
         // Type 1 returns at once. Only type 2 is parsed, and any other value is ignored without a
         // log entry.
         if (b == 1)
@@ -19,7 +19,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
         }
         if (b == 2)
         {
-            ushort num = PacketConsumer.sid(packet);
+            ushort num = packet.ReadUShort();
             // A null channel name falls back to this text, so every message below has a prefix.
             string text = SharedSlot169.vjl() ?? "Unknown channel";
             string name;

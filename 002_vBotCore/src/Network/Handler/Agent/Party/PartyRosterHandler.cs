@@ -15,14 +15,14 @@ internal class PartyRosterHandler : IPacketHandler
         PartyRegistry.oqj(obj);
         // The first byte is skipped. When ByteSource.rpp() exceeds 1, an extra uint is also
         // skipped so later reads stay aligned.
-        PacketByteReader.rxo(packet);
+        packet.ReadByte();
         if ((byte)ByteSource.rpp() > 1)
         {
-            PacketUIntReader.rxq(packet);
+            packet.ReadUInt();
         }
-        uint num = PacketUIntReader.rxq(packet);
-        SharedSlot163.viz(Game.Party, SharedSlot162.vix(PacketByteReader.rxo(packet)));
-        byte b = PacketByteReader.rxo(packet);
+        uint num = packet.ReadUInt();
+        SharedSlot163.viz(Game.Party, SharedSlot162.vix(packet.ReadByte()));
+        byte b = packet.ReadByte();
         // The member count byte bounds the loop. A count of zero adds no members.
         for (int i = 0; i < b; i++)
         {

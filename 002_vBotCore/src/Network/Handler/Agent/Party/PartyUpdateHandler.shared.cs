@@ -40,7 +40,7 @@ internal class PartyUpdateHandler : IPacketHandler
     public static void PartyUpdateResponseCommon(Packet packet)
     {
         // The update type byte comes first. Each case then reads its own fields in packet order.
-        PartyUpdateType updateType = (PartyUpdateType)PacketByteReader.rxo(packet);
+        PartyUpdateType updateType = (PartyUpdateType)packet.ReadByte();
         switch (updateType)
         {
             case PartyUpdateType.CreateParty:
@@ -73,11 +73,11 @@ internal class PartyUpdateHandler : IPacketHandler
             }
             case PartyUpdateType.MemberLeft:
             {
-                uint num3 = PacketUIntReader.rxq(packet);
+                uint num3 = packet.ReadUInt();
                 PartyMember partyMember2 = SharedSlot167.vjh(Game.Party, num3);
                 // The reason byte is read before the null check, so the packet is consumed the
                 // same way whether or not the member is known.
-                PartyResponseType leaveReason = (PartyResponseType)PacketByteReader.rxo(packet);
+                PartyResponseType leaveReason = (PartyResponseType)packet.ReadByte();
                 if (partyMember2 == null)
                 {
                     Log.Notify($"\"Member leave party\" : Unable to process party as member with ID:{num3} is not in the party. Reason: {leaveReason}");
@@ -122,7 +122,7 @@ internal class PartyUpdateHandler : IPacketHandler
             }
             case PartyUpdateType.Strength:
             {
-                uint num = PacketUIntReader.rxq(packet);
+                uint num = packet.ReadUInt();
                 // An update for a member ID that is not in the party is logged and ignored.
                 PartyMember partyMember = SharedSlot167.vjh(Game.Party, num);
                 if (partyMember == null)
@@ -132,28 +132,28 @@ internal class PartyUpdateHandler : IPacketHandler
                 }
                 // The field byte selects which values follow. An unlisted field reads nothing
                 // further but still raises the event.
-                switch ((PartyMemberField)PacketByteReader.rxo(packet))
+                switch ((PartyMemberField)packet.ReadByte())
                 {
                     case PartyMemberField.Name:
                         // A name update is followed by the member's ObjectId in the same packet.
-                        partyMember.Name = PacketStringReader.sht(packet, ConstantProvider.ned(183));
-                        partyMember.ObjectId = PacketUIntReader.rxq(packet);
+                        partyMember.Name = packet.ReadString(ConstantProvider.ned(183));
+                        partyMember.ObjectId = packet.ReadUInt();
                         break;
                     case PartyMemberField.Level:
-                        partyMember.Level = PacketByteReader.rxo(packet);
+                        partyMember.Level = packet.ReadByte();
                         break;
                     case PartyMemberField.HealthMana:
-                        partyMember.HealthMana = PacketByteReader.rxo(packet);
+                        partyMember.HealthMana = packet.ReadByte();
                         break;
                     case PartyMemberField.Mastery:
-                        partyMember.MasteryId1 = PacketUIntReader.rxq(packet);
-                        partyMember.MasteryId2 = PacketUIntReader.rxq(packet);
+                        partyMember.MasteryId1 = packet.ReadUInt();
+                        partyMember.MasteryId2 = packet.ReadUInt();
                         break;
                     case PartyMemberField.Position:
-                        partyMember.Position = PacketPositionReader.spl(packet, true);
+                        partyMember.Position = packet.ReadPosition();
                         break;
                     case PartyMemberField.Guild:
-                        partyMember.Guild = PacketStringReader.sht(packet, ConstantProvider.ned(183));
+                        partyMember.Guild = packet.ReadString(ConstantProvider.ned(183));
                         break;
                 }
                 EventManager.FireEvent("MemberStatsUpdated parsed succesfully", partyMember);
@@ -162,20 +162,20 @@ internal class PartyUpdateHandler : IPacketHandler
             // Enter and exit both read a member ID and pass the matching member, or null, to
             // SharedSlot168.vjj.
             case PartyUpdateType.EnterGameParty:
-                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, PacketUIntReader.rxq(packet)));
+                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, packet.ReadUInt()));
                 EventManager.FireEvent("EnterGameParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.ExitGameParty:
-                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, PacketUIntReader.rxq(packet)));
+                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, packet.ReadUInt()));
                 EventManager.FireEvent("ExitGameParty parsed succesfully", Array.Empty<object>());
                 break;
             // A settings change reads nothing more and raises no event.
             case PartyUpdateType.SettingsChanged:
                 break;
             default:
-                // Unknown types are logged with the opcode from PacketPeeker.twm, and nothing more
+                // Unknown types are logged with the opcode (packet.Opcode), and nothing more
                 // is read.
-                Log.Notify($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {PacketPeeker.twm(packet)}");
+                Log.Notify($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {packet.Opcode}");
                 break;
         }
     }

@@ -18,8 +18,8 @@ internal class QuestUpdateHandler : IPacketHandler
     {
         // The packet begins with the update type byte and then the quest ID, so these two reads
         // must stay in this order.
-        QuestUpdateType updateType = (QuestUpdateType)PacketByteReader.rxo(packet);
-        uint num = PacketUIntReader.rxq(packet);
+        QuestUpdateType updateType = (QuestUpdateType)packet.ReadByte();
+        uint num = packet.ReadUInt();
         RefQuest refQuest = QuestLookup.tpj(ReferenceManagerProvider.ont(), num);
         // An unknown quest ID stops processing before any state change, and the rest of the packet
         // is left unread.
