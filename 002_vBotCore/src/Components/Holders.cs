@@ -142,7 +142,6 @@ namespace vBot.Core.Components
 
     internal static class WorldState
     {
-        public static Objects.Player nnx() => Game.Player;
         public static Objects.Player GetLocalPlayer() => Game.Player;
     }
 

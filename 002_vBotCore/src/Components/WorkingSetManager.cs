@@ -59,7 +59,7 @@ internal static class WorkingSetManager
 
     private static void TrimNavigationData()
     {
-        Player player = WorldState.nnx();
+        Player player = Game.Player;
         if (player == null || player.Movement == null) return;
 
         ushort regionId = player.Movement.Source.Region.Id;

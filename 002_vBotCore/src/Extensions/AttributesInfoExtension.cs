@@ -11,7 +11,7 @@ public static class AttributesInfoExtension
     /// </summary>
     public static string GetTranslation(this ItemAttributeGroup group)
     {
-        return SingletonHolder2682.zmh(ReferenceManagerProvider.ont(), GetAttributeTranslationName(group));
+        return SingletonHolder2682.zmh(vBot.Core.Client.ReferenceManager.ReferenceManagerInstance, GetAttributeTranslationName(group));
     }
 
     private static string GetAttributeTranslationName(ItemAttributeGroup group)

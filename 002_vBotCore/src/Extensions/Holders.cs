@@ -12,11 +12,6 @@ internal static class SingletonHolder2682
     public static string zmh(ReferenceManager references, string key) => references?.GetTranslation(key) ?? key;
 }
 
-internal static class ReferenceManagerProvider
-{
-    public static ReferenceManager ont() => ReferenceManager.ReferenceManagerInstance;
-}
-
 internal static class SingletonHolder2702
 {
     /// <summary>Hex dump: 16 bytes a line, offset, hex, then the printable characters.</summary>

@@ -12,17 +12,8 @@ using vBot.Core.Objects.Spawn;
 
 namespace vBot.Core.Network
 {
-    internal static class StringMatcher { public static bool nts(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
-    internal static class PlayerProvider { public static Player nnx() => Game.Player; }
-    internal static class ddb { public static string tqz(Player player) => player?.Name; }
-    internal static class ReferenceManagerProvider { public static ReferenceManager ont() => ReferenceManager.ReferenceManagerInstance; }
-    internal static class ReferenceObjectLookup { public static RefObjCommon tjy(ReferenceManager r, uint id) => r?.GetRefObjCommon(id); }
 
     // The party session.
-    internal static class PartyAccessor { public static Party oqh() => new Party(); }
-    internal static class PartyRegistry { public static void oqj(Party party) => Game.Party = party; }
-    /// <summary>The client's version, whose roster carries one more uint past version 1.</summary>
-    internal static class ByteSource { public static Game.ClientVersion rpp() => Game.ClientType; }
     /// <summary>A party invitation is kept while the character is in the game.</summary>
     internal static class SharedSlot159 { public static bool vir(Party party) => Game.Started; }
     internal static class SharedSlot160 { public static List<PartyMember> vit() => new(); }
@@ -44,7 +35,6 @@ namespace vBot.Core.Network
     internal static class SharedSlot175 { public static bool vjx(List<PartyMember> members, PartyMember member) => members.Remove(member); }
 
     // Quests.
-    internal static class QuestLookup { public static RefQuest tpj(ReferenceManager r, uint id) => r?.GetRefQuest(id); }
     internal static class SharedSlot152 { public static QuestLog vid(Player player) => player.QuestLog; }
     internal static class SharedSlot153 { public static bool vif(Dictionary<uint, ActiveQuest> quests, uint id, ref ActiveQuest quest) => quests.TryGetValue(id, out quest); }
     internal static class SharedSlot154 { public static bool vih(Dictionary<uint, ActiveQuest> quests, uint id) => quests.Remove(id); }
@@ -52,7 +42,6 @@ namespace vBot.Core.Network
     internal static class SharedSlot156 { public static string vil(RefQuest quest) => quest?.CodeName; }
     internal static class SharedSlot157 { public static void vin(LogCategory category, string message) => Log.Warn(category, message); }
     internal static class SharedSlot158 { public static void vip(Dictionary<uint, ActiveQuest> quests, uint id, ActiveQuest quest) => quests[id] = quest; }
-    internal static class QuestStore { public static void tpv(Dictionary<uint, ActiveQuest> quests, uint id, ActiveQuest quest) => quests[id] = quest; }
 
     /// <summary>An active quest after its id: byte type, int remaining time, byte status.</summary>
     internal static class QuestReader
@@ -69,7 +58,6 @@ namespace vBot.Core.Network
     }
 
     // Logout.
-    internal static class AgentContext { public static Proxy onr() => Kernel.Proxy; }
     /// <summary>Closes the proxy's links to the game server and the client; it keeps listening for the next login.</summary>
     internal static class ProxyCloser
     {

@@ -41,10 +41,6 @@ namespace vBot.Core.Network
         public static void WriteLineFormatted(string format, params object[] args) => Log.Debug(args.Length == 0 ? format : string.Format(format, args));
     }
 
-    internal static class ChatFlusher { public static void nnt(object target) => Chat.Flush(target); }
-    internal static class ActionResolver { public static SpawnedEntity rzc(SpawnedEntity entity) => entity; }
-    internal static class LifeStateSetter { public static void rzg(SpawnedEntity entity, LifeState state) => entity.State.LifeState = state; }
-    internal static class LifeStateReader { public static LifeState srj(SpawnedEntity entity) => entity.State.LifeState; }
     internal static class SharedSlot306 { public static void vtz(SpawnedEntity entity, MotionState state) => entity.State.MotionState = state; }
     internal static class SharedSlot307 { public static void vub(SpawnedEntity entity, BodyState state) => entity.State.BodyState = state; }
     internal static class SharedSlot308 { public static void vud(SpawnedEntity entity, PvpState state) => entity.State.PvpState = state; }

@@ -34,7 +34,7 @@ internal class EntityStateChangeHandler : IPacketHandler
                 {
                     // The life state is stored first, because every death check below reads it
                     // back from the entity.
-                    LifeStateSetter.rzg(ActionResolver.rzc(entity), (LifeState)stateValue);
+                    entity.State.LifeState = (LifeState)stateValue;
 
                     // Null when no bionic exists, so the id comparison is then false.
                     var bionicId = SpawnedEntityManager.GetBionic()?.UniqueId;
@@ -42,7 +42,7 @@ internal class EntityStateChangeHandler : IPacketHandler
                         SharedSlot305.vtx(vBot.Core.API.ObjectManager.Player).Any(x => x.UniqueId == entityId))
                     {
                         // A dead bionic gets this message and also the bionic-only message below.
-                        if (LifeStateReader.srj(ActionResolver.rzc(entity)) == LifeState.Dead)
+                        if (entity.State.LifeState == LifeState.Dead)
                         {
                             ConsoleIO.WriteLineFormatted(StringTable.ndx(1476));
                         }
@@ -50,16 +50,16 @@ internal class EntityStateChangeHandler : IPacketHandler
 
                     var currentBionicId = SpawnedEntityManager.GetBionic()?.UniqueId;
                     if (entityId == currentBionicId &&
-                        LifeStateReader.srj(ActionResolver.rzc(entity)) == LifeState.Dead)
+                        entity.State.LifeState == LifeState.Dead)
                     {
                         ConsoleIO.WriteLineFormatted(StringTable.ndx(1500));
-                        ChatFlusher.nnt(null);
+                        Chat.Flush(null);
                     }
 
                     ConsoleIO.WriteLineFormatted(StringTable.ndx(1064), entityId);
 
                     if (entityId == vBot.Core.API.ObjectManager.Player.UniqueId &&
-                        LifeStateReader.srj(ActionResolver.rzc(entity)) == LifeState.Dead)
+                        entity.State.LifeState == LifeState.Dead)
                     {
                         ConsoleIO.WriteLineFormatted(StringTable.ndx(1024));
                     }
@@ -71,7 +71,7 @@ internal class EntityStateChangeHandler : IPacketHandler
                     // Only Walking and Running set Movement.Type; any other motion state leaves it
                     // unchanged.
                     var motionState = (MotionState)stateValue;
-                    SharedSlot306.vtz(ActionResolver.rzc(entity), motionState);
+                    SharedSlot306.vtz(entity, motionState);
                     if (motionState == MotionState.Walking)
                     {
                         entity.Movement.Type = MovementType.WALK;
@@ -85,19 +85,19 @@ internal class EntityStateChangeHandler : IPacketHandler
                     return;
                 }
             case 4:
-                SharedSlot307.vub(ActionResolver.rzc(entity), (BodyState)stateValue);
+                SharedSlot307.vub(entity, (BodyState)stateValue);
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1131), entityId);
                 return;
             case 7:
-                SharedSlot308.vud(ActionResolver.rzc(entity), (PvpState)stateValue);
+                SharedSlot308.vud(entity, (PvpState)stateValue);
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1209), entityId);
                 return;
             case 8:
-                SharedSlot309.vuf(ActionResolver.rzc(entity), (BattleState)stateValue);
+                SharedSlot309.vuf(entity, (BattleState)stateValue);
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1277), entityId);
                 return;
             case 11:
-                SharedSlot310.vuh(ActionResolver.rzc(entity), (ScrollState)stateValue);
+                SharedSlot310.vuh(entity, (ScrollState)stateValue);
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1235), entityId);
                 return;
             default:

@@ -11,8 +11,8 @@ internal class LogoutHandler : IPacketHandler
     public void Invoke(Packet packet)
     {
         Log.Notify((LogCategory)ConstantProvider.ned(6), "Character has logged out!");
-        Proxy proxy = AgentContext.onr();
-        // AgentContext.onr can return null. Closing is then skipped, but the logout event is still
+        Proxy proxy = Kernel.Proxy;
+        // Kernel.Proxy can be null. Closing is then skipped, but the logout event is still
         // raised.
         if (proxy != null)
         {

@@ -10,13 +10,13 @@ internal class PartyRosterHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        vBot.Core.Objects.Party.Party obj = PartyAccessor.oqh();
+        vBot.Core.Objects.Party.Party obj = new vBot.Core.Objects.Party.Party();
         SharedSlot161.viv(obj, SharedSlot160.vit());
-        PartyRegistry.oqj(obj);
-        // The first byte is skipped. When ByteSource.rpp() exceeds 1, an extra uint is also
+        Game.Party = obj;
+        // The first byte is skipped. When Game.ClientType exceeds 1, an extra uint is also
         // skipped so later reads stay aligned.
         packet.ReadByte();
-        if ((byte)ByteSource.rpp() > 1)
+        if ((byte)Game.ClientType > 1)
         {
             packet.ReadUInt();
         }

@@ -21,7 +21,7 @@ internal class PartyUpdateHandler : IPacketHandler
         {
             if (member.MemberId != memberJoined.MemberId)
             {
-                return StringMatcher.nts(member.Name, memberJoined.Name);
+                return string.Equals(member.Name, memberJoined.Name, StringComparison.OrdinalIgnoreCase);
             }
             return true;
         }
@@ -112,7 +112,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 }
                 // When the member who left is the local player, the party is reset with the same
                 // call CreateParty uses, and the method returns.
-                if (!StringMatcher.nts(partyMember2.Name, ddb.tqz(PlayerProvider.nnx())))
+                if (!string.Equals(partyMember2.Name, Game.Player?.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     break;
                 }

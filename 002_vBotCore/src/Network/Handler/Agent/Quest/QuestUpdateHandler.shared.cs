@@ -20,7 +20,7 @@ internal class QuestUpdateHandler : IPacketHandler
         // must stay in this order.
         QuestUpdateType updateType = (QuestUpdateType)packet.ReadByte();
         uint num = packet.ReadUInt();
-        RefQuest refQuest = QuestLookup.tpj(ReferenceManagerProvider.ont(), num);
+        RefQuest refQuest = vBot.Core.Client.ReferenceManager.ReferenceManagerInstance?.GetRefQuest(num);
         // An unknown quest ID stops processing before any state change, and the rest of the packet
         // is left unread.
         if (refQuest == null)
@@ -34,18 +34,18 @@ internal class QuestUpdateHandler : IPacketHandler
             ActiveQuest activeQuest = default;
             // If the quest is not among the active ones, the handler returns early, so the final
             // script event is not raised.
-            if (!SharedSlot153.vif(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, ref activeQuest))
+            if (!SharedSlot153.vif(SharedSlot152.vid(Game.Player).ActiveQuests, num, ref activeQuest))
             {
                 return;
             }
             activeQuest.Status = QuestStatus.Completed;
-            SharedSlot158.vip(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, activeQuest);
+            SharedSlot158.vip(SharedSlot152.vid(Game.Player).ActiveQuests, num, activeQuest);
             EventManager.FireEvent("CompleteQuest", num);
         }
         if ((byte)updateType == ConstantProvider.ned(7))
         {
             Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest status is set to none: ", SharedSlot156.vil(refQuest)));
-            SharedSlot154.vih(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num);
+            SharedSlot154.vih(SharedSlot152.vid(Game.Player).ActiveQuests, num);
             EventManager.FireEvent("RemoveQuest", num);
         }
         if ((byte)updateType == ConstantProvider.ned(0))
@@ -53,14 +53,14 @@ internal class QuestUpdateHandler : IPacketHandler
             // For add and update, the rest of the packet is parsed by QuestReader.tpt using the ID
             // already read.
             ActiveQuest value = QuestReader.tpt(packet, num);
-            QuestStore.tpv(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, value);
+            SharedSlot152.vid(Game.Player).ActiveQuests[num] = value;
             EventManager.FireEvent("AddQuest", num);
             Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest has been added: ", SharedSlot156.vil(SharedSlot155.vij(ref value))));
         }
         if ((byte)updateType == ConstantProvider.ned(6))
         {
             ActiveQuest objActvQuest = QuestReader.tpt(packet, num);
-            SharedSlot158.vip(SharedSlot152.vid(PlayerProvider.nnx()).ActiveQuests, num, objActvQuest);
+            SharedSlot158.vip(SharedSlot152.vid(Game.Player).ActiveQuests, num, objActvQuest);
             Log.Notify(string.Concat("Quest update: ", SharedSlot156.vil(SharedSlot155.vij(ref objActvQuest))));
         }
         EventManager.FireEvent("QuestUpdateCommon: test mode for updates.", Array.Empty<object>());

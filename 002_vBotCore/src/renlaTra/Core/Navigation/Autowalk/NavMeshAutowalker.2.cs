@@ -90,7 +90,7 @@ public sealed partial class NavMeshAutowalker
 					{
 						result4 = SingletonHolder0662.yrt();
 						stopwatch = NavigationState.uig();
-						Player player = PlayerProvider.nnx();
+						Player player = Game.Player;
 						JobType? playerJob;
 						if (player == null)
 						{
@@ -116,7 +116,7 @@ public sealed partial class NavMeshAutowalker
 
 						// A missing player, inventory or item collection all count as lacking a
 						// usable item.
-						Player inventoryOwner = PlayerProvider.nnx();
+						Player inventoryOwner = Game.Player;
 						bool missingItem;
 						if (inventoryOwner == null)
 						{
@@ -211,7 +211,7 @@ public sealed partial class NavMeshAutowalker
 						TeleportGraph.Building building = default;
 						// The building is looked up relative to the player's current position; if
 						// none is found, this pair is skipped.
-						if (!TeleportGraphLookup.xgn(teleportGraph, fromKey, PlayerProvider.nnx().Movement.Source, ref building))
+						if (!TeleportGraphLookup.xgn(teleportGraph, fromKey, Game.Player.Movement.Source, ref building))
 						{
 							SingletonHolder0962.yut(StringTable.ndx(9582) + fromKey + StringTable.ndx(10101));
 							step = NextPair;
@@ -222,7 +222,7 @@ public sealed partial class NavMeshAutowalker
 						distance = ArrivalToleranceCalculator.wtj(hopCost, BuildingContextReader.xhn(building));
 						// When the player is already within tolerance of the building, the leg
 						// walk is skipped.
-						if (!(DistanceCalculator.sai(ref PlayerProvider.nnx().Movement.Source, currentPosition) > distance))
+						if (!(DistanceCalculator.sai(ref Game.Player.Movement.Source, currentPosition) > distance))
 						{
 							step = AfterLeg;
 							break;
@@ -243,7 +243,7 @@ public sealed partial class NavMeshAutowalker
 					case LegWalked:
 					{
 						AutowalkResult legResult = SingletonHolder1332.yyx(ref walkAwaiter);
-						double remaining = DistanceCalculator.sai(ref PlayerProvider.nnx().Movement.Source, currentPosition);
+						double remaining = DistanceCalculator.sai(ref Game.Player.Movement.Source, currentPosition);
 						step = AfterLeg;
 						// A leg that reports failure is still accepted if the player ended within
 						// tolerance; otherwise the next pair is tried.
@@ -264,7 +264,7 @@ public sealed partial class NavMeshAutowalker
 					case AfterLeg:
 						// Only inside the region with this id is the teleport skipped and the
 						// final walk begun directly.
-						if (PlayerProvider.nnx().Movement.Source.Region.Id != ConstantProvider.ned(517))
+						if (Game.Player.Movement.Source.Region.Id != ConstantProvider.ned(517))
 						{
 							step = Teleport;
 							break;
