@@ -16,23 +16,8 @@ namespace vBot.Core.Network
     // The party session.
     /// <summary>A party invitation is kept while the character is in the game.</summary>
     internal static class SharedSlot159 { public static bool vir(Party party) => Game.Started; }
-    internal static class SharedSlot160 { public static List<PartyMember> vit() => new(); }
-    internal static class SharedSlot161 { public static void viv(Party party, List<PartyMember> members) => party.Members = members; }
-    internal static class SharedSlot162 { public static PartySettings vix(byte value) => (PartySettings)value; }
-    internal static class SharedSlot163 { public static void viz(Party party, PartySettings settings) => party.Settings = settings; }
-    internal static class SharedSlot164 { public static List<PartyMember> vjb(Party party) => party.Members; }
-    internal static class SharedSlot165 { public static PartyMember vjd(Packet p) => PartyMember.FromPacket(p); }
-    internal static class SharedSlot166 { public static void vjf(List<PartyMember> members, PartyMember member) => members.Add(member); }
-    internal static class SharedSlot167 { public static PartyMember vjh(Party party, uint memberId) => party.GetMemberById(memberId); }
-    internal static class SharedSlot168 { public static void vjj(Party party, PartyMember leader) => party.LeaderId = leader?.MemberId ?? 0; }
     /// <summary>The party matching channel's name; none is known.</summary>
     internal static class SharedSlot169 { public static string vjl() => null; }
-    internal static class SharedSlot170 { public static AcceptanceRequest vjn(Packet p) => AcceptanceRequest.FromPacket(p); }
-    internal static class SharedSlot171 { public static void vjp(Packet p) => Handler.Agent.Party.PartyUpdateHandler.PartyUpdateResponseCommon(p); }
-    internal static class SharedSlot172 { public static void vjr(Party party) => party.Clear(); }
-    internal static class SharedSlot173 { public static Handler.Agent.Party.PartyUpdateHandler.JoinedMemberHolder vjt() => new(); }
-    internal static class SharedSlot174 { public static void vjv(List<PartyMember> members, PartyMember member) => members.Add(member); }
-    internal static class SharedSlot175 { public static bool vjx(List<PartyMember> members, PartyMember member) => members.Remove(member); }
 
     // Quests.
     internal static class SharedSlot152 { public static QuestLog vid(Player player) => player.QuestLog; }

@@ -8,7 +8,7 @@ internal class PartyForwardHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        // Routes a second opcode through the same SharedSlot171.vjp parsing as PartyUpdateHandler.
-        SharedSlot171.vjp(packet);
+        // Routes a second opcode through the same PartyUpdateResponseCommon parsing as PartyUpdateHandler.
+        PartyUpdateHandler.PartyUpdateResponseCommon(packet);
     }
 }

@@ -12,14 +12,14 @@ internal class PartyInviteHandler : IPacketHandler
     public void Invoke(Packet packet)
     {
         // The request is stored before branching, so a later cancel notice can clear it.
-        Game.AcceptanceRequest = SharedSlot170.vjn(packet);
+        Game.AcceptanceRequest = AcceptanceRequest.FromPacket(packet);
         switch (Game.AcceptanceRequest.Type)
         {
             case InviteRequestType.PartyCreation:
             case InviteRequestType.PartyInvitation:
                 // Only party requests carry a settings byte after the request. Other types read
                 // nothing more.
-                Game.AcceptanceRequest.Settings = SharedSlot162.vix(packet.ReadByte());
+                Game.AcceptanceRequest.Settings = (vBot.Core.Objects.Party.PartySettings)packet.ReadByte();
                 if (SharedSlot159.vir(Game.Party))
                 {
                     // This event fires only when SharedSlot159.vir holds for the session. Types

@@ -14,7 +14,7 @@ internal class PartyMemberInfoHandler : IPacketHandler
         uint num2 = packet.ReadUInt();
         // The leader is null when no member has this ID, which is why the log lines use
         // leader?.Name.
-        vBot.Core.Objects.Party.PartyMember leader = SharedSlot167.vjh(Game.Party, num);
+        vBot.Core.Objects.Party.PartyMember leader = Game.Party.GetMemberById(num);
         vBot.Core.Client.ReferenceObjects.RefObjCommon refObjCommon = vBot.Core.Client.ReferenceManager.ReferenceManagerInstance?.GetRefObjCommon(num2);
         // Only objects with TypeID1 3 are logged. An unknown object ID gives null and goes
         // straight to the event.

@@ -11,7 +11,7 @@ internal class PartyRosterHandler : IPacketHandler
     public void Invoke(Packet packet)
     {
         vBot.Core.Objects.Party.Party obj = new vBot.Core.Objects.Party.Party();
-        SharedSlot161.viv(obj, SharedSlot160.vit());
+        obj.Members = new();
         Game.Party = obj;
         // The first byte is skipped. When Game.ClientType exceeds 1, an extra uint is also
         // skipped so later reads stay aligned.
@@ -21,15 +21,15 @@ internal class PartyRosterHandler : IPacketHandler
             packet.ReadUInt();
         }
         uint num = packet.ReadUInt();
-        SharedSlot163.viz(Game.Party, SharedSlot162.vix(packet.ReadByte()));
+        Game.Party.Settings = (vBot.Core.Objects.Party.PartySettings)packet.ReadByte();
         byte b = packet.ReadByte();
         // The member count byte bounds the loop. A count of zero adds no members.
         for (int i = 0; i < b; i++)
         {
-            SharedSlot166.vjf(SharedSlot164.vjb(Game.Party), SharedSlot165.vjd(packet));
+            Game.Party.Members.Add(vBot.Core.Objects.Party.PartyMember.FromPacket(packet));
         }
         // The leader ID read earlier is resolved only after every member has been added.
-        SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, num));
+        Game.Party.LeaderId = Game.Party.GetMemberById(num)?.MemberId ?? 0;
         EventManager.FireEvent("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
     }
 }

@@ -33,8 +33,8 @@ internal class PartyUpdateHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        // Parsing is delegated to SharedSlot171.vjp, the same call PartyForwardHandler makes.
-        SharedSlot171.vjp(packet);
+        // Parsing is delegated to PartyUpdateResponseCommon, the same call PartyForwardHandler makes.
+        PartyUpdateHandler.PartyUpdateResponseCommon(packet);
     }
 
     public static void PartyUpdateResponseCommon(Packet packet)
@@ -44,29 +44,29 @@ internal class PartyUpdateHandler : IPacketHandler
         switch (updateType)
         {
             case PartyUpdateType.CreateParty:
-                SharedSlot172.vjr(Game.Party);
+                Game.Party.Clear();
                 EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.MemberJoined:
             {
-                JoinedMemberHolder holder = SharedSlot173.vjt();
-                holder.memberJoined = SharedSlot165.vjd(packet);
+                JoinedMemberHolder holder = new();
+                holder.memberJoined = PartyMember.FromPacket(packet);
                 // Without a member list the duplicate check would call Any on null, so a list is
                 // assigned first.
-                if (SharedSlot164.vjb(Game.Party) == null)
+                if (Game.Party.Members == null)
                 {
-                    SharedSlot161.viv(Game.Party, SharedSlot160.vit());
+                    Game.Party.Members = new();
                 }
                 // A duplicate join is logged, is not added, and raises no join event.
-                if (SharedSlot164.vjb(Game.Party).Any(holder.MatchesJoinedMember))
+                if (Game.Party.Members.Any(holder.MatchesJoinedMember))
                 {
                     Log.Notify($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
                     break;
                 }
-                List<PartyMember> list = SharedSlot164.vjb(Game.Party);
+                List<PartyMember> list = Game.Party.Members;
                 if (list != null)
                 {
-                    SharedSlot174.vjv(list, holder.memberJoined);
+                    list.Add(holder.memberJoined);
                 }
                 EventManager.FireEvent("MemberJoined parsed succesfully", holder.memberJoined);
                 break;
@@ -74,7 +74,7 @@ internal class PartyUpdateHandler : IPacketHandler
             case PartyUpdateType.MemberLeft:
             {
                 uint num3 = packet.ReadUInt();
-                PartyMember partyMember2 = SharedSlot167.vjh(Game.Party, num3);
+                PartyMember partyMember2 = Game.Party.GetMemberById(num3);
                 // The reason byte is read before the null check, so the packet is consumed the
                 // same way whether or not the member is known.
                 PartyResponseType leaveReason = (PartyResponseType)packet.ReadByte();
@@ -85,7 +85,7 @@ internal class PartyUpdateHandler : IPacketHandler
                 }
                 // The member is removed before the events below, so script handlers see the list
                 // without them.
-                SharedSlot175.vjx(SharedSlot164.vjb(Game.Party), partyMember2);
+                Game.Party.Members.Remove(partyMember2);
                 switch (leaveReason)
                 {
                     case PartyResponseType.Left:
@@ -117,14 +117,14 @@ internal class PartyUpdateHandler : IPacketHandler
                     break;
                 }
                 EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
-                SharedSlot172.vjr(Game.Party);
+                Game.Party.Clear();
                 return;
             }
             case PartyUpdateType.Strength:
             {
                 uint num = packet.ReadUInt();
                 // An update for a member ID that is not in the party is logged and ignored.
-                PartyMember partyMember = SharedSlot167.vjh(Game.Party, num);
+                PartyMember partyMember = Game.Party.GetMemberById(num);
                 if (partyMember == null)
                 {
                     Log.Notify($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
@@ -160,13 +160,13 @@ internal class PartyUpdateHandler : IPacketHandler
                 break;
             }
             // Enter and exit both read a member ID and pass the matching member, or null, to
-            // SharedSlot168.vjj.
+            // the party as its leader (LeaderId 0 for null).
             case PartyUpdateType.EnterGameParty:
-                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, packet.ReadUInt()));
+                Game.Party.LeaderId = Game.Party.GetMemberById(packet.ReadUInt())?.MemberId ?? 0;
                 EventManager.FireEvent("EnterGameParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.ExitGameParty:
-                SharedSlot168.vjj(Game.Party, SharedSlot167.vjh(Game.Party, packet.ReadUInt()));
+                Game.Party.LeaderId = Game.Party.GetMemberById(packet.ReadUInt())?.MemberId ?? 0;
                 EventManager.FireEvent("ExitGameParty parsed succesfully", Array.Empty<object>());
                 break;
             // A settings change reads nothing more and raises no event.
