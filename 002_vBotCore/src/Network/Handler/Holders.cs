@@ -19,15 +19,6 @@ namespace vBot.Core.Network
     /// <summary>The party matching channel's name; none is known.</summary>
     internal static class SharedSlot169 { public static string vjl() => null; }
 
-    // Quests.
-    internal static class SharedSlot152 { public static QuestLog vid(Player player) => player.QuestLog; }
-    internal static class SharedSlot153 { public static bool vif(Dictionary<uint, ActiveQuest> quests, uint id, ref ActiveQuest quest) => quests.TryGetValue(id, out quest); }
-    internal static class SharedSlot154 { public static bool vih(Dictionary<uint, ActiveQuest> quests, uint id) => quests.Remove(id); }
-    internal static class SharedSlot155 { public static RefQuest vij(ref ActiveQuest quest) => quest.Quest; }
-    internal static class SharedSlot156 { public static string vil(RefQuest quest) => quest?.CodeName; }
-    internal static class SharedSlot157 { public static void vin(LogCategory category, string message) => Log.Warn(category, message); }
-    internal static class SharedSlot158 { public static void vip(Dictionary<uint, ActiveQuest> quests, uint id, ActiveQuest quest) => quests[id] = quest; }
-
     /// <summary>An active quest after its id: byte type, int remaining time, byte status.</summary>
     internal static class QuestReader
     {

@@ -25,27 +25,27 @@ internal class QuestUpdateHandler : IPacketHandler
         // is left unread.
         if (refQuest == null)
         {
-            SharedSlot157.vin((LogCategory)ConstantProvider.ned(12), $"\"Update Quest\" : Unable to process quest {num} since such quest doesn't exists in db.");
+            Log.Warn((LogCategory)ConstantProvider.ned(12), $"\"Update Quest\" : Unable to process quest {num} since such quest doesn't exists in db.");
             return;
         }
         if ((byte)updateType == ConstantProvider.ned(8))
         {
-            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("\"", SharedSlot156.vil(refQuest), "\" quest status is set to completed."));
+            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("\"", refQuest?.CodeName, "\" quest status is set to completed."));
             ActiveQuest activeQuest = default;
             // If the quest is not among the active ones, the handler returns early, so the final
             // script event is not raised.
-            if (!SharedSlot153.vif(SharedSlot152.vid(Game.Player).ActiveQuests, num, ref activeQuest))
+            if (!Game.Player.QuestLog.ActiveQuests.TryGetValue(num, out activeQuest))
             {
                 return;
             }
             activeQuest.Status = QuestStatus.Completed;
-            SharedSlot158.vip(SharedSlot152.vid(Game.Player).ActiveQuests, num, activeQuest);
+            Game.Player.QuestLog.ActiveQuests[num] = activeQuest;
             EventManager.FireEvent("CompleteQuest", num);
         }
         if ((byte)updateType == ConstantProvider.ned(7))
         {
-            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest status is set to none: ", SharedSlot156.vil(refQuest)));
-            SharedSlot154.vih(SharedSlot152.vid(Game.Player).ActiveQuests, num);
+            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest status is set to none: ", refQuest?.CodeName));
+            Game.Player.QuestLog.ActiveQuests.Remove(num);
             EventManager.FireEvent("RemoveQuest", num);
         }
         if ((byte)updateType == ConstantProvider.ned(0))
@@ -53,15 +53,15 @@ internal class QuestUpdateHandler : IPacketHandler
             // For add and update, the rest of the packet is parsed by QuestReader.tpt using the ID
             // already read.
             ActiveQuest value = QuestReader.tpt(packet, num);
-            SharedSlot152.vid(Game.Player).ActiveQuests[num] = value;
+            Game.Player.QuestLog.ActiveQuests[num] = value;
             EventManager.FireEvent("AddQuest", num);
-            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest has been added: ", SharedSlot156.vil(SharedSlot155.vij(ref value))));
+            Log.Notify((LogCategory)ConstantProvider.ned(12), string.Concat("Quest has been added: ", value.Quest?.CodeName));
         }
         if ((byte)updateType == ConstantProvider.ned(6))
         {
             ActiveQuest objActvQuest = QuestReader.tpt(packet, num);
-            SharedSlot158.vip(SharedSlot152.vid(Game.Player).ActiveQuests, num, objActvQuest);
-            Log.Notify(string.Concat("Quest update: ", SharedSlot156.vil(SharedSlot155.vij(ref objActvQuest))));
+            Game.Player.QuestLog.ActiveQuests[num] = objActvQuest;
+            Log.Notify(string.Concat("Quest update: ", objActvQuest.Quest?.CodeName));
         }
         EventManager.FireEvent("QuestUpdateCommon: test mode for updates.", Array.Empty<object>());
     }
