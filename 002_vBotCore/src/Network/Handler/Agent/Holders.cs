@@ -41,11 +41,6 @@ namespace vBot.Core.Network
         public static void WriteLineFormatted(string format, params object[] args) => Log.Debug(args.Length == 0 ? format : string.Format(format, args));
     }
 
-    internal static class SharedSlot306 { public static void vtz(SpawnedEntity entity, MotionState state) => entity.State.MotionState = state; }
-    internal static class SharedSlot307 { public static void vub(SpawnedEntity entity, BodyState state) => entity.State.BodyState = state; }
-    internal static class SharedSlot308 { public static void vud(SpawnedEntity entity, PvpState state) => entity.State.PvpState = state; }
-    internal static class SharedSlot309 { public static void vuf(SpawnedEntity entity, BattleState state) => entity.State.BattleState = state; }
-    internal static class SharedSlot310 { public static void vuh(SpawnedEntity entity, ScrollState state) => entity.State.ScrollState = state; }
     /// <summary>The player's pets.</summary>
     internal static class SharedSlot305 { public static IEnumerable<Objects.Cos.Cos> vtx(Player player) => new Objects.Cos.Cos[] { player?.Transport, player?.JobTransport, player?.Growth, player?.Fellow }.Where(c => c != null); }
     /// <summary>Nothing of the player's own walk is kept apart from its position, which the caller sets next.</summary>

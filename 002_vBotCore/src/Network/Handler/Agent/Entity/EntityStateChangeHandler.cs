@@ -71,7 +71,7 @@ internal class EntityStateChangeHandler : IPacketHandler
                     // Only Walking and Running set Movement.Type; any other motion state leaves it
                     // unchanged.
                     var motionState = (MotionState)stateValue;
-                    SharedSlot306.vtz(entity, motionState);
+                    entity.State.MotionState = motionState;
                     if (motionState == MotionState.Walking)
                     {
                         entity.Movement.Type = MovementType.WALK;
@@ -85,19 +85,19 @@ internal class EntityStateChangeHandler : IPacketHandler
                     return;
                 }
             case 4:
-                SharedSlot307.vub(entity, (BodyState)stateValue);
+                entity.State.BodyState = (BodyState)stateValue;
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1131), entityId);
                 return;
             case 7:
-                SharedSlot308.vud(entity, (PvpState)stateValue);
+                entity.State.PvpState = (PvpState)stateValue;
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1209), entityId);
                 return;
             case 8:
-                SharedSlot309.vuf(entity, (BattleState)stateValue);
+                entity.State.BattleState = (BattleState)stateValue;
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1277), entityId);
                 return;
             case 11:
-                SharedSlot310.vuh(entity, (ScrollState)stateValue);
+                entity.State.ScrollState = (ScrollState)stateValue;
                 ConsoleIO.WriteLineFormatted(StringTable.ndx(1235), entityId);
                 return;
             default:
