@@ -97,7 +97,7 @@ public static class AlchemyManager
         packet.WriteByte(1);
         packet.Lock();
         NetworkManager.SendPacket(packet);
-        SingletonHolder5672.aakd();
+        AlchemyManager.Stop();
     }
 
     public static bool TryFuseMagicStone(byte targetSlot, byte stoneSlot, uint stoneId = 0u)
@@ -296,7 +296,7 @@ public static class AlchemyManager
             : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
         Log.Notify($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
         StopTimer();
-        SingletonHolder5682.aakf();
+        AlchemyManager.Stop();
         EventManager.FireEvent(StringTable.ndx(30576), Array.Empty<object>());
     }
 }

@@ -73,18 +73,6 @@ namespace vBot.Core.Components
         public static void wch(Network.Packet packet) => vBot.Core.Log.Debug($"Alchemy request 0x{packet.Opcode:X4} sent.");
     }
 
-    /// <summary>After a cancel: the alchemy state is reverted.</summary>
-    internal static class SingletonHolder5672
-    {
-        public static void aakd() => AlchemyManager.Stop();
-    }
-
-    /// <summary>After a stuck session timed out: the alchemy state is reverted.</summary>
-    internal static class SingletonHolder5682
-    {
-        public static void aakf() => AlchemyManager.Stop();
-    }
-
     internal static class ItemNameExtensions
     {
         public static string GetDisplayName(this Client.ReferenceObjects.RefObjItem item) => item.GetRealName();
@@ -116,11 +104,6 @@ namespace vBot.Core.Components
     internal static class PlayerProvider
     {
         public static Objects.Player GetPlayer() => Game.Player;
-    }
-
-    internal static class StaticHolder381
-    {
-        public static bool IsDead(Objects.Player player) => player.State.LifeState == Objects.LifeState.Dead;
     }
 
     internal static class StringEmptyExtensions
@@ -162,34 +145,10 @@ namespace vBot.Core.Components
         public static string DominantJumpCause() => null;
     }
 
-    /// <summary>A stall notice goes to the log's warning feed.</summary>
-    internal static class StaticHolder304
-    {
-        public static void Publish(string message) => vBot.Core.Log.Warn(message);
-    }
-
-    /// <summary>Echoes are sampled while the game session is up.</summary>
-    internal static class SingletonHolder0912
-    {
-        public static bool IsActive() => Globals.IsConnected;
-    }
-
     /// <summary>The navigation data keeps no per-region cache to trim around the player.</summary>
     internal static class SingletonHolder1972
     {
         public static void zff(vBot.NavMeshApi.RID region, int keepRadius) { }
-    }
-
-    /// <summary>Shared caches: the minimap tiles.</summary>
-    internal static class StaticHolder225
-    {
-        public static void abbp() => MinimapDiskCache.Flush();
-    }
-
-    /// <summary>Resource caches: the skill icons.</summary>
-    internal static class StaticHolder226
-    {
-        public static void abbr() => Client.SkillIconCache.Clear();
     }
 
     /// <summary>The character's settings keys of the resurrection.</summary>

@@ -161,7 +161,7 @@ namespace vBot.Core.Components
                     // A failure to publish is swallowed so the two log writes below still happen.
                     try
                     {
-                        StaticHolder304.Publish(message);
+                        Log.Warn(message);
                     }
                     catch
                     {
@@ -254,7 +254,7 @@ namespace vBot.Core.Components
             // Excesses under 12 ms are treated as timing noise and neither counted nor reported.
             const double stallFloorMs = 12.0;
 
-            if (!SingletonHolder0912.IsActive() || Settings.Bot.StallDetectionDisabled)
+            if (!Globals.IsConnected || Settings.Bot.StallDetectionDisabled)
                 return 0.0;
 
             if (!LastEcho.TryGetValue(uniqueId, out var prev) || !prev.HasDestination)

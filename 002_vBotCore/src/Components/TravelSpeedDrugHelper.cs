@@ -131,7 +131,7 @@ public static class TravelSpeedDrugHelper
     private static void TryUseSpeedDrug()
     {
         // The buff check and the inventory lookup below need a live player.
-        if (!ConnectionChecker.IsConnected() || PlayerProvider.GetPlayer() == null || StaticHolder381.IsDead(PlayerProvider.GetPlayer()))
+        if (!ConnectionChecker.IsConnected() || PlayerProvider.GetPlayer() == null || PlayerProvider.GetPlayer().State.LifeState == Objects.LifeState.Dead)
             return;
 
         if (HasActiveSpeedDrugBuff())

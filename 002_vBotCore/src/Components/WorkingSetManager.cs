@@ -68,12 +68,12 @@ internal static class WorkingSetManager
 
     private static void ReleaseSharedCaches()
     {
-        StaticHolder225.abbp();
+        MinimapDiskCache.Flush();
     }
 
     private static void ReleaseResourceCaches()
     {
-        StaticHolder226.abbr();
+        Client.SkillIconCache.Clear();
     }
 
     private static void CompactManagedHeap()

@@ -9,16 +9,6 @@ using vBot.Core.Objects.Spawn;
 
 namespace vBot.Core
 {
-    internal static partial class SingletonHolder263
-    {
-        public static int IndexOf(string text, string value, StringComparison comparison) => text?.IndexOf(value, comparison) ?? -1;
-    }
-
-    internal static partial class SingletonHolder318
-    {
-        public static string ToLower(string text) => text.ToLowerInvariant();
-    }
-
     public static partial class StringChecks
     {
         public static bool IsBlank(string text) => string.IsNullOrWhiteSpace(text);
@@ -159,11 +149,6 @@ namespace vBot.Core.Components.Scripting.Commands
         public static bool Get(Player player) => player.IsWalking;
     }
 
-    internal static class SingletonHolder4762
-    {
-        public static DateTime Add(ref DateTime time, double milliseconds) => time.AddMilliseconds(milliseconds);
-    }
-
     internal static class TimeComparer
     {
         public static bool IsBefore(DateTime time, DateTime deadline) => time < deadline;
@@ -233,11 +218,6 @@ namespace vBot.Core.Components.Scripting.Commands
     internal static class ReferenceLookup
     {
         public static RefObjChar Get(SpawnedBionic bionic) => bionic.Record;
-    }
-
-    internal static class Holder111
-    {
-        public static double Distance(SpawnedEntity entity) => entity.DistanceToPlayer;
     }
 
     internal static class MoveRequester

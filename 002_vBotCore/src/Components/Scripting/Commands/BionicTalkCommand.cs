@@ -73,9 +73,9 @@ namespace vBot.Core.Components.Scripting.Commands
 
             // When out of range, one move request and one fixed sleep are made. Distance is not
             // checked again; the availability polling below decides whether to go on.
-            if (Holder111.Distance(requestedNpc) > ConstantCodec.GetDouble(19))
+            if (requestedNpc.DistanceToPlayer > ConstantCodec.GetDouble(19))
             {
-                Logger2.Write($"{StringTable.Get(115971)}{npcCodeName}{StringTable.Get(116052)}{Holder111.Distance(requestedNpc).ToString(StringTable.Get(116062))}{StringTable.Get(116125)}");
+                Logger2.Write($"{StringTable.Get(115971)}{npcCodeName}{StringTable.Get(116052)}{requestedNpc.DistanceToPlayer.ToString(StringTable.Get(116062))}{StringTable.Get(116125)}");
 
                 MoveRequester.MoveTo(PlayerAccess.Get(), requestedNpc.Movement.Source, true, false);
 

@@ -46,7 +46,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 {
                     special = ItemSearch.Find(InventoryManager.Get(PlayerAccess.Get()),
                         i => InventoryItemGetter.Get(i) != null
-                             && SingletonHolder263.IndexOf(InventoryItemGetter.Get(i).CodeName, itemName, StringComparison.OrdinalIgnoreCase) >= 0);
+                             && (InventoryItemGetter.Get(i).CodeName?.IndexOf(itemName, StringComparison.OrdinalIgnoreCase) ?? -1) >= 0);
                 }
 
                 if (special is null)
@@ -55,7 +55,7 @@ namespace vBot.Core.Components.Scripting.Commands
                     special = ItemSearch.Find(InventoryManager.Get(PlayerAccess.Get()),
                         i => InventoryItemGetter.Get(i) != null
                              && !string.IsNullOrEmpty(ItemNameFormatter.Format(InventoryItemGetter.Get(i), false))
-                             && SingletonHolder263.IndexOf(ItemNameFormatter.Format(InventoryItemGetter.Get(i), false), itemName, StringComparison.OrdinalIgnoreCase) >= 0);
+                             && (ItemNameFormatter.Format(InventoryItemGetter.Get(i), false)?.IndexOf(itemName, StringComparison.OrdinalIgnoreCase) ?? -1) >= 0);
                 }
 
                 if (special is null)

@@ -13,7 +13,7 @@ namespace vBot.Core.Components.Scripting.Commands
         };
 
         /// <summary>
-        /// The argument goes through SingletonHolder318.ToLower, then the == comparisons below
+        /// The argument is lower-cased (ToLowerInvariant), then the == comparisons below
         /// match exact, case-sensitive strings.
         /// </summary>
         public bool Execute(string[] arguments = null)
@@ -22,7 +22,7 @@ namespace vBot.Core.Components.Scripting.Commands
             {
                 IsBusy = true;
 
-                var npcCode = arguments != null && arguments.Length != 0 ? SingletonHolder318.ToLower(arguments[0]) : null;
+                var npcCode = arguments != null && arguments.Length != 0 ? arguments[0].ToLowerInvariant() : null;
 
                 if (npcCode == StringTable.Get(118627))
                 {

@@ -52,7 +52,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 var now = DateTime.UtcNow;
                 // Waits until now plus ConstantCodec.GetDouble(20). Running out of time still
                 // returns true, the same as detected movement.
-                var deadline = SingletonHolder4762.Add(ref now, ConstantCodec.GetDouble(20));
+                var deadline = now.AddMilliseconds(ConstantCodec.GetDouble(20));
 
                 while (TimeComparer.IsBefore(DateTime.UtcNow, deadline))
                 {
