@@ -139,16 +139,6 @@ namespace vBot.Core.Components.Scripting.Commands
         public static bool Check(Player player) => player.State.LifeState != LifeState.Dead;
     }
 
-    internal static class Holder117
-    {
-        public static LifeState Get(Player player) => player.State.LifeState;
-    }
-
-    internal static class Holder335
-    {
-        public static bool Get(Player player) => player.IsWalking;
-    }
-
     internal static class TimeComparer
     {
         public static bool IsBefore(DateTime time, DateTime deadline) => time < deadline;

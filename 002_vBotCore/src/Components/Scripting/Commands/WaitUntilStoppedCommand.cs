@@ -44,7 +44,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 {
                     Logger3.Error(StringTable.Get(124002));
 
-                    ScriptLog.Write(LogLevel.Debug, $"{StringTable.Get(124091)}{player.Movement.Source}{StringTable.Get(123920)}{player.Movement.Source.Region.Id}{StringTable.Get(124855)}{Holder117.Get(player)}{StringTable.Get(124803)}{Holder335.Get(player)}{StringTable.Get(124004)}");
+                    ScriptLog.Write(LogLevel.Debug, $"{StringTable.Get(124091)}{player.Movement.Source}{StringTable.Get(123920)}{player.Movement.Source.Region.Id}{StringTable.Get(124855)}{player.State.LifeState}{StringTable.Get(124803)}{player.IsWalking}{StringTable.Get(124004)}");
 
                     return false;
                 }
