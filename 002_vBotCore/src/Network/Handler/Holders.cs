@@ -7,12 +7,10 @@ using vBot.Core.Objects.Skill;
 using vBot.Core.Objects.Spawn;
 
 // Helper classes the packet handlers call under made-up names and no file declares; each forwards
-// to what its callers show it stands for. The session the party handlers work on is the current
-// party (Game.Party).
+// to what its callers show it stands for.
 
 namespace vBot.Core.Network
 {
-
     // The party session.
     /// <summary>A party invitation is kept while the character is in the game.</summary>
     internal static class SharedSlot159 { public static bool vir(Party party) => Game.Started; }
