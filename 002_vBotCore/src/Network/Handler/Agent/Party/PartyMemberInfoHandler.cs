@@ -29,7 +29,7 @@ internal class PartyMemberInfoHandler : IPacketHandler
             }
             else if (refObjCommon.TypeID2 == 2)
             {
-                Log.Notify(StringFormatter.nti("Challenge has begun at ", refObjCommon.CodeName, ". Leader: ", leader?.Name));
+                Log.Notify(string.Concat("Challenge has begun at ", refObjCommon.CodeName, ". Leader: ", leader?.Name));
             }
             else if (refObjCommon.TypeID2 == 3)
             {
