@@ -12,6 +12,7 @@ using vBot.Core.Network.Handler.Agent.Action;
 using vBot.Core.Network.Handler.Agent.Job;
 using vBot.Core.Network.Handler.Agent.Party;
 using vBot.Core.Objects;
+using vBot.Core.Event;
 
 namespace vBot.Core.Components;
 
@@ -28,7 +29,7 @@ public static class AlchemyManager
 
     public static void Initialize()
     {
-        Logger2.npu("Alchemy Manager started.");
+        Log.Notify("Alchemy Manager started.");
     }
 
     internal static void StartTimer()
@@ -50,13 +51,13 @@ public static class AlchemyManager
         string value = ((ActiveAlchemyItems == null || ActiveAlchemyItems.Count == 0)
             ? "none"
             : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
-        Logger2.npu($"Alchemy session opened. items=[{value}] timeout=25s");
+        Log.Notify($"Alchemy session opened. items=[{value}] timeout=25s");
     }
 
     // Revert alchemy states
     public static void Stop()
     {
-        Logger2.npu("Alchemy Manager stopped.");
+        Log.Notify("Alchemy Manager stopped.");
         StopTimer();
         // The list is cleared in place, so anyone holding the same reference also sees it empty.
         List<InventoryItem> activeAlchemyItems = ActiveAlchemyItems;
@@ -85,18 +86,18 @@ public static class AlchemyManager
         }
 
         _fusingTimer = null;
-        Logger2.npu($"Alchemy session closed. wasFusing={flag} elapsedMs={num}");
+        Log.Notify($"Alchemy session closed. wasFusing={flag} elapsedMs={num}");
     }
 
     public static void CancelPending()
     {
-        Logger2.npu("Canceling pending fusing.");
-        Logger2.npu(StringTable.ndx(18980));
+        Log.Notify("Canceling pending fusing.");
+        Log.Notify(StringTable.ndx(18980));
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(357));
         packet.WriteByte(1);
-        PacketAdvancer.uji(packet);
+        packet.Lock();
         NetworkManager.SendPacket(packet);
-        SingletonHolder5672.aakd();
+        AlchemyManager.Stop();
     }
 
     public static bool TryFuseMagicStone(byte targetSlot, byte stoneSlot, uint stoneId = 0u)
@@ -106,14 +107,14 @@ public static class AlchemyManager
         // Both slots must hold an item, otherwise nothing is sent and false is returned.
         if (inventoryItem == null || inventoryItem2 == null)
         {
-            Logger3.odt($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
+            Log.Warn($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
             return false;
         }
 
         // A stoneId of 0 skips the id check and accepts whatever item is in the slot.
         if (stoneId != 0 && inventoryItem2.Id != stoneId)
         {
-            Logger3.odt($"Failed to fuse: stone id mismatch. Expected {stoneId}, got {inventoryItem2.Id}");
+            Log.Warn($"Failed to fuse: stone id mismatch. Expected {stoneId}, got {inventoryItem2.Id}");
             return false;
         }
 
@@ -124,8 +125,8 @@ public static class AlchemyManager
         packet.WriteByte(2);
         packet.WriteByte(targetSlot);
         packet.WriteByte(stoneSlot);
-        PacketAdvancer.uji(packet);
-        Logger2.npu($"[TryFuseMagicStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
+        packet.Lock();
+        Log.Notify($"[TryFuseMagicStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -139,7 +140,7 @@ public static class AlchemyManager
         InventoryItem inventoryItem3 = ((powderSlot != byte.MaxValue) ? ObjectManager.Self?.Inventory?.GetItemBySlot(powderSlot) : null);
         if (inventoryItem == null || inventoryItem2 == null)
         {
-            Logger3.odt($"Failed to fuse: target item or elixir was not found. targetSlot={targetSlot} elixirSlot={elixirSlot}");
+            Log.Warn($"Failed to fuse: target item or elixir was not found. targetSlot={targetSlot} elixirSlot={elixirSlot}");
             return false;
         }
 
@@ -147,17 +148,17 @@ public static class AlchemyManager
         // without powder.
         if (powderSlot != byte.MaxValue && inventoryItem3 == null)
         {
-            Logger3.odt($"Failed to fuse: no powder found in slot {powderSlot}");
+            Log.Warn($"Failed to fuse: no powder found in slot {powderSlot}");
             return false;
         }
 
         if (inventoryItem3 != null)
         {
-            Logger2.npu("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()} " + $"powder={inventoryItem3.RefObjItem?.GetDisplayName()}");
+            Log.Notify("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()} " + $"powder={inventoryItem3.RefObjItem?.GetDisplayName()}");
         }
         else
         {
-            Logger2.npu("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()}");
+            Log.Notify("[TryFuseElixir] " + $"elixir={inventoryItem2.RefObjItem?.GetDisplayName()} " + $"target={inventoryItem.RefObjItem?.GetDisplayName()}");
         }
 
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(357));
@@ -173,8 +174,8 @@ public static class AlchemyManager
             packet.WriteByte(powderSlot);
         }
 
-        PacketAdvancer.uji(packet);
-        Logger2.npu($"[TryFuseElixir] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} " + $"elixir=slot={elixirSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id} powder=" + ((powderSlot == byte.MaxValue) ? "none" : powderSlot.ToString()));
+        packet.Lock();
+        Log.Notify($"[TryFuseElixir] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} " + $"elixir=slot={elixirSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id} powder=" + ((powderSlot == byte.MaxValue) ? "none" : powderSlot.ToString()));
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -186,7 +187,7 @@ public static class AlchemyManager
         InventoryItem inventoryItem2 = ObjectManager.Self?.Inventory?.GetItemBySlot(stoneSlot);
         if (inventoryItem == null || inventoryItem2 == null)
         {
-            Logger3.odt($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
+            Log.Warn($"Failed to fuse: target item or stone was not found. targetSlot={targetSlot} stoneSlot={stoneSlot}");
             return false;
         }
 
@@ -196,8 +197,8 @@ public static class AlchemyManager
         packet.WriteByte(2);
         packet.WriteByte(targetSlot);
         packet.WriteByte(stoneSlot);
-        PacketAdvancer.uji(packet);
-        Logger2.npu($"[TryFuseAttributeStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
+        packet.Lock();
+        Log.Notify($"[TryFuseAttributeStone] target=slot={targetSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} stone=slot={stoneSlot} item={inventoryItem2.RefObjItem?.GetDisplayName()} id={inventoryItem2.Id}");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -207,13 +208,13 @@ public static class AlchemyManager
     {
         if (materialSlots == null || materialSlots.Length == 0)
         {
-            Logger3.odt("Failed to manufacture: material slot list cannot be empty.");
+            Log.Warn("Failed to manufacture: material slot list cannot be empty.");
             return false;
         }
 
         if (materialSlots.Length > 10)
         {
-            Logger3.odt("Failed to manufacture: Sagacious can use at most 15 ingredients.");
+            Log.Warn("Failed to manufacture: Sagacious can use at most 15 ingredients.");
             return false;
         }
 
@@ -224,7 +225,7 @@ public static class AlchemyManager
         {
             if ((ObjectManager.Self?.Inventory?.GetItemBySlot(b)) == null)
             {
-                Logger3.odt($"Failed to manufacture: material item (slot {b}) was not found.");
+                Log.Warn($"Failed to manufacture: material item (slot {b}) was not found.");
                 return false;
             }
         }
@@ -243,8 +244,8 @@ public static class AlchemyManager
             packet.WriteByte(value);
         }
 
-        PacketAdvancer.uji(packet);
-        Logger2.npu($"Manufacturing: materialSlots=[{string.Join(",", materialSlots)}]");
+        packet.Lock();
+        Log.Notify($"Manufacturing: materialSlots=[{string.Join(",", materialSlots)}]");
         NetworkManager.SendPacket(packet);
         SharedSlot414.wch(packet);
         return true;
@@ -255,7 +256,7 @@ public static class AlchemyManager
         InventoryItem inventoryItem = ObjectManager.Self?.Inventory?.GetItemBySlot(itemSlot);
         if (inventoryItem == null)
         {
-            Logger3.odt($"Failed to dismantle: item was not found in slot {itemSlot}.");
+            Log.Warn($"Failed to dismantle: item was not found in slot {itemSlot}.");
             return false;
         }
 
@@ -265,8 +266,8 @@ public static class AlchemyManager
         Packet packet = PacketHandler.CreatePacket((ushort)ValueSource.ned(355));
         packet.WriteByte(1);
         packet.WriteByte(itemSlot);
-        PacketAdvancer.uji(packet);
-        Logger2.npu($"Dismantling: slot={itemSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} id={inventoryItem.Id}");
+        packet.Lock();
+        Log.Notify($"Dismantling: slot={itemSlot} item={inventoryItem.RefObjItem?.GetDisplayName()} id={inventoryItem.Id}");
         NetworkManager.SendPacket(packet);
 
         // Dismantle is the only request here that records active items and opens a timed session.
@@ -276,7 +277,7 @@ public static class AlchemyManager
         list.Add(inventoryItem);
         ActiveAlchemyItems = list;
         // The script event is raised before the session timer starts.
-        ScriptEventRaiser.nmx(StringTable.ndx(29793), new object[] { AlchemyAction.Fuse, AlchemyType.Disjoin });
+        EventManager.FireEvent(StringTable.ndx(29793), new object[] { AlchemyAction.Fuse, AlchemyType.Disjoin });
         IsFusing = true;
         StartTimer();
         return true;
@@ -293,9 +294,9 @@ public static class AlchemyManager
         string value = ((ActiveAlchemyItems == null || ActiveAlchemyItems.Count == 0)
             ? "none"
             : string.Join(", ", ActiveAlchemyItems.ConvertAll(i => $"slot={i?.Slot} id={i?.Id} name={i?.RefObjItem?.GetRealName()}")));
-        Logger2.npu($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
+        Log.Notify($"{StringTable.ndx(29902)}{num}{StringTable.ndx(30540)}{value}{StringTable.ndx(30529)}");
         StopTimer();
-        SingletonHolder5682.aakf();
-        ScriptEventRaiser.nmx(StringTable.ndx(30576), Array.Empty<object>());
+        AlchemyManager.Stop();
+        EventManager.FireEvent(StringTable.ndx(30576), Array.Empty<object>());
     }
 }

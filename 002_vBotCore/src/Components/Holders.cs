@@ -36,7 +36,6 @@ namespace vBot.Core.Components
 {
     internal static class Logger3
     {
-        public static void odt(string message) => vBot.Core.Log.Warn(message);
         public static void Log(string message) => vBot.Core.Log.Warn(message);
         public static void Error(string message) => vBot.Core.Log.Error(message);
     }
@@ -44,8 +43,6 @@ namespace vBot.Core.Components
     internal static class ErrorLogger
     {
         public static void Log(string message) => vBot.Core.Log.Error(message);
-
-        public static void noh(string message) => vBot.Core.Log.Error(message);
     }
 
     /// <summary>The hidden number table under the alchemy's name (see ConstantProvider).</summary>
@@ -65,12 +62,6 @@ namespace vBot.Core.Components
         public static Network.Packet CreatePacket(ushort opcode) => new Network.Packet(opcode);
     }
 
-    /// <summary>Finishes a packet for sending.</summary>
-    internal static class PacketAdvancer
-    {
-        public static void uji(Network.Packet packet) => packet.Lock();
-    }
-
     internal static class NetworkManager
     {
         public static void SendPacket(Network.Packet packet) => Network.PacketManager.SendPacket(packet, Network.PacketDestination.Server);
@@ -80,23 +71,6 @@ namespace vBot.Core.Components
     internal static class SharedSlot414
     {
         public static void wch(Network.Packet packet) => vBot.Core.Log.Debug($"Alchemy request 0x{packet.Opcode:X4} sent.");
-    }
-
-    /// <summary>After a cancel: the alchemy state is reverted.</summary>
-    internal static class SingletonHolder5672
-    {
-        public static void aakd() => AlchemyManager.Stop();
-    }
-
-    /// <summary>After a stuck session timed out: the alchemy state is reverted.</summary>
-    internal static class SingletonHolder5682
-    {
-        public static void aakf() => AlchemyManager.Stop();
-    }
-
-    internal static class ScriptEventRaiser
-    {
-        public static void nmx(string name, object[] args) => Event.EventManager.FireEvent(name, args);
     }
 
     internal static class ItemNameExtensions
@@ -132,11 +106,6 @@ namespace vBot.Core.Components
         public static Objects.Player GetPlayer() => Game.Player;
     }
 
-    internal static class StaticHolder381
-    {
-        public static bool IsDead(Objects.Player player) => player.State.LifeState == Objects.LifeState.Dead;
-    }
-
     internal static class StringEmptyExtensions
     {
         public static bool IsNullEmpty(this string text) => string.IsNullOrEmpty(text);
@@ -156,7 +125,6 @@ namespace vBot.Core.Components
 
     internal static class WorldState
     {
-        public static Objects.Player nnx() => Game.Player;
         public static Objects.Player GetLocalPlayer() => Game.Player;
     }
 
@@ -177,34 +145,10 @@ namespace vBot.Core.Components
         public static string DominantJumpCause() => null;
     }
 
-    /// <summary>A stall notice goes to the log's warning feed.</summary>
-    internal static class StaticHolder304
-    {
-        public static void Publish(string message) => vBot.Core.Log.Warn(message);
-    }
-
-    /// <summary>Echoes are sampled while the game session is up.</summary>
-    internal static class SingletonHolder0912
-    {
-        public static bool IsActive() => Globals.IsConnected;
-    }
-
     /// <summary>The navigation data keeps no per-region cache to trim around the player.</summary>
     internal static class SingletonHolder1972
     {
         public static void zff(vBot.NavMeshApi.RID region, int keepRadius) { }
-    }
-
-    /// <summary>Shared caches: the minimap tiles.</summary>
-    internal static class StaticHolder225
-    {
-        public static void abbp() => MinimapDiskCache.Flush();
-    }
-
-    /// <summary>Resource caches: the skill icons.</summary>
-    internal static class StaticHolder226
-    {
-        public static void abbr() => Client.SkillIconCache.Clear();
     }
 
     /// <summary>The character's settings keys of the resurrection.</summary>

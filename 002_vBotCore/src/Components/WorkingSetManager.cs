@@ -59,7 +59,7 @@ internal static class WorkingSetManager
 
     private static void TrimNavigationData()
     {
-        Player player = WorldState.nnx();
+        Player player = Game.Player;
         if (player == null || player.Movement == null) return;
 
         ushort regionId = player.Movement.Source.Region.Id;
@@ -68,12 +68,12 @@ internal static class WorkingSetManager
 
     private static void ReleaseSharedCaches()
     {
-        StaticHolder225.abbp();
+        MinimapDiskCache.Flush();
     }
 
     private static void ReleaseResourceCaches()
     {
-        StaticHolder226.abbr();
+        Client.SkillIconCache.Clear();
     }
 
     private static void CompactManagedHeap()

@@ -44,7 +44,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 {
                     Logger3.Error(StringTable.Get(124002));
 
-                    ScriptLog.Write(LogLevel.Debug, $"{StringTable.Get(124091)}{player.Movement.Source}{StringTable.Get(123920)}{player.Movement.Source.Region.Id}{StringTable.Get(124855)}{Holder117.Get(player)}{StringTable.Get(124803)}{Holder335.Get(player)}{StringTable.Get(124004)}");
+                    ScriptLog.Write(LogLevel.Debug, $"{StringTable.Get(124091)}{player.Movement.Source}{StringTable.Get(123920)}{player.Movement.Source.Region.Id}{StringTable.Get(124855)}{player.State.LifeState}{StringTable.Get(124803)}{player.IsWalking}{StringTable.Get(124004)}");
 
                     return false;
                 }
@@ -52,7 +52,7 @@ namespace vBot.Core.Components.Scripting.Commands
                 var now = DateTime.UtcNow;
                 // Waits until now plus ConstantCodec.GetDouble(20). Running out of time still
                 // returns true, the same as detected movement.
-                var deadline = SingletonHolder4762.Add(ref now, ConstantCodec.GetDouble(20));
+                var deadline = now.AddMilliseconds(ConstantCodec.GetDouble(20));
 
                 while (TimeComparer.IsBefore(DateTime.UtcNow, deadline))
                 {

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Logout;
 
 internal class LogoutHandler : IPacketHandler
@@ -8,14 +10,14 @@ internal class LogoutHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        Logger.nnb((LogCategory)ConstantProvider.ned(6), "Character has logged out!");
-        Proxy proxy = AgentContext.onr();
-        // AgentContext.onr can return null. Closing is then skipped, but the logout event is still
+        Log.Notify((LogCategory)ConstantProvider.ned(6), "Character has logged out!");
+        Proxy proxy = Kernel.Proxy;
+        // Kernel.Proxy can be null. Closing is then skipped, but the logout event is still
         // raised.
         if (proxy != null)
         {
             ProxyCloser.oop(proxy);
         }
-        ScriptEventRaiser.nmx("LogoutCompleted: test mode for updates.", Array.Empty<object>());
+        EventManager.FireEvent("LogoutCompleted: test mode for updates.", Array.Empty<object>());
     }
 }

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyEventNoticeHandler : IPacketHandler
@@ -8,7 +10,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        byte b = PacketByteReader.rxo(packet);
+        byte b = packet.ReadByte();
         // Type 1 returns at once. Values other than 1 and 2 also raise no event and write no log.
         if (b == 1)
         {
@@ -16,26 +18,26 @@ internal class PartyEventNoticeHandler : IPacketHandler
         }
         if (b == 2)
         {
-            ushort num = PacketConsumer.sid(packet);
+            ushort num = packet.ReadUShort();
             // Falls back to this text when SharedSlot169.vjl returns null.
             string text = SharedSlot169.vjl() ?? "Unknown channel";
             string name;
             // These two codes and the code in the next branch all produce the same expelled text.
             if (num == ConstantProvider.ned(8) || num == ConstantProvider.ned(289))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(288))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(173))
             {
-                name = MessageFormatter.nof(text, " Challenge requested. ");
+                name = string.Concat(text, " Challenge requested. ");
             }
             else if (num == ConstantProvider.ned(290))
             {
-                name = MessageFormatter.nof("You have left the ", text);
+                name = string.Concat("You have left the ", text);
             }
             else if (num == ConstantProvider.ned(291))
             {
@@ -43,7 +45,7 @@ internal class PartyEventNoticeHandler : IPacketHandler
             }
             else if (num == ConstantProvider.ned(292))
             {
-                name = MessageFormatter.nof(text, " Group challenge rejected");
+                name = string.Concat(text, " Group challenge rejected");
             }
             else
             {
@@ -51,8 +53,8 @@ internal class PartyEventNoticeHandler : IPacketHandler
                 // "PartyResponseSummonOut".
                 name = $"PartyResponseSummonOut: Unhandled member status ID: {num}";
             }
-            Logger3.odt(MessageFormatter.nof("PartyResponseSummonOut: Received member status notification: ", name));
-            ScriptEventRaiser.nmx("PartyResponseSummonOut: test mode for updates.", name);
+            Log.Warn(string.Concat("PartyResponseSummonOut: Received member status notification: ", name));
+            EventManager.FireEvent("PartyResponseSummonOut: test mode for updates.", name);
         }
     }
 }

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyInviteCancelHandler : IPacketHandler
@@ -10,10 +12,10 @@ internal class PartyInviteCancelHandler : IPacketHandler
     {
         // The pending request is cleared only when SharedSlot159.vir holds for the session;
         // otherwise it is kept.
-        if (SharedSlot159.vir(GameSessionProvider.trr()))
+        if (SharedSlot159.vir(Game.Party))
         {
             Game.AcceptanceRequest = null;
         }
-        ScriptEventRaiser.nmx("PartyUpdateGroupDismissed: test mode for updates.", Array.Empty<object>());
+        EventManager.FireEvent("PartyUpdateGroupDismissed: test mode for updates.", Array.Empty<object>());
     }
 }

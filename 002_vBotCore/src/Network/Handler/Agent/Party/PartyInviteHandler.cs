@@ -1,4 +1,5 @@
 using vBot.Core.Objects;
+using vBot.Core.Event;
 
 namespace vBot.Core.Network.Handler.Agent.Party;
 
@@ -11,27 +12,27 @@ internal class PartyInviteHandler : IPacketHandler
     public void Invoke(Packet packet)
     {
         // The request is stored before branching, so a later cancel notice can clear it.
-        Game.AcceptanceRequest = SharedSlot170.vjn(packet);
+        Game.AcceptanceRequest = AcceptanceRequest.FromPacket(packet);
         switch (Game.AcceptanceRequest.Type)
         {
             case InviteRequestType.PartyCreation:
             case InviteRequestType.PartyInvitation:
                 // Only party requests carry a settings byte after the request. Other types read
                 // nothing more.
-                Game.AcceptanceRequest.Settings = SharedSlot162.vix(PacketByteReader.rxo(packet));
-                if (SharedSlot159.vir(GameSessionProvider.trr()))
+                Game.AcceptanceRequest.Settings = (vBot.Core.Objects.Party.PartySettings)packet.ReadByte();
+                if (SharedSlot159.vir(Game.Party))
                 {
                     // This event fires only when SharedSlot159.vir holds for the session. Types
                     // not listed raise no event.
-                    ScriptEventRaiser.nmx("Some invite request sent. Could be party or duel", Array.Empty<object>());
+                    EventManager.FireEvent("Some invite request sent. Could be party or duel", Array.Empty<object>());
                 }
                 break;
             case InviteRequestType.Exchange:
-                ScriptEventRaiser.nmx("PartyResponseAskMakeAcceptance: received invitation from player.", Game.AcceptanceRequest.PlayerUniqueId);
+                EventManager.FireEvent("PartyResponseAskMakeAcceptance: received invitation from player.", Game.AcceptanceRequest.PlayerUniqueId);
                 break;
             case InviteRequestType.Duel:
             case InviteRequestType.GuildDuel:
-                ScriptEventRaiser.nmx("<insert text for handling duel request>", Array.Empty<object>());
+                EventManager.FireEvent("<insert text for handling duel request>", Array.Empty<object>());
                 break;
         }
     }

@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyResultNoticeHandler : IPacketHandler
@@ -8,7 +10,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        byte b = PacketByteReader.rxo(packet);
+        byte b = packet.ReadByte();
         // Type 1 returns at once. Only type 2 is parsed, and any other value is ignored without a
         // log entry.
         if (b == 1)
@@ -17,26 +19,26 @@ internal class PartyResultNoticeHandler : IPacketHandler
         }
         if (b == 2)
         {
-            ushort num = PacketConsumer.sid(packet);
+            ushort num = packet.ReadUShort();
             // A null channel name falls back to this text, so every message below has a prefix.
             string text = SharedSlot169.vjl() ?? "Unknown channel";
             string name;
             // These two codes and the code in the next branch all produce the same expelled text.
             if (num == ConstantProvider.ned(8) || num == ConstantProvider.ned(289))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(288))
             {
-                name = MessageFormatter.nof(text, " You have been expelled.");
+                name = string.Concat(text, " You have been expelled.");
             }
             else if (num == ConstantProvider.ned(173))
             {
-                name = MessageFormatter.nof(text, " Challenge requested.");
+                name = string.Concat(text, " Challenge requested.");
             }
             else if (num == ConstantProvider.ned(290))
             {
-                name = MessageFormatter.nof("You have left the ", text);
+                name = string.Concat("You have left the ", text);
             }
             else if (num == ConstantProvider.ned(291))
             {
@@ -44,7 +46,7 @@ internal class PartyResultNoticeHandler : IPacketHandler
             }
             else if (num == ConstantProvider.ned(292))
             {
-                name = MessageFormatter.nof(text, " Group challenge rejected.");
+                name = string.Concat(text, " Group challenge rejected.");
             }
             else
             {
@@ -52,8 +54,8 @@ internal class PartyResultNoticeHandler : IPacketHandler
                 // the text.
                 name = $"Unhandled member status ID: {num}";
             }
-            Logger3.odt(MessageFormatter.nof("PartyResponseMemberStatus: Received member status notification : ", name));
-            ScriptEventRaiser.nmx("PartyResponseMemberStatus: test mode for updates.", name);
+            Log.Warn(string.Concat("PartyResponseMemberStatus: Received member status notification : ", name));
+            EventManager.FireEvent("PartyResponseMemberStatus: test mode for updates.", name);
         }
     }
 }

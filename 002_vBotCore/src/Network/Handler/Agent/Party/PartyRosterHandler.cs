@@ -1,3 +1,5 @@
+using vBot.Core.Event;
+
 namespace vBot.Core.Network.Handler.Agent.Party;
 
 internal class PartyRosterHandler : IPacketHandler
@@ -8,26 +10,26 @@ internal class PartyRosterHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        vBot.Core.Objects.Party.Party obj = PartyAccessor.oqh();
-        SharedSlot161.viv(obj, SharedSlot160.vit());
-        PartyRegistry.oqj(obj);
-        // The first byte is skipped. When ByteSource.rpp() exceeds 1, an extra uint is also
+        vBot.Core.Objects.Party.Party obj = new vBot.Core.Objects.Party.Party();
+        obj.Members = new();
+        Game.Party = obj;
+        // The first byte is skipped. When Game.ClientType exceeds 1, an extra uint is also
         // skipped so later reads stay aligned.
-        PacketByteReader.rxo(packet);
-        if ((byte)ByteSource.rpp() > 1)
+        packet.ReadByte();
+        if ((byte)Game.ClientType > 1)
         {
-            PacketUIntReader.rxq(packet);
+            packet.ReadUInt();
         }
-        uint num = PacketUIntReader.rxq(packet);
-        SharedSlot163.viz(GameSessionProvider.trr(), SharedSlot162.vix(PacketByteReader.rxo(packet)));
-        byte b = PacketByteReader.rxo(packet);
+        uint num = packet.ReadUInt();
+        Game.Party.Settings = (vBot.Core.Objects.Party.PartySettings)packet.ReadByte();
+        byte b = packet.ReadByte();
         // The member count byte bounds the loop. A count of zero adds no members.
         for (int i = 0; i < b; i++)
         {
-            SharedSlot166.vjf(SharedSlot164.vjb(GameSessionProvider.trr()), SharedSlot165.vjd(packet));
+            Game.Party.Members.Add(vBot.Core.Objects.Party.PartyMember.FromPacket(packet));
         }
         // The leader ID read earlier is resolved only after every member has been added.
-        SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), num));
-        ScriptEventRaiser.nmx("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
+        Game.Party.LeaderId = Game.Party.GetMemberById(num)?.MemberId ?? 0;
+        EventManager.FireEvent("PartyUpdateGroupReAssigned: test mode for updates.", Array.Empty<object>());
     }
 }

@@ -1,5 +1,6 @@
 using vBot.Core.Objects;
 using vBot.Core.Objects.Party;
+using vBot.Core.Event;
 
 namespace vBot.Core.Network.Handler.Agent.Party;
 
@@ -20,7 +21,7 @@ internal class PartyUpdateHandler : IPacketHandler
         {
             if (member.MemberId != memberJoined.MemberId)
             {
-                return StringMatcher.nts(member.Name, memberJoined.Name);
+                return string.Equals(member.Name, memberJoined.Name, StringComparison.OrdinalIgnoreCase);
             }
             return true;
         }
@@ -32,149 +33,149 @@ internal class PartyUpdateHandler : IPacketHandler
 
     public void Invoke(Packet packet)
     {
-        // Parsing is delegated to SharedSlot171.vjp, the same call PartyForwardHandler makes.
-        SharedSlot171.vjp(packet);
+        // Parsing is delegated to PartyUpdateResponseCommon, the same call PartyForwardHandler makes.
+        PartyUpdateHandler.PartyUpdateResponseCommon(packet);
     }
 
     public static void PartyUpdateResponseCommon(Packet packet)
     {
         // The update type byte comes first. Each case then reads its own fields in packet order.
-        PartyUpdateType updateType = (PartyUpdateType)PacketByteReader.rxo(packet);
+        PartyUpdateType updateType = (PartyUpdateType)packet.ReadByte();
         switch (updateType)
         {
             case PartyUpdateType.CreateParty:
-                SharedSlot172.vjr(GameSessionProvider.trr());
-                ScriptEventRaiser.nmx("CreateParty parsed succesfully", Array.Empty<object>());
+                Game.Party.Clear();
+                EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.MemberJoined:
             {
-                JoinedMemberHolder holder = SharedSlot173.vjt();
-                holder.memberJoined = SharedSlot165.vjd(packet);
+                JoinedMemberHolder holder = new();
+                holder.memberJoined = PartyMember.FromPacket(packet);
                 // Without a member list the duplicate check would call Any on null, so a list is
                 // assigned first.
-                if (SharedSlot164.vjb(GameSessionProvider.trr()) == null)
+                if (Game.Party.Members == null)
                 {
-                    SharedSlot161.viv(GameSessionProvider.trr(), SharedSlot160.vit());
+                    Game.Party.Members = new();
                 }
                 // A duplicate join is logged, is not added, and raises no join event.
-                if (SharedSlot164.vjb(GameSessionProvider.trr()).Any(holder.MatchesJoinedMember))
+                if (Game.Party.Members.Any(holder.MatchesJoinedMember))
                 {
-                    Logger2.npu($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
+                    Log.Notify($"Player '{holder.memberJoined.Name}' with character ID {holder.memberJoined.MemberId} is already in the party.");
                     break;
                 }
-                List<PartyMember> list = SharedSlot164.vjb(GameSessionProvider.trr());
+                List<PartyMember> list = Game.Party.Members;
                 if (list != null)
                 {
-                    SharedSlot174.vjv(list, holder.memberJoined);
+                    list.Add(holder.memberJoined);
                 }
-                ScriptEventRaiser.nmx("MemberJoined parsed succesfully", holder.memberJoined);
+                EventManager.FireEvent("MemberJoined parsed succesfully", holder.memberJoined);
                 break;
             }
             case PartyUpdateType.MemberLeft:
             {
-                uint num3 = PacketUIntReader.rxq(packet);
-                PartyMember partyMember2 = SharedSlot167.vjh(GameSessionProvider.trr(), num3);
+                uint num3 = packet.ReadUInt();
+                PartyMember partyMember2 = Game.Party.GetMemberById(num3);
                 // The reason byte is read before the null check, so the packet is consumed the
                 // same way whether or not the member is known.
-                PartyResponseType leaveReason = (PartyResponseType)PacketByteReader.rxo(packet);
+                PartyResponseType leaveReason = (PartyResponseType)packet.ReadByte();
                 if (partyMember2 == null)
                 {
-                    Logger2.npu($"\"Member leave party\" : Unable to process party as member with ID:{num3} is not in the party. Reason: {leaveReason}");
+                    Log.Notify($"\"Member leave party\" : Unable to process party as member with ID:{num3} is not in the party. Reason: {leaveReason}");
                     break;
                 }
                 // The member is removed before the events below, so script handlers see the list
                 // without them.
-                SharedSlot175.vjx(SharedSlot164.vjb(GameSessionProvider.trr()), partyMember2);
+                Game.Party.Members.Remove(partyMember2);
                 switch (leaveReason)
                 {
                     case PartyResponseType.Left:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " leaved the party."));
-                        ScriptEventRaiser.nmx("MemberLeft parsed succesfully", partyMember2);
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " leaved the party."));
+                        EventManager.FireEvent("MemberLeft parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Kicked:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been kicked from the party."));
-                        ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " has been kicked from the party."));
+                        EventManager.FireEvent("MemberKicked parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Banished:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " has been banished from the party."));
-                        ScriptEventRaiser.nmx("MemberBanished parsed succesfully", partyMember2);
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " has been banished from the party."));
+                        EventManager.FireEvent("MemberBanished parsed succesfully", partyMember2);
                         break;
                     case PartyResponseType.Disauthorized:
-                        Logger2.npu(MessageFormatter2.nwm("Player ", partyMember2.Name, " disauthorized from the party."));
-                        ScriptEventRaiser.nmx("MemberDisauthorized parsed succesfully", partyMember2);
+                        Log.Notify(string.Concat("Player ", partyMember2.Name, " disauthorized from the party."));
+                        EventManager.FireEvent("MemberDisauthorized parsed succesfully", partyMember2);
                         break;
                     // Unknown reasons are logged with their raw value and raise the kicked event.
                     default:
-                        Logger2.npu($"Player {partyMember2.Name}'s party leave reason type is unknown: {leaveReason}");
-                        ScriptEventRaiser.nmx("MemberKicked parsed succesfully", partyMember2);
+                        Log.Notify($"Player {partyMember2.Name}'s party leave reason type is unknown: {leaveReason}");
+                        EventManager.FireEvent("MemberKicked parsed succesfully", partyMember2);
                         break;
                 }
                 // When the member who left is the local player, the party is reset with the same
                 // call CreateParty uses, and the method returns.
-                if (!StringMatcher.nts(partyMember2.Name, ddb.tqz(PlayerProvider.nnx())))
+                if (!string.Equals(partyMember2.Name, Game.Player?.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     break;
                 }
-                ScriptEventRaiser.nmx("CreateParty parsed succesfully", Array.Empty<object>());
-                SharedSlot172.vjr(GameSessionProvider.trr());
+                EventManager.FireEvent("CreateParty parsed succesfully", Array.Empty<object>());
+                Game.Party.Clear();
                 return;
             }
             case PartyUpdateType.Strength:
             {
-                uint num = PacketUIntReader.rxq(packet);
+                uint num = packet.ReadUInt();
                 // An update for a member ID that is not in the party is logged and ignored.
-                PartyMember partyMember = SharedSlot167.vjh(GameSessionProvider.trr(), num);
+                PartyMember partyMember = Game.Party.GetMemberById(num);
                 if (partyMember == null)
                 {
-                    Logger2.npu($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
+                    Log.Notify($"\"Member stats update\" : Unable to process party as member with ID:{num} is not in the party.");
                     break;
                 }
                 // The field byte selects which values follow. An unlisted field reads nothing
                 // further but still raises the event.
-                switch ((PartyMemberField)PacketByteReader.rxo(packet))
+                switch ((PartyMemberField)packet.ReadByte())
                 {
                     case PartyMemberField.Name:
                         // A name update is followed by the member's ObjectId in the same packet.
-                        partyMember.Name = PacketStringReader.sht(packet, ConstantProvider.ned(183));
-                        partyMember.ObjectId = PacketUIntReader.rxq(packet);
+                        partyMember.Name = packet.ReadString(ConstantProvider.ned(183));
+                        partyMember.ObjectId = packet.ReadUInt();
                         break;
                     case PartyMemberField.Level:
-                        partyMember.Level = PacketByteReader.rxo(packet);
+                        partyMember.Level = packet.ReadByte();
                         break;
                     case PartyMemberField.HealthMana:
-                        partyMember.HealthMana = PacketByteReader.rxo(packet);
+                        partyMember.HealthMana = packet.ReadByte();
                         break;
                     case PartyMemberField.Mastery:
-                        partyMember.MasteryId1 = PacketUIntReader.rxq(packet);
-                        partyMember.MasteryId2 = PacketUIntReader.rxq(packet);
+                        partyMember.MasteryId1 = packet.ReadUInt();
+                        partyMember.MasteryId2 = packet.ReadUInt();
                         break;
                     case PartyMemberField.Position:
-                        partyMember.Position = PacketPositionReader.spl(packet, true);
+                        partyMember.Position = packet.ReadPosition();
                         break;
                     case PartyMemberField.Guild:
-                        partyMember.Guild = PacketStringReader.sht(packet, ConstantProvider.ned(183));
+                        partyMember.Guild = packet.ReadString(ConstantProvider.ned(183));
                         break;
                 }
-                ScriptEventRaiser.nmx("MemberStatsUpdated parsed succesfully", partyMember);
+                EventManager.FireEvent("MemberStatsUpdated parsed succesfully", partyMember);
                 break;
             }
             // Enter and exit both read a member ID and pass the matching member, or null, to
-            // SharedSlot168.vjj.
+            // the party as its leader (LeaderId 0 for null).
             case PartyUpdateType.EnterGameParty:
-                SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
-                ScriptEventRaiser.nmx("EnterGameParty parsed succesfully", Array.Empty<object>());
+                Game.Party.LeaderId = Game.Party.GetMemberById(packet.ReadUInt())?.MemberId ?? 0;
+                EventManager.FireEvent("EnterGameParty parsed succesfully", Array.Empty<object>());
                 break;
             case PartyUpdateType.ExitGameParty:
-                SharedSlot168.vjj(GameSessionProvider.trr(), SharedSlot167.vjh(GameSessionProvider.trr(), PacketUIntReader.rxq(packet)));
-                ScriptEventRaiser.nmx("ExitGameParty parsed succesfully", Array.Empty<object>());
+                Game.Party.LeaderId = Game.Party.GetMemberById(packet.ReadUInt())?.MemberId ?? 0;
+                EventManager.FireEvent("ExitGameParty parsed succesfully", Array.Empty<object>());
                 break;
             // A settings change reads nothing more and raises no event.
             case PartyUpdateType.SettingsChanged:
                 break;
             default:
-                // Unknown types are logged with the opcode from PacketPeeker.twm, and nothing more
+                // Unknown types are logged with the opcode (packet.Opcode), and nothing more
                 // is read.
-                Logger2.npu($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {PacketPeeker.twm(packet)}");
+                Log.Notify($"PartyUpdateResponseCommon: Unknown update type: {updateType} with opcode {packet.Opcode}");
                 break;
         }
     }
