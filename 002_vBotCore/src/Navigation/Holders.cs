@@ -1,11 +1,6 @@
 // Short-name helpers the navigation files call: one-line forwarders to what their callers show.
 namespace vBot.Core.Navigation
 {
-    internal static class TimeProvider
-    {
-        public static DateTime owe() => DateTime.UtcNow;
-    }
-
     /// <summary>Whether a preview being set came from the user rather than the autowalker: Set is the autowalker's.</summary>
     internal static class SingletonHolder2582
     {

@@ -135,11 +135,6 @@ namespace vBot.Core.Navigation
     {
         public static Region spp(ushort regionId) => new(regionId);
     }
-
-    internal static class DistanceCalculator
-    {
-        public static double sai(ref Position from, Position to) => from.DistanceTo(to);
-    }
 }
 
 namespace vBot.Core

@@ -26,7 +26,7 @@ public sealed class StuckDetector
     {
         lock (_historyLock)
         {
-            _history.Enqueue(new PositionSnapshot(x, z, TimeProvider.owe()));
+            _history.Enqueue(new PositionSnapshot(x, z, DateTime.UtcNow));
             while (_history.Count > ConstantProvider.ned(16))
             {
                 _history.Dequeue();

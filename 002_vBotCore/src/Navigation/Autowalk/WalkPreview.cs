@@ -49,7 +49,7 @@ public static class WalkPreview
                 Position last = remaining[remaining.Count - 1];
                 // Waypoints within the threshold of the last kept point are skipped to avoid
                 // near-duplicate points.
-                if (DistanceCalculator.sai(ref last, all[i]) > ConstantProvider.neg(3))
+                if (last.DistanceTo(all[i]) > ConstantProvider.neg(3))
                 {
                     remaining.Add(all[i]);
                 }

@@ -124,7 +124,7 @@ public sealed class TeleportGraph
                 .OrderBy(b =>
                 {
                     var wp = GetBuildingPosition(b);
-                    return DistanceCalculator.sai(ref wp, near);
+                    return wp.DistanceTo(near);
                 })
                 .First();
             return true;
@@ -134,7 +134,7 @@ public sealed class TeleportGraph
             .OrderBy(b =>
             {
                 var wp = GetBuildingPosition(b);
-                return DistanceCalculator.sai(ref wp, near);
+                return wp.DistanceTo(near);
             })
             .First();
         return true;
@@ -162,7 +162,7 @@ public sealed class TeleportGraph
                             gateRows.OrderBy(b =>
                             {
                                 var wp = GetBuildingPosition(b);
-                                return DistanceCalculator.sai(ref wp, near);
+                                return wp.DistanceTo(near);
                             }).First();
 
                 // The with-expression copies the row, so the stored building keeps its own names.
@@ -215,7 +215,7 @@ public sealed class TeleportGraph
                     .ThenBy(b =>
                     {
                         var wp = GetBuildingPosition(b);
-                        return DistanceCalculator.sai(ref wp, near);
+                        return wp.DistanceTo(near);
                     })
                     .FirstOrDefault();
 
@@ -671,7 +671,7 @@ public sealed class TeleportGraph
         {
             var p = GetBuildingPosition(b);
             // The distance is narrowed to float for the result.
-            var dist = (float)DistanceCalculator.sai(ref from, p);
+            var dist = (float)from.DistanceTo(p);
             if (dist < bestDist)
             {
                 bestDist = dist;

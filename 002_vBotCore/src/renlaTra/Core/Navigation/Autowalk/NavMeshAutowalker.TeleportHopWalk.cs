@@ -222,7 +222,7 @@ public sealed partial class NavMeshAutowalker
 						distance = ArrivalToleranceCalculator.wtj(hopCost, BuildingContextReader.xhn(building));
 						// When the player is already within tolerance of the building, the leg
 						// walk is skipped.
-						if (!(DistanceCalculator.sai(ref Game.Player.Movement.Source, currentPosition) > distance))
+						if (!(Game.Player.Movement.Source.DistanceTo(currentPosition) > distance))
 						{
 							step = AfterLeg;
 							break;
@@ -243,7 +243,7 @@ public sealed partial class NavMeshAutowalker
 					case LegWalked:
 					{
 						AutowalkResult legResult = SingletonHolder1332.yyx(ref walkAwaiter);
-						double remaining = DistanceCalculator.sai(ref Game.Player.Movement.Source, currentPosition);
+						double remaining = Game.Player.Movement.Source.DistanceTo(currentPosition);
 						step = AfterLeg;
 						// A leg that reports failure is still accepted if the player ended within
 						// tolerance; otherwise the next pair is tried.
