@@ -46,10 +46,9 @@ public static class WalkPreview
             remaining.Add(currentPosition);
             for (int i = startIndex; i < all.Count; i++)
             {
-                Position last = remaining[remaining.Count - 1];
                 // Waypoints within the threshold of the last kept point are skipped to avoid
                 // near-duplicate points.
-                if (last.DistanceTo(all[i]) > ConstantProvider.neg(3))
+                if (remaining[remaining.Count - 1].DistanceTo(all[i]) > ConstantProvider.neg(3))
                 {
                     remaining.Add(all[i]);
                 }

@@ -121,21 +121,13 @@ public sealed class TeleportGraph
         if (sameRegion.Count > 0)
         {
             building = sameRegion
-                .OrderBy(b =>
-                {
-                    var wp = GetBuildingPosition(b);
-                    return wp.DistanceTo(near);
-                })
+                .OrderBy(b => GetBuildingPosition(b).DistanceTo(near))
                 .First();
             return true;
         }
 
         building = rows
-            .OrderBy(b =>
-            {
-                var wp = GetBuildingPosition(b);
-                return wp.DistanceTo(near);
-            })
+            .OrderBy(b => GetBuildingPosition(b).DistanceTo(near))
             .First();
         return true;
     }
@@ -159,11 +151,7 @@ public sealed class TeleportGraph
                 // The first row in the gate's own region is taken as is, not the nearest one. Only
                 // when no row is in that region is the nearest to near chosen.
                 var level = gateRows.FirstOrDefault(b => b.RegionId == gate.RegionId) ??
-                            gateRows.OrderBy(b =>
-                            {
-                                var wp = GetBuildingPosition(b);
-                                return wp.DistanceTo(near);
-                            }).First();
+                            gateRows.OrderBy(b => GetBuildingPosition(b).DistanceTo(near)).First();
 
                 // The with-expression copies the row, so the stored building keeps its own names.
                 // The row's radius is kept when positive and otherwise replaced by the gate's
@@ -212,11 +200,7 @@ public sealed class TeleportGraph
                 var delivery = ferryRows
                     .Where(b => b.RegionId == ferry.RegionId)
                     .OrderBy(b => Math.Abs(b.X - ferry.X) + Math.Abs(b.Y - ferry.Y))
-                    .ThenBy(b =>
-                    {
-                        var wp = GetBuildingPosition(b);
-                        return wp.DistanceTo(near);
-                    })
+                    .ThenBy(b => GetBuildingPosition(b).DistanceTo(near))
                     .FirstOrDefault();
 
                 if (delivery != null)
