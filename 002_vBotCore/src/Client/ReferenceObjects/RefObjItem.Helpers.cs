@@ -9,22 +9,6 @@ internal static class ByteFieldReader { internal static bool aepo(ReferenceParse
 internal static class ShortFieldReader { internal static bool aeqw(ReferenceParser parser, int field, ref short value) => parser.Read(field, out value); }
 internal static class IntFieldReader { internal static bool aepk(ReferenceParser parser, int field, ref int value) => parser.Read(field, out value); }
 
-internal static class SingletonHolder2443 { internal static bool aera(RefObjItem item) => item.IsStackable; }
-internal static class SingletonHolder2453 { internal static bool aerc(RefObjItem item) => item.IsEquip; }
-internal static class SingletonHolder2463 { internal static bool aere(RefObjItem item) => item.IsTrading; }
-internal static class SingletonHolder2473 { internal static bool aerg(RefObjItem item) => item.IsPet; }
-internal static class SingletonHolder2483 { internal static bool aeri(RefObjItem item) => item.IsStackable; }
-internal static class SingletonHolder2493 { internal static bool aerk(RefObjItem item) => item.IsPotion; }
-internal static class SingletonHolder2503 { internal static bool aerm(RefObjItem item) => item.IsAvatar; }
-internal static class SingletonHolder2513 { internal static bool aero(RefObjItem item) => item.IsJobOutfit; }
-internal static class SingletonHolder2523 { internal static bool aerq(RefObjItem item) => item.IsAlchemyElement; }
-internal static class SingletonHolder2533 { internal static bool aers(RefObjItem item) => item.IsAlchemyTablet; }
-internal static class SingletonHolder2543 { internal static bool aeru(RefObjItem item) => item.IsMagicStone; }
-internal static class SingletonHolder2553 { internal static bool aerw(RefObjItem item) => item.IsAttributeStone; }
-internal static class SingletonHolder2563 { internal static int aery(RefObjItem item) => item.DegreeOffset; }
-internal static class SingletonHolder2573 { internal static string aesa(RefObjItem item, bool displayRarity) => item.GetNameText(); }
-internal static class SingletonHolder2583 { internal static string aesc(RefObjItem item) => item.GetRarityName(); }
-
 internal static class CodeNameComparer { internal static bool swc(string a, string b) => string.Equals(a, b); }
 internal static class StringEmptyChecker { internal static bool nqk(string value) => string.IsNullOrEmpty(value); }
 internal static class StringChecks { internal static bool nui(string value) => string.IsNullOrEmpty(value); }

@@ -57,7 +57,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(9))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(9))
 			{
 				return TypeID4 == FieldKeyTable.ned(1);
 			}
@@ -71,7 +71,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			bool result = SingletonHolder2453.aerc(this);
+			bool result = IsEquip;
 			if (result)
 			{
 				// The unsigned cast makes one comparison test a range: a TypeID3 below the lower
@@ -86,7 +86,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2453.aerc(this) && TypeID3 == FieldKeyTable.ned(18))
+			if (IsEquip && TypeID3 == FieldKeyTable.ned(18))
 			{
 				return TypeID4 == FieldKeyTable.ned(0);
 			}
@@ -102,7 +102,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			bool result = SingletonHolder2453.aerc(this) ? TypeID3 == FieldKeyTable.ned(11) : FieldKeyTable.ned(1) != 0;
+			bool result = IsEquip ? TypeID3 == FieldKeyTable.ned(11) : FieldKeyTable.ned(1) != 0;
 			if (result)
 			{
 				// Same unsigned range idiom, applied to TypeID4. The result then depends on
@@ -122,7 +122,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this))
+			if (IsStackable)
 			{
 				return TypeID3 == FieldKeyTable.ned(12);
 			}
@@ -134,7 +134,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2463.aere(this))
+			if (IsTrading)
 			{
 				return TypeID4 == FieldKeyTable.ned(7);
 			}
@@ -146,7 +146,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this))
+			if (IsStackable)
 			{
 				return TypeID3 == FieldKeyTable.ned(13);
 			}
@@ -158,7 +158,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this))
+			if (IsStackable)
 			{
 				return TypeID3 == FieldKeyTable.ned(8);
 			}
@@ -182,7 +182,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2473.aerg(this))
+			if (IsPet)
 			{
 				return TypeID4 == FieldKeyTable.ned(0);
 			}
@@ -194,7 +194,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2473.aerg(this))
+			if (IsPet)
 			{
 				return TypeID4 == FieldKeyTable.ned(6);
 			}
@@ -206,7 +206,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2473.aerg(this))
+			if (IsPet)
 			{
 				return TypeID4 == FieldKeyTable.ned(7);
 			}
@@ -242,7 +242,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(17))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(17))
 			{
 				return TypeID4 == FieldKeyTable.ned(0);
 			}
@@ -256,7 +256,7 @@ public class RefObjItem : RefObjCommon
 		{
 			// The StringEmptyChecker test runs first, so Desc1 is only compared when that check
 			// lets it through.
-			if (SingletonHolder2483.aeri(this) && !StringEmptyChecker.nqk(Desc1))
+			if (IsStackable && !StringEmptyChecker.nqk(Desc1))
 			{
 				return StringComparer.swc(Desc1, StringPool.ndx(127976));
 			}
@@ -268,7 +268,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this))
+			if (IsStackable)
 			{
 				return TypeID3 == FieldKeyTable.ned(0);
 			}
@@ -280,7 +280,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this))
+			if (IsPotion)
 			{
 				return TypeID4 == FieldKeyTable.ned(0);
 			}
@@ -292,7 +292,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this))
+			if (IsPotion)
 			{
 				return TypeID4 == FieldKeyTable.ned(6);
 			}
@@ -304,7 +304,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this))
+			if (IsPotion)
 			{
 				return TypeID4 == FieldKeyTable.ned(7);
 			}
@@ -316,7 +316,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(0))
+			if (IsPotion && TypeID4 == FieldKeyTable.ned(0))
 			{
 				return StringComparer.swc(CodeName, StringPool.ndx(129400));
 			}
@@ -328,7 +328,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(6))
+			if (IsPotion && TypeID4 == FieldKeyTable.ned(6))
 			{
 				return StringComparer.swc(CodeName, StringPool.ndx(129467));
 			}
@@ -340,7 +340,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(6))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(6))
 			{
 				return TypeID4 == FieldKeyTable.ned(10);
 			}
@@ -352,7 +352,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(6))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(6))
 			{
 				return TypeID4 == FieldKeyTable.ned(0);
 			}
@@ -364,7 +364,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(6))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(6))
 			{
 				return TypeID4 == FieldKeyTable.ned(13);
 			}
@@ -378,7 +378,7 @@ public class RefObjItem : RefObjCommon
 		{
 			// This shares its type test with IsFellowHpPotion and is separated from it only by
 			// Param2.
-			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(8))
+			if (IsPotion && TypeID4 == FieldKeyTable.ned(8))
 			{
 				return Param2 == FieldKeyTable.ned(1);
 			}
@@ -390,7 +390,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(8))
+			if (IsPotion && TypeID4 == FieldKeyTable.ned(8))
 			{
 				// With the unsigned cast, a negative Param2 counts as greater here, so it lands in
 				// the fellow branch rather than matching neither.
@@ -404,7 +404,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this))
+			if (IsPotion)
 			{
 				return TypeID4 == FieldKeyTable.ned(10);
 			}
@@ -419,7 +419,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this))
+			if (IsPotion)
 			{
 				return TypeID4 == FieldKeyTable.ned(12);
 			}
@@ -433,7 +433,7 @@ public class RefObjItem : RefObjCommon
 		{
 			// This shares its type test with IsPet2SatietyPotion. Param1 equal to the threshold
 			// matches here, above it matches there, and below it matches neither.
-			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(13))
+			if (IsPotion && TypeID4 == FieldKeyTable.ned(13))
 			{
 				return Param1 == FieldKeyTable.ned(14);
 			}
@@ -445,7 +445,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this) && TypeID4 == FieldKeyTable.ned(13))
+			if (IsPotion && TypeID4 == FieldKeyTable.ned(13))
 			{
 				return Param1 > FieldKeyTable.ned(14);
 			}
@@ -457,7 +457,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2493.aerk(this))
+			if (IsPotion)
 			{
 				return TypeID4 == FieldKeyTable.ned(14);
 			}
@@ -469,7 +469,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(17))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(17))
 			{
 				return TypeID4 == FieldKeyTable.ned(11);
 			}
@@ -481,7 +481,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(15))
 			{
 				return TypeID4 == FieldKeyTable.ned(9);
 			}
@@ -493,7 +493,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(15))
 			{
 				return TypeID4 == FieldKeyTable.ned(7);
 			}
@@ -505,7 +505,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(15))
 			{
 				return TypeID4 == FieldKeyTable.ned(0);
 			}
@@ -517,7 +517,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(15))
 			{
 				return TypeID4 == FieldKeyTable.ned(6);
 			}
@@ -529,7 +529,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this))
+			if (IsStackable)
 			{
 				return TypeID3 == FieldKeyTable.ned(14);
 			}
@@ -541,7 +541,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2443.aera(this) && TypeID3 == FieldKeyTable.ned(15))
+			if (IsStackable && TypeID3 == FieldKeyTable.ned(15))
 			{
 				return TypeID4 == FieldKeyTable.ned(10);
 			}
@@ -553,11 +553,11 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			// All three holder checks must agree, so a change to any of them changes which items
+			// All three checks must agree, so a change to any of them changes which items
 			// count as dismantlable.
-			if (SingletonHolder2453.aerc(this) && !SingletonHolder2503.aerm(this))
+			if (IsEquip && !IsAvatar)
 			{
-				return (SingletonHolder2513.aero(this) ? 1 : 0) == FieldKeyTable.ned(1);
+				return (IsJobOutfit ? 1 : 0) == FieldKeyTable.ned(1);
 			}
 			return FieldKeyTable.ned(1) != 0;
 		}
@@ -569,7 +569,7 @@ public class RefObjItem : RefObjCommon
 		{
 			// The same value is returned for "not this kind of item" and for "no CodeName
 			// matched", so callers cannot tell the two cases apart.
-			if (!SingletonHolder2523.aerq(this))
+			if (!IsAlchemyElement)
 			{
 				return FieldKeyTable.ned(1);
 			}
@@ -599,7 +599,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (!SingletonHolder2523.aerq(this) && !SingletonHolder2533.aers(this) && !SingletonHolder2543.aeru(this) && !SingletonHolder2553.aerw(this))
+			if (!IsAlchemyElement && !IsAlchemyTablet && !IsMagicStone && !IsAttributeStone)
 			{
 				return FieldKeyTable.ned(1);
 			}
@@ -620,11 +620,11 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			// Only this first test depends on aerc.
-			bool flag = SingletonHolder2453.aerc(this) ? TypeID3 == FieldKeyTable.ned(0) : FieldKeyTable.ned(1) != 0;
+			// Only this first test depends on IsEquip.
+			bool flag = IsEquip ? TypeID3 == FieldKeyTable.ned(0) : FieldKeyTable.ned(1) != 0;
 			if (!flag)
 			{
-				// When the first test fails, these TypeID3 ranges are checked without aerc, so
+				// When the first test fails, these TypeID3 ranges are checked without IsEquip, so
 				// they can also match items outside that group.
 				flag = (uint)(TypeID3 - FieldKeyTable.ned(6)) <= (uint)FieldKeyTable.ned(0) || (uint)(TypeID3 - FieldKeyTable.ned(13)) <= (uint)FieldKeyTable.ned(6) ? FieldKeyTable.ned(0) != 0 : FieldKeyTable.ned(1) != 0;
 			}
@@ -636,7 +636,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2453.aerc(this))
+			if (IsEquip)
 			{
 				return TypeID3 == FieldKeyTable.ned(8);
 			}
@@ -648,7 +648,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			bool matches = SingletonHolder2453.aerc(this);
+			bool matches = IsEquip;
 			if (matches)
 			{
 				matches = TypeID3 == FieldKeyTable.ned(9);
@@ -657,8 +657,8 @@ public class RefObjItem : RefObjCommon
 			{
 				return FieldKeyTable.ned(0) != 0;
 			}
-			// This second TypeID3 comparison is reached whenever the aerc branch fails, and it
-			// does not require aerc.
+			// This second TypeID3 comparison is reached whenever the IsEquip branch fails, and it
+			// does not require IsEquip.
 			return TypeID3 == FieldKeyTable.ned(16);
 		}
 	}
@@ -667,7 +667,7 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			if (SingletonHolder2453.aerc(this))
+			if (IsEquip)
 			{
 				return TypeID3 == FieldKeyTable.ned(10);
 			}
@@ -722,12 +722,12 @@ public class RefObjItem : RefObjCommon
 		{
 			return string.Empty;
 		}
-		// This ItemClass range always gets one fixed text, whatever aery returns.
+		// This ItemClass range always gets one fixed text, whatever DegreeOffset is.
 		if (ItemClass >= FieldKeyTable.ned(35) && ItemClass <= FieldKeyTable.ned(38))
 		{
 			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(66198));
 		}
-		switch (SingletonHolder2563.aery(this))
+		switch (DegreeOffset)
 		{
 		case 0:
 			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(129177));
@@ -744,13 +744,13 @@ public class RefObjItem : RefObjCommon
 	public override string GetRealName(bool displayRarity = false)
 	{
 		// The base name is always built first. The rarity suffix is added only when displayRarity
-		// is set and aesc returns text that passes the nui check.
-		string realName = SingletonHolder2573.aesa(this, displayRarity);
+		// is set and GetRarityName returns text that passes the nui check.
+		string realName = GetNameText();
 		if (!displayRarity)
 		{
 			return realName;
 		}
-		string name = SingletonHolder2583.aesc(this);
+		string name = GetRarityName();
 		if (StringChecks.nui(name))
 		{
 			return realName;
