@@ -690,27 +690,27 @@ public class RefObjItem : RefObjCommon
 	/// </summary>
 	public override bool Load(ReferenceParser parser)
 	{
-		if (!SingletonHolder2413.aequ(this, parser))
+		if (!LoadCommon(parser))
 		{
 			return FieldKeyTable.ned(1) != 0;
 		}
-		UShortFieldReader.aepw(parser, FieldKeyTable.ned(61), ref MaxStack);
-		ByteFieldReader.aepo(parser, FieldKeyTable.ned(62), ref ReqGender);
-		ShortFieldReader.aeqw(parser, FieldKeyTable.ned(63), ref ReqStr);
-		ShortFieldReader.aeqw(parser, FieldKeyTable.ned(64), ref ReqInt);
-		ByteFieldReader.aepo(parser, FieldKeyTable.ned(65), ref ItemClass);
-		ByteFieldReader.aepo(parser, FieldKeyTable.ned(267), ref Quivered);
-		ByteFieldReader.aepo(parser, FieldKeyTable.ned(199), ref SpeedClass);
-		ByteFieldReader.aepo(parser, FieldKeyTable.ned(350), ref TwoHanded);
-		ShortFieldReader.aeqw(parser, FieldKeyTable.ned(574), ref Range);
-		IntFieldReader.aepk(parser, FieldKeyTable.ned(616), ref Param1);
-		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(617), ref Desc1);
-		IntFieldReader.aepk(parser, FieldKeyTable.ned(100), ref Param2);
-		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(69), ref Desc2);
-		IntFieldReader.aepk(parser, FieldKeyTable.ned(618), ref Param3);
-		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(80), ref Desc3);
-		IntFieldReader.aepk(parser, FieldKeyTable.ned(139), ref Param4);
-		SingletonHolder2433.aeqy(parser, FieldKeyTable.ned(81), ref Desc4);
+		parser.Read(FieldKeyTable.ned(61), out MaxStack);
+		parser.Read(FieldKeyTable.ned(62), out ReqGender);
+		parser.Read(FieldKeyTable.ned(63), out ReqStr);
+		parser.Read(FieldKeyTable.ned(64), out ReqInt);
+		parser.Read(FieldKeyTable.ned(65), out ItemClass);
+		parser.Read(FieldKeyTable.ned(267), out Quivered);
+		parser.Read(FieldKeyTable.ned(199), out SpeedClass);
+		parser.Read(FieldKeyTable.ned(350), out TwoHanded);
+		parser.Read(FieldKeyTable.ned(574), out Range);
+		parser.Read(FieldKeyTable.ned(616), out Param1);
+		parser.Read(FieldKeyTable.ned(617), out Desc1);
+		parser.Read(FieldKeyTable.ned(100), out Param2);
+		parser.Read(FieldKeyTable.ned(69), out Desc2);
+		parser.Read(FieldKeyTable.ned(618), out Param3);
+		parser.Read(FieldKeyTable.ned(80), out Desc3);
+		parser.Read(FieldKeyTable.ned(139), out Param4);
+		parser.Read(FieldKeyTable.ned(81), out Desc4);
 		return FieldKeyTable.ned(0) != 0;
 	}
 
