@@ -1,5 +1,3 @@
-using StringComparer = vBot.Core.Client.ReferenceObjects.CodeNameComparer;
-
 namespace vBot.Core.Client.ReferenceObjects;
 
 /// <summary>
@@ -254,11 +252,11 @@ public class RefObjItem : RefObjCommon
 	{
 		get
 		{
-			// The StringEmptyChecker test runs first, so Desc1 is only compared when that check
+			// The string.IsNullOrEmpty test runs first, so Desc1 is only compared when that check
 			// lets it through.
-			if (IsStackable && !StringEmptyChecker.nqk(Desc1))
+			if (IsStackable && !string.IsNullOrEmpty(Desc1))
 			{
-				return StringComparer.swc(Desc1, StringPool.ndx(127976));
+				return string.Equals(Desc1, StringPool.ndx(127976));
 			}
 			return FieldKeyTable.ned(1) != 0;
 		}
@@ -318,7 +316,7 @@ public class RefObjItem : RefObjCommon
 		{
 			if (IsPotion && TypeID4 == FieldKeyTable.ned(0))
 			{
-				return StringComparer.swc(CodeName, StringPool.ndx(129400));
+				return string.Equals(CodeName, StringPool.ndx(129400));
 			}
 			return FieldKeyTable.ned(1) != 0;
 		}
@@ -330,7 +328,7 @@ public class RefObjItem : RefObjCommon
 		{
 			if (IsPotion && TypeID4 == FieldKeyTable.ned(6))
 			{
-				return StringComparer.swc(CodeName, StringPool.ndx(129467));
+				return string.Equals(CodeName, StringPool.ndx(129467));
 			}
 			return FieldKeyTable.ned(1) != 0;
 		}
@@ -575,19 +573,19 @@ public class RefObjItem : RefObjCommon
 			}
 			// The first CodeName match wins, so reordering these checks matters if two of the
 			// pooled names could both match.
-			if (StringComparer.swc(CodeName, StringPool.ndx(129411)))
+			if (string.Equals(CodeName, StringPool.ndx(129411)))
 			{
 				return FieldKeyTable.ned(0);
 			}
-			if (StringComparer.swc(CodeName, StringPool.ndx(129419)))
+			if (string.Equals(CodeName, StringPool.ndx(129419)))
 			{
 				return FieldKeyTable.ned(6);
 			}
-			if (StringComparer.swc(CodeName, StringPool.ndx(129064)))
+			if (string.Equals(CodeName, StringPool.ndx(129064)))
 			{
 				return FieldKeyTable.ned(7);
 			}
-			if (StringComparer.swc(CodeName, StringPool.ndx(129095)))
+			if (string.Equals(CodeName, StringPool.ndx(129095)))
 			{
 				return FieldKeyTable.ned(8);
 			}
@@ -608,7 +606,7 @@ public class RefObjItem : RefObjCommon
 			int degree = 0;
 			// The length check runs first so the start index (length minus the constant) is never
 			// negative for short code names.
-			if (StringChecker.nzi(CodeName) >= FieldKeyTable.ned(6) && RadiusParser.nzm(StringReplacer.nzk(CodeName, StringChecker.nzi(CodeName) - FieldKeyTable.ned(6)), ref degree))
+			if ((CodeName?.Length ?? 0) >= FieldKeyTable.ned(6) && int.TryParse(CodeName.Substring((CodeName?.Length ?? 0) - FieldKeyTable.ned(6)), out degree))
 			{
 				return degree;
 			}
@@ -725,16 +723,16 @@ public class RefObjItem : RefObjCommon
 		// This ItemClass range always gets one fixed text, whatever DegreeOffset is.
 		if (ItemClass >= FieldKeyTable.ned(35) && ItemClass <= FieldKeyTable.ned(38))
 		{
-			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(66198));
+			return StringTable.zmh(ReferenceManager.ReferenceManagerInstance, StringPool.ndx(66198));
 		}
 		switch (DegreeOffset)
 		{
 		case 0:
-			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(129177));
+			return StringTable.zmh(ReferenceManager.ReferenceManagerInstance, StringPool.ndx(129177));
 		case 1:
-			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(65935));
+			return StringTable.zmh(ReferenceManager.ReferenceManagerInstance, StringPool.ndx(65935));
 		case 2:
-			return StringTable.zmh(ClientLocale.ont(), StringPool.ndx(66216));
+			return StringTable.zmh(ReferenceManager.ReferenceManagerInstance, StringPool.ndx(66216));
 		// Unlike the empty string above, unknown values return null, so callers must handle both.
 		default:
 			return null;
@@ -744,18 +742,18 @@ public class RefObjItem : RefObjCommon
 	public override string GetRealName(bool displayRarity = false)
 	{
 		// The base name is always built first. The rarity suffix is added only when displayRarity
-		// is set and GetRarityName returns text that passes the nui check.
+		// is set and GetRarityName returns text that is not null or empty.
 		string realName = GetNameText();
 		if (!displayRarity)
 		{
 			return realName;
 		}
 		string name = GetRarityName();
-		if (StringChecks.nui(name))
+		if (string.IsNullOrEmpty(name))
 		{
 			return realName;
 		}
-		return StringFormatter.nti(realName, StringPool.ndx(66249), name, StringPool.ndx(68905));
+		return string.Concat(realName, StringPool.ndx(66249), name, StringPool.ndx(68905));
 	}
 
 	public string GetName(bool displayRarity = false) => GetRealName(displayRarity);
