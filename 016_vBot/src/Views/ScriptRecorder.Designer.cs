@@ -458,45 +458,6 @@ public partial class ScriptRecorder
     }
 
     // The step list's and editor's layout helpers.
-    private static class SlotHolder047
-    {
-        public static void htg(Control control, object tag) => control.Tag = tag;
-    }
-
-    private static class SlotHolder520
-    {
-        public static EmptyMarker jep() => new EmptyMarker();
-    }
-
-    private static class SlotHolder522
-    {
-        public static void jet(FlowLayoutPanel panel, Control control, bool flowBreak)
-        {
-            panel.Controls.Add(control);
-            panel.SetFlowBreak(control, flowBreak);
-        }
-    }
-
-    private static class SlotHolder367
-    {
-        public static void isv(Control control) => control.Invalidate(true);
-    }
-
-    private static class SlotHolder523
-    {
-        public static void jev(Control control) => control.PerformLayout();
-    }
-
-    private static class SlotHolder524
-    {
-        public static void jex(Control control) => control.Invalidate();
-    }
-
-    private static class SlotHolder527
-    {
-        public static void jfd(Control control) => control.Invalidate(true);
-    }
-
     private static class SlotHolder529
     {
         public static Color jfh(Color color, float amount) => Shade(color, (int)amount);
@@ -509,36 +470,6 @@ public partial class ScriptRecorder
 
     private static Color Shade(Color color, int amount) =>
         Color.FromArgb(color.A, Math.Max(0, Math.Min(255, color.R + amount)), Math.Max(0, Math.Min(255, color.G + amount)), Math.Max(0, Math.Min(255, color.B + amount)));
-
-    private static class SlotHolder330
-    {
-        public static void ipz(RichTextBox box, EventHandler handler) => box.TextChanged += handler;
-    }
-
-    private static class SlotHolder534
-    {
-        public static void jfr(RichTextBox box, EventHandler handler) => box.VScroll += handler;
-    }
-
-    private static class SlotHolder535
-    {
-        public static void jft(RichTextBox box, EventHandler handler) => box.SelectionChanged += handler;
-    }
-
-    private static class wc
-    {
-        public static void gqi(Control control, EventHandler handler) => control.Resize += handler;
-    }
-
-    private static class SlotHolder536
-    {
-        public static void jfv(Control control, EventHandler handler) => control.FontChanged += handler;
-    }
-
-    private static class SlotHolder537
-    {
-        public static void jfx(Control control, EventHandler handler) => control.Resize += handler;
-    }
 
     private static class SlotHolder553
     {

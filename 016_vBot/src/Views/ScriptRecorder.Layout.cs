@@ -88,7 +88,7 @@ namespace vBot.Views
         {
             var label = new Label();
             label.Text = text;
-            SlotHolder047.htg(label, SlotHolder520.jep());
+            label.Tag = new EmptyMarker();
             // AutoSize is off so the fixed Height and Width below are kept instead of being sized
             // to the text.
             label.AutoSize = false;
@@ -104,7 +104,8 @@ namespace vBot.Views
             label.ForeColor = CurrentTheme.ThemeColor07;
             label.BackColor = Color.Transparent;
             label.TextAlign = ContentAlignment.MiddleLeft;
-            SlotHolder522.jet(choiceFlowPanel, label, true);
+            choiceFlowPanel.Controls.Add(label);
+            choiceFlowPanel.SetFlowBreak(label, true);
             return label;
         }
 
@@ -142,11 +143,11 @@ namespace vBot.Views
             scriptBox.BackColor = c.ThemeColor12;
             scriptBox.ForeColor = c.ThemeColor05;
 
-            SlotHolder367.isv(this);
-            SlotHolder523.jev(this);
-            SlotHolder524.jex(contentPanel);
-            SlotHolder524.jex(footerPanel);
-            SlotHolder524.jex(bottomPanel);
+            Invalidate(true);
+            PerformLayout();
+            contentPanel.Invalidate();
+            footerPanel.Invalidate();
+            bottomPanel.Invalidate();
         }
 
         private void UpdateButtons()
@@ -179,7 +180,7 @@ namespace vBot.Views
 
             StyleButton(closeButton, c.ThemeColor15, c.ThemeColor05, c.ThemeColor04);
             StyleButton(clearSearchButton, c.ThemeColor15, c.ThemeColor05, c.ThemeColor04);
-            SlotHolder527.jfd(this);
+            Invalidate(true);
         }
 
         private void StyleButton(Button button, Color backColor, Color foreColor, Color borderColor)
@@ -252,12 +253,12 @@ namespace vBot.Views
 
             bottomPanel.Paint += new PaintEventHandler(OnCanvasPaint);
 
-            SlotHolder330.ipz(scriptBox, new EventHandler(OnKeyCommand));
-            SlotHolder534.jfr(scriptBox, new EventHandler(OnResizeRefresh));
-            SlotHolder535.jft(scriptBox, new EventHandler(OnClearScript));
-            wc.gqi(scriptBox, new EventHandler(OnLayoutRefresh));
-            SlotHolder536.jfv(scriptBox, new EventHandler(OnFontChanged));
-            SlotHolder537.jfx(choiceFlowPanel, new EventHandler(OnHelpRequested));
+            scriptBox.TextChanged += new EventHandler(OnKeyCommand);
+            scriptBox.VScroll += new EventHandler(OnResizeRefresh);
+            scriptBox.SelectionChanged += new EventHandler(OnClearScript);
+            scriptBox.Resize += new EventHandler(OnLayoutRefresh);
+            scriptBox.FontChanged += new EventHandler(OnFontChanged);
+            choiceFlowPanel.Resize += new EventHandler(OnHelpRequested);
         }
 
         private void ResizeStepLabels()
@@ -453,7 +454,7 @@ namespace vBot.Views
                 + StringTable.fcu(50211)
                 + moveCount
                 + StringTable.fcu(50216);
-            SlotHolder527.jfd(this);
+            Invalidate(true);
         }
 
         private void UpdatePositionLabel()
