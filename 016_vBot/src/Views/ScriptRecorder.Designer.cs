@@ -458,16 +458,6 @@ public partial class ScriptRecorder
     }
 
     // The step list's and editor's layout helpers.
-    private static class SlotHolder529
-    {
-        public static Color jfh(Color color, float amount) => Shade(color, (int)amount);
-    }
-
-    private static class SlotHolder531
-    {
-        public static Color jfl(Color color, float amount) => Shade(color, -(int)amount);
-    }
-
     private static Color Shade(Color color, int amount) =>
         Color.FromArgb(color.A, Math.Max(0, Math.Min(255, color.R + amount)), Math.Max(0, Math.Min(255, color.G + amount)), Math.Max(0, Math.Min(255, color.B + amount)));
 

@@ -198,10 +198,10 @@ namespace vBot.Views
             // shades derived from ThemeColor08. All others share ThemeColor16 and ThemeColor17,
             // the same as step buttons.
             button.FlatAppearance.MouseOverBackColor = backColor == c.ThemeColor08
-                ? SlotHolder529.jfh(c.ThemeColor08, ConstantDecoder.fdc(14))
+                ? Shade(c.ThemeColor08, (int)ConstantDecoder.fdc(14))
                 : c.ThemeColor16;
             button.FlatAppearance.MouseDownBackColor = backColor == c.ThemeColor08
-                ? SlotHolder531.jfl(c.ThemeColor08, ConstantDecoder.fdc(15))
+                ? Shade(c.ThemeColor08, -(int)ConstantDecoder.fdc(15))
                 : c.ThemeColor17;
         }
 
