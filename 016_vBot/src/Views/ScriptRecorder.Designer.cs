@@ -466,11 +466,6 @@ public partial class ScriptRecorder
         public static int jhd(ScriptRecorder recorder) => recorder.CommandCount;
     }
 
-    private static class MessageFormatter2
-    {
-        public static string fmq(string format, string value) => string.Format(format, value);
-    }
-
     // The prompts' pickers: NPCs in sight, an NPC's shop goods, a chosen entry's key.
     private static class SlotHolder410
     {

@@ -158,18 +158,18 @@ namespace vBot.Views
             // Otherwise it is neutral with ThemeColor08 text.
             if (IsRecording)
             {
-                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
+                addButton.Text = string.Format(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
                 StyleButton(addButton, c.ThemeColor08, c.ThemeColor09, c.ThemeColor08);
             }
             else
             {
-                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49266), SlotHolder160.Translate(StringTable.fcu(49478)));
+                addButton.Text = string.Format(StringTable.fcu(49266), SlotHolder160.Translate(StringTable.fcu(49478)));
                 StyleButton(addButton, c.ThemeColor15, c.ThemeColor08, c.ThemeColor04);
             }
 
             if (IsPaused)
             {
-                insertButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
+                insertButton.Text = string.Format(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
                 StyleButton(insertButton, c.ThemeColor15, c.ThemeColor08, c.ThemeColor04);
             }
             else
