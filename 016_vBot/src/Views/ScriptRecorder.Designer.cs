@@ -461,11 +461,6 @@ public partial class ScriptRecorder
     private static Color Shade(Color color, int amount) =>
         Color.FromArgb(color.A, Math.Max(0, Math.Min(255, color.R + amount)), Math.Max(0, Math.Min(255, color.G + amount)), Math.Max(0, Math.Min(255, color.B + amount)));
 
-    private static class SlotHolder553
-    {
-        public static int jhd(ScriptRecorder recorder) => recorder.CommandCount;
-    }
-
     // The prompts' pickers: NPCs in sight, an NPC's shop goods, a chosen entry's key.
     private static class SlotHolder410
     {

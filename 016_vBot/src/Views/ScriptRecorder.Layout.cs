@@ -400,7 +400,7 @@ namespace vBot.Views
             }
 
             var c = CurrentTheme;
-            int count = SlotHolder553.jhd(this);
+            int count = CommandCount;
 
             // The status colour marks the state: ThemeColor08 while recording, ThemeColor11 while
             // paused and ThemeColor06 when idle.
@@ -450,7 +450,7 @@ namespace vBot.Views
             // calls. Only lines it accepts count as moves.
             int moveCount = lines.Count(CommandSelectorCache.TextFilter ??= CommandSelectorCache.Instance.IsMoveCommand);
 
-            leftLabel.Text = SlotHolder553.jhd(this).ToString()
+            leftLabel.Text = CommandCount.ToString()
                 + StringTable.fcu(50211)
                 + moveCount
                 + StringTable.fcu(50216);
