@@ -476,16 +476,6 @@ public partial class ScriptRecorder
         }
     }
 
-    private static class SlotHolder417
-    {
-        public static List<CommandEntry> iwr(ScriptRecorder owner) => owner.GetNpcEntries();
-    }
-
-    private static class SlotHolder462
-    {
-        public static List<CommandEntry> jad(ScriptRecorder owner, string npcCodeName) => owner.GetShopGoodsEntries(npcCodeName);
-    }
-
     private static class SlotHolder465
     {
         public static string jaj(string option) => option;

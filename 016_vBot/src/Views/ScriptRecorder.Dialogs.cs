@@ -161,7 +161,7 @@ public partial class ScriptRecorder : Form
     // [Talk]
     private string PromptForNpcDialogLine()
     {
-        var path = SlotHolder410.iwd(this, StringTable.fcu(15886), SlotHolder417.iwr(this), StringTable.fcu(15938));
+        var path = SlotHolder410.iwd(this, StringTable.fcu(15886), GetNpcEntries(), StringTable.fcu(15938));
 
         // A null or empty choice means the picker was dismissed, and nothing is recorded.
         if (path == null || path.Length == 0)
@@ -229,7 +229,7 @@ public partial class ScriptRecorder : Form
                 if (!int.TryParse(inputIter.Text?.Trim(), out iter) || iter < 0)
                     iter = 0;
 
-                var menu = SlotHolder462.jad(this, fileName);
+                var menu = GetShopGoodsEntries(fileName);
 
                 string talk = null;
                 
@@ -271,7 +271,7 @@ public partial class ScriptRecorder : Form
     
     private string PromptForItemCountLine()
     {
-        string path = SlotHolder410.iwd(this, StringTable.fcu(12704), SlotHolder417.iwr(this), StringTable.fcu(12683));
+        string path = SlotHolder410.iwd(this, StringTable.fcu(12704), GetNpcEntries(), StringTable.fcu(12683));
 
         // Whitespace-only input counts as dismissed here as well.
         if (string.IsNullOrWhiteSpace(path))
