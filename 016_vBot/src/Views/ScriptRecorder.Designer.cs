@@ -461,7 +461,7 @@ public partial class ScriptRecorder
     private static Color Shade(Color color, int amount) =>
         Color.FromArgb(color.A, Math.Max(0, Math.Min(255, color.R + amount)), Math.Max(0, Math.Min(255, color.G + amount)), Math.Max(0, Math.Min(255, color.B + amount)));
 
-    // The prompts' pickers: NPCs in sight, an NPC's shop goods, a chosen entry's key.
+    // The prompts' picker: a chosen entry's key.
     private static class SlotHolder410
     {
         public static string iwd(ScriptRecorder owner, string title, List<CommandEntry> entries, string hint)
@@ -474,10 +474,5 @@ public partial class ScriptRecorder
             form.AcceptButton = ok;
             return form.ShowDialog(owner) == DialogResult.OK && list.SelectedItem is CommandEntry entry ? entry.Id : "";
         }
-    }
-
-    private static class SlotHolder465
-    {
-        public static string jaj(string option) => option;
     }
 }

@@ -246,10 +246,8 @@ public partial class ScriptRecorder : Form
                     // dialogue field is written.
                     if (option != null && option.Length > 0)
                     {
-                        var dialogLine = SlotHolder465.jaj(option);
-
-                        if (!string.IsNullOrWhiteSpace(dialogLine))
-                            talk = dialogLine;
+                        if (!string.IsNullOrWhiteSpace(option))
+                            talk = option;
                     }
                 }
                 
