@@ -64,22 +64,8 @@ internal static class Holder392 { internal static NavMeshTransform foy(Position 
 internal static class Holder396 { internal static float fpg(Vector3 a, Vector3 b, bool squared) => squared ? Vector3.DistanceSquared(a, b) : Vector3.Distance(a, b); }
 internal static class Holder417 { internal static bool fqw(RID? region, out NavMeshDungeon dungeon) => (dungeon = region != null && NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshDungeon : null) != null; }
 internal static class Holder419 { internal static bool fra(RID region, out NavMeshTerrain terrain) => (terrain = NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshTerrain : null) != null; }
-internal static class Holder423 { internal static NavMeshEdgeFlag fri(NavMeshEdge edge) => edge.Flag; }
-internal static class Holder437 { internal static float fsk(NavMeshInstBlock block) => block.Yaw; internal static float fsk(NavMeshInstObj inst) => inst.Yaw; }
-internal static class Holder441 { internal static int fss(NavMeshInstBlock block) => block.InstanceID; }
-internal static class Holder442 { internal static NavMeshObj fsu(NavMeshInstBlock block) => block.Object; internal static NavMeshObj fsu(NavMeshInstObj inst) => inst.Object; }
 internal static class Holder444 { internal static IEnumerable<(Vector3 Start, Vector3 End)> fsy(NavMeshInstBlock block) => block.Extension == null ? [] : block.Extension.BinaryEdges.Concat(block.Extension.UnaryEdges).Where(e => e.Collide).Select(block.GetLine); }
-internal static class Holder447 { internal static LineF fte((Vector3 Start, Vector3 End) line) => new(line.Start, line.End); }
-internal static class Holder448 { internal static void ftg(Graphics graphics, Pen pen, LineF line) => graphics.DrawLine(pen, line); }
-internal static class Holder482 { internal static NavMeshEventZone? fvw(NavMeshCell cell) => cell.EventZone; }
-internal static class Holder493 { internal static NavMeshEventZone? fws(NavMeshEdge edge) => edge.EventZone; }
-internal static class Holder486 { internal static List<string> fwe(NavMeshObj obj) => obj.EventZoneNames; }
-internal static class Holder487 { internal static int fwg(ref NavMeshEventZone zone) => zone.NameIndex; }
-internal static class Holder378 { internal static void fnv(NavMeshTransform transform) => transform.Normalize(); }
-internal static class Holder350 { internal static bool flr(NavMeshTransform transform) => transform.Resolve(); }
-internal static class Holder354 { internal static NavMeshTransform flz(NavMeshTransform transform) => transform.Clone(); }
 internal static class Holder393 { internal static bool fpa(NavMeshTransform src, NavMeshTransform dst, NavMeshRaycastType type, out NavMeshRaycastHit? hit) => NavMeshManager.Raycast(src, dst, type, out hit); }
 internal static class Holder227 { internal static Vector3 fcf(NavMeshTransform transform) => transform.WorldPosition; }
-internal static class Holder229 { internal static bool fcj(ref RID? region) => region!.IsDungeon; }
 internal static class Holder230 { internal static ushort fcl(RID? region) => region?.Id ?? 0; }
 internal static class Log { internal static void Error(string message) => vBot.Core.Log.Error(message); }

@@ -126,7 +126,7 @@ namespace Map.Renderer
             // dungeon block are skipped.
             HashSet<int> drawQueue = new HashSet<int>();
 
-            if (Holder229.fcj(ref _trans1.Region))
+            if (_trans1.Region!.IsDungeon)
             {
                 if (!Holder417.fqw(_trans1.Region, out NavMeshDungeon dungeon)) return;
 
@@ -143,7 +143,7 @@ namespace Map.Renderer
                         if (!Holder419.fra(new RID((byte)column, (byte)row), out NavMeshTerrain terrain)) continue;
 
                         foreach (var edge in terrain.Edges)
-                            Holder423.fri(edge);
+                            _ = edge.Flag;
 
                         DrawTerrain(drawQueue, graphics, terrain);
                     }
@@ -193,23 +193,23 @@ namespace Map.Renderer
                 var matrix = new Matrix();
                 // Matrix.RotateAt takes degrees. For example, a rotation of π/2 radians becomes
                 // 90.
-                matrix.RotateAt(Holder437.fsk(block) * (180f / MathF.PI), block.Position.ToPoint());
+                matrix.RotateAt(block.Yaw * (180f / MathF.PI), block.Position.ToPoint());
                 matrix.Translate(block.Position.X, block.Position.Z);
                 graphics.MultiplyTransform(matrix);
 
-                DrawObject(graphics, Holder441.fss(block), Holder442.fsu(block));
+                DrawObject(graphics, block.InstanceID, block.Object);
 
                 // Undoing the block matrix returns to the dungeon frame, so each block's rotation
                 // does not stack on the next.
                 matrix.Invert();
                 graphics.MultiplyTransform(matrix);
 
-                drawQueue.Add(Holder441.fss(block));
+                drawQueue.Add(block.InstanceID);
 
                 // Collisions are drawn after the block matrix is undone, so they are not rotated
                 // or translated with the block.
                 foreach (var collision in Holder444.fsy(block))
-                    Holder448.ftg(graphics, Pens.Red, Holder447.fte(collision));
+                    graphics.DrawLine(Pens.Red, new LineF(collision.Start, collision.End));
             }
         }
 
@@ -282,11 +282,11 @@ namespace Map.Renderer
                 if (drawQueue.Contains(inst.InstanceID)) continue;
 
                 var instMatrix = new Matrix();
-                instMatrix.RotateAt(Holder437.fsk(inst) * (180f / MathF.PI), inst.Position.ToPoint());
+                instMatrix.RotateAt(inst.Yaw * (180f / MathF.PI), inst.Position.ToPoint());
                 instMatrix.Translate(inst.Position.X, inst.Position.Z);
                 graphics.MultiplyTransform(instMatrix);
 
-                DrawObject(graphics, inst.InstanceID, Holder442.fsu(inst));
+                DrawObject(graphics, inst.InstanceID, inst.Object);
 
                 instMatrix.Invert();
                 graphics.MultiplyTransform(instMatrix);
@@ -325,7 +325,7 @@ namespace Map.Renderer
                         if (_showObjectCellIDs)
                         {
                             string label;
-                            var zone = Holder482.fvw(cells);
+                            var zone = cells.EventZone;
                             // The event-zone part is added to the label only when a zone exists
                             // and is not NavMeshEventZone.Empty.
                             if (!zone.HasValue || zone.Value == NavMeshEventZone.Empty)
@@ -335,7 +335,7 @@ namespace Map.Renderer
                             else
                             {
                                 var eventZone = zone.Value;
-                                label = $"{cells}, {Holder486.fwe(obj)[Holder487.fwg(ref eventZone)]}, [{eventZone.Flag}]";
+                                label = $"{cells}, {obj.EventZoneNames[eventZone.NameIndex]}, [{eventZone.Flag}]";
                             }
                             graphics.DrawString(label, _font, Brushes.White, Helper.GetBoundsFromCell(cells).BetweenPoints().ToPoint());
                         }
@@ -352,7 +352,7 @@ namespace Map.Renderer
                     if (_showObjectEdgeIDs)
                     {
                         string label;
-                        var zone = Holder493.fws(edge);
+                        var zone = edge.EventZone;
                         if (!zone.HasValue || zone.Value == NavMeshEventZone.Empty)
                         {
                             label = $"{edge}";
@@ -360,7 +360,7 @@ namespace Map.Renderer
                         else
                         {
                             var eventZone = zone.Value;
-                            label = $"{edge}, {Holder486.fwe(obj)[Holder487.fwg(ref eventZone)]}, [{eventZone.Flag}]";
+                            label = $"{edge}, {obj.EventZoneNames[eventZone.NameIndex]}, [{eventZone.Flag}]";
                         }
 
                         var line = (LineF)edge;
@@ -378,7 +378,7 @@ namespace Map.Renderer
                     if (_showObjectInternalEdgeIDs)
                     {
                         string label;
-                        var zone = Holder493.fws(edge);
+                        var zone = edge.EventZone;
                         if (!zone.HasValue || zone.Value == NavMeshEventZone.Empty)
                         {
                             label = $"{edge}";
@@ -386,7 +386,7 @@ namespace Map.Renderer
                         else
                         {
                             var eventZone = zone.Value;
-                            label = $"{edge}, {Holder486.fwe(obj)[Holder487.fwg(ref eventZone)]}, [{eventZone.Flag}]";
+                            label = $"{edge}, {obj.EventZoneNames[eventZone.NameIndex]}, [{eventZone.Flag}]";
                         }
 
                         var line = (LineF)edge;
@@ -436,7 +436,7 @@ namespace Map.Renderer
                     deltaY * (76.8f / (Height * _elementScale))
                 ));
 
-                Holder378.fnv(_trans1);
+                _trans1.Normalize();
                 // Any stored hit belonged to the old view position, so it is dropped.
                 _raycast = null;
             }
@@ -456,9 +456,9 @@ namespace Map.Renderer
                 (e.Y / height) - 76.8f + _trans1.Offset.Z
             );
 
-            Holder378.fnv(_trans2);
-            Holder350.flr(_trans1);
-            Holder350.flr(_trans2);
+            _trans2.Normalize();
+            _trans1.Resolve();
+            _trans2.Resolve();
             Invalidate();
         }
 
@@ -512,8 +512,8 @@ namespace Map.Renderer
             // drawn.
             _raycast = null;
 
-            var start = Holder354.flz(_trans1);
-            var end = Holder354.flz(_trans2);
+            var start = _trans1.Clone();
+            var end = _trans2.Clone();
 
             // The hit is kept only when Holder393.fpa returns false and still yields a hit.
             if (!Holder393.fpa(start, end, NavMeshRaycastType.Complicated, out var hit) && hit != null)
