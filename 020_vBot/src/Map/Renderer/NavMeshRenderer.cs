@@ -515,8 +515,8 @@ namespace Map.Renderer
             var start = _trans1.Clone();
             var end = _trans2.Clone();
 
-            // The hit is kept only when Holder393.fpa returns false and still yields a hit.
-            if (!Holder393.fpa(start, end, NavMeshRaycastType.Complicated, out var hit) && hit != null)
+            // The hit is kept only when NavMeshManager.Raycast returns false and still yields a hit.
+            if (!NavMeshManager.Raycast(start, end, NavMeshRaycastType.Complicated, out var hit) && hit != null)
                 _raycast = hit;
         }
 
