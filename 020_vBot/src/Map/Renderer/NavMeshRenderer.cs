@@ -89,9 +89,9 @@ namespace Map.Renderer
 
         public void SetFocusTransform(NavMeshTransform trans)
         {
-            // A new focus is ignored while Holder396.fpg reports under 7.0 for it against the
+            // A new focus is ignored while Vector3.Distance reports under 7.0 for it against the
             // current one. In that case _trans2 is not reset and nothing is repainted.
-            if (_trans1 != null && Holder396.fpg(Holder227.fcf(trans), Holder227.fcf(_trans1), false) < 7.0f) return;
+            if (_trans1 != null && Vector3.Distance(trans.WorldPosition, _trans1.WorldPosition) < 7.0f) return;
 
             _trans1 = trans;
             _trans2 = Holder392.foy(Holder407.fqc());
