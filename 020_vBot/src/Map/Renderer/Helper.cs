@@ -64,5 +64,4 @@ internal static class Holder392 { internal static NavMeshTransform foy(Position 
 internal static class Holder417 { internal static bool fqw(RID? region, out NavMeshDungeon dungeon) => (dungeon = region != null && NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshDungeon : null) != null; }
 internal static class Holder419 { internal static bool fra(RID region, out NavMeshTerrain terrain) => (terrain = NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshTerrain : null) != null; }
 internal static class Holder444 { internal static IEnumerable<(Vector3 Start, Vector3 End)> fsy(NavMeshInstBlock block) => block.Extension == null ? [] : block.Extension.BinaryEdges.Concat(block.Extension.UnaryEdges).Where(e => e.Collide).Select(block.GetLine); }
-internal static class Holder230 { internal static ushort fcl(RID? region) => region?.Id ?? 0; }
 internal static class Log { internal static void Error(string message) => vBot.Core.Log.Error(message); }

@@ -109,8 +109,8 @@ namespace Map.Renderer
         {
             base.OnPaint(e);
 
-            // Nothing is drawn before a focus with a non-zero Holder230.fcl region value exists.
-            if (_trans1 == null || Holder230.fcl(_trans1.Region) == 0) return; // Not initialized
+            // Nothing is drawn before a focus with a non-zero region id exists.
+            if (_trans1 == null || (_trans1.Region?.Id ?? 0) == 0) return; // Not initialized
 
             var graphics = e.Graphics;
 
