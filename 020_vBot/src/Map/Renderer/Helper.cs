@@ -59,8 +59,6 @@ internal static class RenderPointExtensions
         => points.Length == 0 ? PointF.Empty : new PointF(points.Average(p => p.X), points.Average(p => p.Y));
 }
 
-internal static class Holder407 { internal static Position fqc() => Game.Player?.Position ?? default; }
-internal static class Holder392 { internal static NavMeshTransform foy(Position p) => new NavMeshTransform(new RID(p.Region.Id), new Vector3(p.XOffset, p.ZOffset, p.YOffset)); }
 internal static class Holder417 { internal static bool fqw(RID? region, out NavMeshDungeon dungeon) => (dungeon = region != null && NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshDungeon : null) != null; }
 internal static class Holder419 { internal static bool fra(RID region, out NavMeshTerrain terrain) => (terrain = NavMeshManager.TryGet(region.Id, out var mesh) ? mesh as NavMeshTerrain : null) != null; }
 internal static class Holder444 { internal static IEnumerable<(Vector3 Start, Vector3 End)> fsy(NavMeshInstBlock block) => block.Extension == null ? [] : block.Extension.BinaryEdges.Concat(block.Extension.UnaryEdges).Where(e => e.Collide).Select(block.GetLine); }

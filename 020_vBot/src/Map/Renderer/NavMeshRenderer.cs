@@ -83,8 +83,8 @@ namespace Map.Renderer
 
             _boldfont = new Font(SystemFonts.MessageBoxFont.FontFamily.Name, 14f);
             _font = new Font(SystemFonts.MessageBoxFont.FontFamily.Name, 8f);
-            _trans1 = Holder392.foy(Holder407.fqc());
-            _trans2 = Holder392.foy(Holder407.fqc());
+            _trans1 = vBot.Core.Navigation.NavMesh.ToTransform(vBot.Core.Game.Player?.Position ?? default);
+            _trans2 = vBot.Core.Navigation.NavMesh.ToTransform(vBot.Core.Game.Player?.Position ?? default);
         }
 
         public void SetFocusTransform(NavMeshTransform trans)
@@ -94,7 +94,7 @@ namespace Map.Renderer
             if (_trans1 != null && Vector3.Distance(trans.WorldPosition, _trans1.WorldPosition) < 7.0f) return;
 
             _trans1 = trans;
-            _trans2 = Holder392.foy(Holder407.fqc());
+            _trans2 = vBot.Core.Navigation.NavMesh.ToTransform(vBot.Core.Game.Player?.Position ?? default);
 
             Invalidate();
         }
