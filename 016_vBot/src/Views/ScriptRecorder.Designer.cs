@@ -458,99 +458,10 @@ public partial class ScriptRecorder
     }
 
     // The step list's and editor's layout helpers.
-    private static class SlotHolder047
-    {
-        public static void htg(Control control, object tag) => control.Tag = tag;
-    }
-
-    private static class SlotHolder520
-    {
-        public static EmptyMarker jep() => new EmptyMarker();
-    }
-
-    private static class SlotHolder522
-    {
-        public static void jet(FlowLayoutPanel panel, Control control, bool flowBreak)
-        {
-            panel.Controls.Add(control);
-            panel.SetFlowBreak(control, flowBreak);
-        }
-    }
-
-    private static class SlotHolder367
-    {
-        public static void isv(Control control) => control.Invalidate(true);
-    }
-
-    private static class SlotHolder523
-    {
-        public static void jev(Control control) => control.PerformLayout();
-    }
-
-    private static class SlotHolder524
-    {
-        public static void jex(Control control) => control.Invalidate();
-    }
-
-    private static class SlotHolder527
-    {
-        public static void jfd(Control control) => control.Invalidate(true);
-    }
-
-    private static class SlotHolder529
-    {
-        public static Color jfh(Color color, float amount) => Shade(color, (int)amount);
-    }
-
-    private static class SlotHolder531
-    {
-        public static Color jfl(Color color, float amount) => Shade(color, -(int)amount);
-    }
-
     private static Color Shade(Color color, int amount) =>
         Color.FromArgb(color.A, Math.Max(0, Math.Min(255, color.R + amount)), Math.Max(0, Math.Min(255, color.G + amount)), Math.Max(0, Math.Min(255, color.B + amount)));
 
-    private static class SlotHolder330
-    {
-        public static void ipz(RichTextBox box, EventHandler handler) => box.TextChanged += handler;
-    }
-
-    private static class SlotHolder534
-    {
-        public static void jfr(RichTextBox box, EventHandler handler) => box.VScroll += handler;
-    }
-
-    private static class SlotHolder535
-    {
-        public static void jft(RichTextBox box, EventHandler handler) => box.SelectionChanged += handler;
-    }
-
-    private static class wc
-    {
-        public static void gqi(Control control, EventHandler handler) => control.Resize += handler;
-    }
-
-    private static class SlotHolder536
-    {
-        public static void jfv(Control control, EventHandler handler) => control.FontChanged += handler;
-    }
-
-    private static class SlotHolder537
-    {
-        public static void jfx(Control control, EventHandler handler) => control.Resize += handler;
-    }
-
-    private static class SlotHolder553
-    {
-        public static int jhd(ScriptRecorder recorder) => recorder.CommandCount;
-    }
-
-    private static class MessageFormatter2
-    {
-        public static string fmq(string format, string value) => string.Format(format, value);
-    }
-
-    // The prompts' pickers: NPCs in sight, an NPC's shop goods, a chosen entry's key.
+    // The prompts' picker: a chosen entry's key.
     private static class SlotHolder410
     {
         public static string iwd(ScriptRecorder owner, string title, List<CommandEntry> entries, string hint)
@@ -563,20 +474,5 @@ public partial class ScriptRecorder
             form.AcceptButton = ok;
             return form.ShowDialog(owner) == DialogResult.OK && list.SelectedItem is CommandEntry entry ? entry.Id : "";
         }
-    }
-
-    private static class SlotHolder417
-    {
-        public static List<CommandEntry> iwr(ScriptRecorder owner) => owner.GetNpcEntries();
-    }
-
-    private static class SlotHolder462
-    {
-        public static List<CommandEntry> jad(ScriptRecorder owner, string npcCodeName) => owner.GetShopGoodsEntries(npcCodeName);
-    }
-
-    private static class SlotHolder465
-    {
-        public static string jaj(string option) => option;
     }
 }

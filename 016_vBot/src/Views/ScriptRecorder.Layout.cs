@@ -88,7 +88,7 @@ namespace vBot.Views
         {
             var label = new Label();
             label.Text = text;
-            SlotHolder047.htg(label, SlotHolder520.jep());
+            label.Tag = new EmptyMarker();
             // AutoSize is off so the fixed Height and Width below are kept instead of being sized
             // to the text.
             label.AutoSize = false;
@@ -104,7 +104,8 @@ namespace vBot.Views
             label.ForeColor = CurrentTheme.ThemeColor07;
             label.BackColor = Color.Transparent;
             label.TextAlign = ContentAlignment.MiddleLeft;
-            SlotHolder522.jet(choiceFlowPanel, label, true);
+            choiceFlowPanel.Controls.Add(label);
+            choiceFlowPanel.SetFlowBreak(label, true);
             return label;
         }
 
@@ -142,11 +143,11 @@ namespace vBot.Views
             scriptBox.BackColor = c.ThemeColor12;
             scriptBox.ForeColor = c.ThemeColor05;
 
-            SlotHolder367.isv(this);
-            SlotHolder523.jev(this);
-            SlotHolder524.jex(contentPanel);
-            SlotHolder524.jex(footerPanel);
-            SlotHolder524.jex(bottomPanel);
+            Invalidate(true);
+            PerformLayout();
+            contentPanel.Invalidate();
+            footerPanel.Invalidate();
+            bottomPanel.Invalidate();
         }
 
         private void UpdateButtons()
@@ -157,18 +158,18 @@ namespace vBot.Views
             // Otherwise it is neutral with ThemeColor08 text.
             if (IsRecording)
             {
-                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
+                addButton.Text = string.Format(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
                 StyleButton(addButton, c.ThemeColor08, c.ThemeColor09, c.ThemeColor08);
             }
             else
             {
-                addButton.Text = MessageFormatter2.fmq(StringTable.fcu(49266), SlotHolder160.Translate(StringTable.fcu(49478)));
+                addButton.Text = string.Format(StringTable.fcu(49266), SlotHolder160.Translate(StringTable.fcu(49478)));
                 StyleButton(addButton, c.ThemeColor15, c.ThemeColor08, c.ThemeColor04);
             }
 
             if (IsPaused)
             {
-                insertButton.Text = MessageFormatter2.fmq(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
+                insertButton.Text = string.Format(StringTable.fcu(49178), SlotHolder160.Translate(StringTable.fcu(49271)));
                 StyleButton(insertButton, c.ThemeColor15, c.ThemeColor08, c.ThemeColor04);
             }
             else
@@ -179,7 +180,7 @@ namespace vBot.Views
 
             StyleButton(closeButton, c.ThemeColor15, c.ThemeColor05, c.ThemeColor04);
             StyleButton(clearSearchButton, c.ThemeColor15, c.ThemeColor05, c.ThemeColor04);
-            SlotHolder527.jfd(this);
+            Invalidate(true);
         }
 
         private void StyleButton(Button button, Color backColor, Color foreColor, Color borderColor)
@@ -197,10 +198,10 @@ namespace vBot.Views
             // shades derived from ThemeColor08. All others share ThemeColor16 and ThemeColor17,
             // the same as step buttons.
             button.FlatAppearance.MouseOverBackColor = backColor == c.ThemeColor08
-                ? SlotHolder529.jfh(c.ThemeColor08, ConstantDecoder.fdc(14))
+                ? Shade(c.ThemeColor08, (int)ConstantDecoder.fdc(14))
                 : c.ThemeColor16;
             button.FlatAppearance.MouseDownBackColor = backColor == c.ThemeColor08
-                ? SlotHolder531.jfl(c.ThemeColor08, ConstantDecoder.fdc(15))
+                ? Shade(c.ThemeColor08, -(int)ConstantDecoder.fdc(15))
                 : c.ThemeColor17;
         }
 
@@ -252,12 +253,12 @@ namespace vBot.Views
 
             bottomPanel.Paint += new PaintEventHandler(OnCanvasPaint);
 
-            SlotHolder330.ipz(scriptBox, new EventHandler(OnKeyCommand));
-            SlotHolder534.jfr(scriptBox, new EventHandler(OnResizeRefresh));
-            SlotHolder535.jft(scriptBox, new EventHandler(OnClearScript));
-            wc.gqi(scriptBox, new EventHandler(OnLayoutRefresh));
-            SlotHolder536.jfv(scriptBox, new EventHandler(OnFontChanged));
-            SlotHolder537.jfx(choiceFlowPanel, new EventHandler(OnHelpRequested));
+            scriptBox.TextChanged += new EventHandler(OnKeyCommand);
+            scriptBox.VScroll += new EventHandler(OnResizeRefresh);
+            scriptBox.SelectionChanged += new EventHandler(OnClearScript);
+            scriptBox.Resize += new EventHandler(OnLayoutRefresh);
+            scriptBox.FontChanged += new EventHandler(OnFontChanged);
+            choiceFlowPanel.Resize += new EventHandler(OnHelpRequested);
         }
 
         private void ResizeStepLabels()
@@ -399,7 +400,7 @@ namespace vBot.Views
             }
 
             var c = CurrentTheme;
-            int count = SlotHolder553.jhd(this);
+            int count = CommandCount;
 
             // The status colour marks the state: ThemeColor08 while recording, ThemeColor11 while
             // paused and ThemeColor06 when idle.
@@ -449,11 +450,11 @@ namespace vBot.Views
             // calls. Only lines it accepts count as moves.
             int moveCount = lines.Count(CommandSelectorCache.TextFilter ??= CommandSelectorCache.Instance.IsMoveCommand);
 
-            leftLabel.Text = SlotHolder553.jhd(this).ToString()
+            leftLabel.Text = CommandCount.ToString()
                 + StringTable.fcu(50211)
                 + moveCount
                 + StringTable.fcu(50216);
-            SlotHolder527.jfd(this);
+            Invalidate(true);
         }
 
         private void UpdatePositionLabel()
