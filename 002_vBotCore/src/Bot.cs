@@ -59,10 +59,10 @@ namespace vBot.Core
             Logger.Debug(LogCategory.BotInstance, Strings.Starting_bot_instance___);
 
             Paused = false;
-            TokenSource = new CancellationTokenSource();
-            // Running is set inside Worker, not here. Until Worker begins, Start sees the bot as
-            // not running.
-            _ = Task.Run(async () => await Worker(), TokenSource.Token);
+            var tokenSource = TokenSource = new CancellationTokenSource();
+            // Running is set here, before Worker begins, so a second Start sees the bot as running.
+            Running = true;
+            _ = Task.Run(async () => await Worker(tokenSource), tokenSource.Token);
         }
 
         public void Stop()
@@ -111,7 +111,7 @@ namespace vBot.Core
 
         }
 
-        private async Task Worker()
+        private async Task Worker(CancellationTokenSource tokenSource)
         {
             try
             {
@@ -140,7 +140,7 @@ namespace vBot.Core
 
                 // Cancellation is checked only between iterations. The delays ignore the token, so
                 // a stop takes effect within about 100ms plus one Update.
-                while (!TokenSource!.IsCancellationRequested)
+                while (!tokenSource.IsCancellationRequested)
                 {
                     // While disconnected or paused, Update is skipped but polling continues, so
                     // the loop resumes without a restart.
@@ -172,8 +172,9 @@ namespace vBot.Core
             }
             finally
             {
-                // Whatever way the worker exits, Running ends up false.
-                if (Running)
+                // Whatever way the worker exits, Running ends up false, unless a later Start
+                // already runs the next worker.
+                if (Running && TokenSource == tokenSource)
                 {
                     Running = false;
                 }

@@ -11,7 +11,10 @@ public class BotLoopTests
 {
     class CountingBotbase : IBotbase
     {
-        public int Updates;
+        public int Updates, Workers;
+        /// <summary>The worker (1, 2, ...) that made each Update since the last Clear.</summary>
+        public readonly System.Collections.Concurrent.ConcurrentDictionary<int, bool> Callers = new();
+        readonly AsyncLocal<int> worker = new();
         public string Name => "counting";
         public string DisplayName => "counting";
         public string TabText => "counting";
@@ -20,8 +23,8 @@ public class BotLoopTests
         public void Stop() { }
         public void Register() { }
         public void Translate() { }
-        public void Worker() { }
-        public void Update() => Interlocked.Increment(ref Updates);
+        public void Worker() => worker.Value = Interlocked.Increment(ref Workers);
+        public void Update() { Interlocked.Increment(ref Updates); Callers[worker.Value] = true; }
         public void Dispose() { }
     }
 
@@ -55,6 +58,21 @@ public class BotLoopTests
             bot.Stop();
             Assert.True(SpinWait.SpinUntil(() => !bot.Running, 1000));
             Assert.Equal(new[] { "start", "stop" }, events);
+
+            // A second Start at once starts no second worker; after a Stop and a quick Start only
+            // the new worker updates, and the bot stays running.
+            bot.Start();
+            bot.Start();
+            Thread.Sleep(300);
+            bot.Stop();
+            bot.Start();
+            Thread.Sleep(200);
+            botbase.Callers.Clear();
+            Thread.Sleep(500);
+            Assert.Equal(3, botbase.Workers);
+            Assert.Equal(new[] { 3 }, botbase.Callers.Keys);
+            Assert.True(bot.Running);
+            bot.Stop();
         }
         finally
         {
