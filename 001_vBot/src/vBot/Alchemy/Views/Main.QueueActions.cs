@@ -259,18 +259,18 @@ public partial class Main : DoubleBufferedControl
             return;
         }
 
+        if (Program.Vm.IsRunning)
+        {
+            vBot.UI.Utils.Error("Alchemy is already running. Stop the current run before starting a new one.");
+            return;
+        }
+
         Program.Vm.Queue.Reset();
 
         // This is read after Reset, so a non-empty queue can still have zero pending entries here.
         if (Program.Vm.Queue.PendingCount == 0)
         {
             vBot.UI.Utils.Error("No queue items available to run Alchemy.");
-            return;
-        }
-
-        if (Program.Vm.IsRunning)
-        {
-            vBot.UI.Utils.Error("Alchemy is already running. Stop the current run before starting a new one.");
             return;
         }
 
