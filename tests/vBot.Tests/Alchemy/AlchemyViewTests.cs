@@ -82,6 +82,7 @@ public class AlchemyViewTests : IDisposable
     [Fact]
     public void Attribute_page_scrolls_to_every_group()
     {
+        Game.Player.Inventory.Items.Add(new InventoryItem { Slot = 16, ItemId = 6002, Amount = 5 }); // a stone of durability
         PickSword();
         Field<RadioButton>("armorRadio").Checked = true;
         var page = Field<global::vBot.Alchemy.Views.Settings.AttributesSettingsView>("attributeSettings");
@@ -93,6 +94,13 @@ public class AlchemyViewTests : IDisposable
         var lowest = groups.OrderBy(g => g.Top).Last();
         center.AutoScrollPosition = new Point(0, center.DisplayRectangle.Height); // the scroll bar at its end
         Assert.InRange(center.RectangleToClient(lowest.RectangleToScreen(lowest.ClientRectangle)).Bottom, 1, center.ClientSize.Height);
+
+        // "Use only" a wand: Apply gives the groups with items the wand's place in the list.
+        var pageType = typeof(global::vBot.Alchemy.Views.Settings.AttributesSettingsView);
+        ((ComboBox)pageType.GetField("comboBox1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page)).SelectedItem = "Wand";
+        pageType.GetMethod("OnlyMyButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+        Assert.Contains(groups, g => g.HasAttributes);
+        Assert.All(groups.Where(g => g.HasAttributes), g => Assert.Equal(2, g.WeaponTypes));
     }
 
     [Fact]

@@ -365,8 +365,8 @@ public class AttributesSettingsView : DoubleBufferedControl
 
     private int GetSelectedWeaponType()
     {
-        // A missing combo box or selection is read as "Off". Any text that does not parse as an
-        // integer, including "Off", gives 0.
+        // A missing combo box or selection is read as "Off". A weapon's name, which does not parse
+        // as an integer, gives its place in the list ("Off" is 0).
         var selectedText = (comboBox1?.SelectedItem?.ToString() ?? "Off");
         if (selectedText.Contains("|"))
         {
@@ -379,7 +379,7 @@ public class AttributesSettingsView : DoubleBufferedControl
             return flags;
         }
 
-        return 0;
+        return Math.Max(comboBox1?.SelectedIndex ?? 0, 0);
     }
 
     protected override void Dispose(bool disposing)
