@@ -140,6 +140,13 @@ public class SkillsTests : IDisposable
         Assert.Equal(3u, ((SkillInfo)deadBody.SelectedItem).Id);
         Assert.Equal(3u, ((PresetItem)spell.SelectedItem).Skill.ID);
         Assert.Equal(new uint[] { 3 }, Ids(Get<ListView>(view, "HistoryList")));
+
+        // A skill dropped (replaced by itself) leaves the single-skill settings that held it.
+        PlayerConfig.Set("skill-wheel-skill-attack-potions", 3u);
+        PlayerConfig.Set("skill-wheel-skill-stackable", 3u);
+        vBot.Core.Event.EventManager.FireEvent("23907", new SkillInfo(3, true), new SkillInfo(3, true));
+        Assert.Equal(0u, PlayerConfig.Get<uint>("skill-wheel-skill-attack-potions"));
+        Assert.Equal(0u, PlayerConfig.Get<uint>("skill-wheel-skill-stackable"));
     }
 
     [Fact]

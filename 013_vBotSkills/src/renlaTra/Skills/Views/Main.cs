@@ -350,7 +350,8 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                SkillWheel.StackablePotion = null;
+                SkillWheel.AttackPotion = null;
+                potion = 0;
             }
             else
             {
@@ -365,7 +366,8 @@ public partial class Main : DoubleBufferedControl
         {
             if (oldSkill.Id == newSkill.Id)
             {
-                SkillWheel.AttackPotion = null;
+                SkillWheel.StackablePotion = null;
+                stack = 0;
             }
             else
             {
@@ -382,6 +384,7 @@ public partial class Main : DoubleBufferedControl
             if (oldSkill.Id == newSkill.Id)
             {
                 SkillWheel.PartyAliveSkill = null;
+                party = 0;
             }
             else
             {
@@ -398,6 +401,7 @@ public partial class Main : DoubleBufferedControl
             if (oldSkill.Id == newSkill.Id)
             {
                 SkillWheel.CanLootSkill = null;
+                loot = 0;
             }
             else
             {
@@ -414,6 +418,7 @@ public partial class Main : DoubleBufferedControl
             if (oldSkill.Id == newSkill.Id)
             {
                 SkillWheel.PartyAllyBuffSkill = null;
+                partyAllySpellIcon = 0;
             }
             else
             {
