@@ -30,8 +30,7 @@ namespace vBot.Core.Client
         private static int[]? t_colBuf;
 
         /// <summary>
-        /// Only the first _columnCount entries belong to this line. Entries after that are left
-        /// over from earlier lines parsed on the same thread.
+        /// This line's column starts, copied out of the thread's scratch buffer.
         /// </summary>
         private readonly int[] _colStarts;
 
@@ -73,7 +72,8 @@ namespace vBot.Core.Client
                 }
             }
 
-            _colStarts = buf;
+            // The parser keeps its own copy, so a later parser on this thread cannot overwrite it.
+            _colStarts = buf.AsSpan(0, count).ToArray();
             _columnCount = count;
         }
 
@@ -600,13 +600,16 @@ namespace vBot.Core.Client
                 // The first string seen for a given text is stored as both key and value, and
                 // every later equal text returns that same instance. The cache is static, so it is
                 // shared by all parsers and keeps each distinct value once added.
-                if (StringCache.TryGetValue(text, out string? interned))
+                lock (StringCache)
                 {
-                    result = interned;
-                    return true;
-                }
+                    if (StringCache.TryGetValue(text, out string? interned))
+                    {
+                        result = interned;
+                        return true;
+                    }
 
-                StringCache.Add(text, text);
+                    StringCache.Add(text, text);
+                }
                 result = text;
                 return true;
             }

@@ -220,6 +220,9 @@ public class RefDataTests
         Assert.Equal(4, parser.GetColumnCount());
         Assert.True(parser.TryParse(1, out string empty) && empty == string.Empty);
         Assert.False(parser.TryParse(4, out string _));
+        // A second parser on the same thread leaves the first one's columns alone.
+        _ = new ReferenceParser("abcdef|g");
+        Assert.True(parser.TryParse(3, out string last) && last == "x");
 
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
