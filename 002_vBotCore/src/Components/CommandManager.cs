@@ -91,7 +91,7 @@ namespace vBot.Core.Components
             }
 
             var data = command.Split(new[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
-            string commandStr = data[0].ToLower(); 
+            string commandStr = data.Length > 0 ? data[0].ToLower() : string.Empty;
             var args = data.Length > 1 ? data.Skip(1).ToArray() : Array.Empty<string>();
             ICommandExecutor? executor;
 

@@ -26,6 +26,8 @@ public class CommandTests
         Assert.Empty(EchoCommand.LastArgs);
 
         Assert.False(CommandManager.Execute("$nosuchcommand$x"));
+        // The prefix alone names no command.
+        Assert.False(CommandManager.ExecuteFromPlayer("$", "Player"));
         // Plain chat is not a command and passes.
         Assert.True(CommandManager.Execute("hello"));
         Assert.Equal("Repeats its arguments", CommandManager.GetCommandDescriptions()["Echo"]);
