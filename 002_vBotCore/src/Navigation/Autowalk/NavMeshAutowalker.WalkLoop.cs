@@ -696,7 +696,7 @@ public sealed partial class NavMeshAutowalker
         {
             if (!Fortress.IsInFortressOrGuidance(destination.Region.Id))
             {
-                var isB1 = currentPos.Region.CaveId > 0 && GetJanganFloor(currentPos.Region.Id) == 0;
+                var isB1 = currentPos.Region.CaveId > 0 && GetJanganFloor(currentPos.Region.Id) == 1;
                 var nearestB3B4Gate = FindNearestJgCornerGate(isB1);
                 Log.Information($"[Autowalk/GW] In JG station ({(isB1 ? "B1" : "B2")}), transiting to nearest {(isB1 ? "B3" : "B4")} gate {nearestB3B4Gate}");
 
