@@ -121,7 +121,8 @@ internal class Main : DoubleBufferedControl
         {
             foreach (var region in center.Region.GetSurroundingRegions())
             {
-                var tile = MinimapDiskCache.BorrowImage($"assets\\Tibia.pak\\{region.X}_{region.Y}_0_0.png");
+                // A copy of its own: the memory guard's flush (on a timer thread) disposes the cached tile.
+                using var tile = MinimapDiskCache.LoadImage($"assets\\Tibia.pak\\{region.X}_{region.Y}_0_0.png");
                 if (tile == null)
                     continue;
                 var corner = ToScreen(new Position(region, 0f, Position.RegionSize * 10f, 0f));
