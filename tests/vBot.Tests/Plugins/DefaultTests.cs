@@ -131,12 +131,14 @@ public class DefaultTests : IDisposable
         PlayerConfig.Set("26919", true);
         PlayerConfig.Set("26794", true);
         PlayerConfig.Set("26749", true);
+        // The herb is taken before the bot starts: the stand-in's pickup can take it off the ground at once.
+        Assert.True(SpawnManager.TryGetEntity<SpawnedItem>(_ => true, out var herb));
+        Assert.Equal(5u, herb.Id);
         Kernel.Bot.SetBotbase(new BotPlugin());
         Kernel.Bot.Start();
 
         Assert.True(InventoryTests.Within(3000, () => LootController.Pending.Count > 0));
-        Assert.True(SpawnManager.TryGetEntity<SpawnedItem>(LootController.Pending.Single(), out var herb));
-        Assert.Equal(5u, herb.Id);
+        Assert.Equal(herb.UniqueId, LootController.Pending.Single());
 
         // The stand-in takes the three herbs off the ground onto the bag's stack of 30.
         Assert.True(InventoryTests.Within(3000, () => !SpawnManager.Any<SpawnedItem>(_ => true) && looted.GetValue() is 1));
