@@ -23,8 +23,8 @@ namespace vBot.Core.Client
         private readonly int _columnCount;
 
         /// <summary>
-        ///     Thread-local scratch buffer used each time a new ReferenceParser is instantiated,
-        ///     so that no new column-index array is allocated for every line.
+        ///     Thread-local scratch buffer the column starts are gathered in each time a new
+        ///     ReferenceParser is instantiated; each parser then copies out only its own columns.
         /// </summary>
         [ThreadStatic]
         private static int[]? t_colBuf;
@@ -50,8 +50,8 @@ namespace vBot.Core.Client
             // Columns beyond the buffer's capacity are not indexed.
             // ------------------------------------------------------------------ //
             int[] buf = t_colBuf ?? new int[128];
-            // Storing the buffer lets later parsers on this thread reuse it instead of allocating
-            // a new one. Because it is thread-static, each thread gets its own buffer.
+            // Storing the buffer lets later parsers on this thread gather into it again. Because
+            // it is thread-static, each thread gets its own buffer.
             t_colBuf = buf;
 
             // ------------------------------------------------------------------ //
